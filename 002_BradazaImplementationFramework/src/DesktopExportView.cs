@@ -1,0 +1,27 @@
+using UnityEngine;
+using UnityEngine.UI;
+using BradazaImplementationFramework;
+using Bradaza.Asset;
+using Bradaza.Gallery;
+using Bradaza.Auth;
+#if MORPH_EXPERIENCES
+using MorphExperiences;
+#endif
+
+public class DesktopExportView : ViewBase, IExport
+{
+    public void ShowPanel()
+    {
+    }
+    public void UnShowPanel()
+    {
+    }
+    void Start()
+    {
+    }
+
+	void Update ()
+	{
+		
+	}
+}
