@@ -741,8 +741,8 @@ namespace Bradaza {
 
     /// <summary>
     /// Does nothing once shutdown has completed. Wakes sleeping threads, joins each for up to
-    /// _maxShutdownTime (1000 ms) and aborts any that do not end. The calling thread is skipped
-    /// because joining itself would never return.
+    /// _maxShutdownTime (1000 ms) and wakes again any that do not end; such a thread ends after
+    /// its current job. The calling thread is skipped because joining itself would never return.
     /// </summary>
     internal void Stop() {
       UnityEngine.Debug.LogWarning("JobQueue.Stop, _isShutdown: " + _isShutdown);
@@ -760,8 +760,8 @@ namespace Bradaza {
           }
 
           if (thread.Join(_maxShutdownTime) == false) {
-            UnityEngine.Debug.LogWarning("Thread took too long to shutdown: " + _maxShutdownTime + " triggering an abort");
-            thread.Abort();
+            UnityEngine.Debug.LogWarning("Thread took too long to shutdown: " + _maxShutdownTime + " it ends after its current job");
+            _hasWork.Set();
           }
         }
       }

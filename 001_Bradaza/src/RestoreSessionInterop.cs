@@ -2,7 +2,7 @@ using UnityEngine;
 using Google.Protobuf;
 
 using Bradaza.Core;
-using Bradaza.Core.Net;
+using static Bradaza.Core.Net;
 using Bradaza.Net.Messages;
 using Bradaza.Utils;
 

@@ -5,8 +5,7 @@ using System.Runtime.InteropServices;
 using System.Text;
 using Bradaza.Asset;
 using Bradaza.Core;
-using Bradaza.Core.LLAPI;
-using Bradaza.Internal;
+using static Bradaza.Core.LLAPI;
 using Bradaza.Legacy;
 using Bradaza.Net;
 using Bradaza.Net.Messages;
@@ -157,10 +156,10 @@ namespace Bradaza
                 // Notify any listeners
                 if (CallBack != null)
                 {
-                    // BeginInvoke runs the callback asynchronously on a thread-pool thread, so
+                    // Task.Run runs the callback asynchronously on a thread-pool thread, so
                     // listeners must not touch Unity objects directly. The callback fires on error
                     // too, and listeners must check Status.
-                    CallBack.BeginInvoke(this, null, null);
+                    System.Threading.Tasks.Task.Run(() => CallBack(this));
                 }
             }
 
@@ -285,7 +284,7 @@ namespace Bradaza
                 {
                     // Runs asynchronously on a thread-pool thread and fires on both success and
                     // error.
-                    CallBack.BeginInvoke(this, null, null);
+                    System.Threading.Tasks.Task.Run(() => CallBack(this));
                 }
             }
         }

@@ -1,7 +1,6 @@
 using Bradaza.Utils;
 using System.Collections.Generic;
 using Bradaza.Core;
-using Bradaza.Internal;
 using Bradaza.Net.Analytics;
 using Bradaza.Net.Messages;
 using UnityEngine;

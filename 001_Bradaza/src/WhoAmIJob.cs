@@ -1,4 +1,4 @@
-using Bradaza.Core.LLAPI;
+using static Bradaza.Core.LLAPI;
 using Bradaza.Net;
 using Bradaza.Utils;
 

@@ -4,7 +4,7 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 
-public class AppAvatarsControl : MonoBehaviour
+public partial class AppAvatarsControl : MonoBehaviour
 {
     [Interface(typeof(IAppAvatars))]
     public GameObject AppAvatars_Object;

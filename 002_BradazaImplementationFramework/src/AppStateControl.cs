@@ -4,7 +4,6 @@ using BradazaImplementationFramework;
 using UnityEngine;
 using Bradaza;
 using Bradaza.Unity;
-using BradazaImplementationFramework.Animation;
 using Bradaza.Core;
 using UnityEngine.Networking;
 using UnityEngine.UI;
@@ -608,12 +607,13 @@ public class AppStateControl : MonoBehaviour
                     SplashScreen.ShowPanel();
                     break;
                 }
-            // Login never shows its panel. It clears the cache and moves straight on to
-            // ContentInstall, with nested calls through the CurrentAppState setter.
+            // Login never shows its panel. It clears the cache and moves on to ContentInstall a
+            // frame later, once the setter has stored Login (a change from inside the setter would
+            // be overwritten by it).
             case AppState.Login:
                 {
                     BradazaAppManager.ClearCache();
-                    CurrentAppState = AppState.ContentInstall;
+                    WaitControl.WaitAFrame(() => CurrentAppState = AppState.ContentInstall);
                     break;
                 }
             case AppState.CreateAccount:

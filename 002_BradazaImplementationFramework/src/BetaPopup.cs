@@ -91,6 +91,9 @@ public class BetaPopup : MonoBehaviour
 
     private void ItemSelected(bool isManual, string id)
     {
+        // The premium notice comes up when the user picks a premium item, until turned off.
+        if (isManual && ShouldShowPremiumPopup && BaseFigure._instance.IsItemPremium(id))
+            ShowPremiumPopup();
     }
 
     private void StartOkayButtonClicked()

@@ -307,7 +307,7 @@ public class BradazaAssetCart : MonoBehaviour
             totalToCharge = data.grandTotalWithTaxAmount;
             // Not enough coins can arrive as a successful job carrying this status, so it is
             // checked here as well as in the failure handler.
-            if (result.checkOutStatus == CheckOutInitJob.CheckOutInitResult.StatusType.notEnoughFiatCurrency)
+            if (result.checkOutStatus == CheckOutInitJob.CheckOutInitResult.StatusType.Not_Enough_Currency)
             {
                 insufficient = true;
             }
@@ -317,7 +317,7 @@ public class BradazaAssetCart : MonoBehaviour
             CheckOutInitJob.CheckOutInitResult result = ((CheckOutInitJob) a).GetResult();
             if (result != null)
             {
-                if (result.checkOutStatus == CheckOutInitJob.CheckOutInitResult.StatusType.notEnoughFiatCurrency)
+                if (result.checkOutStatus == CheckOutInitJob.CheckOutInitResult.StatusType.Not_Enough_Currency)
                 {
                     insufficient = true;
                 }
@@ -489,7 +489,7 @@ public class BradazaAssetCart : MonoBehaviour
             CheckOutInitJob.CheckOutInitResult result = ((CheckOutInitJob) a).GetResult();
             data = result.checkOutData;
             totalToCharge = data.grandTotalWithTaxAmount;
-            if (result.checkOutStatus == CheckOutInitJob.CheckOutInitResult.StatusType.notEnoughFiatCurrency)
+            if (result.checkOutStatus == CheckOutInitJob.CheckOutInitResult.StatusType.Not_Enough_Currency)
             {
                 insufficient = true;
             }
@@ -499,7 +499,7 @@ public class BradazaAssetCart : MonoBehaviour
             CheckOutInitJob.CheckOutInitResult result = ((CheckOutInitJob) a).GetResult();
             if (result != null)
             {
-                if (result.checkOutStatus == CheckOutInitJob.CheckOutInitResult.StatusType.notEnoughFiatCurrency)
+                if (result.checkOutStatus == CheckOutInitJob.CheckOutInitResult.StatusType.Not_Enough_Currency)
                 {
                     insufficient = true;
                 }

@@ -359,11 +359,15 @@ public class BradazaFiatCart : MonoBehaviour
     {
         var addingBilling = new AddBillingJob.AddBilling();
         addingBilling.address = info.Address;
-        addingBilling.cardCCV = Convert.ToUInt32(info.CVV);
-        addingBilling.cardExpMonth = Convert.ToUInt32(info.ExpirationMonth);
-        // ExpirationYear is expected as two digits, so "27" becomes 2027. Convert.ToUInt32 throws
-        // on non-numeric CVV, month or year text, and then done is never called.
-        addingBilling.cardExpYear = Convert.ToUInt32("20" + info.ExpirationYear);
+        // ExpirationYear is expected as two digits, so "27" becomes 2027. Non-numeric CVV, month or
+        // year text is refused here, before any call, and done reports failure.
+        if (!uint.TryParse(info.CVV, out addingBilling.cardCCV) || !uint.TryParse(info.ExpirationMonth, out addingBilling.cardExpMonth)
+            || !uint.TryParse("20" + info.ExpirationYear, out addingBilling.cardExpYear))
+        {
+            if (done != null)
+                done(false, 0, string.Empty);
+            yield break;
+        }
         addingBilling.cardNum = info.CardNumber;
         addingBilling.city = info.City;
         addingBilling.country = info.CountryCode;

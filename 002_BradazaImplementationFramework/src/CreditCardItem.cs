@@ -22,6 +22,7 @@ public class CreditCardItem : MonoBehaviour
     public string stringId;
     public string lastFour;
     public FiatViewCreditCardList parentControl;
+    public SettingsBilling settingsBilling;
 
     public void SetupCC(string last4, CreditCardType type, ulong id, string stringid)
     {
@@ -42,7 +43,7 @@ public class CreditCardItem : MonoBehaviour
 
     void DeleteBtnSelected()
     {
-        
+        settingsBilling.RemoveCard(this);
     }
 
     void OnDestroy()

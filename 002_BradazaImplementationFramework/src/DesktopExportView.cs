@@ -2,8 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using BradazaImplementationFramework;
 using Bradaza.Asset;
-using Bradaza.Gallery;
-using Bradaza.Auth;
 #if MORPH_EXPERIENCES
 using MorphExperiences;
 #endif

@@ -1,7 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 using BradazaImplementationFramework;
-using Bradaza.Auth;
+using static Bradaza.Auth;
 #if MORPH_EXPERIENCES
 using MorphExperiences;
 #endif

@@ -2,13 +2,12 @@ using UnityEngine;
 using UnityEngine.UI;
 using System.Linq;
 using BradazaImplementationFramework;
-using Bradaza.Auth;
+using static Bradaza.Auth;
 using Bradaza.Asset;
 #if MORPH_EXPERIENCES
 using MorphExperiences;
 #endif
 using Bradaza;
-using Bradaza.Gallery;
 using System;
 using System.Security.Cryptography;
 using UnityEngine.EventSystems;

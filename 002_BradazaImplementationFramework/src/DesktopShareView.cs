@@ -3,7 +3,6 @@ using UnityEngine.UI;
 using System.Linq;
 using BradazaImplementationFramework;
 using Bradaza.Asset;
-using Bradaza.Gallery;
 #if MORPH_EXPERIENCES
 using MorphExperiences;
 #endif

@@ -54,6 +54,7 @@ public class FiatViewCreditCardList : MonoBehaviour
         FiatCartStateControl.Instance.OnFiatCartStateChanged += OnFiatStateChanged;
         ConfirmAndPayButton.onClick.AddListener(ConfirmButtonClicked);
         ExitButton.onClick.AddListener(ExitButtonClicked);
+        UpdatePaymentMethodButton.onClick.AddListener(UpdateCreditCardClicked);
         MainPanel.SetActive(false);
 
         StoreCreditToggle.isOn = false;

@@ -206,7 +206,7 @@ public class FigureMouseSelect : MonoBehaviour
                 if (ciNearest.HELRegions != null)
                 {
                     var hrSubCat = BradazaAppManager.FindSubcategoryFromRegionList(ciNearest.HELRegions);
-                    if (hrSubCat != BradazaImplementationEnums.SubCategories.Undefined)
+                    if (hrSubCat != BradazaImplementationEnums.SubCategories.Unknown)
                     {
                         var path = BaseFigure._instance.GetPathfromCat(hrSubCat);
 

@@ -4,9 +4,8 @@ using Bradaza;
 using UnityEngine;
 using UnityEngine.Networking;
 using Bradaza.Asset;
-using Bradaza.Music;
 
-public class MenuStateControl : MonoBehaviour {
+public class MenuStateControl : MonoBehaviour, IMenu {
 
     [Interface(typeof(IMenu))]
     public GameObject Menu_Object;

@@ -55,7 +55,7 @@ public class PlatformHandler : VRSingleton<PlatformHandler>
 
         Configuration.SetLogPath(LogPath = Application.persistentDataPath + "/Bradaza_" + Enum.GetName(typeof(VendorType), vendorType) + ".log");
         Configuration.SetDBPath(dbPath);
-        Configuration.SetLogLevel(LogLevel.All); // Examine debug, info, error, etc. logs
+        Configuration.SetLogLevel(LogLevel.Trace); // Examine debug, info, error, etc. logs
     }
 
    

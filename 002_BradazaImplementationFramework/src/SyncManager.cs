@@ -4,7 +4,7 @@ using Bradaza;
 /// <summary>
 /// Runs one asset catalog sync at a time and shows its progress bar while it runs.
 /// </summary>
-public class SyncManager : MonoBehaviour
+public partial class SyncManager : MonoBehaviour
 {
     public GameObject ProgressContainer;
     public RectTransform ProgressCurrentBar;

@@ -13,7 +13,7 @@ public class UserAvatarModel
     public string Name;
 }
 
-public class UserAvatarsControl : MonoBehaviour
+public partial class UserAvatarsControl : MonoBehaviour
 {
     [Interface(typeof(IUserAvatars))]
     public GameObject UserAvatars_Object;

@@ -57,7 +57,7 @@ public class VRChatAppNetwork : MonoBehaviour
         Debug.Log("Avatar guid is: "+ avatarGuid);
 
         // The dev field is sent only when the platform vendor is Development.
-        if (VRSingleton<PlatformHandler>.Instance.vendorType == VendorTypes.Development)
+        if (VRSingleton<PlatformHandler>.Instance.vendorType == VendorType.Development)
         {
             formData.Add(new MultipartFormDataSection("dev", "isDev"));
         }

@@ -7,9 +7,6 @@ using WelsaDex.Primitives;
 using UnityEngine;
 using UnityEngine.Experimental.U2D;
 
-using Illumetry.Utility;
-using Bradaza.Secretary;
-using Bradaza.Analytics;
 
 namespace Bradaza.Asset {
 	/// <summary>

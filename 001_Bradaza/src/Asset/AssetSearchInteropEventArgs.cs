@@ -60,9 +60,9 @@ namespace Bradaza.Asset
         {
             if (CallBack != null)
             {
-                // BeginInvoke runs the callback on a thread-pool thread, away from Unity's main
+                // Task.Run runs the callback on a thread-pool thread, away from Unity's main
                 // thread.
-                CallBack.BeginInvoke(this, null, null);
+                System.Threading.Tasks.Task.Run(() => CallBack(this));
             }
         }
     }

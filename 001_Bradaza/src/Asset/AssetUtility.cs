@@ -10,8 +10,7 @@ using Debug = UnityEngine.Debug;
 using WelsaDex;
 using Bradaza.Asset;
 using Bradaza.Utils;
-using Bradaza.Primitives;
-using Bradaza.Core.LLAPI;
+using static Bradaza.Core.LLAPI;
 using WelsaDex.Primitives;
 using Bradaza.Core;
 using _EventArgs = Bradaza.Core.InterOpEventArgs;
@@ -445,9 +444,9 @@ namespace Bradaza.Asset
                             {
                                 RecordJob fetchJob = RecordFetcher.Fetch(
                                     job.result.guids,
-                                    source: true,
-                                    metadata: false,
-                                    behaviors: true,
+                                    popFromCache: true,
+                                    debug: false,
+                                    failIfMissingAsset: true,
                                     parentJobId: job.id);
                                 fetchJob.OnJobFinally += __ => {
                                     // Any outcome other than true, including null, counts as a
@@ -535,13 +534,6 @@ namespace Bradaza.Asset
         #endregion
 
         #region Asset Sync
-        /// <summary>
-        /// Completes with success only when the native sync reports Completed.
-        /// </summary>
-        public class SyncAssetsJob : Job
-        {
-            public SyncAssetsJob() : base() { }
-        };
         internal class AssetSyncInterOpEventArgs : _EventArgs
         {
             public delegate void Progress(ulong current, ulong total);
@@ -644,9 +636,9 @@ namespace Bradaza.Asset
                     // invoked.
                     if (Status == OperationStatus.Error) { Debug.LogError("Got error when uninstall assets"); }
                     else { Status = OperationStatus.Completed; }
-                    // BeginInvoke runs the callback asynchronously, so job completion happens off
+                    // Task.Run runs the callback asynchronously, so job completion happens off
                     // this thread.
-                    CallBack.BeginInvoke(this, null, null);
+                    System.Threading.Tasks.Task.Run(() => CallBack(this));
                 }
             }
         }
@@ -801,7 +793,7 @@ namespace Bradaza.Asset
                 if (CallBack != null)
                 {
                     // The callback is invoked asynchronously for both success and error outcomes.
-                    CallBack.BeginInvoke(this, null, null);
+                    System.Threading.Tasks.Task.Run(() => CallBack(this));
                 }
             }
             protected void AssetDownloadProgressCallback(

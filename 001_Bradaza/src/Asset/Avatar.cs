@@ -4,7 +4,7 @@ using WelsaDex.Primitives;
 using UnityEngine;
 using Google.Protobuf;
 using System.Runtime.InteropServices;
-using Bradaza.Core.LLAPI;
+using static Bradaza.Core.LLAPI;
 using Bradaza.Legacy;
 using Bradaza.Eviction;
 using Bradaza.Utils;
@@ -153,10 +153,10 @@ namespace Bradaza.Asset
         {
             if (this.CallBack != null)
             {
-                // The callback runs through BeginInvoke, so it executes on a thread-pool thread
+                // The callback runs through Task.Run, so it executes on a thread-pool thread
                 // rather than the caller's; anything touching Unity objects inside it must be
                 // marshalled back to the main thread.
-                this.CallBack.BeginInvoke(this, null, null);
+                System.Threading.Tasks.Task.Run(() => this.CallBack(this));
             }
         }
 
@@ -243,7 +243,7 @@ namespace Bradaza.Asset
         {
             if (this.CallBack != null)
             {
-                this.CallBack.BeginInvoke(this, null, null);
+                System.Threading.Tasks.Task.Run(() => this.CallBack(this));
             }
         }
 
@@ -348,7 +348,7 @@ namespace Bradaza.Asset
         {
             if (this.CallBack != null)
             {
-                this.CallBack.BeginInvoke(this, null, null);
+                System.Threading.Tasks.Task.Run(() => this.CallBack(this));
             }
         }
 

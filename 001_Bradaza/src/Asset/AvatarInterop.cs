@@ -1,6 +1,5 @@
-using Bradaza.Content;
 using Bradaza.Core;
-using Bradaza.Core.LLAPI;
+using static Bradaza.Core.LLAPI;
 using Bradaza.Serialization;
 using WelsaDex.Primitives;
 using System;
@@ -96,9 +95,9 @@ namespace Bradaza.Asset {
 		private void Finish() {
 			this.Free();
 			if (this.CallBack != null) {
-				// BeginInvoke runs the callback on a thread-pool thread, so the callback must not
+				// Task.Run runs the callback on a thread-pool thread, so the callback must not
 				// touch Unity objects directly.
-				this.CallBack.BeginInvoke(this, null, null);
+				System.Threading.Tasks.Task.Run(() => this.CallBack(this));
 			}
 		}
 	}
@@ -212,7 +211,7 @@ namespace Bradaza.Asset {
 		/// </summary>
 		private void Finish() {
 			if (this.CallBack != null) {
-				this.CallBack.BeginInvoke(this, null, null);
+				System.Threading.Tasks.Task.Run(() => this.CallBack(this));
 			}
 		}
 	}

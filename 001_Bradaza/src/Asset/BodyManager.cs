@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using Bradaza.SceneManagement;
 using UObject = UnityEngine.Object;
 
 namespace Bradaza.Asset

@@ -235,7 +235,7 @@ namespace Bradaza.Asset
 				AvatarItem avit = FindAvatarItem();
 				if (avit != null)
 				{
-					avit.CompoundManager.RemoveCompoundItem(this, removeInternal: false, clearComboSpecs: true);
+					avit.CompoundManager.RemoveCompoundItem(this, delete: false, recomputeAI: true);
 				}
 			}
 		}
@@ -339,6 +339,46 @@ namespace Bradaza.Asset
 			MeshItem[] copyArray = new MeshItem[sortedItems.Count];
 			sortedItems.Values.CopyTo(copyArray, 0);
 			return copyArray;
+		}
+
+		/// <summary>
+		/// Builds LODController from the meshes, the densest as LOD 0 (as SerializeLODs numbers
+		/// them). Levels hand over at even shares of the screen height; the last stays shown down
+		/// to CullingThreshhold when CullingLOD is set, and is never culled otherwise. A single mesh
+		/// without culling needs no LOD group.
+		/// </summary>
+		internal void SetUpLODs()
+		{
+			MeshItem[] sorted = SortMeshes();
+			if (sorted.Length == 0 || (sorted.Length == 1 && !CullingLOD))
+			{
+				return;
+			}
+			if (LODController == null)
+			{
+				LODController = gameObject.GetComponent<LODGroup>();
+			}
+			if (LODController == null)
+			{
+				LODController = gameObject.AddComponent<LODGroup>();
+			}
+			var lods = new LOD[sorted.Length];
+			for (int i = 0; i < sorted.Length; i++)
+			{
+				MeshItem mi = sorted[sorted.Length - 1 - i];
+				Renderer renderer = mi.SMR != null ? (Renderer)mi.SMR : mi.MR;
+				float height = (float)(sorted.Length - 1 - i) / sorted.Length;
+				if (i == sorted.Length - 1)
+				{
+					height = CullingLOD ? CullingThreshhold : 0f;
+					if (i > 0)
+					{
+						height = Mathf.Min(height, lods[i - 1].screenRelativeTransitionHeight);
+					}
+				}
+				lods[i] = new LOD(height, renderer != null ? new Renderer[] { renderer } : new Renderer[0]);
+			}
+			LODController.SetLODs(lods);
 		}
 		#endregion //lods
 
@@ -946,6 +986,28 @@ namespace Bradaza.Asset
 			}
 
 			return materialCount;
+		}
+
+		/// <summary>
+		/// Returns true if at least one mesh has colours for the slots in its materials.
+		/// </summary>
+		public virtual bool CopyMaterialIntoColorData(int subMaterialSlot = -1, int materialSlot = -1)
+		{
+			bool atLeastOneSuccess = false;
+			for (var mi = 0; mi < Meshes.Keys.Count; ++mi)
+			{
+				MeshItem meshItem = Meshes.Values[mi] as MeshItem;
+
+				if (meshItem == null)
+				{
+					continue;
+				}
+				if (meshItem.CopyMaterialIntoColorData(subMaterialSlot, materialSlot))
+				{
+					atLeastOneSuccess = true;
+				}
+			}
+			return atLeastOneSuccess;
 		}
 		#endregion Color Methods
 	} //class

@@ -1,6 +1,7 @@
 using Bradaza;
 using Bradaza.Asset;
 using WelsaDex.Primitives;
+using Google.Protobuf;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -114,7 +115,7 @@ namespace Bradaza.Asset {
 			result.NotInDst = new List<BoneItem>();
 			result.InSrc = new List<BoneItem>();
 
-			foreach (var bone in rig_a.Skeleton.Values)
+			foreach (BoneItem bone in rig_a.Skeleton.Values)
 			{
 				var destBoneByID = rig_b.GetBoneItemByGuid(bone.BradazaGuid);
 				var destBoneByName = rig_b.GetBoneItemByName(bone.BradazaName);
@@ -139,7 +140,7 @@ namespace Bradaza.Asset {
 				result.Drift += (bone.transform.position - foundBone.transform.position).magnitude;
 			}
 
-			foreach (var bone in rig_b.Skeleton.Values)
+			foreach (BoneItem bone in rig_b.Skeleton.Values)
 			{
 				var alreadyFoundByID = rig_a.GetBoneItemByGuid(bone.BradazaGuid);
 				var alreadyFoundByName = rig_a.GetBoneItemByName(bone.BradazaName);
@@ -177,7 +178,7 @@ namespace Bradaza.Asset {
 		public static void DuplicateRigInfo(RigItem rig_a, RigItem rig_b)
 		{
 			rig_b.BradazaGuid = rig_a.BradazaGuid;
-			foreach (var bone in rig_a.Skeleton.Values)
+			foreach (BoneItem bone in rig_a.Skeleton.Values)
 			{
 				var match = rig_b.GetBoneItemByName(bone.BradazaName);
 				if (match == null)

@@ -7,7 +7,7 @@ using System.Runtime.InteropServices;
 using UnityEngine;
 using Google.Protobuf;
 using Bradaza.Core;
-using Bradaza.Core.LLAPI;
+using static Bradaza.Core.LLAPI;
 using Bradaza.Utils;
 using Bradaza.Messages;
 using Bradaza.Messages.Images;
@@ -329,7 +329,7 @@ namespace Bradaza.Asset {
 
 		void Finish() {
 			if (CallBack != null) {
-				CallBack.BeginInvoke(this, null, null);
+				System.Threading.Tasks.Task.Run(() => CallBack(this));
 			}
 		}
 	}

@@ -4,12 +4,10 @@ using System.Linq;
 using UnityEngine;
 
 using Bradaza;
-using Bradaza.Auth;
 using Bradaza.Asset;
 using Bradaza.Core;
 using Bradaza.Utils;
 
-using Bradaza.Messages.AssetLoader;
 
 namespace Bradaza.Asset {
    /// <summary>

@@ -138,7 +138,7 @@ namespace Bradaza.Asset
 										UnityMaterial.name,
 										"", kvp.Key);
 
-					dict.Add(kvp.Value, texItem, clone: false);
+					dict.Add(kvp.Value, texItem, replace: false);
 				}
 			}
 		}

@@ -128,7 +128,7 @@ namespace Bradaza.Asset {
 		}
 
 		public static void PrintEncodingType(Texture2D _tex) {
-			Bradaza.Utils.Debug.Log(_tex.format);
+			Bradaza.Utils.ConsoleDebug.Log(_tex.format);
 		}
 
 

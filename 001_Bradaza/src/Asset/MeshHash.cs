@@ -1,8 +1,6 @@
 using System.Security.Cryptography;
 using WelsaDex.Primitives;
 using UnityEngine;
-using Bradaza.Extensions;
-using Bradaza.Pipeline;
 using Google.Protobuf;
 using Bradaza.Utils;
 using Color = UnityEngine.Color;

@@ -1919,6 +1919,28 @@ namespace Bradaza.Asset
 			return result;
 		}
 
+		/// <summary>
+		/// A mesh keeps its colours in its materials, so nothing is copied. Returns whether the
+		/// materials hold a colour for the slots: a negative slot means every sub-material slot
+		/// 0 to 15, or every material.
+		/// </summary>
+		public bool CopyMaterialIntoColorData(int subMaterialSlot = -1, int materialSlot = -1) {
+			Material[] mats = SMR != null ? SMR.sharedMaterials : (MR != null ? MR.sharedMaterials : new Material[0]);
+			int startMat = materialSlot < 0 ? 0 : materialSlot;
+			int endMat = materialSlot < 0 ? mats.Length - 1 : Mathf.Min(materialSlot, mats.Length - 1);
+			int start = subMaterialSlot < 0 ? 0 : subMaterialSlot;
+			int end = subMaterialSlot < 0 ? 15 : subMaterialSlot;
+			for (int m = startMat; m <= endMat; m++) {
+				if (mats[m] == null)
+					continue;
+				for (int i = start; i <= end; i++) {
+					if (GetSubMaterialColor(mats[m], i) != null)
+						return true;
+				}
+			}
+			return false;
+		}
+
 		#endregion
 
 		#region Additional Functions for Applying Material CustomizationData

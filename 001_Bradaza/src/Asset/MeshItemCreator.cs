@@ -21,9 +21,9 @@ namespace Bradaza.Asset
         public static void CreateForUnity(PrimitiveMeshContainer meshPrim, GameObject parentGO, ItemBase currentItem, float scaleFactor, SIDE _side = SIDE.none)
         {
             // The current item is either a compound or an eye, if its not then we should raise an exception
-            bool compoundItem = currentItem.GetType().IsSubclassOf(typeof(CompoundItem));
+            bool isCompoundItem = currentItem.GetType().IsSubclassOf(typeof(CompoundItem));
             bool eyeItem = currentItem.GetType() == typeof(EyeItem);
-            if (!compoundItem && !eyeItem)
+            if (!isCompoundItem && !eyeItem)
             {
                 throw new Exception("Something went wrong!!! Trying to attach a mesh to not a Compound Item or Eye Item");
             }
@@ -173,7 +173,7 @@ namespace Bradaza.Asset
                             }
                             catch (Exception)
                             {
-                                Utils.Debug.Log("Failed to get UV : " + uv.UvIndices [i]);
+                                Utils.ConsoleDebug.Log("Failed to get UV : " + uv.UvIndices [i]);
                             }
                         }
                         uvList.Add(tempUVs);

@@ -208,11 +208,11 @@ namespace Bradaza.Asset
         public static uint GetHash(PrimitiveMesh pm, bool hashVerts = true, bool hashNorms = true, bool hashUVs = true, bool hashTangents = true, bool hashColors = true)
         {
             ByteString bytes = pm.ToByteString();
-            string str = bytes.ToString();
+            byte[] data = bytes.ToByteArray();
             uint len = (uint)bytes.Length;
             // The native hash works on the serialized message, and the flags pick which vertex
             // streams count toward it.
-            uint res = Core.Wrapper.bradaza_mesh_hash(str, len, hashVerts, hashNorms, hashUVs, hashTangents, hashColors);
+            uint res = Core.Wrapper.bradaza_mesh_hash(data, len, hashVerts, hashNorms, hashUVs, hashTangents, hashColors);
             return res;
         }
 

@@ -6,6 +6,7 @@ using Bradaza.Serialization;
 using Google.Protobuf;
 using Bradaza.Asset;
 using PlayMode = WelsaDex.Primitives.PlayMode;
+using WrapMode = UnityEngine.WrapMode;
 
 namespace Bradaza.Asset
 {

@@ -217,7 +217,7 @@ namespace Bradaza.Asset {
             var smartPrefix = "BRADAZA/SMT/";
             var smartTargets = new List<string>();
 
-            foreach(var c in avatarItem.CompoundManager.ContentList.Values) {
+            foreach(CompoundItem c in avatarItem.CompoundManager.ContentList.Values) {
                 // Null content entries are skipped.
                 if(c == null) continue;
                 foreach(var tag in c.Tags) {

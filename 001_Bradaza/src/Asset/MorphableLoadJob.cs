@@ -5,7 +5,6 @@ using System.Diagnostics;
 using System.Linq;
 using UnityEngine;
 using Bradaza.Core;
-using Bradaza.Wrapper;
 using Bradaza.Utils;
 
 
@@ -46,7 +45,7 @@ namespace Bradaza.Asset
         }
 
         private readonly MorphableLoadOptions param;
-        private LoadError loadError;
+        private Loader.LoadError loadError;
         private MorphableLoadResult result;
         private bool alreadyHasMorphableItem = false;
         internal Dictionary<string, PrimitiveMorphableContainer> containers = new Dictionary<string, PrimitiveMorphableContainer>();
@@ -108,7 +107,7 @@ namespace Bradaza.Asset
                 // back until the fetch finishes and the container is assigned.
                 if (this.result.container == null)
                 {
-                    RecordJob fetchJob = RecordFetcher.Fetch(this.param.guid, readPrimitives: true, readMaterials: false, readAssets: true, parentJobId: this.id);
+                    RecordJob fetchJob = RecordFetcher.Fetch(this.param.guid, popFromCache: true, debug: false, failIfMissingAsset: true, parentJobId: this.id);
                     fetchJob.OnJobFinally += (Job a) =>
                     {
                         // The guid must map to a primitive in the fetched record. A failed job, a
@@ -135,7 +134,7 @@ namespace Bradaza.Asset
 
         }
 
-        public override LoadError GetError()
+        public override Loader.LoadError GetError()
         {
             return this.loadError;
         }

@@ -5,7 +5,6 @@ using UnityEngine;
 using Bradaza.Asset;
 using Bradaza.Core;
 using Bradaza.Utils;
-using Bradaza.Wrapper;
 
 namespace Bradaza.Asset
 { 

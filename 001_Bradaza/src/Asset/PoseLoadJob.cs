@@ -4,8 +4,6 @@ using UnityEngine;                  // for GameObject
 using Bradaza.Utils;                  // for our Profiler stuffs
 using Bradaza.Utils.ExtensionMethods; // for vector conversions
 using WelsaDex.Primitives;          // for Primitive
-using Bradaza.Client;                 // for our client services API
-using Bradaza.Api;                    // for services API access
 using UObject = UnityEngine.Object;
 
 namespace Bradaza.Asset {
@@ -51,7 +49,7 @@ namespace Bradaza.Asset {
                 rigItem = param.avatarItem.BodyManager.GetRigItem();
             }
             if (param.container == null) {
-                RecordJob job = Bradaza.Client.RecordFetcher.Fetch(param.guid, true, false, true, id);
+                RecordJob job = RecordFetcher.Fetch(param.guid, true, false, true, id);
                 job.OnJobDoneMain += delegate(Job _job) {
                     RecordJob recordJob = (RecordJob)_job;
 
@@ -102,7 +100,7 @@ namespace Bradaza.Asset {
             // Without a known rig, the pose's own rig id is loaded, and conversion waits on that
             // job.
             if (rigItem == null) {
-                rigJob = Bradaza.Asset.Loader.LoadRig (container.PoseData.RigId, id);
+                rigJob = Loader.LoadRig (container.PoseData.RigId, id);
                 rigJob.OnJobDoneMain += delegate(Job __job) {
                     if (__job.wasSuccess != true) {
                         UnityEngine.Debug.LogError ("Failed to load rig: " + container.PoseData.RigId);

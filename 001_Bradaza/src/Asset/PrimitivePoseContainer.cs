@@ -1,11 +1,8 @@
 using System.IO;
 using System.Runtime.Serialization.Formatters.Binary;
 using Google.Protobuf;
-using WelsaDex.Api;
-using WelsaDex.Client;
 using WelsaDex.Primitives;
 using UnityEngine;
-using BradazaApi = WelsaDex.Api;
 
 namespace Bradaza.Asset {
     /// <summary>

@@ -1,8 +1,6 @@
 using System;
 using WelsaDex;
 using UnityEngine;
-using WelsaDex.Api;
-using WelsaDex.Client;
 using WelsaDex.Primitives;
 using System.IO;
 using System.Runtime.Serialization.Formatters.Binary;

@@ -45,9 +45,9 @@ namespace Bradaza.Core
 				    Status = OperationStatus.Completed;
 			    }
 
-			    // BeginInvoke runs the callback on a thread-pool thread, so the callback must not
+			    // Task.Run runs the callback on a thread-pool thread, so the callback must not
 			    // touch Unity objects directly.
-			    CallBack.BeginInvoke(this, null, null);
+			    System.Threading.Tasks.Task.Run(() => CallBack(this));
 		    }
 	    }
     }

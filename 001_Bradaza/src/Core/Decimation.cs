@@ -209,7 +209,7 @@ namespace Bradaza.Core
             // the same id, e.g. "<guid>_<md5 of options>".
             string decimatedGUID = m_originalGuid + "_" + BradazaUtils.MD5(options.ToString());
             DecimationGenereateMeshInterOpEventArgs args = new DecimationGenereateMeshInterOpEventArgs(m_originalGuid, decimatedGUID, options);
-            // Runs on a thread-pool thread via BeginInvoke, so all Unity work is pushed to the
+            // Runs on a thread-pool thread via Task.Run, so all Unity work is pushed to the
             // main queue as jobs.
             args.CallBack = (_) =>
             {

@@ -1,7 +1,7 @@
 using System;
 using Bradaza.Asset;
 using Google.Protobuf;
-using LLAPI;
+using static Bradaza.Core.LLAPI;
 using WelsaDex.Primitives;
 using System.Runtime.InteropServices;
 using Bradaza.Utils;
@@ -63,7 +63,7 @@ namespace Bradaza.Core
                     m_decimatedGUID,
                     (ulong)serializedOptions.Length,
                     m_optionsPtr,
-                    async: true));
+                    save: true));
                 Status = OperationStatus.InProgress;
             }
             catch (Exception exc)
@@ -124,9 +124,9 @@ namespace Bradaza.Core
         {
             if (CallBack != null)
             {
-                // BeginInvoke runs the callback on a thread-pool thread, so handlers must not
+                // Task.Run runs the callback on a thread-pool thread, so handlers must not
                 // touch Unity objects directly.
-                CallBack.BeginInvoke(this, null, null);
+                System.Threading.Tasks.Task.Run(() => CallBack(this));
             }
         }
     }

@@ -151,7 +151,7 @@ namespace Bradaza.Core
         {
             if (CallBack != null)
             {
-                CallBack.BeginInvoke(this, null, null);
+                System.Threading.Tasks.Task.Run(() => CallBack(this));
             }
         }
     }

@@ -230,7 +230,7 @@ namespace Bradaza.Core
                     // Status is only set to Completed when a callback exists.
                     Status = OperationStatus.Completed;
                     //Run the callback in a seperate thread
-                    CallBack.BeginInvoke(this, null, null);
+                    System.Threading.Tasks.Task.Run(() => CallBack(this));
                 }
             }
         }

@@ -6,24 +6,23 @@ using System.Threading;
 
 using UnityEngine;
 
-using Shop;
+using static Bradaza.Shop;
 using Bradaza.Legacy;
 using Bradaza.Core;
 using Bradaza.Asset;
 using Bradaza.Net;
 
 using Bradaza.FileFormats;
-using Bradaza.Net.LoginJob;
-using Bradaza.Net.RemoteLoginJob;
-using Bradaza.Net.RegisterRemoteJob;
-using Bradaza.Net.ForgotPasswordJob;
-using Bradaza.Net.PingJob;
-using Bradaza.Net.GetClosetJob;
-using Bradaza.Net.GetAppGUIDsJob;
-using Bradaza.Asset.AssetUtility;
+using static Bradaza.Net.LoginJob;
+using static Bradaza.Net.RemoteLoginJob;
+using static Bradaza.Net.RegisterRemoteJob;
+using static Bradaza.Net.ForgotPasswordJob;
+using static Bradaza.Net.PingJob;
+using static Bradaza.Net.GetClosetJob;
+using static Bradaza.Net.GetAppGUIDsJob;
+using static Bradaza.Asset.AssetUtility;
 using Bradaza.Utils;
 
-using LLAPI = Bradaza.Wrapper;
 
 namespace Bradaza.Core {
 [Serializable]
@@ -285,8 +284,8 @@ class InterOpQueueManager : SingletonSimple<InterOpQueueManager>
     }
     
     /// <summary>
-    /// A High priority task goes to the front of the queue and runs next. A Normal task goes to the
-    /// back. The timestamp and the queue change happen under _lockPush together with the
+    /// A High priority task goes to the front of the queue and runs next. A Normal or Low task goes
+    /// to the back. The timestamp and the queue change happen under _lockPush together with the
     /// ItemsInQueue count.
     /// </summary>
     public void RequestTask(InterOpEventArgs _task, int parentJobId = -1)
@@ -301,9 +300,8 @@ class InterOpQueueManager : SingletonSimple<InterOpQueueManager>
                     PushQueue.Insert(0, _task);
                     break;
                 case OperationPriority.Normal:
-                    PushQueue.Add(_task);
-                    break;
                 case OperationPriority.Low:
+                    PushQueue.Add(_task);
                     break;
             }
             ItemsInQueue++;

@@ -194,13 +194,13 @@ namespace Bradaza.Core
 			out int data_len);
 
 		/// <summary>
-		/// The data comes back as a marshalled byte array; call bradaza_net_appdata_size first to
-		/// learn its length.
+		/// The data comes back as a native pointer; call bradaza_net_appdata_size first to learn
+		/// its length, and copy that many bytes.
 		/// </summary>
 		[DllImport("Bradaza")]
 		public static extern int bradaza_net_appdata_data(
 			uint task,
-			out byte[] data);
+			out IntPtr data);
 
 		/// <summary>
 		/// app_id and len receive a native pointer and its length; the string is not

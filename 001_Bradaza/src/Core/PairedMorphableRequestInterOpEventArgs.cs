@@ -107,9 +107,9 @@ namespace Bradaza.Core
         {
             if (CallBack != null)
             {
-                // BeginInvoke runs the callback on a thread-pool thread, so the callback must not
+                // Task.Run runs the callback on a thread-pool thread, so the callback must not
                 // touch Unity objects directly.
-                CallBack.BeginInvoke(this, null, null);
+                System.Threading.Tasks.Task.Run(() => CallBack(this));
             }
         }
     }

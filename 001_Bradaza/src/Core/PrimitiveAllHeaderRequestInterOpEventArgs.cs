@@ -3,7 +3,6 @@ using System.Collections.Generic;
 
 using WelsaDex.Primitives;
 using Bradaza.Core;
-using Bradaza.Asset.IO;
 
 using Google.Protobuf;
 using UnityEngine;
@@ -100,7 +99,7 @@ namespace Bradaza.Core
             // Fires with no Status change, unlike the uninstall and full fetch paths.
             if (CallBack != null)
             {
-                CallBack.BeginInvoke(this, null, null);
+                System.Threading.Tasks.Task.Run(() => CallBack(this));
             }
         }
     }

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 
 using WelsaDex.Primitives;
 using Bradaza.Core;
-using Bradaza.Asset.IO;
 
 using UnityEngine;
 
@@ -44,7 +43,7 @@ namespace Bradaza.Core
 			var headerLens = new int[len];
 			var returnedHeaders = new List<byte[]>();
 			// Unlike the full fetch, a non-1 response throws and the callback is never fired.
-			var resp = Wrapper.bradaza_asset_header_fetch_data((uint)TaskId, out ptrLens, out intPtr);
+			var resp = Wrapper.bradaza_asset_header_fetch_data((uint)TaskId, out ptrLens, out IntPtr ptrHeaders);
 			if (resp != 1)
 			{
 				throw new Exception("Unable to get data from asset_fetch_data");
@@ -52,6 +51,7 @@ namespace Bradaza.Core
 			// Copies len lengths, one per requested guid, so RequestedGuids must be unchanged
 			// since Fetch.
 			System.Runtime.InteropServices.Marshal.Copy(ptrLens, headerLens, 0, len);
+			System.Runtime.InteropServices.Marshal.Copy(ptrHeaders, intPtr, 0, len);
 			for (var i = 0; i < len; i++)
 			{
 				if (intPtr[i] != IntPtr.Zero)
@@ -80,7 +80,7 @@ namespace Bradaza.Core
 			if (CallBack != null)
 			{
 				UnityEngine.Debug.Log("Before CallBack");
-				CallBack.BeginInvoke(this, null, null);
+				System.Threading.Tasks.Task.Run(() => CallBack(this));
 			}
 
 

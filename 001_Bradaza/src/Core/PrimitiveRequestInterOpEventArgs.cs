@@ -7,7 +7,6 @@ using Bradaza.Core;
 using Google.Protobuf;
 using WelsaDex.Primitives;
 using UnityEngine;
-using Bradaza.Asset.IO;
 using Bradaza.Asset;
 
 namespace Bradaza.Core
@@ -323,7 +322,7 @@ namespace Bradaza.Core
 						{
 							Status = OperationStatus.Completed;
 						}
-						CallBack.BeginInvoke(this, null, null);
+						System.Threading.Tasks.Task.Run(() => CallBack(this));
 
 					}
 				}

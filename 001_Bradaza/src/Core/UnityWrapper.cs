@@ -66,7 +66,7 @@ namespace Bradaza.Core
             if (UnityEngine.Application.isMobilePlatform)
             {
                 string db_path = System.IO.Path.GetFullPath(persistent_dir + "/Bradaza.db");
-                Utils.Debug.Log("Bradaza database path is: " + db_path);
+                Utils.ConsoleDebug.Log("Bradaza database path is: " + db_path);
                 // This keeps the default database alive for as long as the wrapper state lives.
                 // Each Initialize on mobile replaces the previous instance.
                 _db_default = new DB(db_path, "default");

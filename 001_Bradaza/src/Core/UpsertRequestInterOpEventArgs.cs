@@ -4,7 +4,6 @@ using Bradaza.Core;
 using Google.Protobuf;
 using WelsaDex.Primitives;
 using UnityEngine;
-using Bradaza.Asset.IO;
 using Bradaza.Asset;
 
 namespace Bradaza.Core

@@ -123,11 +123,11 @@ namespace Bradaza.Core
 
         /// <summary>
         /// An out IntPtr[] cannot take a native array of unknown length through default
-        /// marshalling. The all-header variant below uses a plain IntPtr instead.
+        /// marshalling, so both arrays come back as plain pointers, as in the all-header variant.
         /// </summary>
         [DllImport("Bradaza")]
         public static extern Int32 bradaza_asset_header_fetch_data(UInt32 task_id,
-            out IntPtr sub_header_lens, out IntPtr[] ptr_sub_headers);
+            out IntPtr sub_header_lens, out IntPtr ptr_sub_headers);
 
         [DllImport("Bradaza")]
         public static extern UInt32 bradaza_asset_all_header_fetch();
@@ -186,7 +186,7 @@ namespace Bradaza.Core
 
         [DllImport("Bradaza")]
         public static extern Int32 bradaza_resource_import_data(UInt32 task,
-            out IntPtr header_len, out IntPtr[] header);
+            out IntPtr header_len, out IntPtr header);
 
         [DllImport("Bradaza")]
         public static extern UInt32 bradaza_asset_info_get(string guid);
@@ -337,7 +337,7 @@ namespace Bradaza.Core
         // Mesh
 
         [DllImport("Bradaza")]
-        public static extern UInt32 bradaza_mesh_hash(string primitive_mesh, UInt32 len, bool hash_verts, bool hash_norms, bool hash_uvs, bool hash_tangents, bool hash_colors);
+        public static extern UInt32 bradaza_mesh_hash(byte[] primitive_mesh, UInt32 len, bool hash_verts, bool hash_norms, bool hash_uvs, bool hash_tangents, bool hash_colors);
 
         [DllImport("Bradaza")]
         public static extern Int32 bradaza_mesh_pack(IntPtr primitive_mesh_src, UInt32 src_len, out IntPtr handle_primitive_mesh_dst);

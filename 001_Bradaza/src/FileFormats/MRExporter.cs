@@ -39,8 +39,7 @@ namespace Bradaza.FileFormats
             // Picks a file name that does not exist yet by appending a number to the base name.
             while (File.Exists(MRFilePath))
             {
-                filename = Path.GetFileNameWithoutExtension(MRFilePath) + n.ToString();
-                MRFilePath = Path.Combine(Application.streamingAssetsPath, filename + ".mr");
+                MRFilePath = Path.Combine(Application.streamingAssetsPath, filename + n++ + ".mr");
             }
 
             List<string> resourceIds = new List<string>();

@@ -12,7 +12,7 @@ using Bradaza.Asset;
 using Bradaza.Utils;
 using Bradaza.Serialization;
 using Bradaza.Utils.ExtensionMethods;
-using Bradaza.Core.UnityWrapper;
+using static Bradaza.Core.UnityWrapper;
 using Bradaza.Core;
 
 using WelsaDex.Primitives;
@@ -821,7 +821,7 @@ namespace Bradaza.Legacy
 			if (ci.GetType() == typeof(PartItem))
 			{
 				PartItem asP = ci as PartItem;
-				vSchematic.SchematicSubType = (SchematicSubType)asP.Type;
+				vSchematic.SchematicSubType = (WelsaDex.Primitives.SchematicSubType)asP.Type;
 
 			}
 

@@ -438,7 +438,7 @@ namespace Bradaza.Legacy
 
                 _prig.RootBone = Rig.RootBoneGO.GetComponent<BoneItem>().BradazaGuid.ToString();
 
-                foreach (var b in Rig.Skeleton.Values)
+                foreach (BoneItem b in Rig.Skeleton.Values)
                 {
                     //serialize a bone
                     var pb = new PrimitiveBone();

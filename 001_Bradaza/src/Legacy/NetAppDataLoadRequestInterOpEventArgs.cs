@@ -3,7 +3,7 @@ namespace Bradaza.Legacy
     using System;
     using Bradaza.Asset;
     using Bradaza.Core;
-    using Bradaza.Core.LLAPI;
+    using static Bradaza.Core.LLAPI;
 
     /// <summary>
     /// Holds the request for an app data load; Fetch starts the native task and FetchGetData reads
@@ -39,18 +39,19 @@ namespace Bradaza.Legacy
                 var appData = new byte[contentSize];
                 // The buffer is sized from the reported length. Any result other than 1 throws, so
                 // the callback is never queued on that path.
-                var result = Net.bradaza_net_appdata_data( ( uint )TaskId,  out appData);
+                var result = Net.bradaza_net_appdata_data( ( uint )TaskId,  out IntPtr appDataPtr);
                 if (result != 1) {
                     throw new Exception("Unable to get app data");
                 }
+                if (contentSize > 0) System.Runtime.InteropServices.Marshal.Copy(appDataPtr, appData, 0, contentSize);
                 AppData = appData;
             }
 
             // If we have a callback, then queue this operation for processing
             if ( CallBack != null ) {
-                // BeginInvoke runs the callback asynchronously on a pool thread, so the caller
+                // Task.Run runs the callback asynchronously on a pool thread, so the caller
                 // returns before the callback finishes.
-                CallBack.BeginInvoke( this, null, null );
+                System.Threading.Tasks.Task.Run(() => CallBack(this));
             }
         }
     }

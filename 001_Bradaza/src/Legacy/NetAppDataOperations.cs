@@ -63,7 +63,7 @@ namespace Bradaza.Legacy
         public void Fetch()
         {
             // AppData must be non-null, because its length is read for the native call.
-            TaskId = (LLAPI.TaskType)Net.bradaza_net_appdata_save(AppData, AppData.Length);
+            TaskId = (LLAPI.TaskType)Core.Net.bradaza_net_appdata_save(AppData, AppData.Length);
             Status = OperationStatus.InProgress;
         }
 
@@ -71,13 +71,13 @@ namespace Bradaza.Legacy
         {
             // A non-zero status from the native layer means completed; otherwise the task is still
             // in progress.
-            Status = Convert.ToBoolean(Net.bradaza_net_appdata_status((UInt32)TaskId)) ? OperationStatus.Completed : OperationStatus.InProgress;
+            Status = Convert.ToBoolean(Core.Net.bradaza_net_appdata_status((UInt32)TaskId)) ? OperationStatus.Completed : OperationStatus.InProgress;
 
             if (CallBack != null)
             {
-                // The callback runs on every poll, including unfinished ones, and BeginInvoke runs
+                // The callback runs on every poll, including unfinished ones, and Task.Run runs
                 // it asynchronously, so callers must check Status themselves.
-                CallBack.BeginInvoke(this, null, null);
+                System.Threading.Tasks.Task.Run(() => CallBack(this));
             }
         }
     }

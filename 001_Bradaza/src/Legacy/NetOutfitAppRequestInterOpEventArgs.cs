@@ -3,7 +3,7 @@ namespace Bradaza.Legacy {
     using System.Collections.Generic;
     using Bradaza.Asset;
     using Bradaza.Core;
-    using Bradaza.Core.LLAPI;
+    using static Bradaza.Core.LLAPI;
 
     /// <summary>
     /// Lists the app's outfits and turns each returned byte blob into an AvatarInfo.
@@ -70,7 +70,7 @@ namespace Bradaza.Legacy {
             if ( CallBack != null ) {
                 // The callback runs asynchronously on a pool thread, after ReturnedOutfits has
                 // been filled.
-                CallBack.BeginInvoke( this, null, null );
+                System.Threading.Tasks.Task.Run(() => CallBack(this));
             }
         }
     }

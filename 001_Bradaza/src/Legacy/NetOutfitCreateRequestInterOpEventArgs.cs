@@ -3,7 +3,7 @@ namespace Bradaza.Legacy
     using System;
     using Bradaza.Asset;
     using Bradaza.Core;
-    using Bradaza.Core.LLAPI;
+    using static Bradaza.Core.LLAPI;
 
     /// <summary>
     /// Holds the request for an outfit create. It calls the same native update entry point as the

@@ -2,7 +2,7 @@ namespace Bradaza.Legacy
 {
     using System;
     using Bradaza.Core;
-    using Bradaza.Core.LLAPI;
+    using static Bradaza.Core.LLAPI;
 
     /// <summary>
     /// Holds the request for deleting one outfit by its id.

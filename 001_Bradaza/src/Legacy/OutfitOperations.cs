@@ -4,10 +4,7 @@ namespace Bradaza.Legacy
     using System.Threading;
     using Bradaza.Asset;
     using Bradaza.Core;
-    using Bradaza.Jobs.ConvenienceJobs;
     using Bradaza.Utils;
-    using Job = Bradaza.Jobs.SimpleQueue.Job;
-    using JobPriority = Bradaza.Jobs.SimpleQueue.JobPriority;
 
     /// <summary>
     /// Wraps the outfit interop requests in queue jobs, or in a blocking call for delete.

@@ -147,7 +147,7 @@ namespace Bradaza.Net
         /// The bridge request for GetCart. NetType selects the native call, and Message is the
         /// protobuf payload serialized for it.
         /// </summary>
-        class GetCartInterop : Core.NetRequestInterOpEventArgs
+        class GetCartInterop : NetRequestInterOpEventArgs
         {
             public GetCartInterop(ulong cartConfigId, string cartQualifier)
             {
@@ -286,7 +286,7 @@ namespace Bradaza.Net
             }
         }
 
-        class SetupCartInterop : Core.NetRequestInterOpEventArgs
+        class SetupCartInterop : NetRequestInterOpEventArgs
         {
             public SetupCartInterop(ulong cartConfigId, string currency, string cartQualifier)
             {
@@ -421,7 +421,7 @@ namespace Bradaza.Net
             }
         }
 
-        class UpdateCartInterop : Core.NetRequestInterOpEventArgs
+        class UpdateCartInterop : NetRequestInterOpEventArgs
         {
             public UpdateCartInterop(UpdateCartParameter cart)
             {
@@ -583,7 +583,7 @@ namespace Bradaza.Net
             }
         }
 
-        class RemoveFromCartInterop : Core.NetRequestInterOpEventArgs
+        class RemoveFromCartInterop : NetRequestInterOpEventArgs
         {
             public RemoveFromCartInterop(RemoveCartParameter cart)
             {
@@ -739,7 +739,7 @@ namespace Bradaza.Net
             }
         }
 
-        class ClearCartInterop : Core.NetRequestInterOpEventArgs
+        class ClearCartInterop : NetRequestInterOpEventArgs
         {
             public ClearCartInterop(ulong cartConfigId, string cartQualifier)
             {

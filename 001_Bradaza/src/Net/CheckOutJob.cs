@@ -89,7 +89,7 @@ namespace Bradaza.Net
             };
         }
 
-        class CheckOutInterop : Core.NetRequestInterOpEventArgs
+        class CheckOutInterop : NetRequestInterOpEventArgs
         {
             public CheckOutInterop(CheckOutParameter checkout)
             {
@@ -247,7 +247,7 @@ namespace Bradaza.Net
             }
         }
 
-        class CheckOutSuccessInterop : Core.NetRequestInterOpEventArgs
+        class CheckOutSuccessInterop : NetRequestInterOpEventArgs
         {
             public CheckOutSuccessInterop(string id)
             {

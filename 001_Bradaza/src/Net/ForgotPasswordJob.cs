@@ -118,7 +118,7 @@ namespace Bradaza.Net
 
                 if (CallBack != null)
                 {
-                    CallBack.BeginInvoke(this, null, null);
+                    System.Threading.Tasks.Task.Run(() => CallBack(this));
                 }
             }
         }

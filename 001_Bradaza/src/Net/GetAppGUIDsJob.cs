@@ -107,7 +107,7 @@ namespace Bradaza.Net
                 // The callback fires on both success and error so the job always completes.
                 if (CallBack != null)
                 {
-                    CallBack.BeginInvoke(this, null, null);
+                    System.Threading.Tasks.Task.Run(() => CallBack(this));
                 }
 
             }

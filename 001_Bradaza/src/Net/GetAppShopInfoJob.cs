@@ -1,6 +1,6 @@
 using System;
 using Bradaza.Core;
-using Bradaza.Core.LLAPI;
+using static Bradaza.Core.LLAPI;
 using Bradaza.Net.Messages;
 using Bradaza.Utils;
 using System.Collections.Generic;

@@ -94,7 +94,7 @@ namespace Bradaza.Net
             }
         }
 
-        class GetCategoryDetailInterop : Core.NetRequestInterOpEventArgs
+        class GetCategoryDetailInterop : NetRequestInterOpEventArgs
         {
             public GetCategoryDetailInterop(UInt64 id)
             {

@@ -2,7 +2,7 @@ using System;
 using System.Runtime.InteropServices;
 using System.Collections.Generic;
 using Bradaza.Utils;
-using Bradaza.Core.LLAPI;
+using static Bradaza.Core.LLAPI;
 using Bradaza.Core;
 using Bradaza.Utils;
 using Bradaza.Core;
@@ -290,7 +290,7 @@ namespace Bradaza.Net
                 {
                     // Invoked asynchronously, so the job completes on another thread, not the one
                     // that called FetchGetData.
-                    CallBack.BeginInvoke(this, null, null);
+                    System.Threading.Tasks.Task.Run(() => CallBack(this));
                 }
             }
         }

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Bradaza.Core;
 using Bradaza.Net.Messages;
-using Bradaza.Core.Net;
 using Bradaza.Utils;
 using UnityEngine;
 

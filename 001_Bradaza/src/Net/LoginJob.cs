@@ -155,7 +155,7 @@ namespace Bradaza.Net
 
             if (CallBack != null)
             {
-                CallBack.BeginInvoke(this, null, this.statusCode);
+                System.Threading.Tasks.Task.Run(() => CallBack(this));
             }
 
         }

@@ -1,5 +1,5 @@
 using Bradaza.Core;
-using Bradaza.Core.LLAPI;
+using static Bradaza.Core.LLAPI;
 using Bradaza.Net;
 using Bradaza.Utils;
 using System;
@@ -66,7 +66,7 @@ namespace Bradaza.Net
                 // The callback runs in both outcomes so the job never stays pending.
                 if (CallBack != null)
                 {
-                    CallBack.BeginInvoke(this, null, null);
+                    System.Threading.Tasks.Task.Run(() => CallBack(this));
                 }
             }
         }

@@ -119,9 +119,9 @@ namespace Bradaza.Net
 				}
 				if (CallBack != null)
 				{
-					// BeginInvoke runs the callback asynchronously, so the job completes off the
+					// Task.Run runs the callback asynchronously, so the job completes off the
 					// calling thread and after this method returns.
-					CallBack.BeginInvoke(this, null, null);
+					System.Threading.Tasks.Task.Run(() => CallBack(this));
 				}
 			}
 

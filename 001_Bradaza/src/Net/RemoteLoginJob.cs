@@ -3,7 +3,7 @@ using UnityEngine;
 
 using Bradaza.Core;
 using Bradaza.Utils;
-using Bradaza.Auth;
+using static Bradaza.Auth;
 
 namespace Bradaza.Net
 {

@@ -227,6 +227,17 @@ namespace Bradaza.Serialization
 			}
 		}
 
+		/// <summary>
+		/// Pairs in slot order, read while iterating, so the dictionary must not change meanwhile.
+		/// </summary>
+		public IEnumerator<KeyValuePair<string, ItemBase>> GetEnumerator()
+		{
+			for (int i = 0; i < Keys.Count; i++)
+			{
+				yield return new KeyValuePair<string, ItemBase>(Keys[i], Values[i]);
+			}
+		}
+
 		public void OnBeforeSerialize()
 		{
 		}

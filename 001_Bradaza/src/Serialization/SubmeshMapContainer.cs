@@ -51,7 +51,7 @@ namespace Bradaza.Serialization {
 			return SubmeshMapRecord.Convert(_tuplet);
 		}
 
-		public override IEnumerator GetEnumerator() {
+		public override TupletsEnumerator GetEnumerator() {
 			return new TupletsEnumerator(this);
 		}
 
@@ -59,14 +59,15 @@ namespace Bradaza.Serialization {
 		/// Yields SubmeshMapRecord copies by list position; Current before the first MoveNext uses
 		/// index -1.
 		/// </summary>
-		class TupletsEnumerator : IEnumerator {
+		internal class TupletsEnumerator : IEnumerator {
 			private SubmeshMapContainer _tuplets;
 			private int _enumeratorIndex = -1;
 			public TupletsEnumerator(SubmeshMapContainer tuplets) { _tuplets = tuplets; }
 			public void Reset() { _enumeratorIndex = -1; }
-			public object Current {
+			public SubmeshMapRecord Current {
 				get { return _tuplets.GetFromSlotSpecific(_enumeratorIndex); }
 			}
+			object IEnumerator.Current { get { return Current; } }
 
 			public bool MoveNext() {
 				_enumeratorIndex++;

@@ -1,6 +1,5 @@
 using System;
 
-using Bradaza.TMP;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 

@@ -61,10 +61,10 @@ namespace Bradaza.Utils
     }
 
     /// <summary>
-    /// Shadows UnityEngine.Debug inside this namespace and writes to the console instead;
-    /// LogException drops the stack trace.
+    /// Writes to the console; LogException drops the stack trace. Not named Debug, so that
+    /// UnityEngine.Debug is what `Debug.` reaches.
     /// </summary>
-    internal static class Debug
+    internal static class ConsoleDebug
     {
         internal static void Log(object obj)
         {

@@ -400,13 +400,13 @@ namespace Bradaza.Utils
                     PrimitiveTexture primTex = (PrimitiveTexture)record.obj;
                     PrimitiveTextureContainer ptc = new PrimitiveTextureContainer();
                     ptc.TextureData = primTex;
-                    return ptc.CreateTexture(suppressGuidCaching: true) as T;
+                    return ptc.CreateTexture(refresh: true) as T;
 
                 }
                 else if (record.type == "Bradaza.Core.PrimitiveTextureContainer" || record.type == "Bradaza.Core.Primitive")
                 {
                     PrimitiveTextureContainer ptc = (PrimitiveTextureContainer)record.obj;
-                    return ptc.CreateTexture(suppressGuidCaching: true) as T;
+                    return ptc.CreateTexture(refresh: true) as T;
                 }
             }
             else if (convertTo == typeof(PrimitiveTextureContainer))

@@ -8,7 +8,6 @@ using System.Text;
 using Bradaza.Asset;
 using System.IO;
 using Bradaza.Net;
-using Bradaza.Asset.OrnamentAssetTypes;
 using DG.Tweening;
 using Bradaza.Utils;
 using WelsaDex.Primitives;
@@ -480,7 +479,7 @@ namespace BradazaImplementationFramework
 				downloadFloat = 0.05f;
 			}
 
-			var downloadMorphs = Catalog.DownloadAllAssetsOfType(SchematicType.MORPH);
+			var downloadMorphs = Catalog.DownloadAllAssetsOfType(SchematicType.MorphableItem);
 			downloadMorphs.OnJobProgress += a =>
 			{
 				Progress(0.45f + a.progress * downloadFloat,false);
@@ -501,7 +500,7 @@ namespace BradazaImplementationFramework
 
 			};
 
-			var downloadMorphs = Catalog.DownloadAllAssetsOfType(SchematicType.MORPH,new List<string>(){"BRADAZA/MPT"});
+			var downloadMorphs = Catalog.DownloadAllAssetsOfType(SchematicType.MorphableItem,new List<string>(){"BRADAZA/MPT"});
 
 			downloadMorphs .OnJobProgress += a => {
 				float newVal = Mathf.Lerp (percentOfBarToFill, maxFillAmount, a.progress);
@@ -514,7 +513,7 @@ namespace BradazaImplementationFramework
 		}
 
 		private static void GetEverything(Action<float,bool> Progress){
-			var downloadCompounds = Catalog.DownloadAllAssetsOfType(SchematicType.ASSET_COMPOUND);
+			var downloadCompounds = Catalog.DownloadAllAssetsOfType(SchematicType.ClothItem);
 			downloadCompounds.OnJobProgress += a =>
 			{
 				// Each asset type fills a 10% band of the bar, starting at 0.5. Compounds fill 0.5
@@ -523,21 +522,21 @@ namespace BradazaImplementationFramework
 			};
 			downloadCompounds.OnJobSuccess += _ =>
 			{
-				var downloadDecals = Catalog.DownloadAllAssetsOfType(SchematicType.DECAL);
+				var downloadDecals = Catalog.DownloadAllAssetsOfType(SchematicType.DecalItem);
 				downloadDecals.OnJobProgress += a =>
 				{
 					Progress(0.6f + a.progress * 0.1f,false);
 				};
 				downloadDecals.OnJobSuccess += _2 =>
 				{
-					var downloadFigures = Catalog.DownloadAllAssetsOfType(SchematicType.FIGURE);
+					var downloadFigures = Catalog.DownloadAllAssetsOfType(SchematicType.FigureItem);
 					downloadFigures.OnJobProgress += a =>
 					{
 						Progress(0.7f + a.progress * 0.1f,false);
 					};
 					downloadFigures.OnJobSuccess += _3 =>
 					{
-						var downloadHair = Catalog.DownloadAllAssetsOfType(SchematicType.ASSET_COMPOUND_HAIR);
+						var downloadHair = Catalog.DownloadAllAssetsOfType(SchematicType.HairItem);
 						downloadHair.OnJobProgress += a =>
 						{
 							Progress(0.8f + a.progress * 0.1f,false);
@@ -1253,12 +1252,12 @@ namespace BradazaImplementationFramework
 			Catalog.SearchCatalogJob assetJob = Bradaza.Catalog.FindAssetByGuid (guid);
 
 			Dictionary<SchematicType,BradazaImplementationEnums.SubCategoryDriveType> map = new Dictionary<SchematicType,BradazaImplementationEnums.SubCategoryDriveType> ();
-			map[SchematicType.ASSET_COMPOUND] = BradazaImplementationEnums.SubCategoryDriveType.Clothing;
-			map[SchematicType.ASSET_COMPOUND_HAIR] = BradazaImplementationEnums.SubCategoryDriveType.Hair;
-			map[SchematicType.DECAL] = BradazaImplementationEnums.SubCategoryDriveType.Decal;
-			map[SchematicType.MORPH] = BradazaImplementationEnums.SubCategoryDriveType.Morph;
-			map[SchematicType.FIGURE] = BradazaImplementationEnums.SubCategoryDriveType.Figure;
-			map[SchematicType.ASSET_COLLECTION] = BradazaImplementationEnums.SubCategoryDriveType.Collection;
+			map[SchematicType.ClothItem] = BradazaImplementationEnums.SubCategoryDriveType.Clothing;
+			map[SchematicType.HairItem] = BradazaImplementationEnums.SubCategoryDriveType.Hair;
+			map[SchematicType.DecalItem] = BradazaImplementationEnums.SubCategoryDriveType.Decal;
+			map[SchematicType.MorphableItem] = BradazaImplementationEnums.SubCategoryDriveType.Morph;
+			map[SchematicType.FigureItem] = BradazaImplementationEnums.SubCategoryDriveType.Figure;
+			map[SchematicType.CollectionItem] = BradazaImplementationEnums.SubCategoryDriveType.Collection;
 
 
 			// The map above turns the catalog schematic type into a drive type. An unmapped type
@@ -1722,7 +1721,7 @@ namespace BradazaImplementationFramework
 				} else if(subCat == BradazaImplementationEnums.SubCategories.Background) {
 					Dictionary<string, bool> d = new Dictionary<string, bool> ();
 					// The ready-room view is offered only in the ornaments art build.
-					if (BradazaImplementationDesktopUIControl.uiControl.compileType == BradazaImplementationEnumsDesktopOnly.CompileType.Ornaments_Art) {
+					if (BradazaImplementationDesktopUIControl.uiControl.compileType == MyAvatarsControl.CompileType.Ornaments_Art) {
 						d.Add ("ReadyRoom_View", true);
 					}
 					foreach (string s in ShareBackgroundControl.GetBackgroundNames()) {

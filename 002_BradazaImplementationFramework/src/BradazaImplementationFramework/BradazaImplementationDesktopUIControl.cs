@@ -4,7 +4,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using UNOweb;
 using UnityEngine.PostProcessing;
 using UnityEngine.SceneManagement;
 using Bradaza.Asset;
@@ -1440,14 +1439,14 @@ public class BradazaImplementationDesktopUIControl : MonoBehaviour
             Debug.Log("Updating Morphs now");
             // These jobs register only success handlers. If morphs or poses fail, the data store
             // update never happens, and the chain that leads to the avatar lists never starts.
-            ApiJobNoResult morphJob = Catalog.DownloadAllAssetsOfType(SchematicType.Morph, null);
+            ApiJobNoResult morphJob = Catalog.DownloadAllAssetsOfType(SchematicType.MorphableItem, null);
             morphJob.OnJobProgress += (Job job) =>
             {
                 DownloadContentControl.SetProgress(.5f + job.progress * .5f);
             };
             morphJob.OnJobSuccess += (Job job) =>
             {
-                ApiJobNoResult nextJob = Catalog.DownloadAllAssetsOfType(SchematicType.Pose, null);
+                ApiJobNoResult nextJob = Catalog.DownloadAllAssetsOfType(SchematicType.PoseItem, null);
                 nextJob.OnJobSuccess += (Job finishedJob) =>
                 {
                     BradazaAppManager.UpdateDataStore();
@@ -1705,6 +1704,8 @@ public class BradazaImplementationDesktopUIControl : MonoBehaviour
     /// </summary>
     public static void TurnUndoOn(bool on)
     {
+        // Without the desktop screen (the VRChat flow) there is no undo button to switch.
+        if (uiControl == null) return;
         if (on)
         {
             uiControl.EditMode_UndoButton.transform.GetChild(0).GetComponent<Image>().color = new Color(1, 1, 1, 1);
@@ -1718,6 +1719,8 @@ public class BradazaImplementationDesktopUIControl : MonoBehaviour
     }
     public static void TurnRedoOn(bool on)
     {
+        // Without the desktop screen (the VRChat flow) there is no redo button to switch.
+        if (uiControl == null) return;
         if (on)
         {
             uiControl.EditMode_RedoButton.transform.GetChild(0).GetComponent<Image>().color = new Color(1, 1, 1, 1);
@@ -2168,7 +2171,7 @@ public class BradazaImplementationDesktopUIControl : MonoBehaviour
         if (!string.IsNullOrEmpty(username) && !string.IsNullOrEmpty(password))
         {
             ToggleNoClickPanel(true);
-            BradazaAppManager.Login(username, password);
+            BradazaAppManager.Login(username, password, error => BradazaAppManager_OnLoggedIn(error == Auth.AuthError.None ? AppLocalizationManager.LocalContainer.Success : AppLocalizationManager.LocalContainer.Error, error == Auth.AuthError.None));
         }
     }
 

@@ -26,7 +26,9 @@ namespace BradazaImplementationFramework
         public enum CompileType
         {
             Desktop,
-            Mobile
+            Mobile,
+            HTC,
+            Ornaments_Art
         }
 
         /// <summary>
@@ -376,7 +378,7 @@ namespace BradazaImplementationFramework
 
             BradazaAppManager.DownloadAllAssetsForAvatar(id, (args1, args2) =>
             {
-                BradazaImplementationDesktopUIControl.uiControl.UpdateAvatarDownloadUI(args1);
+                BradazaImplementationDesktopUIControl.uiControl.UpdateAvatarDownloadUI(args1, true);
                 if (args2)
                 {
                     BradazaAppManager.EditAvatar(id);

@@ -76,7 +76,7 @@ namespace BradazaImplementationFramework
 
                 // For the HTC build, a new Standard material is made on every change, with the
                 // texture used as an emission map at half grey.
-                if(BradazaImplementationDesktopUIControl.uiControl.compileType == PlatformManager.CompileType.HTC)
+                if(BradazaImplementationDesktopUIControl.uiControl.compileType == MyAvatarsControl.CompileType.HTC)
                 {
                     ShareBackground1.material = new Material(Shader.Find("Standard"));
                     ShareBackground1.material.EnableKeyword("_EMISSION");

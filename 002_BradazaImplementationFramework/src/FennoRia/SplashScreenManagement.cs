@@ -7,7 +7,7 @@ namespace FennoRia
     /// <summary>
     /// Raises OnSplashScreenDone once, two seconds after RunSplashScreenDelay is called.
     /// </summary>
-    public class SplashScreenManagement
+    public partial class SplashScreenManagement
     {
         public delegate void SplashScreenDone();
         public static event SplashScreenDone OnSplashScreenDone;

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Bradaza.Core;
-using Bradaza.Core.LLAPI;
+using static Bradaza.Core.LLAPI;
 using Bradaza.Net.Messages;
 using Bradaza.Utils;
 using UnityEngine;

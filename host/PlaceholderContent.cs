@@ -1,0 +1,305 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Security.Cryptography;
+using System.Text;
+using Bradaza.Asset;
+using Bradaza.FileFormats;
+using Bradaza.Legacy;
+using Bradaza.Utils;
+using UnityEngine;
+using WelsaDex.Primitives;
+
+namespace Host
+{
+    /// <summary>
+    /// The blank placeholder content the server stand-in serves (the catalogue folder the native stand-in
+    /// reads, see README): the app's male and female base avatars and one item of each kind the jobs use.
+    /// It is made by the project's own authoring code from blank placeholder objects: the Legacy hammers
+    /// (CompoundHammer / EyeHammer Discover and pack, AvatarHammer) and MRExporter, one .mr file per package.
+    /// Call it before the core starts (the hammers leave their own jobs and pools behind).
+    /// </summary>
+    public static class PlaceholderContent
+    {
+        // BaseFigure's base-figure pairs (002 BaseFigure.cs): rigs, meshes, default avatars (pair 0 VRChat, pair 1 None).
+        public const string MaleRig = "ce582b3b-dabf-42c6-88b7-d9931e2bc933", FemaleRig = "b789d1cc-3376-473b-aafb-9aece3aa1610";
+        public const string MaleMesh = "2059414d-aeba-4de3-978b-68fdddafd45f", FemaleMesh = "a77fba63-1e86-4030-b68f-b94989836f79";
+        public static readonly string[] MaleAvatars = { "2679ae4c-412d-4d40-b6e7-1feb5da6b8b2", "2eb57ff5-bacc-4493-b659-efd026419751" };
+        public static readonly string[] FemaleAvatars = { "9623bded-04a1-41a2-8d29-13b2429a183g", "f4e1a71f-c9d2-4c26-9f9b-6acd6751a4ce" };
+
+        // The items' guids: fixed, so that a catalogue made again keeps them.
+        public static readonly string MaleFigure = Id("MaleFigure"), FemaleFigure = Id("FemaleFigure");
+        public static readonly string MalePose = Id("MaleTPose"), FemalePose = Id("FemaleTPose");
+        public static readonly string Clothing = Id("Top"), Hair = Id("Hair"), Morph = Id("Nose"), Decal = Id("Tattoo"), Eyes = Id("Eyes"), Collection = Id("Collection");
+
+        static readonly string[] BoneNames = { "hip", "abdomenLower", "chestUpper", "neckLower", "head" };
+
+        static string Id(string name)
+        {
+            var h = MD5.HashData(Encoding.UTF8.GetBytes("placeholder:" + name));
+            return new Guid(h).ToString();
+        }
+
+        public static void Generate(string catalogDir)
+        {
+            Directory.CreateDirectory(catalogDir);
+            Directory.CreateDirectory(Application.streamingAssetsPath);
+            var made = new List<GameObject>();
+            var male = Figure("Male", MaleFigure, MaleRig, MaleMesh, MalePose, catalogDir, made);
+            Figure("Female", FemaleFigure, FemaleRig, FemaleMesh, FemalePose, catalogDir, made);
+            Avatars("Male", MaleAvatars, made[0], catalogDir, made);
+            Avatars("Female", FemaleAvatars, made[1], catalogDir, made);
+
+            var top = Compound<ClothItem>("Placeholder Top", Clothing, made);
+            Export(catalogDir, "Top", Pack(top, "LEFT SHOULDER", "RIGHT SHOULDER"));
+            var hair = Compound<HairItem>("Placeholder Hair", Hair, made);
+            Export(catalogDir, "Hair", Pack(hair, "HEAD"));
+            Export(catalogDir, "Eyes", EyePrimitives(made));
+            Export(catalogDir, "Nose", MorphPrimitives(male));
+            Export(catalogDir, "Tattoo", DecalPrimitives(male, made));
+
+            var collection = new PrimitiveCollection { Id = Collection, Name = "Placeholder Collection", RigId = MaleRig };
+            collection.AssetIds.Add(Clothing);
+            collection.AssetIds.Add(Hair);
+            Export(catalogDir, "Collection", new List<Primitive> {
+                new PrimitiveCollectionContainer { CollectionData = collection },
+                Compat(Collection, collection.Name, SchematicType.CollectionItem, null) });
+
+            File.WriteAllText(Path.Combine(catalogDir, "catalog.txt"),
+                "# Placeholder catalogue (host/PlaceholderContent.cs): products sold in the asset cart, coin packs\n" +
+                $"product {Clothing} 100 Placeholder Top\nproduct {Hair} 150 Placeholder Hair\n" +
+                "coins 500 499 500 Coins\ncoins 1200 999 1200 Coins\n");
+
+            foreach (var go in made)
+                if (go != null) UnityEngine.Object.DestroyImmediate(go);
+        }
+
+        /// <summary>A figure: rig, few-triangle skinned mesh, blank material, packed by its CompoundHammer with its T-pose.</summary>
+        static MeshItem Figure(string name, string guid, string rigGuid, string meshGuid, string poseGuid, string dir, List<GameObject> made)
+        {
+            var go = new GameObject(name + " Figure");
+            made.Add(go);
+            var figure = go.AddComponent<FigureItem>();
+            figure.Init(guid, name + " Figure");
+            var rig = Skeleton(go.transform, rigGuid, name + " Rig");
+            var mesh = Body(go.transform, "Body", rig, meshGuid);
+
+            var prims = Pack(figure, null, true);
+            var pose = new PrimitivePose { Id = poseGuid, Name = name + " T-Pose", RigId = rigGuid, PoseType = PoseType.PoseT };
+            foreach (BoneItem bone in rig.Skeleton.Values)
+            {
+                var t = bone.transform;
+                pose.LocalPositions[bone.BradazaGuid] = new PrimitiveVector3 { X = t.localPosition.x, Y = t.localPosition.y, Z = t.localPosition.z };
+                pose.LocalRotations[bone.BradazaGuid] = new PrimitiveVector4 { X = t.localRotation.x, Y = t.localRotation.y, Z = t.localRotation.z, W = t.localRotation.w };
+            }
+            prims.Add(new PrimitivePoseContainer { PoseData = pose });
+            prims.Add(Compat(poseGuid, pose.Name, SchematicType.PoseItem, new[] { rigGuid }));
+            Export(dir, name + "Figure", prims);
+            return mesh;
+        }
+
+        /// <summary>The app avatars of one figure: AvatarHammer gathers the figure into an AvatarItem, whose
+        /// SerializationManager writes the PrimitiveAvatarSchematic; one app avatar record per guid.</summary>
+        static void Avatars(string name, string[] guids, GameObject figure, string dir, List<GameObject> made)
+        {
+            var go = new GameObject(name + " Avatar");
+            made.Add(go);
+            var avatar = go.AddComponent<AvatarItem>();
+            avatar.Setup();
+            avatar.Init(guids[0], name);
+            figure.transform.SetParent(go.transform, false);
+            var hammer = go.AddComponent<AvatarHammer>();
+            hammer.FindAvatar();
+            hammer.GatherCompoundItems();
+            var schematic = ((PrimitiveAvatarSchematicContainer)avatar.SerializationManager.SerializeAvatarToPrimitive()).AvatarSchematicData;
+            if (!schematic.AvatarAssets.Values.Contains(figure.GetComponent<FigureItem>().BradazaGuid))
+                schematic.AvatarAssets[BradazaUtils.GenerateBradazaInstanceId()] = figure.GetComponent<FigureItem>().BradazaGuid;
+            for (int i = 0; i < guids.Length; i++)
+            {
+                var s = schematic.Clone();
+                s.Id = guids[i];
+                s.Name = name + (i == 0 ? " (VRChat)" : "");
+                s.IsApp = true;
+                s.ReadOnly = true;
+                Export(dir, name + "Avatar" + i, new List<Primitive> { new PrimitiveAvatarSchematicContainer { AvatarSchematicData = s } });
+            }
+        }
+
+        /// <summary>A compound item (clothing, hair) on its own copy of the skeleton, compatible with both base rigs.</summary>
+        static T Compound<T>(string name, string guid, List<GameObject> made) where T : CompoundItem
+        {
+            var go = new GameObject(name);
+            made.Add(go);
+            var item = go.AddComponent<T>();
+            item.Init(guid, name);
+            var rig = Skeleton(go.transform, Id(name + " Rig"), name + " Rig");
+            Body(go.transform, name + " Mesh", rig, Id(name + " Mesh"));
+            return item;
+        }
+
+        /// <summary>CompoundHammer.Discover, then its Pack (what Serialize writes); the compatibility record
+        /// names both base rigs and the regions.</summary>
+        static List<Primitive> Pack(CompoundItem item, params string[] regions) => Pack(item, regions, false);
+
+        static List<Primitive> Pack(CompoundItem item, string[] regions, bool figure)
+        {
+            var hammer = item.gameObject.AddComponent<CompoundHammer>();
+            hammer.ProcessingFigure = figure;
+            hammer.ci = item;
+            if (regions != null) item.Tags.AddRange(regions);
+            hammer.Discover();
+            var prims = hammer.Pack(hammer);
+            if (!figure)
+            {
+                var compat = prims.OfType<PrimitiveCompatibilityContainer>().First().CompatibilityData;
+                compat.RigGuids.Clear();
+                compat.RigGuids.Add(MaleRig);
+                compat.RigGuids.Add(FemaleRig);
+            }
+            return prims;
+        }
+
+        /// <summary>Eyes: an EyeItem with left and right eye meshes, packed by the EyeHammer's own steps (as its Serialize does).</summary>
+        static List<Primitive> EyePrimitives(List<GameObject> made)
+        {
+            var go = new GameObject("Placeholder Eyes");
+            made.Add(go);
+            var eyes = go.AddComponent<EyeItem>();
+            eyes.Init(Eyes, "Placeholder Eyes");
+            var rig = Skeleton(go.transform, Id("Eyes Rig"), "Eyes Rig");
+            Body(go.transform, "LeftEye", rig, Id("LeftEye"));
+            Body(go.transform, "RightEye", rig, Id("RightEye"));
+            var hammer = go.AddComponent<EyeHammer>();
+            hammer.Discover();
+            var prims = new List<Primitive>();
+            prims.AddRange(hammer.RegisterRigsWithDataStore());
+            prims.AddRange(hammer.RegisterMeshesWithDataStore());
+            prims.AddRange(hammer.RegisterMaterialsAndTexturesWithDataStore());
+            prims.Add(hammer.RegisterItemWithDataStore());
+            var compat = hammer.SerializeCompatibilityToPrimitives();
+            compat.CompatibilityData.ItemType = SchematicType.EyeItem;
+            compat.CompatibilityData.RigGuids.Add(FemaleRig);
+            compat.CompatibilityData.RigGuids.Add(MaleRig);
+            prims.Add(compat);
+            return prims;
+        }
+
+        /// <summary>A morph of the male figure mesh: moves its vertices a little along +z.</summary>
+        static List<Primitive> MorphPrimitives(MeshItem figureMesh)
+        {
+            var morph = new PrimitiveMorphable { Info = new PrimitiveMorphableInfo { Id = Morph, Name = "Placeholder Nose" } };
+            morph.Info.CategoriesRegions.Add("Nose");
+            var target = new PrimitiveMeshTarget { MeshId = figureMesh.BradazaGuid };
+            foreach (var v in figureMesh.SMR.sharedMesh.vertices)
+                target.Vertices.Add(new PrimitiveVector3 { X = 0, Y = 0, Z = 0.01f });
+            target.VerticesCount = target.Vertices.Count;
+            morph.MeshTargets.Add(target);
+            return new List<Primitive> {
+                new PrimitiveMorphableContainer { MorphData = morph },
+                Compat(Morph, morph.Info.Name, SchematicType.MorphableItem, new[] { MaleRig }, figureMesh.BradazaGuid, "Nose", "BRADAZA/MPT") };
+        }
+
+        /// <summary>A decal on the male figure mesh's first submesh: a blank material converted by the hammer's material conversion.</summary>
+        static List<Primitive> DecalPrimitives(MeshItem figureMesh, List<GameObject> made)
+        {
+            var material = BlankMaterial("Placeholder Tattoo");
+            var target = new PrimitiveMaterialTarget
+            {
+                MeshId = figureMesh.BradazaGuid,
+                SubmeshId = figureMesh.SubmeshMap.Items[0].First,
+                Material = CompoundHammer.ConvertUnityMaterialToPrimitiveMaterial(material, null, true),
+            };
+            var decal = new PrimitiveDecal { Id = Decal, Name = "Placeholder Tattoo", DecalType = DecalType.Static, DefaultLayer = 1, DefaultStrength = 1, DecalStatic = new PrimitiveDecalStatic() };
+            decal.MaterialTargets.Add(target);
+            decal.CategoriesRegions.Add("Makeup/Face/Tattoo");
+            var prims = new List<Primitive> { new PrimitiveDecalContainer { primitiveDecal = decal } };
+            foreach (var slot in target.Material.PropertyTextures.Values)
+                if (!string.IsNullOrEmpty(slot.TextureId) && PoolTex2D.Instance.Get(slot.TextureId, out Texture2D _, out Primitive texture))
+                    prims.Add(texture);
+            prims.Add(Compat(Decal, decal.Name, SchematicType.DecalItem, null, figureMesh.BradazaGuid, "Makeup/Face/Tattoo"));
+            return prims;
+        }
+
+        static PrimitiveCompatibilityContainer Compat(string itemId, string name, SchematicType type, string[] rigs, string mesh = null, params string[] tags)
+        {
+            var c = new PrimitiveCompatibility { Id = Id("compat:" + itemId), ItemId = itemId, ItemName = name, ItemType = type };
+            c.RigGuids.AddRange(rigs ?? new[] { MaleRig, FemaleRig });
+            if (mesh != null) c.MeshGuids.Add(mesh);
+            c.Tags.AddRange(tags);
+            return new PrimitiveCompatibilityContainer { CompatibilityData = c };
+        }
+
+        /// <summary>MRExporter writes the package under the streaming assets folder; it is moved into the catalogue.</summary>
+        static void Export(string dir, string name, List<Primitive> prims)
+        {
+            var exporter = new MRExporter();
+            exporter.ExportMRFromItem(dir, name, prims);
+            File.Move(exporter.MRFilePath, Path.Combine(dir, name + ".mr"), true);
+        }
+
+        /// <summary>A chain of bones up the y axis under parent, with the RigItem on the root bone.</summary>
+        static RigItem Skeleton(Transform parent, string rigGuid, string rigName)
+        {
+            Transform up = parent;
+            for (int i = 0; i < BoneNames.Length; i++)
+            {
+                var bone = new GameObject(BoneNames[i]).transform;
+                bone.SetParent(up, false);
+                bone.localPosition = new Vector3(0, i == 0 ? 1f : 0.2f, 0);
+                up = bone;
+            }
+            var rig = parent.Find(BoneNames[0]).gameObject.AddComponent<RigItem>();
+            rig.Init(rigGuid, rigName);
+            return rig;
+        }
+
+        /// <summary>A strip of two triangles per bone, each vertex bound to one bone, with one blank material.</summary>
+        static MeshItem Body(Transform parent, string name, RigItem rig, string meshGuid)
+        {
+            var go = new GameObject(name);
+            go.transform.SetParent(parent, false);
+            var bones = rig.GetComponentsInChildren<Transform>();
+            var vertices = new List<Vector3>();
+            var weights = new List<BoneWeight>();
+            var triangles = new List<int>();
+            for (int i = 0; i < bones.Length; i++)
+            {
+                var y = bones[i].position.y;
+                vertices.Add(new Vector3(-0.1f, y, 0));
+                vertices.Add(new Vector3(0.1f, y, 0));
+                weights.Add(new BoneWeight { boneIndex0 = i, weight0 = 1 });
+                weights.Add(new BoneWeight { boneIndex0 = i, weight0 = 1 });
+                if (i > 0)
+                    triangles.AddRange(new[] { 2 * i - 2, 2 * i, 2 * i - 1, 2 * i - 1, 2 * i, 2 * i + 1 });
+            }
+            var mesh = new Mesh { name = name };
+            mesh.vertices = vertices.ToArray();
+            mesh.normals = vertices.Select(_ => Vector3.back).ToArray();
+            mesh.uv = vertices.Select(v => new Vector2(v.x + 0.5f, v.y / 2)).ToArray();
+            mesh.triangles = triangles.ToArray();
+            mesh.boneWeights = weights.ToArray();
+            mesh.bindposes = bones.Select(b => b.worldToLocalMatrix * go.transform.localToWorldMatrix).ToArray();
+            var smr = go.AddComponent<SkinnedMeshRenderer>();
+            smr.sharedMesh = mesh;
+            smr.bones = bones;
+            smr.rootBone = bones[0];
+            smr.sharedMaterial = BlankMaterial(name + " Material");
+            var item = go.AddComponent<MeshItem>();
+            item.Init(meshGuid, name);
+            return item;
+        }
+
+        /// <summary>A material of the project's customisable shader (the one the hammers convert) with a blank white texture.</summary>
+        static Material BlankMaterial(string name)
+        {
+            var texture = new Texture2D(4, 4, TextureFormat.RGBA32, false) { name = name + " Texture" };
+            texture.SetPixels(Enumerable.Repeat(Color.white, 16).ToArray());
+            texture.Apply();
+            var material = new Material(Shader.Find("Bradaza/StandardColorCustomize")) { name = name };
+            material.SetTexture("_MainTex", texture);
+            material.SetColor("_Color0", Color.white);
+            return material;
+        }
+    }
+}

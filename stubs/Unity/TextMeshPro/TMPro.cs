@@ -1,0 +1,241 @@
+// Stand-in for the TextMesh Pro plug-in (TMPro: TMP_Text, TextMeshProUGUI, TMP_InputField, TMP_Dropdown); not its code.
+// No font engine: text is kept as state, nothing is laid out or drawn (textBounds stays empty).
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+
+namespace TMPro
+{
+    public abstract class TMP_Text : MaskableGraphic
+    {
+        protected string m_text = string.Empty;
+
+        public virtual string text
+        {
+            get { return m_text; }
+            set { m_text = value ?? string.Empty; }
+        }
+
+        public float fontSize { get; set; } = 36f;
+
+        public bool enableAutoSizing { get; set; }
+
+        /// <summary>Bounds of the laid-out text; with no font engine it is an empty box at the origin.</summary>
+        public Bounds textBounds { get { return new Bounds(Vector3.zero, Vector3.zero); } }
+
+        public virtual void ForceMeshUpdate() { }
+
+        public void SetText(string sourceText)
+        {
+            text = sourceText;
+        }
+    }
+
+    public class TextMeshProUGUI : TMP_Text { }
+
+    public class TextMeshPro : TMP_Text { }
+
+    public class TMP_InputField : Selectable, IPointerClickHandler, ISubmitHandler
+    {
+        [Serializable]
+        public class SubmitEvent : UnityEvent<string> { }
+
+        [Serializable]
+        public class OnChangeEvent : UnityEvent<string> { }
+
+        [Serializable]
+        public class SelectionEvent : UnityEvent<string> { }
+
+        string m_Text = string.Empty;
+        bool m_Focused;
+        SubmitEvent m_OnEndEdit = new SubmitEvent();
+        OnChangeEvent m_OnValueChanged = new OnChangeEvent();
+        SelectionEvent m_OnSelect = new SelectionEvent();
+        SelectionEvent m_OnDeselect = new SelectionEvent();
+
+        public SubmitEvent onEndEdit { get { return m_OnEndEdit; } set { m_OnEndEdit = value; } }
+        public OnChangeEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
+        public SelectionEvent onSelect { get { return m_OnSelect; } set { m_OnSelect = value; } }
+        public SelectionEvent onDeselect { get { return m_OnDeselect; } set { m_OnDeselect = value; } }
+
+        public int characterLimit { get; set; }
+        public TMP_Text textComponent { get; set; }
+        public Graphic placeholder { get; set; }
+
+        public bool isFocused { get { return m_Focused; } }
+
+        /// <summary>Setting a different text fires onValueChanged (cut to characterLimit when it is above 0).</summary>
+        public string text
+        {
+            get { return m_Text; }
+            set { SetText(value, true); }
+        }
+
+        public void SetTextWithoutNotify(string input)
+        {
+            SetText(input, false);
+        }
+
+        void SetText(string value, bool sendCallback)
+        {
+            if (value == null) value = "";
+            if (characterLimit > 0 && value.Length > characterLimit) value = value.Substring(0, characterLimit);
+            if (m_Text == value) return;
+            m_Text = value;
+            if (textComponent != null) textComponent.text = value;
+            if (sendCallback) m_OnValueChanged.Invoke(m_Text);
+        }
+
+        public void ActivateInputField()
+        {
+            if (!IsActive() || !IsInteractable()) return;
+            m_Focused = true;
+        }
+
+        /// <summary>Ends editing: fires onEndEdit with the text if the field had focus.</summary>
+        public void DeactivateInputField(bool clearSelection = false)
+        {
+            if (!m_Focused) return;
+            m_Focused = false;
+            m_OnEndEdit.Invoke(m_Text);
+        }
+
+        public virtual void OnPointerClick(PointerEventData eventData)
+        {
+            if (eventData.button != PointerEventData.InputButton.Left) return;
+            ActivateInputField();
+        }
+
+        public virtual void OnSubmit(BaseEventData eventData)
+        {
+            if (!m_Focused) ActivateInputField();
+            else DeactivateInputField();
+        }
+
+        public override void OnSelect(BaseEventData eventData)
+        {
+            base.OnSelect(eventData);
+            m_OnSelect.Invoke(m_Text);
+            ActivateInputField();
+        }
+
+        public override void OnDeselect(BaseEventData eventData)
+        {
+            DeactivateInputField();
+            m_OnDeselect.Invoke(m_Text);
+            base.OnDeselect(eventData);
+        }
+    }
+
+    public class TMP_Dropdown : Selectable, IPointerClickHandler, ISubmitHandler
+    {
+        [Serializable]
+        public class OptionData
+        {
+            public OptionData() { }
+            public OptionData(string text) { this.text = text; }
+            public OptionData(Sprite image) { this.image = image; }
+            public OptionData(string text, Sprite image) { this.text = text; this.image = image; }
+
+            public string text { get; set; }
+            public Sprite image { get; set; }
+        }
+
+        [Serializable]
+        public class DropdownEvent : UnityEvent<int> { }
+
+        List<OptionData> m_Options = new List<OptionData>();
+        int m_Value;
+        DropdownEvent m_OnValueChanged = new DropdownEvent();
+        bool m_Expanded;
+
+        public TMP_Text captionText { get; set; }
+        public Image captionImage { get; set; }
+
+        public List<OptionData> options
+        {
+            get { return m_Options; }
+            set { m_Options = value; RefreshShownValue(); }
+        }
+
+        public DropdownEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
+
+        /// <summary>Clamped to the option range; a change fires onValueChanged.</summary>
+        public int value
+        {
+            get { return m_Value; }
+            set { Set(value, true); }
+        }
+
+        public bool IsExpanded { get { return m_Expanded; } }
+
+        public void SetValueWithoutNotify(int input)
+        {
+            Set(input, false);
+        }
+
+        void Set(int v, bool sendCallback)
+        {
+            if (v == m_Value || m_Options.Count == 0) return;
+            m_Value = Mathf.Clamp(v, 0, m_Options.Count - 1);
+            RefreshShownValue();
+            if (sendCallback) m_OnValueChanged.Invoke(m_Value);
+        }
+
+        public void RefreshShownValue()
+        {
+            OptionData data = m_Options.Count > 0 ? m_Options[Mathf.Clamp(m_Value, 0, m_Options.Count - 1)] : null;
+            if (captionText != null) captionText.text = data != null && data.text != null ? data.text : "";
+            if (captionImage != null) captionImage.sprite = data != null ? data.image : null;
+        }
+
+        public void AddOptions(List<OptionData> options)
+        {
+            m_Options.AddRange(options);
+            RefreshShownValue();
+        }
+
+        public void AddOptions(List<string> options)
+        {
+            foreach (var s in options) m_Options.Add(new OptionData(s));
+            RefreshShownValue();
+        }
+
+        public void AddOptions(List<Sprite> options)
+        {
+            foreach (var s in options) m_Options.Add(new OptionData(s));
+            RefreshShownValue();
+        }
+
+        public void ClearOptions()
+        {
+            m_Options.Clear();
+            m_Value = 0;
+            RefreshShownValue();
+        }
+
+        public void Show()
+        {
+            if (!IsActive() || !IsInteractable()) return;
+            m_Expanded = true;
+        }
+
+        public void Hide()
+        {
+            m_Expanded = false;
+        }
+
+        public virtual void OnPointerClick(PointerEventData eventData)
+        {
+            Show();
+        }
+
+        public virtual void OnSubmit(BaseEventData eventData)
+        {
+            Show();
+        }
+    }
+}

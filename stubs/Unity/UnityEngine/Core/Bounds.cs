@@ -1,0 +1,103 @@
+// Stand-in for the Unity engine API (UnityEngine.Bounds, Ray, Plane); not Unity's code.
+using System;
+using System.Globalization;
+
+namespace UnityEngine
+{
+    public struct Bounds : IEquatable<Bounds>
+    {
+        Vector3 m_Center;
+        Vector3 m_Extents;
+
+        public Bounds(Vector3 center, Vector3 size) { m_Center = center; m_Extents = size * 0.5f; }
+
+        public Vector3 center { get => m_Center; set => m_Center = value; }
+        public Vector3 size { get => m_Extents * 2f; set => m_Extents = value * 0.5f; }
+        public Vector3 extents { get => m_Extents; set => m_Extents = value; }
+        public Vector3 min { get => center - extents; set => SetMinMax(value, max); }
+        public Vector3 max { get => center + extents; set => SetMinMax(min, value); }
+
+        public void SetMinMax(Vector3 min, Vector3 max) { extents = (max - min) * 0.5f; center = min + extents; }
+        public void Encapsulate(Vector3 point) => SetMinMax(Vector3.Min(min, point), Vector3.Max(max, point));
+        public void Encapsulate(Bounds bounds) { Encapsulate(bounds.center - bounds.extents); Encapsulate(bounds.center + bounds.extents); }
+        public void Expand(float amount) { amount *= 0.5f; extents += new Vector3(amount, amount, amount); }
+        public void Expand(Vector3 amount) { extents += amount * 0.5f; }
+        public bool Contains(Vector3 point)
+        {
+            var mn = min; var mx = max;
+            return point.x >= mn.x && point.x <= mx.x && point.y >= mn.y && point.y <= mx.y && point.z >= mn.z && point.z <= mx.z;
+        }
+        public bool Intersects(Bounds b)
+        {
+            var amn = min; var amx = max; var bmn = b.min; var bmx = b.max;
+            return amn.x <= bmx.x && amx.x >= bmn.x && amn.y <= bmx.y && amx.y >= bmn.y && amn.z <= bmx.z && amx.z >= bmn.z;
+        }
+        public float SqrDistance(Vector3 point)
+        {
+            var c = ClosestPoint(point);
+            return (c - point).sqrMagnitude;
+        }
+        public Vector3 ClosestPoint(Vector3 point) => Vector3.Max(min, Vector3.Min(max, point));
+        public bool IntersectRay(Ray ray) => IntersectRay(ray, out _);
+        public bool IntersectRay(Ray ray, out float distance)
+        {
+            float tmin = float.NegativeInfinity, tmax = float.PositiveInfinity;
+            var mn = min; var mx = max;
+            for (int i = 0; i < 3; i++)
+            {
+                float o = ray.origin[i], d = ray.direction[i];
+                if (Math.Abs(d) < 1e-12f)
+                {
+                    if (o < mn[i] || o > mx[i]) { distance = 0f; return false; }
+                }
+                else
+                {
+                    float t1 = (mn[i] - o) / d, t2 = (mx[i] - o) / d;
+                    if (t1 > t2) { var t = t1; t1 = t2; t2 = t; }
+                    tmin = Math.Max(tmin, t1); tmax = Math.Min(tmax, t2);
+                }
+            }
+            if (tmax < Math.Max(tmin, 0f)) { distance = 0f; return false; }
+            distance = tmin > 0f ? tmin : 0f;
+            return true;
+        }
+
+        public static bool operator ==(Bounds lhs, Bounds rhs) => lhs.center == rhs.center && lhs.extents == rhs.extents;
+        public static bool operator !=(Bounds lhs, Bounds rhs) => !(lhs == rhs);
+        public bool Equals(Bounds other) => center.Equals(other.center) && extents.Equals(other.extents);
+        public override bool Equals(object other) => other is Bounds b && Equals(b);
+        public override int GetHashCode() => center.GetHashCode() ^ (extents.GetHashCode() << 2);
+        public override string ToString() => "Center: " + m_Center.ToString() + ", Extents: " + m_Extents.ToString();
+    }
+
+    public struct Ray
+    {
+        Vector3 m_Origin;
+        Vector3 m_Direction;
+        public Ray(Vector3 origin, Vector3 direction) { m_Origin = origin; m_Direction = direction.normalized; }
+        public Vector3 origin { get => m_Origin; set => m_Origin = value; }
+        public Vector3 direction { get => m_Direction; set => m_Direction = value.normalized; }
+        public Vector3 GetPoint(float distance) => m_Origin + m_Direction * distance;
+        public override string ToString() => "Origin: " + m_Origin + ", Dir: " + m_Direction;
+    }
+
+    public struct Plane
+    {
+        Vector3 m_Normal;
+        float m_Distance;
+        public Plane(Vector3 inNormal, Vector3 inPoint) { m_Normal = inNormal.normalized; m_Distance = -Vector3.Dot(m_Normal, inPoint); }
+        public Plane(Vector3 inNormal, float d) { m_Normal = inNormal.normalized; m_Distance = d; }
+        public Vector3 normal { get => m_Normal; set => m_Normal = value; }
+        public float distance { get => m_Distance; set => m_Distance = value; }
+        public float GetDistanceToPoint(Vector3 point) => Vector3.Dot(m_Normal, point) + m_Distance;
+        public bool GetSide(Vector3 point) => GetDistanceToPoint(point) > 0f;
+        public bool Raycast(Ray ray, out float enter)
+        {
+            float vdot = Vector3.Dot(ray.direction, m_Normal);
+            float ndot = -Vector3.Dot(ray.origin, m_Normal) - m_Distance;
+            if (Mathf.Approximately(vdot, 0f)) { enter = 0f; return false; }
+            enter = ndot / vdot;
+            return enter > 0f;
+        }
+    }
+}

@@ -1,0 +1,164 @@
+// Stand-in for the Unity engine API (UnityEngine.Physics, Collider, BoxCollider, SphereCollider, CapsuleCollider,
+// MeshCollider, Rigidbody, RaycastHit, PhysicMaterial); not Unity's code. No physics simulation: raycasts miss.
+using System;
+
+namespace UnityEngine
+{
+    public class Collider : Component
+    {
+        public bool enabled { get; set; } = true;
+        public bool isTrigger { get; set; }
+        public float contactOffset { get; set; } = 0.01f;
+        public Rigidbody attachedRigidbody => GetComponentInParent<Rigidbody>();
+        public PhysicMaterial sharedMaterial { get; set; }
+        public PhysicMaterial material { get; set; }
+        internal virtual Bounds LocalBounds => new Bounds();
+        public Bounds bounds
+        {
+            get
+            {
+                var lb = LocalBounds;
+                var m = transform.localToWorldMatrix;
+                var b = new Bounds(m.MultiplyPoint3x4(lb.center), Vector3.zero);
+                var e = lb.extents;
+                for (int i = 0; i < 8; i++)
+                    b.Encapsulate(m.MultiplyPoint3x4(lb.center + new Vector3((i & 1) != 0 ? e.x : -e.x, (i & 2) != 0 ? e.y : -e.y, (i & 4) != 0 ? e.z : -e.z)));
+                return b;
+            }
+        }
+        public bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance) { hitInfo = default; return false; }
+        public Vector3 ClosestPoint(Vector3 position) => bounds.ClosestPoint(position);
+        public Vector3 ClosestPointOnBounds(Vector3 position) => bounds.ClosestPoint(position);
+    }
+
+    public class BoxCollider : Collider
+    {
+        public Vector3 center { get; set; }
+        public Vector3 size { get; set; } = Vector3.one;
+        internal override Bounds LocalBounds => new Bounds(center, size);
+    }
+
+    public class SphereCollider : Collider
+    {
+        public Vector3 center { get; set; }
+        public float radius { get; set; } = 0.5f;
+        internal override Bounds LocalBounds => new Bounds(center, Vector3.one * radius * 2f);
+    }
+
+    public class CapsuleCollider : Collider
+    {
+        public Vector3 center { get; set; }
+        public float radius { get; set; } = 0.5f;
+        public float height { get; set; } = 2f;
+        public int direction { get; set; } = 1;
+        internal override Bounds LocalBounds
+        {
+            get
+            {
+                var s = Vector3.one * radius * 2f;
+                s[direction] = Math.Max(height, radius * 2f);
+                return new Bounds(center, s);
+            }
+        }
+    }
+
+    public class MeshCollider : Collider
+    {
+        public Mesh sharedMesh { get; set; }
+        public bool convex { get; set; }
+        internal override Bounds LocalBounds => sharedMesh != null ? sharedMesh.bounds : new Bounds();
+    }
+
+    public class PhysicMaterial : Object
+    {
+        public float bounciness { get; set; }
+        public float dynamicFriction { get; set; } = 0.6f;
+        public float staticFriction { get; set; } = 0.6f;
+    }
+
+    public enum RigidbodyConstraints
+    {
+        None = 0, FreezePositionX = 2, FreezePositionY = 4, FreezePositionZ = 8, FreezeRotationX = 16, FreezeRotationY = 32,
+        FreezeRotationZ = 64, FreezePosition = 14, FreezeRotation = 112, FreezeAll = 126
+    }
+
+    public class Rigidbody : Component
+    {
+        public Vector3 velocity { get; set; }
+        public Vector3 angularVelocity { get; set; }
+        public float mass { get; set; } = 1f;
+        public float drag { get; set; }
+        public float angularDrag { get; set; } = 0.05f;
+        public bool useGravity { get; set; } = true;
+        public bool isKinematic { get; set; }
+        public bool freezeRotation { get; set; }
+        public float maxAngularVelocity { get; set; } = 7f;
+        public RigidbodyConstraints constraints { get; set; }
+        public Vector3 position { get => transform.position; set => transform.position = value; }
+        public Quaternion rotation { get => transform.rotation; set => transform.rotation = value; }
+        public void AddForce(Vector3 force) { }
+        public void AddForce(Vector3 force, ForceMode mode) { }
+        public void AddTorque(Vector3 torque) { }
+        public void AddTorque(Vector3 torque, ForceMode mode) { }
+        public void AddRelativeTorque(Vector3 torque) { }
+        public void AddRelativeTorque(Vector3 torque, ForceMode mode) { }
+        public void AddRelativeForce(Vector3 force) { }
+        public void AddRelativeForce(Vector3 force, ForceMode mode) { }
+        public void MovePosition(Vector3 position) => this.position = position;
+        public void MoveRotation(Quaternion rot) => rotation = rot;
+        public void Sleep() { }
+        public void WakeUp() { }
+    }
+
+    public struct RaycastHit
+    {
+        public Collider collider { get; set; }
+        public Vector3 point { get; set; }
+        public Vector3 normal { get; set; }
+        public float distance { get; set; }
+        public Vector2 textureCoord { get; set; }
+        public int triangleIndex { get; set; }
+        public Transform transform => collider != null ? collider.transform : null;
+        public Rigidbody rigidbody => collider != null ? collider.attachedRigidbody : null;
+    }
+
+    public enum QueryTriggerInteraction { UseGlobal = 0, Ignore = 1, Collide = 2 }
+
+    public static class Physics
+    {
+        public const int DefaultRaycastLayers = -5;
+        public const int IgnoreRaycastLayer = 4;
+        public const int AllLayers = -1;
+        public static Vector3 gravity { get; set; } = new Vector3(0f, -9.81f, 0f);
+        public static bool queriesHitTriggers { get; set; } = true;
+        public static bool autoSimulation { get; set; } = true;
+
+        public static bool Raycast(Ray ray) => false;
+        public static bool Raycast(Ray ray, float maxDistance) => false;
+        public static bool Raycast(Ray ray, out RaycastHit hitInfo) { hitInfo = default; return false; }
+        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance) { hitInfo = default; return false; }
+        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance, int layerMask) { hitInfo = default; return false; }
+        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance, int layerMask, QueryTriggerInteraction q) { hitInfo = default; return false; }
+        public static bool Raycast(Vector3 origin, Vector3 direction) => false;
+        public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance) => false;
+        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo) { hitInfo = default; return false; }
+        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance) { hitInfo = default; return false; }
+        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance, int layerMask) { hitInfo = default; return false; }
+        public static RaycastHit[] RaycastAll(Ray ray) => new RaycastHit[0];
+        public static RaycastHit[] RaycastAll(Ray ray, float maxDistance) => new RaycastHit[0];
+        public static RaycastHit[] RaycastAll(Ray ray, float maxDistance, int layerMask) => new RaycastHit[0];
+        public static int RaycastNonAlloc(Ray ray, RaycastHit[] results) => 0;
+        public static int RaycastNonAlloc(Ray ray, RaycastHit[] results, float maxDistance) => 0;
+        public static int RaycastNonAlloc(Ray ray, RaycastHit[] results, float maxDistance, int layerMask) => 0;
+        public static bool SphereCast(Vector3 origin, float radius, Vector3 direction, out RaycastHit hitInfo) { hitInfo = default; return false; }
+        public static bool SphereCast(Vector3 origin, float radius, Vector3 direction, out RaycastHit hitInfo, float maxDistance) { hitInfo = default; return false; }
+        public static bool SphereCast(Vector3 origin, float radius, Vector3 direction, out RaycastHit hitInfo, float maxDistance, int layerMask) { hitInfo = default; return false; }
+        public static bool SphereCast(Ray ray, float radius, out RaycastHit hitInfo, float maxDistance) { hitInfo = default; return false; }
+        public static Collider[] OverlapSphere(Vector3 position, float radius) => new Collider[0];
+        public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask) => new Collider[0];
+        public static bool CheckSphere(Vector3 position, float radius) => false;
+        public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore = true) { }
+        public static void Simulate(float step) { }
+        public static void SyncTransforms() { }
+    }
+}
