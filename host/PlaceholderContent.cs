@@ -33,7 +33,8 @@ namespace Host
         public static readonly string MalePose = Id("MaleTPose"), FemalePose = Id("FemaleTPose");
         public static readonly string Clothing = Id("Top"), Hair = Id("Hair"), Morph = Id("Nose"), Decal = Id("Tattoo"), Eyes = Id("Eyes"), Collection = Id("Collection");
 
-        static readonly string[] BoneNames = { "hip", "abdomenLower", "chestUpper", "neckLower", "head" };
+        // An MCS-style spine under a root bone that maps to no Mecanim bone (as the product's rigs have).
+        static readonly string[] BoneNames = { "root", "hip", "abdomenLower", "abdomenUpper", "chestLower", "chestUpper", "neckLower", "head" };
 
         static string Id(string name)
         {
@@ -41,13 +42,28 @@ namespace Host
             return new Guid(h).ToString();
         }
 
+        /// <summary>The project's material shader (its source is not in the tree) with the properties the
+        /// hammers' converter reads; a material of an undeclared property drops its textures on load.</summary>
+        public const string Shader = "Bradaza/StandardColorCustomize";
+
+        public static void DeclareShader()
+        {
+            UnityEngine.Shader.DeclareProperties(Shader, "_Cutoff", "_BaseTexture", "_MainTex", "_BumpMap", "_IdTex", "_MetalSmoothAOEmissiveTex",
+                "_Color0", "_Color1", "_Color2", "_EmissionColor", "_SmoothnessMin", "_Smoothnessmax", "_texcoord", "__dirty");
+        }
+
         public static void Generate(string catalogDir)
         {
+            DeclareShader();
+            // Meshes are served packed (mesh buffer with bone slots), as the app asks for at its start.
+            bool packed = FeatureDetection.GetSupportsPackedMesh();
+            FeatureDetection.SetSupportsPackedMesh(true);
             Directory.CreateDirectory(catalogDir);
             Directory.CreateDirectory(Application.streamingAssetsPath);
             var made = new List<GameObject>();
-            var male = Figure("Male", MaleFigure, MaleRig, MaleMesh, MalePose, catalogDir, made);
-            Figure("Female", FemaleFigure, FemaleRig, FemaleMesh, FemalePose, catalogDir, made);
+            var meshes = new[] {
+                Figure("Male", MaleFigure, MaleRig, MaleMesh, MalePose, catalogDir, made),
+                Figure("Female", FemaleFigure, FemaleRig, FemaleMesh, FemalePose, catalogDir, made) };
             Avatars("Male", MaleAvatars, made[0], catalogDir, made);
             Avatars("Female", FemaleAvatars, made[1], catalogDir, made);
 
@@ -56,8 +72,8 @@ namespace Host
             var hair = Compound<HairItem>("Placeholder Hair", Hair, made);
             Export(catalogDir, "Hair", Pack(hair, "HEAD"));
             Export(catalogDir, "Eyes", EyePrimitives(made));
-            Export(catalogDir, "Nose", MorphPrimitives(male));
-            Export(catalogDir, "Tattoo", DecalPrimitives(male, made));
+            Export(catalogDir, "Nose", MorphPrimitives(meshes));
+            Export(catalogDir, "Tattoo", DecalPrimitives(meshes));
 
             var collection = new PrimitiveCollection { Id = Collection, Name = "Placeholder Collection", RigId = MaleRig };
             collection.AssetIds.Add(Clothing);
@@ -73,6 +89,11 @@ namespace Host
 
             foreach (var go in made)
                 if (go != null) UnityEngine.Object.DestroyImmediate(go);
+            // The conversions pooled the placeholder textures; a load in this process must fetch the served ones.
+            foreach (var id in pooled)
+                while (PoolTex2D.Instance.Release(id, UnityEngine.Object.DestroyImmediate)) { }
+            pooled.Clear();
+            FeatureDetection.SetSupportsPackedMesh(packed);
         }
 
         /// <summary>A figure: rig, few-triangle skinned mesh, blank material, packed by its CompoundHammer with its T-pose.</summary>
@@ -149,6 +170,8 @@ namespace Host
             hammer.ci = item;
             if (regions != null) item.Tags.AddRange(regions);
             hammer.Discover();
+            // The authoring step that gives the materials their tint regions from the shader's colour properties (issue 16: colour tint).
+            hammer.InjectColorPaletteData(ColorPaletteUtils.PopulateColorPaletteContainer(item.gameObject));
             var prims = hammer.Pack(hammer);
             if (!figure)
             {
@@ -156,6 +179,7 @@ namespace Host
                 compat.RigGuids.Clear();
                 compat.RigGuids.Add(MaleRig);
                 compat.RigGuids.Add(FemaleRig);
+                compat.ItemThumbnail = Thumbnail();
             }
             return prims;
         }
@@ -170,12 +194,26 @@ namespace Host
             var rig = Skeleton(go.transform, Id("Eyes Rig"), "Eyes Rig");
             Body(go.transform, "LeftEye", rig, Id("LeftEye"));
             Body(go.transform, "RightEye", rig, Id("RightEye"));
+            foreach (var smr in go.GetComponentsInChildren<SkinnedMeshRenderer>())
+            {
+                var material = go.AddComponent<MaterialItem>();
+                material.Init(smr.sharedMaterial);
+                material.BradazaName = smr.sharedMaterial.name;
+            }
             var hammer = go.AddComponent<EyeHammer>();
             hammer.Discover();
             var prims = new List<Primitive>();
             prims.AddRange(hammer.RegisterRigsWithDataStore());
             prims.AddRange(hammer.RegisterMeshesWithDataStore());
-            prims.AddRange(hammer.RegisterMaterialsAndTexturesWithDataStore());
+            // RegisterMaterialsAndTexturesWithDataStore converts through MaterialUtils' editor-only converter,
+            // which throws in a player: the materials go through the hammers' runtime converter instead.
+            foreach (MaterialItem item in eyes.Materials.Values)
+            {
+                var material = Convert(item.UnityMaterial, prims);
+                material.Id = item.BradazaGuid;
+                material.Name = item.BradazaName;
+                prims.Add(new PrimitiveMaterialContainer { MaterialData = material });
+            }
             prims.Add(hammer.RegisterItemWithDataStore());
             var compat = hammer.SerializeCompatibilityToPrimitives();
             compat.CompatibilityData.ItemType = SchematicType.EyeItem;
@@ -185,54 +223,67 @@ namespace Host
             return prims;
         }
 
-        /// <summary>A morph of the male figure mesh: moves its vertices a little along +z.</summary>
-        static List<Primitive> MorphPrimitives(MeshItem figureMesh)
+        /// <summary>A morph of the figure meshes: moves their vertices a little along +z.</summary>
+        static List<Primitive> MorphPrimitives(MeshItem[] figureMeshes)
         {
             var morph = new PrimitiveMorphable { Info = new PrimitiveMorphableInfo { Id = Morph, Name = "Placeholder Nose" } };
             morph.Info.CategoriesRegions.Add("Nose");
-            var target = new PrimitiveMeshTarget { MeshId = figureMesh.BradazaGuid };
-            foreach (var v in figureMesh.SMR.sharedMesh.vertices)
-                target.Vertices.Add(new PrimitiveVector3 { X = 0, Y = 0, Z = 0.01f });
-            target.VerticesCount = target.Vertices.Count;
-            morph.MeshTargets.Add(target);
+            foreach (var mesh in figureMeshes)
+            {
+                var target = new PrimitiveMeshTarget { MeshId = mesh.BradazaGuid };
+                foreach (var v in mesh.SMR.sharedMesh.vertices)
+                    target.Vertices.Add(new PrimitiveVector3 { X = 0, Y = 0, Z = 0.01f });
+                target.VerticesCount = target.Vertices.Count;
+                morph.MeshTargets.Add(target);
+            }
             return new List<Primitive> {
                 new PrimitiveMorphableContainer { MorphData = morph },
-                Compat(Morph, morph.Info.Name, SchematicType.MorphableItem, new[] { MaleRig }, figureMesh.BradazaGuid, "Nose", "BRADAZA/MPT") };
+                Compat(Morph, morph.Info.Name, SchematicType.MorphableItem, null, figureMeshes, "Nose", "BRADAZA/MPT") };
         }
 
-        /// <summary>A decal on the male figure mesh's first submesh: a blank material converted by the hammer's material conversion.</summary>
-        static List<Primitive> DecalPrimitives(MeshItem figureMesh, List<GameObject> made)
+        /// <summary>A decal on the figure meshes' first submesh: a blank material converted by the hammer's material conversion.</summary>
+        static List<Primitive> DecalPrimitives(MeshItem[] figureMeshes)
         {
-            var material = BlankMaterial("Placeholder Tattoo");
-            var target = new PrimitiveMaterialTarget
-            {
-                MeshId = figureMesh.BradazaGuid,
-                SubmeshId = figureMesh.SubmeshMap.Items[0].First,
-                Material = CompoundHammer.ConvertUnityMaterialToPrimitiveMaterial(material, null, true),
-            };
+            var prims = new List<Primitive>();
+            var material = Convert(BlankMaterial("Placeholder Tattoo"), prims);
             var decal = new PrimitiveDecal { Id = Decal, Name = "Placeholder Tattoo", DecalType = DecalType.Static, DefaultLayer = 1, DefaultStrength = 1, DecalStatic = new PrimitiveDecalStatic() };
-            decal.MaterialTargets.Add(target);
+            foreach (var mesh in figureMeshes)
+                decal.MaterialTargets.Add(new PrimitiveMaterialTarget { MeshId = mesh.BradazaGuid, SubmeshId = mesh.SubmeshMap.Items[0].First, Material = material });
             decal.CategoriesRegions.Add("Makeup/Face/Tattoo");
-            var prims = new List<Primitive> { new PrimitiveDecalContainer { primitiveDecal = decal } };
-            foreach (var slot in target.Material.PropertyTextures.Values)
-                if (!string.IsNullOrEmpty(slot.TextureId) && PoolTex2D.Instance.Get(slot.TextureId, out Texture2D _, out Primitive texture))
-                    prims.Add(texture);
-            prims.Add(Compat(Decal, decal.Name, SchematicType.DecalItem, null, figureMesh.BradazaGuid, "Makeup/Face/Tattoo"));
+            prims.Add(new PrimitiveDecalContainer { primitiveDecal = decal });
+            prims.Add(Compat(Decal, decal.Name, SchematicType.DecalItem, null, figureMeshes, "Makeup/Face/Tattoo"));
             return prims;
         }
 
-        static PrimitiveCompatibilityContainer Compat(string itemId, string name, SchematicType type, string[] rigs, string mesh = null, params string[] tags)
+        /// <summary>CompoundHammer's runtime material conversion; the textures it pools go into the package.</summary>
+        static PrimitiveMaterial Convert(Material material, List<Primitive> prims)
+        {
+            var converted = CompoundHammer.ConvertUnityMaterialToPrimitiveMaterial(material, null, true);
+            foreach (var slot in converted.PropertyTextures.Values)
+                if (!string.IsNullOrEmpty(slot.TextureId) && PoolTex2D.Instance.Get(slot.TextureId, out Texture2D _, out Primitive texture))
+                    prims.Add(texture);
+            return converted;
+        }
+
+        static PrimitiveCompatibilityContainer Compat(string itemId, string name, SchematicType type, string[] rigs, MeshItem[] meshes = null, params string[] tags)
         {
             var c = new PrimitiveCompatibility { Id = Id("compat:" + itemId), ItemId = itemId, ItemName = name, ItemType = type };
             c.RigGuids.AddRange(rigs ?? new[] { MaleRig, FemaleRig });
-            if (mesh != null) c.MeshGuids.Add(mesh);
+            c.MeshGuids.AddRange((meshes ?? new MeshItem[0]).Select(m => m.BradazaGuid));
             c.Tags.AddRange(tags);
+            c.ItemThumbnail = Thumbnail();
             return new PrimitiveCompatibilityContainer { CompatibilityData = c };
         }
 
+        /// <summary>A blank thumbnail for an item's compatibility record: the shop's asset info (item icons) reads it. (issue 16)</summary>
+        static PrimitiveThumbnail Thumbnail() => new PrimitiveThumbnail { RawData = Google.Protobuf.ByteString.CopyFrom(new Texture2D(4, 4).EncodeToPNG()), Width = 4, Height = 4 };
+
         /// <summary>MRExporter writes the package under the streaming assets folder; it is moved into the catalogue.</summary>
+        static readonly HashSet<string> pooled = new HashSet<string>();
+
         static void Export(string dir, string name, List<Primitive> prims)
         {
+            pooled.UnionWith(prims.OfType<PrimitiveTextureContainer>().Select(t => t.primitiveID));
             var exporter = new MRExporter();
             exporter.ExportMRFromItem(dir, name, prims);
             File.Move(exporter.MRFilePath, Path.Combine(dir, name + ".mr"), true);
@@ -246,7 +297,7 @@ namespace Host
             {
                 var bone = new GameObject(BoneNames[i]).transform;
                 bone.SetParent(up, false);
-                bone.localPosition = new Vector3(0, i == 0 ? 1f : 0.2f, 0);
+                bone.localPosition = new Vector3(0, i == 0 ? 0f : i == 1 ? 1f : 0.12f, 0);
                 up = bone;
             }
             var rig = parent.Find(BoneNames[0]).gameObject.AddComponent<RigItem>();
@@ -263,15 +314,16 @@ namespace Host
             var vertices = new List<Vector3>();
             var weights = new List<BoneWeight>();
             var triangles = new List<int>();
-            for (int i = 0; i < bones.Length; i++)
+            for (int i = 1; i < bones.Length; i++)   // the root bone carries no vertices
             {
                 var y = bones[i].position.y;
                 vertices.Add(new Vector3(-0.1f, y, 0));
                 vertices.Add(new Vector3(0.1f, y, 0));
                 weights.Add(new BoneWeight { boneIndex0 = i, weight0 = 1 });
                 weights.Add(new BoneWeight { boneIndex0 = i, weight0 = 1 });
-                if (i > 0)
-                    triangles.AddRange(new[] { 2 * i - 2, 2 * i, 2 * i - 1, 2 * i - 1, 2 * i, 2 * i + 1 });
+                int v = vertices.Count - 2;
+                if (i > 1)
+                    triangles.AddRange(new[] { v - 2, v, v - 1, v - 1, v, v + 1 });
             }
             var mesh = new Mesh { name = name };
             mesh.vertices = vertices.ToArray();
@@ -296,7 +348,7 @@ namespace Host
             var texture = new Texture2D(4, 4, TextureFormat.RGBA32, false) { name = name + " Texture" };
             texture.SetPixels(Enumerable.Repeat(Color.white, 16).ToArray());
             texture.Apply();
-            var material = new Material(Shader.Find("Bradaza/StandardColorCustomize")) { name = name };
+            var material = new Material(UnityEngine.Shader.Find(Shader)) { name = name };
             material.SetTexture("_MainTex", texture);
             material.SetColor("_Color0", Color.white);
             return material;

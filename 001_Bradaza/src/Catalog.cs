@@ -581,7 +581,8 @@ namespace Bradaza
 		public static void DeleteAvatar(string guid)
 		{
 			var op = new Bradaza.Legacy.OutfitOperations();
-			op.NetOutfitDelete (guid);
+			// NetOutfitDelete waits for its callback: off the caller's (the player loop's) thread.
+			System.Threading.Tasks.Task.Run(() => op.NetOutfitDelete (guid));
 		}
 		#endregion
 

@@ -2,6 +2,7 @@ namespace Bradaza
 {
     using Bradaza.Asset;
     using Bradaza.Core;
+    using Bradaza.Utils;
     using WelsaDex.Primitives;
     using UnityEngine;
 
@@ -297,6 +298,23 @@ namespace Bradaza
         {
             var job = new AvatarLoadJob(avatarInfo, null);
             job.parentId = parentJobId;
+            MainQueue.Instance.Push(job);
+            return job;
+        }
+
+        /// <summary>
+        /// Imports an .mr resource file into the asset store (the MR import request); the job
+        /// completes when the import is done, with failure if the file could not be read.
+        /// </summary>
+        public static Job ImportMR(string path, int parentJobId = -1)
+        {
+            var job = new Job { name = "Loader.ImportMR:" + path, parentId = parentJobId };
+            job.function = _ =>
+            {
+                var args = new MRImportInterOpEventArgs(path) { CallBack = a => { if (a.Status == OperationStatus.Completed) job.CompleteWithSuccess(); else job.CompleteWithFailure(); } };
+                SingletonSimple<InterOpQueueManager>.Instance.RequestTask(args, job.id);
+                return null;
+            };
             MainQueue.Instance.Push(job);
             return job;
         }

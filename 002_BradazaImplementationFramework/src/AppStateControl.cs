@@ -657,6 +657,11 @@ public class AppStateControl : MonoBehaviour
                                     VRChatMenu.OnUserAvatarsRetrieved += LoadAvatars;
                                     StartCoroutine(VRChatMenu._instance.WaitAFrameToStart());
                                 }
+                                // Signed in already (back from the sign-in screens): the avatar is loaded, so the edit screen returns.
+                                else
+                                {
+                                    CurrentAppState = AppState.EditAvatar;
+                                }
 
 
                             }, (progress) =>

@@ -29,6 +29,9 @@ public class DesktopForgotPasswordView : ViewBase, IForgotPassword
     protected virtual void Start()
     {
         system = EventSystem.current;
+        // These handlers are private, so no inspector listener can reach them: the view joins them itself.
+        LeaveForgotPasswordButton.onClick.AddListener(ForgotPasswordClosedClicked);
+        SuccessFailPanel_OkayButton.onClick.AddListener(SuccessFailPanel_OkayClicked);
     }
 
     void SuccessFailPanel_OkayClicked()

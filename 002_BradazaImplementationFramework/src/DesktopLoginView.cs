@@ -46,6 +46,10 @@ public class DesktopLoginView : ViewBase, ILogin
     void Start()
     {
         system = EventSystem.current;
+        // These handlers are private, so no inspector listener can reach them: the view joins them itself.
+        CreateAccountButton.onClick.AddListener(CreateAccountButtonClicked);
+        ForgotPasswordButton.onClick.AddListener(ForgotPasswordButtonClicked);
+        SuccessFailPanel_OkayButton.onClick.AddListener(SuccessFailPanel_OkayClicked);
     }
 
     void SuccessFailPanel_OkayClicked()

@@ -38,10 +38,21 @@ public class DesktopShareView : ViewBase, IShare
     public InputField AvatarName;
     public GameObject bgDomeObject;
 
-    // Use this for initialization
+    // Use this for initialization: the buttons' and the share capture's handlers.
     protected virtual void Start ()
     {
+        ExitShareButton.onClick.AddListener(ExitShareButtonClicked);
+        ShareIt.onClick.AddListener(ShareItClicked);
+        ChangeBackground.onClick.AddListener(ChangeBackgroundClicked);
+        ChangePose.onClick.AddListener(ChangePoseClicked);
+        if (AvatarName != null) AvatarName.onEndEdit.AddListener(AvatarNameEndEdit);
+        ShareControl.OnShareStatusChanged += ShareControl_OnShareStatusChanged;
 	}
+
+    protected virtual void OnDestroy()
+    {
+        ShareControl.OnShareStatusChanged -= ShareControl_OnShareStatusChanged;
+    }
 
     void AvatarNameEndEdit(string name)
     {

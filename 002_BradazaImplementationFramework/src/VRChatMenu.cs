@@ -501,6 +501,7 @@ public class VRChatMenu : MonoBehaviour
         }
 
         SetLoggedIn();
+        LaunchSubmitStatus(success);
     }
 
     void AvatarLoginCanceled()
@@ -579,6 +580,8 @@ public class VRChatMenu : MonoBehaviour
 
         VRChatAppNetwork._instance.LogoutVRChat(() => {
             Dispatcher.InvokeAsync(() => {
+                // Signed out in the core too: a later start of the flow (WaitAFrameToStart) must not read a stale sign-in.
+                BradazaAppManager.IsLoggedIn = false;
                 BaseFigure._instance.DownloadAssetsForMainFigures(delegate
                 {
                     Loading.SetActive(false);

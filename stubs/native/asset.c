@@ -8,6 +8,9 @@
 #include <strings.h>
 
 typedef void (*progress_fn)(uint64_t, uint64_t);
+/* the server half (net_catalog.c): installs from the catalogue folder into the store */
+int net_catalog_install(const char* guid);
+void net_catalog_sync(int install_missing, progress_fn cb);
 
 enum { PRIM_MESH = 1, PRIM_MORPHABLE = 8, PRIM_COMPAT = 10 };
 
@@ -254,6 +257,7 @@ static void download_work(void* p)
     int32_t* st = task_alloc(r->id, (size_t)r->n * sizeof(int32_t) + 8);
     for (int i = 0; i < r->n; i++) {
         uint8_t* b = NULL;
+        if (r->guids[i]) net_catalog_install(r->guids[i]);
         int ok = r->guids[i] && store_get(r->guids[i], NULL, NULL, &b, NULL, NULL) && b;
         free(b);
         if (ok) store_set_installed(r->guids[i], 1);
@@ -292,6 +296,7 @@ typedef struct { uint32_t id; int install_missing; progress_fn cb; } sync_req;
 static void sync_work(void* p)
 {
     sync_req* r = p;
+    net_catalog_sync(r->install_missing, NULL);
     size_t n = 0;
     char** all = store_list(-1, 0, &n);
     size_t done = 0;

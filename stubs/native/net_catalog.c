@@ -457,7 +457,7 @@ static int install(const catalog* c, const char* guid, char* pkg_done, char* rec
 
 typedef void (*progress_fn)(uint64_t, uint64_t);
 
-typedef struct { uint32_t id; char** guids; int n; progress_fn cb; int install_missing; } dl_req;
+typedef struct { uint32_t id; progress_fn cb; } closet_req;
 
 /* Hooks for the asset store's download / sync (asset.c, N1): install one guid from the
  * catalogue (1 if the catalogue has it), and bring the whole catalogue into the store. */
@@ -483,117 +483,14 @@ void net_catalog_sync(int install_missing, progress_fn cb)
         int inst = 0; uint8_t* body = NULL;
         int had = store_get(r->guid, NULL, NULL, &body, NULL, &inst);
         free(body);
-        /* compat records are the searchable metadata: always complete; installed records are
-         * refreshed; the rest gets its header, and its body with install_missing */
-        put_rec(r, r->type == 10 || (had && inst) || install_missing);
+        /* compat records are the searchable metadata and avatars the app's avatar list
+         * (bradaza_avatars_fetch_available reads their bodies): always complete; installed records
+         * are refreshed; the rest gets its header, and its body with install_missing */
+        put_rec(r, r->type == 10 || r->type == 7 || (had && inst) || install_missing);
         if (cb) cb(++done, total);
     }
     net_unlock();
 }
-
-#ifdef NET_OWNS_DOWNLOAD   /* the entry points, if asset.c leaves them to this file */
-static void download_work(void* arg)
-{
-    dl_req* q = arg;
-    int32_t* st = calloc((size_t)q->n + 1, sizeof *st);
-    net_lock();
-    const catalog* c = net_catalog();
-    char* pkg_done = calloc((size_t)c->npkgs + 1, 1);
-    char* rec_done = calloc(c->nrecs + 1, 1);
-    for (int i = 0; i < q->n; i++) {
-        const char* g = q->guids[i];
-        int ok = install(c, g, pkg_done, rec_done);
-        if (!ok && g) {     /* not served: fine if the store already holds it */
-            uint8_t* body = NULL; int inst = 0;
-            if (store_get(g, NULL, NULL, &body, NULL, &inst) && body) { ok = 1; if (!inst) store_set_installed(g, 1); }
-            free(body);
-        }
-        st[i] = ok;
-        if (q->cb) q->cb((uint64_t)(i + 1), (uint64_t)q->n);
-    }
-    free(pkg_done); free(rec_done);
-    net_unlock();
-    task_set_slot(q->id, 0, st, (size_t)q->n * sizeof *st);
-    free(st);
-    task_set_status(q->id, 1);
-    bz_strv_free(q->guids, (size_t)q->n);
-    free(q);
-}
-
-static uint32_t start_download(int32_t count, const char* const* guids, progress_fn cb)
-{
-    uint32_t id = task_new();
-    dl_req* q = calloc(1, sizeof *q);
-    q->id = id; q->n = count > 0 ? count : 0; q->cb = cb;
-    q->guids = q->n ? bz_strv_dup(guids, q->n) : NULL;
-    return task_run_async(id, download_work, q);
-}
-
-BZ_EXPORT uint32_t bradaza_asset_download(int32_t guid_count, const char* const* guids)
-{ return start_download(guid_count, guids, NULL); }
-
-BZ_EXPORT uint32_t bradaza_asset_download_with_progress_callback(int32_t guid_count, const char* const* guids, progress_fn cb)
-{ return start_download(guid_count, guids, cb); }
-
-/* the ref-UInt64 variant: the caller's counters are valid only during the call, so they are
- * written once, before returning (0 of n), and never afterwards */
-BZ_EXPORT uint32_t bradaza_asset_download_with_progress(int32_t guid_count, const char* const* guids,
-                                                         uint64_t* current, uint64_t* total)
-{
-    if (current) *current = 0;
-    if (total) *total = (uint64_t)(guid_count > 0 ? guid_count : 0);
-    return start_download(guid_count, guids, NULL);
-}
-
-/* statuses: int32 per requested guid, 1 = installed, 0 = not on the server */
-BZ_EXPORT int32_t bradaza_asset_download_data(uint32_t task_id, void** statuses)
-{
-    const uint8_t* st = task_slot(task_id, 0, NULL);
-    if (statuses) *statuses = (void*)st;
-    return st ? task_get_status(task_id, 0) : 0;
-}
-
-static void sync_work(void* arg)
-{
-    dl_req* q = arg;
-    net_lock();
-    const catalog* c = net_catalog();
-    uint64_t total = c->nrecs, done = 0;
-    for (size_t i = 0; i < c->nrecs; i++) {
-        const cat_rec* r = &c->recs[i];
-        int inst = 0; uint8_t* body = NULL;
-        int had = store_get(r->guid, NULL, NULL, &body, NULL, &inst);
-        free(body);
-        /* compat records are the searchable metadata: always complete; installed records are
-         * refreshed; the rest gets its header, and its body with install_missing */
-        put_rec(r, r->type == 10 || (had && inst) || q->install_missing);
-        if (q->cb) q->cb(++done, total);
-    }
-    net_unlock();
-    task_set_status(q->id, 1);
-    free(q);
-}
-
-static uint32_t start_sync(int32_t install_missing, progress_fn cb)
-{
-    uint32_t id = task_new();
-    dl_req* q = calloc(1, sizeof *q);
-    q->id = id; q->cb = cb; q->install_missing = install_missing;
-    return task_run_async(id, sync_work, q);
-}
-
-BZ_EXPORT uint32_t bradaza_asset_sync(int32_t install_missing) { return start_sync(install_missing, NULL); }
-BZ_EXPORT uint32_t bradaza_asset_sync_with_progress_callback(int32_t install_missing, progress_fn cb)
-{ return start_sync(install_missing, cb); }
-BZ_EXPORT uint32_t bradaza_asset_sync_with_progress(int32_t install_missing, uint64_t* current, uint64_t* total)
-{
-    if (current) *current = 0;
-    if (total) *total = 0;
-    return start_sync(install_missing, NULL);
-}
-BZ_EXPORT int32_t bradaza_asset_sync_data(uint32_t task) { return task_get_status(task, 0); }
-
-#endif
 
 /* ------------------------------------------------------------------ closet
  * list 0: guids the store holds as installed; list 1 (needs update): installed records whose
@@ -610,7 +507,7 @@ static void closet_add(uint32_t id, int list, const char* g)
 
 static void closet_work(void* arg)
 {
-    dl_req* q = arg;
+    closet_req* q = arg;
     uint32_t id = q->id;
     net_lock();
     const catalog* c = net_catalog();
@@ -652,7 +549,7 @@ static void closet_work(void* arg)
 static uint32_t start_closet(progress_fn cb)
 {
     uint32_t id = task_new();
-    dl_req* q = calloc(1, sizeof *q);
+    closet_req* q = calloc(1, sizeof *q);
     q->id = id; q->cb = cb;
     return task_run_async(id, closet_work, q);
 }

@@ -96,6 +96,11 @@ const cat_cart*    cat_cart_by_id(const catalog* c, uint64_t id);
 const cat_currency* cat_currency_by_code(const catalog* c, const char* code);
 /* "150" / "$4.99" style text of an amount in a currency */
 char*          cat_display(const catalog* c, const char* currency, uint64_t amount);
+/* install hooks called by asset.c's download / sync: install guid (its package, the compat records
+ * describing it, every catalogue record its body names), 1 if the catalogue has it; copy the
+ * catalogue into the store (progress cb per record) */
+int    net_catalog_install(const char* guid);
+void   net_catalog_sync(int install_missing, void (*cb)(uint64_t, uint64_t));
 /* shop handlers (catalogue side) */
 int    net_h_app_info(const uint8_t* req, size_t len, buf_t* out);
 int    net_h_category_full(const uint8_t* req, size_t len, buf_t* out);

@@ -15,7 +15,7 @@
 #define NS_ACCOUNTS "net.accounts"
 #define NS_SESSIONS "net.sessions"
 #define NS_META     "net.meta"
-#define COOKIE_NAME "bradaza_session"
+#define COOKIE_NAME "s"
 
 static pthread_mutex_t g_lock = PTHREAD_RECURSIVE_MUTEX_INITIALIZER_NP;
 void net_lock(void)   { pthread_mutex_lock(&g_lock); }
@@ -396,7 +396,7 @@ BZ_EXPORT int32_t bradaza_net_get_company_guid(void** company_guid, int64_t* len
     return ok;
 }
 
-/* cookie of the session: name "bradaza_session", value the session token (both NUL-terminated);
+/* cookie of the session: name "s", value the session token (both NUL-terminated);
  * returns 1 when signed in, else 0 with an empty value */
 BZ_EXPORT int32_t bradaza_net_get_cookie(void** cookie_name, void** cookie_value)
 {
@@ -468,6 +468,16 @@ int net_h_restore_session(const uint8_t* req, size_t len, buf_t* out)
     char* tok = pb_get_str(req, len, 1);
     uint8_t* person = NULL; size_t n = 0; account a; int rc;
     net_lock();
+    if (tok && *tok && !kv_get(NS_SESSIONS, tok, &person, &n)) {
+        /* a session the sign-in service (stubs/server) issued: its user becomes an account of its own */
+        char* id = net_fmt("session-%s", tok);
+        char g[37]; net_new_guid(g);
+        if (acc_get(id, &a) || do_register("session", id, id, g) == 0) {
+            acc_get(id, &a);
+            kv_put(NS_SESSIONS, tok, a.person, strlen(a.person));
+        }
+        free(id);
+    }
     if (!tok || !*tok || !kv_get(NS_SESSIONS, tok, &person, &n)) rc = net_err(out, "unknown or expired session");
     else if (!acc_by_person((char*)person, &a)) rc = net_err(out, "account not found");
     else {

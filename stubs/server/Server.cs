@@ -114,6 +114,16 @@ namespace WebStub
             }
         }
 
+        /// <summary>The avatar guids the user a session belongs to submitted for upload, in order.</summary>
+        public IReadOnlyList<string> GetUploads(string sessionId)
+        {
+            lock (gate)
+            {
+                if (sessionId == null || !sessions.TryGetValue(sessionId, out var user)) return new List<string>();
+                return uploads.Values.Where(u => u.User == user).Select(u => u.Guid).ToList();
+            }
+        }
+
         private async Task Loop()
         {
             while (listener.IsListening)

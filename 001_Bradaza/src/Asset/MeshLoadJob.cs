@@ -96,8 +96,8 @@ namespace Bradaza.Asset
                 }
                 else
                 {
-                    //build from indices set indices
-                    if(container.MeshData.MeshBuffer.BoneSlotToGuid != null)
+                    //build from indices set indices (an unpacked mesh has no buffer: its slots are the rig's indices already)
+                    if(container.MeshData.MeshBuffer?.BoneSlotToGuid != null)
                     {
                         for(int b=0;b<container.MeshData.MeshBuffer.BoneSlotToGuid.Count;b++)
                         {

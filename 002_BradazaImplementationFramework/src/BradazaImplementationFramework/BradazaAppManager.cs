@@ -1793,8 +1793,9 @@ namespace BradazaImplementationFramework
 			}else if (sCDT == BradazaImplementationEnums.SubCategoryDriveType.Decal) {
 				DecalItem[] d = CurrentAvatarItem.gameObject.GetComponentsInChildren<DecalItem> ();
 				foreach (DecalItem item in d) {
-					if (guids.Contains (item.BradazaInstanceId)) {
-						return item.BradazaInstanceId;
+					// The list holds asset guids (as RemoveItemFromAvatar matches them); an instance id never matches.
+					if (guids.Contains (item.BradazaGuid)) {
+						return item.BradazaGuid;
 					}
 				}
 				return toReturn;

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Threading;
 using UnityEngine;
+using UnityEngine.StandIn;
 using Xunit;
 
 namespace Bradaza.Tests.Issue6
@@ -8,38 +9,27 @@ namespace Bradaza.Tests.Issue6
     // Issue 6: the job system as the core joins it. A BradazaManager on a GameObject starts the
     // native library, MainQueue.Instance (side threads and the main-thread coroutine on the manager)
     // and the interop threads; the jobs below go through MainQueue.Instance while the stand-in's
-    // player loop runs frames. Each test starts the manager on its own thread, which then is the
-    // main thread the frames run on.
+    // player loop runs frames. Each test starts the core (CoreFixture) on its own thread, which then
+    // is the main thread the frames run on.
     [Collection("Unity engine")]
     public class JobSystemTests : System.IDisposable
     {
-        private GameObject _managerObject;
+        private CoreFixture _core;
 
         private void StartManager()
         {
-            Engine.SleepPerFrameMs = 2;
-            _managerObject = new GameObject("BradazaManager");
-            _managerObject.AddComponent<BradazaManager>();
+            _core = new CoreFixture();
         }
 
         public void Dispose()
         {
-            if (_managerObject != null)
-                Object.DestroyImmediate(_managerObject);
-            Engine.SleepPerFrameMs = 0;
+            if (_core != null)
+                _core.Dispose();
         }
 
         private static bool RunUntilDone(params Job[] jobs)
         {
-            return Engine.RunUntil(() =>
-            {
-                foreach (var job in jobs)
-                {
-                    if (job.state != Job.State.DONE)
-                        return false;
-                }
-                return true;
-            }, 2000);
+            return CoreFixture.RunUntilDone(2000, jobs);
         }
 
         private class ValueJob : ApiJobWithResult<int, string>
@@ -64,8 +54,7 @@ namespace Bradaza.Tests.Issue6
         public void Manager_StopsTheCore_WhenDestroyed()
         {
             StartManager();
-            Object.DestroyImmediate(_managerObject);
-            _managerObject = null;
+            _core.Stop();
             Assert.True(BradazaManager.IsQuitting);
             Assert.False(BradazaManager.IsNativeInitialized());
             Assert.False(BradazaManager.IsReady());

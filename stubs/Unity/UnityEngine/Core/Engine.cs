@@ -237,12 +237,43 @@ namespace UnityEngine.StandIn
         {
             try
             {
-                return (Component)Activator.CreateInstance(t, true);
+                var c = (Component)Activator.CreateInstance(t, true);
+                if (t.Assembly != typeof(Engine).Assembly) FillSerializedNulls(c, 0);
+                return c;
             }
             catch (TargetInvocationException e)
             {
                 ReportException(e.InnerException ?? e);
                 return (Component)System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(t);
+            }
+        }
+
+        /// <summary>
+        /// As Unity's serializer does for a script's component: a serialized field left null gets an empty
+        /// array, list or string, or a new instance of its [Serializable] class (UnityEvent among them).
+        /// </summary>
+        static void FillSerializedNulls(object o, int depth)
+        {
+            if (depth > 3) return;
+            for (var type = o.GetType(); type != null && type.Assembly != typeof(Engine).Assembly; type = type.BaseType)
+            {
+                foreach (var f in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    if (f.IsInitOnly || f.IsNotSerialized || f.GetValue(o) != null) continue;
+                    if (!f.IsPublic && !f.IsDefined(typeof(SerializeField), true)) continue;
+                    var ft = f.FieldType;
+                    object v = null;
+                    if (ft == typeof(string)) v = "";
+                    else if (ft.IsArray && ft.GetArrayRank() == 1) v = Array.CreateInstance(ft.GetElementType(), 0);
+                    else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(System.Collections.Generic.List<>)) v = Activator.CreateInstance(ft);
+                    else if (ft.IsClass && !ft.IsAbstract && ft.IsSerializable && !typeof(Object).IsAssignableFrom(ft) && !typeof(Delegate).IsAssignableFrom(ft)
+                             && !ft.IsGenericTypeDefinition && ft.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null)
+                    {
+                        v = Activator.CreateInstance(ft, true);
+                        FillSerializedNulls(v, depth + 1);
+                    }
+                    if (v != null) f.SetValue(o, v);
+                }
             }
         }
 

@@ -163,7 +163,7 @@ namespace UnityEngine
         public bool IsKeywordEnabled(string keyword) => m_Keywords.Contains(keyword);
 
         /// <summary>True when the shader declares the property or it was set on this material.</summary>
-        public bool HasProperty(string name) => m_Props.ContainsKey(name) || m_Offsets.ContainsKey(name) || m_Scales.ContainsKey(name) || (m_Shader != null && m_Shader.Declares(name));
+        public bool HasProperty(string name) => name != null && (m_Props.ContainsKey(name) || m_Offsets.ContainsKey(name) || m_Scales.ContainsKey(name) || (m_Shader != null && m_Shader.Declares(name)));
 
         object Value(string name) => m_Props.TryGetValue(name, out var v) ? v : m_Shader?.DefaultOf(name);
         public bool HasProperty(int nameID) => HasProperty(Shader.IdToName(nameID));

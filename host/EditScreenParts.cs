@@ -1,0 +1,100 @@
+using System.Collections.Generic;
+using CollapsibleUI;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Host
+{
+    /// <summary>
+    /// The edit screen's parts that the item editing jobs reach (issue 16), as the scene would hold them:
+    /// the camera's body-part targets (CameraBoneTarget, for FigureCheck.FocusCamera), the selection
+    /// panel's morph slider, and HelperBasePrefabs with the colour helper's prefab (a ColorPickerController
+    /// with its controls, the preset and slot prefabs) and the panel content it is shown under.
+    /// Serialized UnityEvent fields are made as Unity's serialization would make them.
+    /// </summary>
+    public static class EditScreenParts
+    {
+        public static void Add(Transform canvas, SelectionPanelManager panel)
+        {
+            new GameObject("CameraBoneTarget").AddComponent<CameraBoneTarget>();
+            // The picker camera's quad shows the hue pad; its material is the one the pickers set the hue on.
+            GameObject.Find("ColorPickerQuad").GetComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("UI/ColorPickerHue"));
+
+            panel.MorphSlider = Ui<Slider>("MorphSlider", canvas);
+            panel.MorphSlider.gameObject.SetActive(false);
+
+            var content = Ui<RectTransform>("SelectionPanelContent", canvas);
+            var prefabs = new GameObject("HelperBasePrefabs");
+            prefabs.SetActive(false); // its Awake maps the items, so they are set first
+            var helpers = prefabs.AddComponent<HelperBasePrefabs>();
+            helpers.SelectionPanelContent = content;
+            helpers.items = new List<HelperBasePrefabItems> { new HelperBasePrefabItems { helperBaseType = "Color", gameObject = ColorPicker(prefabs.transform, prefabs.transform) } };
+            prefabs.SetActive(true);
+        }
+
+        /// <summary>The colour helper's prefab (inactive, so its Awake runs only on the shown copy); its
+        /// preset and slot prefabs are made active under parts (Instantiate keeps a prefab's active state).</summary>
+        static GameObject ColorPicker(Transform parent, Transform parts)
+        {
+            var root = Ui<RectTransform>("ColorPicker", parent).gameObject;
+            root.SetActive(false);
+            var picker = root.AddComponent<ColorPickerController>();
+            var t = root.transform;
+            picker.ColorOptionGridView = Ui<RectTransform>("ColorOptions", t);
+            picker.ColorSinglesGridView = Ui<RectTransform>("ColorSingles", t);
+            picker.HueSliderObject = Ui<RectTransform>("Hue", t).gameObject;
+            picker.HueSlider = Ui<Slider>("HueSlider", picker.HueSliderObject.transform);
+            picker.AlphaSliderParent = Ui<RectTransform>("Alpha", t).gameObject;
+            picker.AlphaSlider = Ui<Slider>("AlphaSlider", picker.AlphaSliderParent.transform);
+            picker.ColorHSVBlock = Ui<RectTransform>("HSV", t).gameObject;
+            picker.ColorImageRect = Ui<ColorInputControl>("SVPad", picker.ColorHSVBlock.transform);
+            picker.ColorImageRect.SelectionImage = Ui<Image>("Marker", picker.ColorImageRect.transform).rectTransform;
+            picker.ColorImageRect.SVChanged = new UnityEngine.Events.UnityEvent();
+            picker.RSliderObject = ChannelSlider("R", t);
+            picker.GSliderObject = ChannelSlider("G", t);
+            picker.BSliderObject = ChannelSlider("B", t);
+            picker.RMaterial = new Material(Shader.Find("UI/Default"));
+            picker.GMaterial = new Material(Shader.Find("UI/Default"));
+            picker.BMaterial = new Material(Shader.Find("UI/Default"));
+            picker.HSVButton = Ui<Button>("HSVButton", t);
+            picker.RGBButton = Ui<Button>("RGBButton", t);
+            picker.HexField = Ui<InputField>("Hex", t);
+            picker.RNumber = Ui<Text>("RNumber", t);
+            picker.GNumber = Ui<Text>("GNumber", t);
+            picker.BNumber = Ui<Text>("BNumber", t);
+            picker.ColorChanged = new ColorChangedEvent();
+
+            var set = Ui<Button>("ColorSelection", parts).gameObject;
+            var selection = set.AddComponent<ColorSelection>();
+            selection.ColorOne = Ui<Image>("ColorOne", set.transform);
+            selection.ColorTwo = Ui<Image>("ColorTwo", set.transform);
+            selection.ColorThree = Ui<Image>("ColorThree", set.transform);
+            selection.Selected = Ui<RectTransform>("Selected", set.transform).gameObject;
+            picker.ColorSelectionItemPrefab = set;
+
+            var slot = Ui<Button>("ColorSingle", parts).gameObject;
+            var single = slot.AddComponent<ColorSingle>();
+            single.Color = Ui<Image>("Color", slot.transform);
+            single.Selected = Ui<RectTransform>("Selected", slot.transform).gameObject;
+            single.ColorSingleSelected = new ColorSingleSelectedEvent();
+            picker.ColorSelectionSinglesPrefab = slot;
+            return root;
+        }
+
+        /// <summary>An R/G/B slider row: the slider's first child is its "Background" image.</summary>
+        static GameObject ChannelSlider(string channel, Transform parent)
+        {
+            var row = Ui<RectTransform>(channel + "Slider", parent).gameObject;
+            var slider = Ui<Slider>("Slider", row.transform);
+            Ui<Image>("Background", slider.transform);
+            return row;
+        }
+
+        static T Ui<T>(string name, Transform parent) where T : Component
+        {
+            var go = new GameObject(name, typeof(RectTransform));
+            go.transform.SetParent(parent, false);
+            return go.GetComponent<T>() ?? go.AddComponent<T>();
+        }
+    }
+}
