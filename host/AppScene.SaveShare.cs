@@ -71,6 +71,8 @@ namespace Host
             share.photoShootObjectMale = new GameObject("PhotoshootMale").AddComponent<Photoshoot>();
             share.photoShootObjectFemale = new GameObject("PhotoshootFemale").AddComponent<Photoshoot>();
             share.photoShootObjectMale.cam = share.photoShootObjectFemale.cam = mainCamera;
+            share.photoShootObjectMale.photoshoot = new[] { new Photoshoot.PhotoshootItem() };
+            share.photoShootObjectFemale.photoshoot = new[] { new Photoshoot.PhotoshootItem() };
             share.ThingsToToggleForShare = new GameObject[0];
             share.backList = new[] { new GameObject("Backdrop1"), new GameObject("Backdrop2") };
 

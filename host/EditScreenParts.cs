@@ -14,7 +14,7 @@ namespace Host
     /// </summary>
     public static class EditScreenParts
     {
-        public static void Add(Transform canvas, SelectionPanelManager panel)
+        public static void Add(Transform canvas, SelectionPanelManager panel, CameraController cameraController, MobileEditAvatarView editView)
         {
             new GameObject("CameraBoneTarget").AddComponent<CameraBoneTarget>();
             // The picker camera's quad shows the hue pad; its material is the one the pickers set the hue on.
@@ -30,6 +30,41 @@ namespace Host
             helpers.SelectionPanelContent = content;
             helpers.items = new List<HelperBasePrefabItems> { new HelperBasePrefabItems { helperBaseType = "Color", gameObject = ColorPicker(prefabs.transform, prefabs.transform) } };
             prefabs.SetActive(true);
+
+            // The height slider (metres; the backdrop scales with it).
+            var height = Ui<HeightTextUpdate>("HeightTextUpdate", canvas);
+            height.InputSlider = Ui<Slider>("HeightSlider", height.transform);
+            height.InputSlider.minValue = 1.2f;
+            height.InputSlider.maxValue = 2.2f;
+            height.MetricText = Ui<TMPro.TextMeshProUGUI>("Metric", height.transform);
+            height.ImperialText = Ui<TMPro.TextMeshProUGUI>("Imperial", height.transform);
+            height.MetricButton = Ui<Button>("MetricButton", height.transform);
+            height.ImperialButton = Ui<Button>("ImperialButton", height.transform);
+            height.background = new GameObject("Backdrop");
+
+            // The picture mode's poses (the edit view's pose list) and the random button over the item list.
+            var poses = new GameObject("PoseHelper").AddComponent<PoseHelper>();
+            poses.Items = new List<PoseHelperItem>();
+            foreach (var name in new[] { "Wave", "Stand", "Sit" })
+                poses.Items.Add(new PoseHelperItem { clip = new AnimationClip { name = name }, icon = new Texture2D(4, 4) });
+            var random = Ui<RandomSelection>("RandomSelection", canvas);
+            random.CategoryRandomButtonHolder = Ui<RectTransform>("RandomButtonHolder", random.transform).gameObject;
+            random.CategoryRandomButton = Ui<Button>("RandomButton", random.CategoryRandomButtonHolder.transform);
+            random.ItemScroll = Ui<RectTransform>("ItemScroll", random.transform);
+            random.mobileEditAvatarView = editView;
+
+            // Spin: the spinner the avatar stands on turns by drags on the rotator panel.
+            var spinner = cameraController.CharacterSpinner;
+            if (spinner.GetComponent<Rigidbody>() == null) spinner.gameObject.AddComponent<Rigidbody>().useGravity = false;
+            Ui<VRAvatarRotator>("AvatarRotator", canvas).CharacterSpinnerObject = spinner;
+
+            // Click the figure: the figure's capsule under the spinner.
+            var figureClick = new GameObject("FigureMouseSelect");
+            figureClick.transform.SetParent(spinner, false);
+            figureClick.AddComponent<CapsuleCollider>();
+            var select = figureClick.AddComponent<FigureMouseSelect>();
+            select.cameraController = cameraController;
+            select.NoClickPanels = new[] { Object.FindObjectOfType<FigureCheck>().NoClickPanel };
         }
 
         /// <summary>The colour helper's prefab (inactive, so its Awake runs only on the shown copy); its

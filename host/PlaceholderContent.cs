@@ -31,6 +31,7 @@ namespace Host
         // The items' guids: fixed, so that a catalogue made again keeps them.
         public static readonly string MaleFigure = Id("MaleFigure"), FemaleFigure = Id("FemaleFigure");
         public static readonly string MalePose = Id("MaleTPose"), FemalePose = Id("FemaleTPose");
+        public static readonly string MaleSkin = Id("MaleSkin"), MaleSkinMesh = Id("MaleSkinMesh");
         public static readonly string Clothing = Id("Top"), Hair = Id("Hair"), Morph = Id("Nose"), Decal = Id("Tattoo"), Eyes = Id("Eyes"), Collection = Id("Collection");
 
         // An MCS-style spine under a root bone that maps to no Mecanim bone (as the product's rigs have).
@@ -66,6 +67,8 @@ namespace Host
                 Figure("Female", FemaleFigure, FemaleRig, FemaleMesh, FemalePose, catalogDir, made) };
             Avatars("Male", MaleAvatars, made[0], catalogDir, made);
             Avatars("Female", FemaleAvatars, made[1], catalogDir, made);
+            // A second skin of the male body (the edit screen's Skin list; FigureItem.Swap). (issue 16)
+            Figure("MaleSkin", MaleSkin, MaleRig, MaleSkinMesh, MalePose, catalogDir, made);
 
             var top = Compound<ClothItem>("Placeholder Top", Clothing, made);
             Export(catalogDir, "Top", Pack(top, "LEFT SHOULDER", "RIGHT SHOULDER"));

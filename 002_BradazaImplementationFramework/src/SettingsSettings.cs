@@ -96,6 +96,8 @@ public class SettingsSettings : MonoBehaviour
             }
             else
             {
+                // The guard is lifted so that the other toggle's handler switches the shown units and saves them.
+                changedUnits = false;
                 Imperial.isOn = true;
             }
         }
@@ -121,6 +123,8 @@ public class SettingsSettings : MonoBehaviour
             }
             else
             {
+                // The guard is lifted so that the other toggle's handler switches the shown units and saves them.
+                changedUnits = false;
                 Metric.isOn = true;
             }
         }

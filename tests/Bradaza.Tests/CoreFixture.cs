@@ -52,12 +52,12 @@ namespace Bradaza.Tests
             ManagerObject = null;
         }
 
-        /// <summary>Runs frames until every job is done (false after maxFrames).</summary>
+        /// <summary>Runs frames until every job is done and its events have run, as WaitForJob waits (false after maxFrames).</summary>
         public static bool RunUntilDone(params Job[] jobs) => RunUntilDone(3000, jobs);
 
         public static bool RunUntilDone(int maxFrames, params Job[] jobs)
         {
-            return Engine.RunUntil(() => jobs.All(j => j.state == Job.State.DONE), maxFrames);
+            return Engine.RunUntil(() => jobs.All(j => j.state == Job.State.DONE && j.currentEventStage == Job.JobEventStage.Finished), maxFrames);
         }
 
         public string TempPath(string name) => Path.Combine(Folder, name);

@@ -85,7 +85,7 @@ namespace BradazaImplementationFramework
 
         /// <summary>
         /// Maps container ID to its display name. Dictionary.Add throws if two containers share an
-        /// ID, which happens after a second successful fetch.
+        /// ID; a fetch replaces the list, so a second fetch (a scene loaded again) does not.
         /// </summary>
         public static Dictionary<string, string> GetLanguageOptions()
         {
@@ -101,8 +101,8 @@ namespace BradazaImplementationFramework
 
         /// <summary>
         /// Done(true) means only that the request had no error. An empty or unparsable body still
-        /// reports true. OnDownloadDone fires only on success and always before Done. Containers
-        /// are appended and never cleared, so every call adds another full set.
+        /// reports true. OnDownloadDone fires only on success and always before Done. A successful
+        /// download replaces the containers of an earlier one.
         /// </summary>
         public static void FetchLanguageContainersFromWeb(Action<bool> Done)
         {
@@ -118,6 +118,7 @@ namespace BradazaImplementationFramework
                         // JsonUtility maps JSON keys to the private [SerializeField] field names,
                         // not to the property names. It expects a top-level "languages" array.
                         LocalContainerHolder holder = JsonUtility.FromJson<LocalContainerHolder>(text);
+                        localContainers.Clear();
                         foreach (LocalContainer container in holder.languages)
                         {
                             localContainers.Add(container);

@@ -21,6 +21,7 @@ namespace Bradaza.Tests.Issue12
     public class ShopHostTests
     {
         [DllImport("Bradaza")] static extern long bradaza_stub_grant_currency(long amount);
+        [DllImport("Bradaza")] static extern int bradaza_stub_set_billing(int paid);
 
         readonly ITestOutputHelper output;
 
@@ -226,6 +227,130 @@ namespace Bradaza.Tests.Issue12
                 Assert.True(side.ArtTestingGameObject.activeSelf);
                 Click(side.ExitButton);
                 Assert.False(side.IsShowing);
+            }
+            finally
+            {
+                EndScene(scene);
+            }
+        }
+
+        // The app's own popups and parts a wired screen holds; other app components are left unset.
+        static readonly Type[] WiredParts = { typeof(CreditCardStatus), typeof(FiatCvvPopup), typeof(ConfirmLogin), typeof(SetEndOfText), typeof(FiatCartItem) };
+
+        /// <summary>Makes a child object for every unset public UI field of c, as a scene (or prefab) holds them.</summary>
+        static T Wire<T>(T c) where T : Component
+        {
+            foreach (var f in c.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance))
+            {
+                if (f.GetValue(c) is UnityEngine.Object o && o != null) continue;
+                var t = f.FieldType;
+                var go = t == typeof(GameObject) || typeof(Component).IsAssignableFrom(t) ? new GameObject(c.name + "." + f.Name, typeof(RectTransform)) : null;
+                if (go == null) continue;
+                go.transform.SetParent(c.transform, false);
+                if (t == typeof(GameObject)) { f.SetValue(c, go); continue; }
+                if (typeof(Transform).IsAssignableFrom(t)) { f.SetValue(c, go.transform); continue; }
+                if (t.IsAbstract || (t.Assembly == typeof(BuyItem).Assembly && !WiredParts.Contains(t))) { UnityEngine.Object.DestroyImmediate(go); continue; }
+                var part = go.AddComponent(t);
+                if (t.Assembly == typeof(BuyItem).Assembly) Wire(part);
+                f.SetValue(c, part);
+            }
+            return c;
+        }
+
+        [Fact]
+        public void BuyCoinsWithCard_ThroughTheStoreScreens_IsDeclinedUnpaid_AndCreditedWhenPaid()
+        {
+            var scene = StartScene();
+            try
+            {
+                var menu = Find<VRChatMenu>();
+                VRChatOAuthManager.Instance.SaveUsername("cardholder-" + Guid.NewGuid().ToString("N").Substring(0, 8));
+                Click(menu.LoginToSaveBtn);
+                Assert.True(scene.RunUntil(() => menu.IsLoggedInToVRChat(), 3000), "not signed in");
+
+                // The coin store's three screens, wired as a scene holds them.
+                var offer = Wire(Make<FiatCartItem>("CoinOffer"));
+                var packs = Make<FiatCartItemList>("FiatCartItemList");
+                packs.CoinOfferPrefab = offer.gameObject;
+                Wire(packs);
+                var form = Make<FiatAddCreditCard>("FiatAddCreditCard");
+                form.statesDocument = new TextAsset("{\"States\":[{\"Text\":\"Select\",\"Abbreviation\":\"\"},{\"Text\":\"California\",\"Abbreviation\":\"CA\"}]}");
+                form.countriesDocument = new TextAsset("{\"Countries\":[{\"Text\":\"Select\",\"Code\":\"\"},{\"Text\":\"United States\",\"Code\":\"US\"},{\"Text\":\"Germany\",\"Code\":\"DE\"}]}");
+                Wire(form);
+                var cards = Make<FiatViewCreditCardList>("FiatViewCreditCardList");
+                cards.AddCreditCard = form;
+                Wire(cards);
+                scene.RunUntil(() => false, 2);
+                var store = FiatCartStateControl.Instance;
+
+                // Coin packs listed from the shop; picking one puts it in the cart.
+                Click(store.AddCoinsButton);
+                Assert.Equal(FiatCartState.FiatCartItemList, store.CurrentFiatCartState);
+                var offers = packs.CoinOffersParent.GetComponentsInChildren<FiatCartItem>(true);
+                Assert.Equal(new[] { "500 Coins", "1,200 Coins" }, offers.Select(o => o.CoinText.text));
+                Click(offers[0].SelectedButton);
+
+                // No saved card: the card form opens. Its own check keeps Pay off while a field is empty.
+                Assert.True(scene.RunUntil(() => store.CurrentFiatCartState == FiatCartState.NewCreditCard, 500), "card form not reached");
+                form.FirstNameInput.text = "Test"; form.LastNameInput.text = "User"; form.MMInput.text = "11"; form.YYInput.text = "37";
+                form.CVVInput.text = "456"; form.CityInput.text = "Town"; form.PostalCodeInput.text = "12345"; form.AddressInput.text = "1 Street";
+                form.CountryDropdown.value = 1;
+                form.StateDropdown.value = 1;
+                form.CardInput.onEndEdit.Invoke(form.CardInput.text);
+                Assert.False(form.ConfirmAndPayButton.interactable);
+
+                // A number that fails the server's check is refused; the form stays open.
+                form.CardInput.text = "4111 1111 1111 1112";
+                form.CardInput.onEndEdit.Invoke(form.CardInput.text);
+                Assert.True(form.ConfirmAndPayButton.interactable);
+                Click(form.ConfirmAndPayButton);
+                Assert.True(scene.RunUntil(() => form.creditCardStatus.MainPanel.activeSelf, 500));
+                Assert.Contains("error adding", form.creditCardStatus.SubText.text);
+                Click(form.creditCardStatus.OkayButton);
+                Assert.Equal(FiatCartState.NewCreditCard, store.CurrentFiatCartState);
+
+                form.CardInput.text = "4111 1111 1111 1111";
+                Click(form.ConfirmAndPayButton);
+                Assert.True(scene.RunUntil(() => form.creditCardStatus.MainPanel.activeSelf, 500));
+                Assert.Contains("successfully added", form.creditCardStatus.SubText.text);
+                Click(form.creditCardStatus.OkayButton);
+                Assert.Equal(FiatCartState.CreditCardList, store.CurrentFiatCartState);
+
+                // The card list with the cart's totals; paying asks for the CVV.
+                Assert.True(scene.RunUntil(() => cards.MainPanel.activeSelf, 500), "card list not shown");
+                Assert.Contains("1111", cards.CCListInput.options[0].text);
+                Assert.Equal("$4.99", cards.TotalText.text);
+                bool Pay()
+                {
+                    cards.creditCardStatus.MainPanel.SetActive(false);
+                    Click(cards.ConfirmAndPayButton);
+                    Assert.True(cards.cvvPopup.MainPanel.activeSelf);
+                    cards.cvvPopup.CVVInput.text = "456";
+                    Click(cards.cvvPopup.OkayButton);
+                    Assert.True(scene.RunUntil(() => cards.creditCardStatus.MainPanel.activeSelf, 500), "no answer to the payment");
+                    return cards.creditCardStatus.SubText.text.Contains("complete");
+                }
+
+                Assert.False(Pay());
+                Assert.Contains("issue processing", cards.creditCardStatus.SubText.text);
+                Click(cards.creditCardStatus.OkayButton);
+                Assert.True(cards.MainPanel.activeSelf);
+                scene.RunUntil(() => false, 5);
+                Assert.Equal("0", store.CoinBalance.text);
+
+                bradaza_stub_set_billing(1);
+                try
+                {
+                    Assert.True(Pay());
+                    Assert.Contains("500 coins", cards.creditCardStatus.SubText.text);
+                    Assert.True(scene.RunUntil(() => store.CoinBalance.text == "500", 500));
+                    Click(cards.creditCardStatus.OkayButton);
+                    Assert.Equal(FiatCartState.Closed, store.CurrentFiatCartState);
+                }
+                finally
+                {
+                    bradaza_stub_set_billing(0);
+                }
             }
             finally
             {

@@ -32,6 +32,9 @@ namespace Bradaza.Tests.Issue14
 
                 Assert.Equal(new[] { "Unknown -> Splash", "Splash -> Login", "Login -> ContentInstall", "ContentInstall -> EditAvatar" }, scene.StateChanges);
                 Assert.Equal(AppStateControl.AppState.EditAvatar, scene.StateControl.CurrentAppState);
+                // The app talks to the web stand-in named in StreamingAssets/remoteAPISettings.json.
+                Assert.Equal(scene.Web.BaseUrl, BradazaAppManager.BaseURL);
+                Assert.StartsWith("http://127.0.0.1:", BradazaAppManager.BaseURL);
 
                 // The loaded avatar: an AvatarItem in the scene holding the male base figure, its rig and its skinned mesh.
                 var avatar = BradazaAppManager.GetCurrentAvatarItem();

@@ -69,12 +69,14 @@ namespace Bradaza.Tests.Issue16
             Assert.True(top == null);
         }
 
-        // Job 9: a collection puts on all its items (Loader.LoadCollection).
+        // Job 9: a collection puts on all its items (Loader.LoadCollection); its top evicts the worn top
+        // of the same regions and layer (ALEManager), so one top is worn.
         [Fact]
-        public void Collection_PutsOnItsItems()
+        public void Collection_PutsOnItsItems_EvictingTheWornTop()
         {
-            app.TakeOff("Tops", PlaceholderContent.Clothing);
+            if (!app.Wears(PlaceholderContent.Clothing)) app.Pick("Tops", PlaceholderContent.Clothing);
             app.TakeOff("Hair", PlaceholderContent.Hair);
+            var wornTop = app.Avatar.CompoundManager.GetCompoundItem(PlaceholderContent.Clothing);
             // A collection is shown by no sub-category: FigureCheck's own download, then its put-on.
             bool downloaded = false;
             FigureCheck._instance.OnDoneDownload.AddListener(id => downloaded |= id == PlaceholderContent.Collection);
@@ -83,8 +85,9 @@ namespace Bradaza.Tests.Issue16
             FigureCheck._instance.UpdateFigureWithItem(PlaceholderContent.Collection, "None");
             Assert.True(app.RunUntil(() => !app.Busy));
             app.Frames(5);
-            Assert.True(app.Wears(PlaceholderContent.Clothing));
             Assert.True(app.Wears(PlaceholderContent.Hair));
+            Assert.Single(app.Avatar.GetComponentsInChildren<ClothItem>(), c => c.BradazaGuid == PlaceholderContent.Clothing);
+            Assert.True(wornTop == null, "the worn top was not evicted");
         }
 
         // Job 10: a morph card sets the morph (MorphableManager.SetMorph, weight 1); the panel's morph
@@ -104,6 +107,28 @@ namespace Bradaza.Tests.Issue16
             Assert.True(slider.gameObject.activeSelf);
             slider.value = 0.25f;
             Assert.True(app.RunUntil(() => System.Math.Abs(body.GetBlendShapeWeight(shape) - 25f) < 0.5f, 500), "weight " + body.GetBlendShapeWeight(shape));
+        }
+
+        // Job 11: a skin card swaps the avatar's figure (FigureItem.Swap -> Loader.LoadFigure): the body is the
+        // skin's mesh on the same rig; the base skin's card swaps back.
+        [Fact]
+        public void Skin_SwapsTheFigure_AndBack()
+        {
+            string Figure() => app.Avatar.BodyManager.BaseFigure.BradazaGuid;
+            try
+            {
+                app.Pick("Skin", PlaceholderContent.MaleSkin);
+                Assert.Equal(PlaceholderContent.MaleSkin, Figure());
+                var meshes = app.Avatar.BodyManager.BaseFigure.GetComponentsInChildren<MeshItem>().Select(m => m.BradazaGuid).ToList();
+                Assert.Contains(PlaceholderContent.MaleSkinMesh, meshes);
+                Assert.DoesNotContain(PlaceholderContent.MaleMesh, meshes);
+                Assert.Contains(app.Avatar.GetComponentsInChildren<RigItem>(true), r => r.BradazaGuid == PlaceholderContent.MaleRig);
+            }
+            finally
+            {
+                if (Figure() != PlaceholderContent.MaleFigure) app.Pick("Skin", PlaceholderContent.MaleFigure);
+            }
+            Assert.Equal(PlaceholderContent.MaleFigure, Figure());
         }
 
         // Job 12: a decal card puts the decal on the body's mesh (Loader.LoadDecal); its card again

@@ -41,7 +41,7 @@ namespace Bradaza.Tests.Issue19
             Assert.Equal(Content.Eyes, eyes.GetResult().eyeItem.BradazaGuid);
             Assert.Equal(Content.Morph, morph.GetResult().morphableItem.BradazaGuid);
             Assert.NotNull(decal.GetResult().decalItem);
-            Assert.Equal(Content.MalePose, pose.GetResult().poseItem.BradazaGuid);
+            Assert.Contains(pose.GetResult().gameObject.GetComponents<PoseItem>(), p => p.BradazaGuid == Content.MalePose);
             Assert.Equal(Content.MaleRig, rig.GetResult().rigItem.BradazaGuid);
             Assert.Equal(Content.MaleMesh, mesh.GetResult().meshItem.BradazaGuid);
         }

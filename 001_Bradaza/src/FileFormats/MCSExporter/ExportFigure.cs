@@ -908,6 +908,8 @@ namespace Bradaza.FileFormats.MCSExporter
 				System.Diagnostics.Process process = new System.Diagnostics.Process();
 				process.StartInfo.FileName = cmdfile;
 				process.StartInfo.Arguments = args;
+				// Where there is no CMD.exe (Linux, macOS) the same command line runs through sh.
+				if (!OperatingSystem.IsWindows()) { process.StartInfo.FileName = "/bin/sh"; process.StartInfo.Arguments = "-c \"" + args.Substring(3).Replace("\"", "\\\"") + "\""; }
 				process.StartInfo.WindowStyle = System.Diagnostics.ProcessWindowStyle.Hidden;
 				process.StartInfo.CreateNoWindow = true;
 

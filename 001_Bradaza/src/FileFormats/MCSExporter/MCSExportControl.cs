@@ -705,7 +705,7 @@ namespace Bradaza.FileFormats.MCSExporter
         //Read in config settings and parse them into a class.
         public static FigureConfiguarionData GetConfigData(string path)
         {
-            return new FigureConfiguarionData(path);
+            return new FigureConfiguarionData(path, true); // (path): the (string json) constructor would be chosen
         }
 
         //Parse config settings for each figurecomponent

@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine API (UnityEngine.Physics, Collider, BoxCollider, SphereCollider, CapsuleCollider,
-// MeshCollider, Rigidbody, RaycastHit, PhysicMaterial); not Unity's code. No physics simulation: raycasts miss.
+// MeshCollider, Rigidbody, RaycastHit, PhysicMaterial); not Unity's code. No physics simulation: raycasts miss, except RaycastNonAlloc returns the hits a test sets (SimulatedHits).
 using System;
 
 namespace UnityEngine
@@ -147,9 +147,19 @@ namespace UnityEngine
         public static RaycastHit[] RaycastAll(Ray ray) => new RaycastHit[0];
         public static RaycastHit[] RaycastAll(Ray ray, float maxDistance) => new RaycastHit[0];
         public static RaycastHit[] RaycastAll(Ray ray, float maxDistance, int layerMask) => new RaycastHit[0];
-        public static int RaycastNonAlloc(Ray ray, RaycastHit[] results) => 0;
-        public static int RaycastNonAlloc(Ray ray, RaycastHit[] results, float maxDistance) => 0;
-        public static int RaycastNonAlloc(Ray ray, RaycastHit[] results, float maxDistance, int layerMask) => 0;
+        public static int RaycastNonAlloc(Ray ray, RaycastHit[] results) => RaycastNonAlloc(ray, results, float.PositiveInfinity);
+        public static int RaycastNonAlloc(Ray ray, RaycastHit[] results, float maxDistance, int layerMask) => RaycastNonAlloc(ray, results, maxDistance);
+        public static int RaycastNonAlloc(Ray ray, RaycastHit[] results, float maxDistance)
+        {
+            int n = 0;
+            foreach (var hit in SimulatedHits)
+                if (n < results.Length && hit.collider != null && hit.collider.enabled && hit.distance <= maxDistance) results[n++] = hit;
+            return n;
+        }
+
+        /// <summary>Stand-in helper: with no physics to find them, the hits a test (or host) sets are what RaycastNonAlloc
+        /// returns, for any ray (those of destroyed or disabled colliders and beyond maxDistance left out).</summary>
+        public static RaycastHit[] SimulatedHits = new RaycastHit[0];
         public static bool SphereCast(Vector3 origin, float radius, Vector3 direction, out RaycastHit hitInfo) { hitInfo = default; return false; }
         public static bool SphereCast(Vector3 origin, float radius, Vector3 direction, out RaycastHit hitInfo, float maxDistance) { hitInfo = default; return false; }
         public static bool SphereCast(Vector3 origin, float radius, Vector3 direction, out RaycastHit hitInfo, float maxDistance, int layerMask) { hitInfo = default; return false; }

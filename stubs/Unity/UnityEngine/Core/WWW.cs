@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine API (UnityEngine.WWW); not Unity's code.
-// Real HTTP through HttpClient (http/https); file:// URLs are read from disk. The request starts in the constructor;
+// Real HTTP through HttpClient (http/https) to this machine only (any other host fails as offline); file:// URLs are read from disk. The request starts in the constructor;
 // yield the WWW in a coroutine (it is a CustomYieldInstruction) or poll isDone.
 using System;
 using System.Collections.Generic;
@@ -36,6 +36,11 @@ namespace UnityEngine
                 if (uri.IsFile)
                 {
                     m_Bytes = File.ReadAllBytes(uri.LocalPath);
+                    return;
+                }
+                if (!uri.IsLoopback)
+                {
+                    m_Error = "Cannot resolve destination host"; // offline: no run reaches a host off this machine
                     return;
                 }
                 using var req = new HttpRequestMessage(postData != null ? HttpMethod.Post : HttpMethod.Get, uri);

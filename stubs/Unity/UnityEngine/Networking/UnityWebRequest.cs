@@ -1,6 +1,7 @@
 // Stand-in for the Unity engine API (UnityEngine.Networking: UnityWebRequest, UnityWebRequestAsyncOperation,
 // DownloadHandler(Buffer/Texture), UploadHandler(Raw), multipart form sections, UnityWebRequestTexture); not Unity's code.
-// Requests really go out through HttpClient (file:// URIs are read from disk, as Unity does). The result is written by
+// Requests really go out through HttpClient to this machine (127.0.0.1/localhost; any other host fails as offline;
+// file:// URIs are read from disk, as Unity does). The result is written by
 // the worker thread, then the operation is marked done, so a coroutine that yields SendWebRequest() resumes on the
 // first frame after the response (or the error) has arrived. Errors follow Unity 2018/2019: a transport failure or
 // timeout sets isNetworkError with responseCode 0; a status of 400 or more sets isHttpError and keeps the body.
@@ -271,6 +272,10 @@ namespace UnityEngine.Networking
                 else if (target.Scheme != "http" && target.Scheme != "https")
                 {
                     Fail("Unsupported Protocol");
+                }
+                else if (!target.IsLoopback)
+                {
+                    Fail("Cannot resolve destination host"); // offline: no run reaches a host off this machine
                 }
                 else
                 {
