@@ -15,6 +15,8 @@ namespace Host
                                     DesktopShareView share, DesktopExportView export)
         {
             new GameObject("VRChatAppNetwork").AddComponent<VRChatAppNetwork>();
+            Fill(new GameObject("AssetUploadCart").AddComponent<AssetUploadCart>(), "MainPanel", "ItemCountText", "TotalText", "BuyButton",
+                "CancelButton", "ProcessingObject").statusPopup = menu.statusPopup;
             Fill(new GameObject("HeightTextUpdate").AddComponent<HeightTextUpdate>(), "InputSlider", "MetricText", "ImperialText", "MetricButton", "ImperialButton");
             new GameObject("PoseHelper").AddComponent<PoseHelper>().Items = new List<PoseHelperItem>();
             Fill(new GameObject("ResetAvatar").AddComponent<ResetAvatar>(), "ResetButton", "ResetConfirmPopup", "CancelButton", "ConfirmButton").cameraControl = cameraController;

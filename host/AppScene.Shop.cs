@@ -11,7 +11,7 @@ namespace Host
     // The scene's objects of the shop, card, settings and language jobs (JOBS.md 33-37): BuyItem's
     // confirmation popup and blockers, the coin store's screens (coin packs, card list, CVV popup,
     // card form with its country/state lists), the settings panel's billing and art-testing tabs and
-    // the units' height text, and the language picker with a few of the texts it relabels. All
+    // the units' height text and the quality's post-processing layer, and the language picker with a few of the texts it relabels. All
     // popups of the store share the scene's one CreditCardStatus. Part of AppScene.CreateObjects.
     public sealed partial class AppScene
     {
@@ -72,6 +72,7 @@ namespace Host
             Fill(billing, "AddCardButton");
             billing.addCreditCard = form;
             settings.heightTextUpdate = UnityEngine.Object.FindObjectOfType<HeightTextUpdate>();
+            settings.editAvatarView.PostProcessing = GameObject.Find("Main Camera").AddComponent<UnityEngine.Rendering.PostProcessing.PostProcessLayer>();
 
             // The language picker and the texts it relabels (the other lists of the component are empty here).
             var texts = new GameObject("LanguageTexts").AddComponent<AppLocalizationTextRef>();

@@ -31,20 +31,18 @@ namespace Host
             helpers.items = new List<HelperBasePrefabItems> { new HelperBasePrefabItems { helperBaseType = "Color", gameObject = ColorPicker(prefabs.transform, prefabs.transform) } };
             prefabs.SetActive(true);
 
-            // The height slider (metres; the backdrop scales with it).
-            var height = Ui<HeightTextUpdate>("HeightTextUpdate", canvas);
-            height.InputSlider = Ui<Slider>("HeightSlider", height.transform);
+            // The height slider (metres; the backdrop scales with it) and the picture mode's poses: the scene's
+            // (AppScene's save/share part makes them) given their range, backdrop and pose clips.
+            var height = Object.FindObjectOfType<HeightTextUpdate>() ?? Ui<HeightTextUpdate>("HeightTextUpdate", canvas);
+            if (height.InputSlider == null) height.InputSlider = Ui<Slider>("HeightSlider", height.transform);
             height.InputSlider.minValue = 1.2f;
             height.InputSlider.maxValue = 2.2f;
-            height.MetricText = Ui<TMPro.TextMeshProUGUI>("Metric", height.transform);
-            height.ImperialText = Ui<TMPro.TextMeshProUGUI>("Imperial", height.transform);
-            height.MetricButton = Ui<Button>("MetricButton", height.transform);
-            height.ImperialButton = Ui<Button>("ImperialButton", height.transform);
-            height.background = new GameObject("Backdrop");
-
-            // The picture mode's poses (the edit view's pose list) and the random button over the item list.
-            var poses = new GameObject("PoseHelper").AddComponent<PoseHelper>();
-            poses.Items = new List<PoseHelperItem>();
+            if (height.MetricText == null) height.MetricText = Ui<TMPro.TextMeshProUGUI>("Metric", height.transform);
+            if (height.ImperialText == null) height.ImperialText = Ui<TMPro.TextMeshProUGUI>("Imperial", height.transform);
+            if (height.background == null) height.background = new GameObject("Backdrop");
+            var poses = Object.FindObjectOfType<PoseHelper>() ?? new GameObject("PoseHelper").AddComponent<PoseHelper>();
+            if (poses.Items == null || poses.Items.Count == 0)
+                poses.Items = new List<PoseHelperItem>();
             foreach (var name in new[] { "Wave", "Stand", "Sit" })
                 poses.Items.Add(new PoseHelperItem { clip = new AnimationClip { name = name }, icon = new Texture2D(4, 4) });
             var random = Ui<RandomSelection>("RandomSelection", canvas);
@@ -52,6 +50,14 @@ namespace Host
             random.CategoryRandomButton = Ui<Button>("RandomButton", random.CategoryRandomButtonHolder.transform);
             random.ItemScroll = Ui<RectTransform>("ItemScroll", random.transform);
             random.mobileEditAvatarView = editView;
+
+            // The side panel sits on the right of the screen: the camera takes touches left of it. The camera's
+            // start view is the whole body (CameraBoneTarget's "Body" zoom), its zoom kept in range; without a
+            // start zoom the field of view is 0 and drags turn nothing.
+            if (cameraController.SidePanel != null) cameraController.SidePanel.position = new Vector3(Screen.width * 0.75f, Screen.height * 0.5f, 0f);
+            cameraController.startZoom = 45f;
+            cameraController.startPanY = 1f;
+            cameraController.ZoomClamp = true;
 
             // Spin: the spinner the avatar stands on turns by drags on the rotator panel.
             var spinner = cameraController.CharacterSpinner;

@@ -71,8 +71,10 @@ namespace Host
             Figure("MaleSkin", MaleSkin, MaleRig, MaleSkinMesh, MalePose, catalogDir, made);
 
             var top = Compound<ClothItem>("Placeholder Top", Clothing, made);
+            top.HELZBias = 4; // the tops' layer over the body (0): evicts only items of its layer and regions (issue 16)
             Export(catalogDir, "Top", Pack(top, "LEFT SHOULDER", "RIGHT SHOULDER"));
             var hair = Compound<HairItem>("Placeholder Hair", Hair, made);
+            hair.HELZBias = 6;
             Export(catalogDir, "Hair", Pack(hair, "HEAD"));
             Export(catalogDir, "Eyes", EyePrimitives(made));
             Export(catalogDir, "Nose", MorphPrimitives(meshes));
@@ -172,6 +174,7 @@ namespace Host
             hammer.ProcessingFigure = figure;
             hammer.ci = item;
             if (regions != null) item.Tags.AddRange(regions);
+            if (regions != null) item.HELRegions.AddRange(regions); // the eviction (ALEManager) regions (issue 16)
             hammer.Discover();
             // The authoring step that gives the materials their tint regions from the shader's colour properties (issue 16: colour tint).
             hammer.InjectColorPaletteData(ColorPaletteUtils.PopulateColorPaletteContainer(item.gameObject));
@@ -301,10 +304,14 @@ namespace Host
                 var bone = new GameObject(BoneNames[i]).transform;
                 bone.SetParent(up, false);
                 bone.localPosition = new Vector3(0, i == 0 ? 0f : i == 1 ? 1f : 0.12f, 0);
+                // Bone guids follow the rig guid and bone name, so skeletons of one rig share them.
+                bone.gameObject.AddComponent<BoneItem>().Init(Id(rigGuid + "/" + BoneNames[i]), BoneNames[i], rigGuid);
                 up = bone;
             }
             var rig = parent.Find(BoneNames[0]).gameObject.AddComponent<RigItem>();
             rig.Init(rigGuid, rigName);
+            foreach (BoneItem bone in rig.Skeleton.Values)
+                bone.rigItem = rig;
             return rig;
         }
 

@@ -1,10 +1,61 @@
+using System;
+using System.Threading;
+using Bradaza.Asset;
+using BradazaImplementationFramework;
+using UnityEngine.StandIn;
+
 namespace Host
 {
+    /// <summary>
+    /// The start: `dotnet run --project host [-- --data FOLDER --frames N]`. Builds the app's scene
+    /// (AppScene) in FOLDER (default: a fresh temporary folder) and runs the player loop, printing the
+    /// app's state changes and log, until N frames have run, standard input closes or Ctrl+C; then
+    /// the app quits and the web stand-in stops.
+    /// </summary>
     public static class Program
     {
-        public static void Main(string[] args)
+        static volatile bool stop;
+
+        public static int Main(string[] args)
         {
-            PlaceholderContent.Generate(args.Length > 0 ? args[0] : System.IO.Path.Combine(System.AppContext.BaseDirectory, "catalog"));
+            string data = null;
+            int frames = -1;
+            for (int i = 0; i + 1 < args.Length; i += 2)
+            {
+                if (args[i] == "--data") data = args[i + 1];
+                else if (args[i] == "--frames") frames = int.Parse(args[i + 1]);
+                else return Usage();
+            }
+            if (args.Length % 2 != 0) return Usage();
+
+            Console.CancelKeyPress += (_, e) => { e.Cancel = true; stop = true; };
+            new Thread(() => { string line; while ((line = Console.In.ReadLine()) != null) Commands.Pending.Enqueue(line); stop = true; }) { IsBackground = true }.Start();
+
+            using (var scene = AppScene.Load(data, Console.WriteLine))
+            {
+                bool shown = false;
+                for (int frame = 0; (!stop || !Commands.Pending.IsEmpty) && (frames < 0 || frame < frames); frame++)
+                {
+                    Engine.Tick();
+                    if (!shown && scene.InEditScreen)
+                    {
+                        shown = true;
+                        var avatar = BradazaAppManager.GetCurrentAvatarItem();
+                        Console.WriteLine("Edit screen at frame " + frame + ": avatar \"" + avatar.name + "\" with figure \""
+                            + avatar.GetComponentInChildren<FigureItem>()?.name + "\", rig \"" + avatar.GetComponentInChildren<RigItem>()?.name
+                            + "\", mesh \"" + avatar.GetComponentInChildren<MeshItem>()?.name + "\"");
+                    }
+                    while (shown && Commands.Pending.TryDequeue(out var command)) Commands.Run(scene, command);
+                }
+                Console.WriteLine("Quitting");
+            }
+            return 0;
+        }
+
+        static int Usage()
+        {
+            Console.Error.WriteLine("usage: dotnet run --project host [-- [--data FOLDER] [--frames N]]");
+            return 2;
         }
     }
 }

@@ -366,7 +366,7 @@ public class AppStateControl : MonoBehaviour
         done?.Invoke();
     }
 
-    private IEnumerator GetAvatarSlotCount(string sessionId)
+    internal IEnumerator GetAvatarSlotCount(string sessionId)
     {
         var url = BradazaAppManager.BaseURL + "/api/v3/vrchat/settings";
         var request = UnityWebRequest.Get(url);

@@ -1151,7 +1151,9 @@ public class CameraController : MonoBehaviour
         Debug.Log("Captured: " + path);
         if (open) {
             // Opens the PNG with the operating system's default handler for the file.
-            Process.Start(path);
+            // A machine without a viewer for PNG files keeps the file; the capture is not retried.
+            try { Process.Start(new ProcessStartInfo(path) { UseShellExecute = true }); }
+            catch (Exception e) { Debug.LogWarning("No viewer opened for " + path + ": " + e.Message); }
         }
     }
 

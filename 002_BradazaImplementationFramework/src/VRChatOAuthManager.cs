@@ -189,6 +189,9 @@ public class VRChatOAuthManager : MonoBehaviour
         BradazaAppManager.IsLoggedIn = true;
         SaveSessionId(response.session_id);
         SaveUsername(string.IsNullOrEmpty(response.username) ? username : response.username);
+        // The user's avatar slots, as the start fetches them for a saved session (Send to VRChat checks them).
+        var stateControl = FindObjectOfType<AppStateControl>();
+        if (stateControl != null) yield return stateControl.GetAvatarSlotCount(response.session_id);
         job.vrchatUserName = currentUserName;
         job.CompleteWithSuccess();
     }

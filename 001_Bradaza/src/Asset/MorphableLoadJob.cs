@@ -111,9 +111,9 @@ namespace Bradaza.Asset
                     fetchJob.OnJobFinally += (Job a) =>
                     {
                         // The guid must map to a primitive in the fetched record. A failed job, a
-                        // null primitives map or a null entry aborts this job, so Execute never
-                        // sees a null container from this path.
-                        if (a.wasSuccess == false || fetchJob.primitives == null || fetchJob.primitives[this.param.guid] == null)
+                        // null primitives map or a missing or null entry aborts this job, so Execute
+                        // never sees a null container from this path.
+                        if (a.wasSuccess == false || fetchJob.primitives == null || !fetchJob.primitives.TryGetValue(this.param.guid, out var fetched) || fetched == null)
                         {
                             UnityEngine.Debug.LogError("Failed to fetch morph: " + this.param.guid);
                             this.Abort();

@@ -159,9 +159,6 @@ namespace DG.Tweening
             }
         }
 
-        /// <summary>Number of tweens alive (stand-in helper).</summary>
-        public static int TotalActiveTweens() { return s_Tweens.Count; }
-
         /// <summary>Kills every tween whose id, string id or target equals targetOrId; returns how many.</summary>
         public static int Kill(object targetOrId, bool complete = false)
         {
@@ -174,17 +171,6 @@ namespace DG.Tweening
                 if (!match) continue;
                 if (complete) t.Finish();
                 else t.Kill();
-                n++;
-            }
-            return n;
-        }
-
-        public static int KillAll(bool complete = false)
-        {
-            int n = 0;
-            foreach (var t in s_Tweens.ToArray())
-            {
-                if (complete) t.Finish(); else t.Kill();
                 n++;
             }
             return n;
@@ -365,20 +351,11 @@ namespace DG.Tweening
             return t != null && t.active;
         }
 
-        public static bool IsPlaying(this Tween t)
-        {
-            return t != null && t.active && t.isPlaying;
-        }
-
         public static float Duration(this Tween t, bool includeLoops = true)
         {
             return t == null ? 0f : t.duration;
         }
 
-        public static float Elapsed(this Tween t, bool includeLoops = true)
-        {
-            return t == null ? 0f : t.position;
-        }
     }
 
     /// <summary>Robert Penner's easing equations, as DOTween uses them (overshoot 1.70158, period 0 for elastic).</summary>

@@ -86,7 +86,6 @@ namespace Holoville.HOTween
         }
 
         public TweenParms Ease(EaseType p_easeType) { easeType = p_easeType; return this; }
-        public TweenParms Delay(float p_delay) { delay = p_delay; return this; }
         public TweenParms Id(object p_id) { id = p_id; return this; }
         public TweenParms OnStart(TweenCallback p_function) { onStart = p_function; return this; }
         public TweenParms OnUpdate(TweenCallback p_function) { onUpdate = p_function; return this; }

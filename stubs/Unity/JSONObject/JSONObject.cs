@@ -22,11 +22,6 @@ public class JSONObject
 
     public float f { get { return (float)n; } }
 
-    public bool IsNull { get { return type == Type.NULL; } }
-    public bool IsNumber { get { return type == Type.NUMBER; } }
-    public bool IsString { get { return type == Type.STRING; } }
-    public bool IsBool { get { return type == Type.BOOL; } }
-    public bool IsObject { get { return type == Type.OBJECT; } }
     public bool IsArray { get { return type == Type.ARRAY; } }
     public int Count { get { return list == null ? 0 : list.Count; } }
 

@@ -12,7 +12,6 @@ namespace UnityEngine.Rendering.PostProcessing
     public sealed class FastApproximateAntialiasing
     {
         public bool fastMode = false;
-        public bool keepAlpha = false;
     }
 
     public sealed class PostProcessLayer : MonoBehaviour
@@ -21,7 +20,6 @@ namespace UnityEngine.Rendering.PostProcessing
 
         public Transform volumeTrigger;
         public LayerMask volumeLayer;
-        public bool stopNaNPropagation = true;
         public Antialiasing antialiasingMode = Antialiasing.None;
         public FastApproximateAntialiasing fastApproximateAntialiasing = new FastApproximateAntialiasing();
 
@@ -38,7 +36,6 @@ namespace UnityEngine.Rendering.PostProcessing
     {
         public PostProcessProfile sharedProfile;
         public bool isGlobal = false;
-        public float blendDistance = 0f;
         public float weight = 1f;
         public float priority = 0f;
 

@@ -21,8 +21,6 @@ namespace TMPro
 
         public float fontSize { get; set; } = 36f;
 
-        public bool enableAutoSizing { get; set; }
-
         /// <summary>Bounds of the laid-out text; with no font engine it is an empty box at the origin.</summary>
         public Bounds textBounds { get { return new Bounds(Vector3.zero, Vector3.zero); } }
 
@@ -58,8 +56,6 @@ namespace TMPro
 
         public SubmitEvent onEndEdit { get { return m_OnEndEdit; } set { m_OnEndEdit = value; } }
         public OnChangeEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
-        public SelectionEvent onSelect { get { return m_OnSelect; } set { m_OnSelect = value; } }
-        public SelectionEvent onDeselect { get { return m_OnDeselect; } set { m_OnDeselect = value; } }
 
         public int characterLimit { get; set; }
         public TMP_Text textComponent { get; set; }

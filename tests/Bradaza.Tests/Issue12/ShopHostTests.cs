@@ -234,29 +234,6 @@ namespace Bradaza.Tests.Issue12
             }
         }
 
-        // The app's own popups and parts a wired screen holds; other app components are left unset.
-        static readonly Type[] WiredParts = { typeof(CreditCardStatus), typeof(FiatCvvPopup), typeof(ConfirmLogin), typeof(SetEndOfText), typeof(FiatCartItem) };
-
-        /// <summary>Makes a child object for every unset public UI field of c, as a scene (or prefab) holds them.</summary>
-        static T Wire<T>(T c) where T : Component
-        {
-            foreach (var f in c.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance))
-            {
-                if (f.GetValue(c) is UnityEngine.Object o && o != null) continue;
-                var t = f.FieldType;
-                var go = t == typeof(GameObject) || typeof(Component).IsAssignableFrom(t) ? new GameObject(c.name + "." + f.Name, typeof(RectTransform)) : null;
-                if (go == null) continue;
-                go.transform.SetParent(c.transform, false);
-                if (t == typeof(GameObject)) { f.SetValue(c, go); continue; }
-                if (typeof(Transform).IsAssignableFrom(t)) { f.SetValue(c, go.transform); continue; }
-                if (t.IsAbstract || (t.Assembly == typeof(BuyItem).Assembly && !WiredParts.Contains(t))) { UnityEngine.Object.DestroyImmediate(go); continue; }
-                var part = go.AddComponent(t);
-                if (t.Assembly == typeof(BuyItem).Assembly) Wire(part);
-                f.SetValue(c, part);
-            }
-            return c;
-        }
-
         [Fact]
         public void BuyCoinsWithCard_ThroughTheStoreScreens_IsDeclinedUnpaid_AndCreditedWhenPaid()
         {
@@ -268,19 +245,10 @@ namespace Bradaza.Tests.Issue12
                 Click(menu.LoginToSaveBtn);
                 Assert.True(scene.RunUntil(() => menu.IsLoggedInToVRChat(), 3000), "not signed in");
 
-                // The coin store's three screens, wired as a scene holds them.
-                var offer = Wire(Make<FiatCartItem>("CoinOffer"));
-                var packs = Make<FiatCartItemList>("FiatCartItemList");
-                packs.CoinOfferPrefab = offer.gameObject;
-                Wire(packs);
-                var form = Make<FiatAddCreditCard>("FiatAddCreditCard");
-                form.statesDocument = new TextAsset("{\"States\":[{\"Text\":\"Select\",\"Abbreviation\":\"\"},{\"Text\":\"California\",\"Abbreviation\":\"CA\"}]}");
-                form.countriesDocument = new TextAsset("{\"Countries\":[{\"Text\":\"Select\",\"Code\":\"\"},{\"Text\":\"United States\",\"Code\":\"US\"},{\"Text\":\"Germany\",\"Code\":\"DE\"}]}");
-                Wire(form);
-                var cards = Make<FiatViewCreditCardList>("FiatViewCreditCardList");
-                cards.AddCreditCard = form;
-                Wire(cards);
-                scene.RunUntil(() => false, 2);
+                // The coin store's three screens, as the scene holds them (host/AppScene.Shop.cs).
+                var packs = Find<FiatCartItemList>();
+                var form = Find<FiatAddCreditCard>();
+                var cards = Find<FiatViewCreditCardList>();
                 var store = FiatCartStateControl.Instance;
 
                 // Coin packs listed from the shop; picking one puts it in the cart.

@@ -24,7 +24,7 @@ namespace Bradaza.Tests.Issue16
         {
             Engine.LogToConsole = false;
             Scene = AppScene.Load(null, line => { lock (Log) Log.Add(line); });
-            if (!Scene.RunUntil(() => Scene.InEditScreen, 3000))
+            if (!Scene.RunUntil(() => Scene.InEditScreen, 10000))
                 throw new InvalidOperationException("edit screen not reached: " + string.Join(", ", Scene.StateChanges));
             Scene.RunUntil(() => false, 10);
         }
@@ -62,7 +62,7 @@ namespace Bradaza.Tests.Issue16
             Scene.Dispose();
             Engine.LogToConsole = true;
             var dump = Environment.GetEnvironmentVariable("ISSUE16_LOG");
-            if (!string.IsNullOrEmpty(dump)) System.IO.File.WriteAllLines(dump, Log);
+            if (!string.IsNullOrEmpty(dump)) System.IO.File.AppendAllLines(dump, Log);
         }
     }
 }

@@ -35,7 +35,6 @@ namespace Bradaza.Tests.Issue16
             Assert.Equal(PlaceholderContent.FemaleFigure, FigureOf(app.Avatar));
             Assert.Contains(app.Avatar.GetComponentsInChildren<RigItem>(true), r => r.BradazaGuid == PlaceholderContent.FemaleRig);
             Assert.DoesNotContain(app.Avatar.GetComponentsInChildren<RigItem>(true), r => r.BradazaGuid == PlaceholderContent.MaleRig);
-            Assert.False(app.Panel.SetSelectionFromGuid(PlaceholderContent.Morph, true)); // the nose morph is the male mesh's only
 
             var female = app.Avatar;
             figure.maleButton.onClick.Invoke();

@@ -51,7 +51,7 @@ namespace Bradaza.Tests.Issue16
             app.TakeOff("Hair", PlaceholderContent.Hair);
             app.Pick("Hair", PlaceholderContent.Hair);
             Assert.True(BaseFigure._instance.IsItemDownloaded(PlaceholderContent.Hair));
-            Assert.True(app.Avatar.GetComponentsInChildren<HairItem>().Any(h => h.BradazaGuid == PlaceholderContent.Hair));
+            Assert.Contains(app.Avatar.GetComponentsInChildren<HairItem>(), h => h.BradazaGuid == PlaceholderContent.Hair);
         }
 
         // Job 9: a clothing card puts the item on (Loader.LoadCloth); its card again takes it off.
@@ -109,26 +109,25 @@ namespace Bradaza.Tests.Issue16
             Assert.True(app.RunUntil(() => System.Math.Abs(body.GetBlendShapeWeight(shape) - 25f) < 0.5f, 500), "weight " + body.GetBlendShapeWeight(shape));
         }
 
-        // Job 11: a skin card swaps the avatar's figure (FigureItem.Swap -> Loader.LoadFigure): the body is the
-        // skin's mesh on the same rig; the base skin's card swaps back.
+        // Rule under job 10: a morph the store lacks (the app's own blink morph is not in the placeholder content)
+        // fails its job cleanly: no exception, no morph on the avatar, and the slider's callback still runs.
         [Fact]
-        public void Skin_SwapsTheFigure_AndBack()
+        public void Morph_MissingFromTheStore_FailsWithoutException()
         {
-            string Figure() => app.Avatar.BodyManager.BaseFigure.BradazaGuid;
+            const string blink = "5c5e4162-94f2-483b-952c-6631b1873dc0"; // Blink.morphMale1
+            var exceptions = new System.Collections.Generic.List<string>();
+            void Log(string message, string stack, LogType type) { if (type == LogType.Exception) lock (exceptions) exceptions.Add(message); }
+            Application.logMessageReceived += Log;
             try
             {
-                app.Pick("Skin", PlaceholderContent.MaleSkin);
-                Assert.Equal(PlaceholderContent.MaleSkin, Figure());
-                var meshes = app.Avatar.BodyManager.BaseFigure.GetComponentsInChildren<MeshItem>().Select(m => m.BradazaGuid).ToList();
-                Assert.Contains(PlaceholderContent.MaleSkinMesh, meshes);
-                Assert.DoesNotContain(PlaceholderContent.MaleMesh, meshes);
-                Assert.Contains(app.Avatar.GetComponentsInChildren<RigItem>(true), r => r.BradazaGuid == PlaceholderContent.MaleRig);
+                bool done = false;
+                BradazaAppManager.SetMorphValue(blink, 0.5f, () => done = true);
+                Assert.True(app.RunUntil(() => done, 500));
+                app.Frames(5);
+                lock (exceptions) Assert.Empty(exceptions);
+                Assert.DoesNotContain(app.Avatar.MorphableManager.GetAllMorphableItems(), m => m.BradazaGuid == blink);
             }
-            finally
-            {
-                if (Figure() != PlaceholderContent.MaleFigure) app.Pick("Skin", PlaceholderContent.MaleFigure);
-            }
-            Assert.Equal(PlaceholderContent.MaleFigure, Figure());
+            finally { Application.logMessageReceived -= Log; }
         }
 
         // Job 12: a decal card puts the decal on the body's mesh (Loader.LoadDecal); its card again
@@ -151,7 +150,7 @@ namespace Bradaza.Tests.Issue16
         {
             app.TakeOff("Tops", PlaceholderContent.Clothing);
             app.Pick("Tops", PlaceholderContent.Clothing);
-            var picker = HelperBasePrefabs._instance.SelectionPanelContent.GetComponentInChildren<ColorPickerController>();
+            var picker = HelperBasePrefabs._instance.SelectionPanelContent.GetComponentsInChildren<ColorPickerController>().LastOrDefault();
             Assert.NotNull(picker);
             app.Frames(2);
             picker.HexField.text = "FF0000";

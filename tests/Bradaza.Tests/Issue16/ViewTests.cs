@@ -84,6 +84,46 @@ namespace Bradaza.Tests.Issue16
             finally { PoseHelper.poseHelperInstance.Finish(); }
         }
 
+        // Rule under job 17: the random button shows only over lists of three or more items (the Nose list,
+        // "None" and the morph, has two), and the item list moves over for it.
+        [Fact]
+        public void RandomButton_OnlyForThreeOrMoreItems()
+        {
+            var view = Object.FindObjectOfType<MobileEditAvatarView>();
+            var random = RandomSelection._instance;
+            view.PoseSelected();
+            Assert.True(random.CategoryRandomButtonHolder.activeSelf);
+            Assert.Equal(120f, random.ItemScroll.offsetMin.x);
+            BradazaAppManager.GetItemGUIDSInSubCategory(BradazaImplementationEnums.SubCategories.Nose, guids => view.PopulateSelectionItemMenu(BradazaImplementationEnums.SubCategories.Nose, guids));
+            Assert.True(app.RunUntil(() => view.CurrentSubCategory == BradazaImplementationEnums.SubCategories.Nose, 300));
+            Assert.Equal(2, view.SelectionItemParent.childCount);
+            Assert.False(random.CategoryRandomButtonHolder.activeSelf);
+            Assert.Equal(15f, random.ItemScroll.offsetMin.x);
+        }
+
+        // Rule under job 19: undo after two picks takes the last off and puts the one before back on;
+        // a new pick after an undo clears the redo list.
+        [Fact]
+        public void Undo_AfterTwoPicks_GoesBackToTheFirst_AndANewPickClearsRedo()
+        {
+            app.TakeOff("Tops", PlaceholderContent.Clothing);
+            app.TakeOff("Hair", PlaceholderContent.Hair);
+            UndoRedoControl.ResetUndo();
+            app.Pick("Tops", PlaceholderContent.Clothing);
+            app.Pick("Hair", PlaceholderContent.Hair);
+
+            MobileUISelectionControl.UndoPressed(null, null);
+            Assert.True(app.RunUntil(() => !app.Wears(PlaceholderContent.Hair) && !app.Busy, 600));
+            app.Frames(5);
+            Assert.Single(app.Avatar.GetComponentsInChildren<ClothItem>(), c => c.BradazaGuid == PlaceholderContent.Clothing);
+
+            app.Pick("Hair", PlaceholderContent.Hair);
+            MobileUISelectionControl.RedoPressed(null, null);
+            app.Frames(30);
+            Assert.True(app.Wears(PlaceholderContent.Hair));
+            Assert.Single(app.Avatar.GetComponentsInChildren<HairItem>(), h => h.BradazaGuid == PlaceholderContent.Hair);
+        }
+
         // Job 19: a pick goes on the undo list; undo takes it off again, redo puts it back.
         [Fact]
         public void UndoRedo_TakeTheLastPickOffAndBackOn()
@@ -110,6 +150,7 @@ namespace Bradaza.Tests.Issue16
         public void Camera_OrbitZoomAndFocus()
         {
             var cam = Object.FindObjectOfType<CameraController>();
+            Input.SetMousePosition(new Vector3(500, 400, 0)); // over the view, left of the side panel
             app.Frames(3);
             var yaw = cam.target.localEulerAngles.y;
             var fov = cam.mainCamera.fieldOfView;
@@ -124,6 +165,16 @@ namespace Bradaza.Tests.Issue16
                 LeanTouch.Fingers.Add(Finger(1, new Vector2(200, 100), new Vector2(220, 100)));
                 app.Frames(10);
                 Assert.True(cam.mainCamera.fieldOfView < fov, "fov " + fov + " -> " + cam.mainCamera.fieldOfView);
+                LeanTouch.Fingers.Clear();
+
+                // The user opens Hair: the camera turns to the head (CameraBoneTarget "Head": zoom 18, panned to the head bone).
+                app.Panel.SetSelectionFromGuid("Tops", false);
+                app.Panel.GetComponentsInChildren<Button>().First(b => b != null && b.name == "Hair").onClick.Invoke();
+                app.Frames(120);
+                Assert.Equal(18f, cam.mainCamera.fieldOfView, 1);
+                var head = CameraManager.Instance.GetBoneTransform(HumanBodyBones.Head);
+                Assert.NotNull(head);
+                Assert.Equal(head.position.y, cam.mainCamera.transform.localPosition.y, 2);
             }
             finally { LeanTouch.Fingers.Clear(); }
         }
@@ -160,6 +211,7 @@ namespace Bradaza.Tests.Issue16
             {
                 var body = app.Avatar.GetComponentsInChildren<MeshItem>().First(m => m.BradazaGuid == PlaceholderContent.MaleMesh);
                 // The ray meets the figure's capsule, then (after the meshes are baked into colliders) the hair before the body.
+                Input.SetMousePosition(new Vector3(500, 400, 0)); // over the view, left of the side panel
                 Physics.SimulatedHits = new[] { new RaycastHit { collider = select.GetComponent<Collider>(), distance = 1f } };
                 Input.SimulateMouseButtonDown(0);
                 app.Frames(1);

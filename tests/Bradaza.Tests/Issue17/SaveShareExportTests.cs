@@ -40,8 +40,7 @@ namespace Bradaza.Tests.Issue17
         }
 
         // Job 23: Ctrl+P (CameraController.Capture) writes capture-<date>.png of the screen size scaled to
-        // 4096 wide; Ctrl+Shift+P the transparent one; C (TransparencyCaptureToFile) capture.png; R
-        // (takeScreen) myUnityScreenShot.png.
+        // 4096 wide, once; C (TransparencyCaptureToFile) capture.png; R (takeScreen) myUnityScreenShot.png.
         [Fact]
         public void Screenshot_Keys_WritePngs()
         {
@@ -53,7 +52,8 @@ namespace Bradaza.Tests.Issue17
             Press(KeyCode.LeftControl, KeyCode.P);
             Assert.True(app.RunUntil(() => Directory.GetFiles(folder, "capture-*.png").Length == 1, 50), "Ctrl+P wrote nothing");
             Release(KeyCode.LeftControl, KeyCode.P);
-            var shot = Png(Directory.GetFiles(folder, "capture-*.png").Single());
+            app.Frames(3);
+            var shot = Png(Directory.GetFiles(folder, "capture-*.png").Single());     // written once, not retried
             Assert.Equal((4096, 4096 * Screen.height / Screen.width), (shot.width, shot.height));
 
             Press(KeyCode.C, KeyCode.R);
@@ -78,6 +78,10 @@ namespace Bradaza.Tests.Issue17
             Click(share.ChangeBackground);
             Assert.Equal(share.backList[0], share.backList.Single(b => b.activeSelf));
 
+            Click(share.ChangePose);
+            Assert.True(share.photoShootObjectMale.on);
+            Assert.Equal(0, share.photoShootObjectMale.photoId);
+
             Click(share.ShareIt);
             Assert.Equal(ShareControl.ShareStatus.Done, ShareControl.Status);
             var picture = Png(ShareControl.LastSharePath);
@@ -95,12 +99,13 @@ namespace Bradaza.Tests.Issue17
         [Fact]
         public void Save_StoresTheAvatar_WithItsItems()
         {
-            if (!app.Wears(PlaceholderContent.Hair)) app.Toggle(PlaceholderContent.Hair);
+            if (!app.Wears(PlaceholderContent.Decal)) app.Toggle(PlaceholderContent.Decal);
             var guid = app.SendToVRChat();
             var saved = app.UserAvatarsOnServer();
             Assert.True(saved.ContainsKey(guid), "saved avatar not listed");
             Assert.Equal(app.Avatar.BradazaName, saved[guid].Name);
             Assert.True(saved[guid].Thumbnail != null && saved[guid].Thumbnail.width == 512);
+            app.Forget(guid);
         }
 
         // Job 26: send to VRChat: the stand-in receives the saved avatar's guid, the status polling
@@ -115,17 +120,18 @@ namespace Bradaza.Tests.Issue17
             Assert.True(VRChatMenu._instance.SendToVRChatBtn.interactable);
             Assert.False(VRChatMenu.isInCaptureMode);
             Assert.True(app.UserAvatarsOnServer().ContainsKey(guid));
+            app.Forget(guid);
         }
 
         // Job 27: a saved avatar's slot in the settings' profile tab loads it back, equal to what was saved.
         [Fact]
         public void LoadSaved_FromItsSlot_ComesBackEqual()
         {
-            if (!app.Wears(PlaceholderContent.Hair)) app.Toggle(PlaceholderContent.Hair);
+            if (!app.Wears(PlaceholderContent.Decal)) app.Toggle(PlaceholderContent.Decal);
             var guid = app.SendToVRChat();
             var items = app.Items();
-            app.Toggle(PlaceholderContent.Hair);
-            Assert.False(app.Wears(PlaceholderContent.Hair));
+            app.Toggle(PlaceholderContent.Decal);
+            Assert.False(app.Wears(PlaceholderContent.Decal));
             var before = app.Avatar;
 
             var side = Find<SettingsSide>();
@@ -137,6 +143,7 @@ namespace Bradaza.Tests.Issue17
             Assert.Equal(guid, app.Avatar.BradazaGuid);
             Assert.Equal(items, app.Items());
             Click(side.ExitButton);
+            app.Forget(guid);
         }
 
         // Job 28: an app avatar (template) picked on the app-avatars screen loads with a new guid and
@@ -157,7 +164,7 @@ namespace Bradaza.Tests.Issue17
         [Fact]
         public void Reset_LoadsTheDefaultAvatar_UnderANewGuid()
         {
-            if (!app.Wears(PlaceholderContent.Hair)) app.Toggle(PlaceholderContent.Hair);
+            if (!app.Wears(PlaceholderContent.Decal)) app.Toggle(PlaceholderContent.Decal);
             var before = app.Avatar;
             var guid = before.BradazaGuid;
             var reset = Find<ResetAvatar>();
@@ -166,7 +173,7 @@ namespace Bradaza.Tests.Issue17
             Click(reset.ConfirmButton);
             Assert.True(app.RunUntil(() => app.Avatar != null && app.Avatar != before && !FigureCheckBusy), "not reset");
             Assert.NotEqual(guid, app.Avatar.BradazaGuid);
-            Assert.False(app.Wears(PlaceholderContent.Hair));
+            Assert.False(app.Wears(PlaceholderContent.Decal));
             Assert.True(Find<CameraController>().isEnabled);
         }
 
@@ -181,6 +188,7 @@ namespace Bradaza.Tests.Issue17
             Assert.Equal(name, BradazaAppManager.GetCurretnAvatarItemName());
             var guid = app.SendToVRChat();
             Assert.Equal(name, app.UserAvatarsOnServer()[guid].Name);
+            app.Forget(guid);
         }
 
         // Job 31: deleting a saved avatar takes it off the list and off the server, and the player
@@ -214,6 +222,40 @@ namespace Bradaza.Tests.Issue17
             var obj = ObjFile.Import(export.LastExportPath, weldVertices: false, weldNormals: false, weldUVs: false, autoScale: false);
             Assert.Equal(body.vertexCount, obj.verticesSrc.Count);
             Assert.Equal(body.triangles.Length / 3, File.ReadLines(export.LastExportPath).Count(l => l.StartsWith("f ")));
+        }
+
+        // Rules of the send flow. An item for sale that the user does not own stops the send: the
+        // upload cart opens with its price and capture mode is not entered.
+        [Fact]
+        public void SendToVRChat_UnownedItemForSale_OpensTheUploadCart()
+        {
+            if (!app.Wears(PlaceholderContent.Hair)) app.Toggle(PlaceholderContent.Hair);
+            Assert.True(app.Wears(PlaceholderContent.Hair));
+            var cart = AssetUploadCart.Instance;
+            Click(VRChatMenu._instance.SendToVRChatBtn);
+            Assert.True(cart.MainPanel.activeSelf, "upload cart not shown");
+            Assert.False(VRChatMenu.isInCaptureMode);
+            Assert.Equal("150", cart.TotalText.text);
+            Assert.StartsWith("1 item ", cart.ItemCountText.text);
+            Click(cart.CancelButton);
+            Assert.False(cart.MainPanel.activeSelf);
+            app.Toggle(PlaceholderContent.Hair);
+        }
+
+        // A used slot picked in the capture window saves over that avatar (its guid, the new name);
+        // an unused one gives a new avatar.
+        [Fact]
+        public void SendToVRChat_UsedSlot_SavesOverThatAvatar()
+        {
+            var guid = app.SendToVRChat();
+            var count = app.UserAvatarsOnServer().Count;
+            app.Avatar.BradazaGuid = Bradaza.Catalog.GenerateBradazaGuid();
+            Find<DesktopShareView>().AvatarName.onEndEdit.Invoke("Second take");
+            Assert.Equal(guid, app.SendToVRChat(guid));
+            var saved = app.UserAvatarsOnServer();
+            Assert.Equal(count, saved.Count);
+            Assert.Equal("Second take", saved[guid].Name);
+            app.Forget(guid);
         }
     }
 }

@@ -46,10 +46,19 @@ namespace Bradaza.Tests.Issue17
 
         bool Busy => FigureCheck._instance.NoClickPanel.activeSelf;
 
-        /// <summary>Puts the item on (or takes it off, when worn) through FigureCheck, as the item panel does.</summary>
+        /// <summary>
+        /// Puts the item on, or takes it off when worn, through FigureCheck.UpdateFigureWithItem (the
+        /// handler the item panel's cards call); waits until the avatar has settled.
+        /// </summary>
         public void Toggle(string guid)
         {
-            FigureCheck._instance.UpdateFigureWithItem(guid, null);
+            if (!FigureCheck._instance.IsDownloaded(guid))
+            {
+                FigureCheck._instance.DownloadItem(guid);
+                Assert.True(RunUntil(() => FigureCheck._instance.IsDownloaded(guid)), "item " + guid + " not downloaded");
+            }
+            if (Wears(guid)) FigureCheck._instance.UpdateFigureWithItem("None", guid);
+            else FigureCheck._instance.UpdateFigureWithItem(guid, "None");
             Assert.True(RunUntil(() => !Busy && !FigureCheck._instance.IsDownloading(guid)), "item " + guid + " never settled");
             Frames(5);
         }
@@ -74,7 +83,7 @@ namespace Bradaza.Tests.Issue17
             Click(menu.SendToVRChatBtn);
             Assert.True(VRChatMenu.isInCaptureMode, "capture mode not entered");
             Click(capture.CaptureButton);
-            var slotButton = capture.Scroll.content.GetComponentsInChildren<Button>().First(b => b.transform.parent.name == slot || b.name == slot);
+            var slotButton = capture.Scroll.content.GetComponentsInChildren<Button>().First(b => b.name == slot);
             Click(slotButton);
             Assert.True(capture.SendToVRChatButton.interactable, "send button of the capture window not enabled");
             Click(capture.SendToVRChatButton);
@@ -90,6 +99,13 @@ namespace Bradaza.Tests.Issue17
             BradazaAppManager.GetAvatarLists((p, ok) => done = ok, true);
             Assert.True(RunUntil(() => done, 500), "avatar lists never came");
             return BradazaAppManager.GetUserAvatars();
+        }
+
+        /// <summary>Deletes a test's saved avatar (BradazaAppManager.DeleteAvatar), so the slots stay free for the next.</summary>
+        public void Forget(string guid)
+        {
+            BradazaAppManager.DeleteAvatar(guid);
+            Assert.True(RunUntil(() => !UserAvatarsOnServer().ContainsKey(guid), 200), "avatar " + guid + " still on the server");
         }
 
         public void Dispose()

@@ -54,8 +54,7 @@ namespace Bradaza.Tests.Issue19
             Assert.True(CoreFixture.RunUntilDone(avatarJob));
             var avatar = avatarJob.GetResult();
             var cloth = Loader.LoadCloth(new ClothLoadJob.ClothLoadOptions { guid = Content.Clothing, avatarItem = avatar });
-            if (!CoreFixture.RunUntilDone(cloth)) DebugDump.Queue();
-            Assert.True(cloth.state == Job.State.DONE);
+            Assert.True(CoreFixture.RunUntilDone(cloth));
 
             var schematic = ((PrimitiveAvatarSchematicContainer)avatar.SerializationManager.SerializeAvatarToPrimitive()).AvatarSchematicData;
             Assert.Contains(Content.MaleFigure, schematic.AvatarAssets.Values);

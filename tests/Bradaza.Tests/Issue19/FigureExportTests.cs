@@ -23,8 +23,10 @@ namespace Bradaza.Tests.Issue19
             var avatar = avatarJob.GetResult();
 
             var config = new FigureConfiguarionData { BoneItems = new List<BoneItem>(), BlendshapeItems = new List<BlendshapeItem>(), SettingData = new SettingsData() };
-            foreach (var bone in new[] { "hip", "abdomenLower", "chestUpper", "neckLower", "head" })
-                config.BoneItems.Add(new BoneItem { name = bone, keep = true });
+            // The export definition names every node under the figure's root bone, with its parent.
+            var rootBone = avatar.BodyManager.BaseFigure.Meshes.GetItemAtIndex<Bradaza.Asset.MeshItem>(0).SMR.rootBone;
+            foreach (var bone in rootBone.GetComponentsInChildren<UnityEngine.Transform>())
+                config.BoneItems.Add(new BoneItem { name = bone.name, keep = true, ParentName = bone == rootBone ? null : bone.parent.name });
             string configPath = core.TempPath("export-config.json");
             config.SerializeAndSaveToFile(configPath);
             string exporter = Path.GetFullPath(Path.Combine(System.AppContext.BaseDirectory, "../../../../../stubs/exporter/fbx-exporter"));

@@ -39,7 +39,9 @@ namespace Bradaza.Tests.Issue19
             queue.Push(waiting);
             Engine.RunFrames(10);
             queue.AbortAllJobs();
-            Assert.True(CoreFixture.RunUntilDone(blocker, waiting));
+            Engine.RunFrames(10);
+            Assert.Equal(Job.State.DONE, blocker.state);
+            Assert.Equal(Job.State.DONE, waiting.state);
             Assert.True(blocker.wasAborted == true);
             Assert.True(waiting.wasAborted == true);
             Assert.Equal(10, ran);

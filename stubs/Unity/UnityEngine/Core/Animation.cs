@@ -51,17 +51,7 @@ namespace UnityEngine
             return m_Keys.IndexOf(key);
         }
 
-        public int MoveKey(int index, Keyframe key)
-        {
-            m_Keys.RemoveAt(index);
-            m_Keys.Add(key);
-            Sort();
-            return m_Keys.IndexOf(key);
-        }
-
         public void RemoveKey(int index) => m_Keys.RemoveAt(index);
-        public void ClearKeys() => m_Keys.Clear();
-        public void SmoothTangents(int index, float weight) { }
 
         static float Wrap(float t, float start, float end, WrapMode mode)
         {
@@ -101,9 +91,6 @@ namespace UnityEngine
             return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, tangent), new Keyframe(timeEnd, valueEnd, tangent, 0f));
         }
 
-        public static AnimationCurve Constant(float timeStart, float timeEnd, float value) => Linear(timeStart, value, timeEnd, value);
-        public static AnimationCurve EaseInOut(float timeStart, float valueStart, float timeEnd, float valueEnd) =>
-            new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, 0f), new Keyframe(timeEnd, valueEnd, 0f, 0f));
 
         public bool Equals(AnimationCurve other)
         {
@@ -120,20 +107,14 @@ namespace UnityEngine
     public sealed class AnimationClip : Motion
     {
         public float length { get; set; }
-        public float frameRate { get; set; } = 60f;
         public WrapMode wrapMode { get; set; }
         public bool legacy { get; set; }
-        public bool humanMotion => false;
         public bool empty => length == 0f;
         public Bounds localBounds { get; set; }
-        public void SetCurve(string relativePath, Type type, string propertyName, AnimationCurve curve) { }
-        public void ClearCurves() { }
-        public void SampleAnimation(GameObject go, float time) { }
     }
 
     public class RuntimeAnimatorController : Object
     {
-        public AnimationClip[] animationClips { get; set; } = new AnimationClip[0];
     }
 
     public class AnimatorOverrideController : RuntimeAnimatorController
@@ -142,7 +123,6 @@ namespace UnityEngine
         public AnimatorOverrideController() { }
         public AnimatorOverrideController(RuntimeAnimatorController controller) { runtimeAnimatorController = controller; }
         public RuntimeAnimatorController runtimeAnimatorController { get; set; }
-        public int overridesCount => m_Overrides.Count;
         public AnimationClip this[string name]
         {
             get => m_Overrides.TryGetValue(name, out var c) ? c : null;
@@ -162,13 +142,9 @@ namespace UnityEngine
         public bool IsName(string name) => Animator.StringToHash(name) == m_Hash;
         public int fullPathHash => m_Hash;
         public int shortNameHash => m_Hash;
-        public int nameHash => m_Hash;
         public float normalizedTime => m_Time;
         public float length => 0f;
         public float speed => 1f;
-        public float speedMultiplier => 1f;
-        public int tagHash => 0;
-        public bool IsTag(string tag) => false;
         public bool loop => false;
     }
 
@@ -178,8 +154,6 @@ namespace UnityEngine
         public float weight { get; internal set; }
     }
 
-    public enum AnimatorCullingMode { AlwaysAnimate = 0, CullUpdateTransforms = 1, CullCompletely = 2 }
-    public enum AnimatorUpdateMode { Normal = 0, AnimatePhysics = 1, UnscaledTime = 2 }
 
     /// <summary>Inert animator: parameters and the requested state are kept; nothing is animated.</summary>
     public class Animator : Behaviour
@@ -195,16 +169,9 @@ namespace UnityEngine
         public RuntimeAnimatorController runtimeAnimatorController { get; set; }
         public bool applyRootMotion { get; set; }
         public Vector3 rootPosition { get => transform.position; set => transform.position = value; }
-        public Quaternion rootRotation { get => transform.rotation; set => transform.rotation = value; }
         public int layerCount => runtimeAnimatorController != null ? 1 : 0;
         public float speed { get; set; } = 1f;
         public bool isHuman => avatar != null && avatar.isHuman;
-        public bool hasRootMotion => false;
-        public bool isInitialized => runtimeAnimatorController != null;
-        public bool keepAnimatorControllerStateOnDisable { get; set; }
-        public AnimatorCullingMode cullingMode { get; set; }
-        public AnimatorUpdateMode updateMode { get; set; }
-        public float humanScale => 1f;
         public Vector3 deltaPosition => Vector3.zero;
         public Quaternion deltaRotation => Quaternion.identity;
 
@@ -222,14 +189,8 @@ namespace UnityEngine
         }
 
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) => new AnimatorStateInfo { m_Hash = m_StateHash, m_Time = m_StateTime };
-        public AnimatorStateInfo GetNextAnimatorStateInfo(int layerIndex) => default;
         public AnimatorClipInfo[] GetCurrentAnimatorClipInfo(int layerIndex) => new AnimatorClipInfo[0];
-        public AnimatorClipInfo[] GetNextAnimatorClipInfo(int layerIndex) => new AnimatorClipInfo[0];
-        public bool IsInTransition(int layerIndex) => false;
         public int GetLayerIndex(string layerName) => layerName == "Base Layer" ? 0 : -1;
-        public string GetLayerName(int layerIndex) => layerIndex == 0 ? "Base Layer" : string.Empty;
-        public float GetLayerWeight(int layerIndex) => layerIndex == 0 ? 1f : 0f;
-        public void SetLayerWeight(int layerIndex, float weight) { }
         public Transform GetBoneTransform(HumanBodyBones humanBoneId) => avatar != null ? avatar.FindBone(humanBoneId, transform) : null;
 
         public void Play(string stateName) => Play(StringToHash(stateName), -1, 0f);
@@ -243,7 +204,6 @@ namespace UnityEngine
         public void CrossFade(string stateName, float normalizedTransitionDuration) => Play(stateName);
         public void CrossFade(string stateName, float normalizedTransitionDuration, int layer) => Play(stateName, layer);
         public void CrossFade(int stateHashName, float normalizedTransitionDuration, int layer) => Play(stateHashName, layer);
-        public void CrossFadeInFixedTime(string stateName, float fixedTransitionDuration) => Play(stateName);
 
         public void SetTrigger(string name) => m_Triggers.Add(StringToHash(name));
         public void SetTrigger(int id) => m_Triggers.Add(id);
@@ -264,10 +224,6 @@ namespace UnityEngine
         public int GetInteger(int id) => m_Ints.TryGetValue(id, out var v) ? v : 0;
 
         public void Update(float deltaTime) { m_StateTime += deltaTime; }
-        public void Rebind() { m_StateHash = 0; m_StateTime = 0f; }
-        public void StartPlayback() { }
-        public void StopPlayback() { }
-        public void WriteDefaultValues() { }
     }
 
     public class Avatar : Object
@@ -296,8 +252,6 @@ namespace UnityEngine
     {
         public static Avatar BuildHumanAvatar(GameObject go, HumanDescription humanDescription) =>
             new Avatar { m_Description = humanDescription, m_Human = true, name = go != null ? go.name : string.Empty };
-        public static Avatar BuildGenericAvatar(GameObject go, string rootMotionTransformName) =>
-            new Avatar { name = go != null ? go.name : string.Empty };
     }
 
     public struct HumanLimit
@@ -306,7 +260,6 @@ namespace UnityEngine
         public Vector3 min { get; set; }
         public Vector3 max { get; set; }
         public Vector3 center { get; set; }
-        public float axisLength { get; set; }
     }
 
     public struct HumanBone
@@ -319,7 +272,6 @@ namespace UnityEngine
     public struct SkeletonBone
     {
         public string name;
-        public string parentName;
         public Vector3 position;
         public Quaternion rotation;
         public Vector3 scale;
@@ -395,7 +347,6 @@ namespace UnityEngine
 
         public static int BoneCount => s_BoneNames.Length;
         public static int MuscleCount => 95;
-        public static int RequiredBoneCount => 15;
         public static string[] MuscleName
         {
             get { var n = new string[MuscleCount]; for (int i = 0; i < n.Length; i++) n[i] = "Muscle " + i; return n; }
@@ -404,9 +355,5 @@ namespace UnityEngine
         /// <summary>The stand-in has no muscle limit table: every muscle ranges over -100..100 (degrees).</summary>
         public static float GetMuscleDefaultMin(int i) => -100f;
         public static float GetMuscleDefaultMax(int i) => 100f;
-        public static bool RequiredBone(int i) => i <= 18 && i != 11 && i != 12 && i != 9 && i != 8 || i == 7;
-        public static int GetParentBone(int i) => -1;
-        public static int MuscleFromBone(int i, int dofIndex) => -1;
-        public static int BoneFromMuscle(int i) => -1;
     }
 }

@@ -74,29 +74,15 @@ namespace UnityEngine
         public static string streamingAssetsPath => Engine.SubFolder("StreamingAssets");
         public static string dataPath => Engine.SubFolder("data");
         public static string temporaryCachePath => Engine.SubFolder("cache");
-        public static string consoleLogPath => string.Empty;
 
         public static RuntimePlatform platform => Engine.Platform;
         public static bool isEditor => false;
         public static bool isPlaying => true;
         public static bool isFocused => true;
-        public static bool isBatchMode => true;
         public static bool isMobilePlatform => Engine.Platform == RuntimePlatform.Android || Engine.Platform == RuntimePlatform.IPhonePlayer;
-        public static bool isConsolePlatform => false;
         public static bool runInBackground { get; set; } = true;
-        public static int targetFrameRate { get; set; } = -1;
         public static string version { get; set; } = "1.0";
-        public static string productName { get; set; } = "Product";
-        public static string companyName { get; set; } = "Company";
         public static string identifier { get; set; } = "com.company.product";
-        public static string unityVersion => "2019.4.0f1";
-        public static string buildGUID => string.Empty;
-        public static bool genuine => true;
-        public static bool genuineCheckAvailable => false;
-        public static string absoluteURL => string.Empty;
-        public static SystemLanguage systemLanguage { get; set; } = SystemLanguage.English;
-        public static NetworkReachability internetReachability { get; set; } = NetworkReachability.ReachableViaLocalAreaNetwork;
-        public static ThreadPriority backgroundLoadingPriority { get; set; } = ThreadPriority.Normal;
 
         /// <summary>Not opened (headless): logged, and remembered for tests.</summary>
         public static string LastOpenedURL { get; private set; }

@@ -27,16 +27,6 @@ namespace UnityEngine
             var mn = min; var mx = max;
             return point.x >= mn.x && point.x <= mx.x && point.y >= mn.y && point.y <= mx.y && point.z >= mn.z && point.z <= mx.z;
         }
-        public bool Intersects(Bounds b)
-        {
-            var amn = min; var amx = max; var bmn = b.min; var bmx = b.max;
-            return amn.x <= bmx.x && amx.x >= bmn.x && amn.y <= bmx.y && amx.y >= bmn.y && amn.z <= bmx.z && amx.z >= bmn.z;
-        }
-        public float SqrDistance(Vector3 point)
-        {
-            var c = ClosestPoint(point);
-            return (c - point).sqrMagnitude;
-        }
         public Vector3 ClosestPoint(Vector3 point) => Vector3.Max(min, Vector3.Min(max, point));
         public bool IntersectRay(Ray ray) => IntersectRay(ray, out _);
         public bool IntersectRay(Ray ray, out float distance)
@@ -89,8 +79,6 @@ namespace UnityEngine
         public Plane(Vector3 inNormal, float d) { m_Normal = inNormal.normalized; m_Distance = d; }
         public Vector3 normal { get => m_Normal; set => m_Normal = value; }
         public float distance { get => m_Distance; set => m_Distance = value; }
-        public float GetDistanceToPoint(Vector3 point) => Vector3.Dot(m_Normal, point) + m_Distance;
-        public bool GetSide(Vector3 point) => GetDistanceToPoint(point) > 0f;
         public bool Raycast(Ray ray, out float enter)
         {
             float vdot = Vector3.Dot(ray.direction, m_Normal);

@@ -13,8 +13,6 @@ namespace UnityEngine
 
         public Camera() { lock (s_Cameras) s_Cameras.Add(this); }
 
-        public enum MonoOrStereoscopicEye { Left = 0, Right = 1, Mono = 2 }
-
         public float fieldOfView { get; set; } = 60f;
         public float nearClipPlane { get; set; } = 0.3f;
         public float farClipPlane { get; set; } = 1000f;
@@ -24,25 +22,14 @@ namespace UnityEngine
         public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
         public Color backgroundColor { get; set; } = new Color(0.19215687f, 0.3019608f, 0.4745098f, 0f);
         public int cullingMask { get; set; } = -1;
-        public int eventMask { get; set; } = -1;
         public float depth { get; set; }
         public RenderTexture targetTexture { get; set; }
         public int targetDisplay { get; set; }
         public StereoTargetEyeMask stereoTargetEye { get; set; } = StereoTargetEyeMask.Both;
         public bool allowHDR { get; set; } = true;
         public bool allowMSAA { get; set; } = true;
-        public bool allowDynamicResolution { get; set; }
-        public bool useOcclusionCulling { get; set; } = true;
-        public DepthTextureMode depthTextureMode { get; set; }
-        public float[] layerCullDistances { get; set; } = new float[32];
-        public bool layerCullSpherical { get; set; }
-        public bool stereoEnabled => false;
-        public float stereoSeparation { get; set; } = 0.022f;
-        public float stereoConvergence { get; set; } = 10f;
-        public bool forceIntoRenderTexture { get; set; }
         public float aspect { get => m_Aspect > 0f ? m_Aspect : (pixelHeight > 0 ? (float)pixelWidth / pixelHeight : 1f); set => m_Aspect = value; }
         float m_Aspect = -1f;
-        public void ResetAspect() => m_Aspect = -1f;
 
         int TargetWidth => targetTexture != null ? targetTexture.width : Screen.width;
         int TargetHeight => targetTexture != null ? targetTexture.height : Screen.height;
@@ -53,8 +40,6 @@ namespace UnityEngine
         }
         public int pixelWidth => (int)Math.Round(rect.width * TargetWidth);
         public int pixelHeight => (int)Math.Round(rect.height * TargetHeight);
-        public int scaledPixelWidth => pixelWidth;
-        public int scaledPixelHeight => pixelHeight;
 
         public static Camera main
         {
@@ -70,12 +55,10 @@ namespace UnityEngine
         }
 
         public static Camera current => null;
-        public static int allCamerasCount => allCameras.Length;
         public static Camera[] allCameras
         {
             get { lock (s_Cameras) { s_Cameras.RemoveAll(c => !c); return s_Cameras.FindAll(c => c.isActiveAndEnabled).ToArray(); } }
         }
-        public static int GetAllCameras(Camera[] cameras) { var all = allCameras; int n = Math.Min(all.Length, cameras.Length); Array.Copy(all, cameras, n); return n; }
 
         Matrix4x4 CameraToWorld => Matrix4x4.TRS(transform.position, transform.rotation, Vector3.one);
 
@@ -84,8 +67,6 @@ namespace UnityEngine
             get => Matrix4x4.Scale(new Vector3(1f, 1f, -1f)) * CameraToWorld.inverse;
             set { }
         }
-
-        public Matrix4x4 cameraToWorldMatrix => worldToCameraMatrix.inverse;
 
         public Matrix4x4 projectionMatrix
         {
@@ -101,8 +82,6 @@ namespace UnityEngine
             set { }
         }
 
-        public void ResetProjectionMatrix() { }
-        public void ResetWorldToCameraMatrix() { }
 
         public Vector3 WorldToViewportPoint(Vector3 position)
         {
@@ -168,10 +147,6 @@ namespace UnityEngine
             if (clearFlags == CameraClearFlags.SolidColor || clearFlags == CameraClearFlags.Skybox) rt.Fill(backgroundColor);
         }
 
-        public void RenderWithShader(Shader shader, string replacementTag) => Render();
-        public void SetReplacementShader(Shader shader, string replacementTag) { }
-        public void ResetReplacementShader() { }
-        public bool RenderToCubemap(Cubemap cubemap) => false;
 
         public void CopyFrom(Camera other)
         {
@@ -207,18 +182,9 @@ namespace UnityEngine
         /// <summary>Screen size in pixels; a test or the host may set it.</summary>
         public static int width { get => s_Width; set => s_Width = value; }
         public static int height { get => s_Height; set => s_Height = value; }
-        public static float dpi { get; set; } = 96f;
         public static bool fullScreen { get; set; }
         public static FullScreenMode fullScreenMode { get; set; } = FullScreenMode.Windowed;
-        public static ScreenOrientation orientation { get; set; } = ScreenOrientation.LandscapeLeft;
-        public static int sleepTimeout { get; set; }
-        public static bool autorotateToPortrait { get; set; }
-        public static bool autorotateToPortraitUpsideDown { get; set; }
-        public static bool autorotateToLandscapeLeft { get; set; } = true;
-        public static bool autorotateToLandscapeRight { get; set; } = true;
-        public static Rect safeArea => new Rect(0f, 0f, s_Width, s_Height);
         public static Resolution currentResolution => new Resolution { width = s_Width, height = s_Height, refreshRate = 60 };
-        public static Resolution[] resolutions => new[] { currentResolution };
         public static void SetResolution(int width, int height, bool fullscreen) { s_Width = width; s_Height = height; fullScreen = fullscreen; }
         public static void SetResolution(int width, int height, bool fullscreen, int preferredRefreshRate) => SetResolution(width, height, fullscreen);
         public static void SetResolution(int width, int height, FullScreenMode fullscreenMode) { s_Width = width; s_Height = height; fullScreenMode = fullscreenMode; }

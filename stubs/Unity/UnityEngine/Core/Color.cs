@@ -33,7 +33,6 @@ namespace UnityEngine
         public static Color clear => new Color(0f, 0f, 0f, 0f);
 
         public float grayscale => 0.299f * r + 0.587f * g + 0.114f * b;
-        public float maxColorComponent => Mathf.Max(Mathf.Max(r, g), b);
         public Color linear => new Color(Mathf.GammaToLinearSpace(r), Mathf.GammaToLinearSpace(g), Mathf.GammaToLinearSpace(b), a);
         public Color gamma => new Color(Mathf.LinearToGammaSpace(r), Mathf.LinearToGammaSpace(g), Mathf.LinearToGammaSpace(b), a);
 

@@ -29,9 +29,6 @@ namespace UnityEngine
             m_Stack.Push(routine);
         }
 
-        /// <summary>True once the routine has finished or was stopped.</summary>
-        internal bool IsDone => m_Done;
-
         internal void Stop()
         {
             m_Done = true;
@@ -172,7 +169,6 @@ namespace UnityEngine
         public bool isDone => m_IsDone;
         public float progress { get => m_IsDone ? 1f : m_Progress; internal set => m_Progress = value; }
         public int priority { get; set; }
-        public bool allowSceneActivation { get; set; } = true;
 
         public event Action<AsyncOperation> completed
         {

@@ -20,8 +20,6 @@ namespace UnityEngine
         static readonly object s_Lock = new object();
 
         public static bool isDebugBuild => true;
-        public static bool developerConsoleVisible { get; set; }
-        public static ILogger unityLogger { get; } = new Logger();
 
         internal static void Write(LogType type, string message, string stackTrace)
         {
@@ -71,7 +69,6 @@ namespace UnityEngine
         public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration) { }
         public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration, bool depthTest) { }
         public static void Break() { }
-        public static void ClearDeveloperConsole() { }
     }
 
     public interface ILogger

@@ -82,7 +82,6 @@ namespace UnityEngine.StandIn
             return p;
         }
 
-        public static int MainThreadId => s_MainThreadId;
         public static bool IsMainThread => Thread.CurrentThread.ManagedThreadId == s_MainThreadId;
 
         /// <summary>Queues an action to run on the main thread at the start of the next frame.</summary>
@@ -182,16 +181,6 @@ namespace UnityEngine.StandIn
             try { OnReset?.Invoke(); } catch (Exception e) { Console.Error.WriteLine(e); }
         }
 
-        /// <summary>Destroys every root GameObject not marked DontDestroyOnLoad (what a Single scene load does in Unity).</summary>
-        public static void DestroySceneObjects()
-        {
-            foreach (var go in AllGameObjects())
-                if (go && go.transform.m_Parent == null && !go.m_DontDestroyOnLoad)
-                {
-                    try { go.DestroyNow(); } catch (Exception e) { ReportException(e); }
-                }
-        }
-
         // ---------------- registry ----------------
 
         internal static void RegisterGameObject(GameObject go) { lock (s_Lock) s_GameObjects.Add(go); }
@@ -208,18 +197,6 @@ namespace UnityEngine.StandIn
         }
 
         internal static GameObject[] AllGameObjects() { lock (s_Lock) return s_GameObjects.ToArray(); }
-
-        internal static int RootSiblingIndex(Transform t)
-        {
-            int i = 0;
-            foreach (var go in AllGameObjects())
-            {
-                if (go.transform.m_Parent != null) continue;
-                if (go.transform == t) return i;
-                i++;
-            }
-            return 0;
-        }
 
         internal static IEnumerable<Object> FindObjects(Type type, bool includeInactive)
         {

@@ -10,7 +10,6 @@ namespace UnityEngine
     {
         internal readonly List<Component> m_Components = new List<Component>();
         bool m_ActiveSelf = true;
-        internal bool m_DontDestroyOnLoad;
         internal bool m_IsAsset; // a prefab asset (Resources placeholder): not in the scene, no lifecycle
 
         internal bool IsAsset { get { for (var t = transform; t != null; t = t.m_Parent) if (t.m_GameObject.m_IsAsset) return true; return false; } }
@@ -38,7 +37,6 @@ namespace UnityEngine
         public int layer { get; set; }
         public string tag { get => m_Tag; set => m_Tag = value ?? "Untagged"; }
         public bool CompareTag(string tag) => m_Tag == tag;
-        public bool isStatic { get; set; }
 
         public bool activeSelf => m_ActiveSelf;
 
@@ -338,23 +336,6 @@ namespace UnityEngine
             foreach (var go in Engine.AllGameObjects())
                 if (go.name == name && go.activeInHierarchy) return go;
             return null;
-        }
-
-        public static GameObject FindWithTag(string tag) => FindGameObjectWithTag(tag);
-
-        public static GameObject FindGameObjectWithTag(string tag)
-        {
-            foreach (var go in Engine.AllGameObjects())
-                if (go.m_Tag == tag && go.activeInHierarchy) return go;
-            return null;
-        }
-
-        public static GameObject[] FindGameObjectsWithTag(string tag)
-        {
-            var list = new List<GameObject>();
-            foreach (var go in Engine.AllGameObjects())
-                if (go.m_Tag == tag && go.activeInHierarchy) list.Add(go);
-            return list.ToArray();
         }
 
         public static GameObject CreatePrimitive(PrimitiveType type)

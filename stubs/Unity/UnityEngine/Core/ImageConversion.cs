@@ -81,12 +81,5 @@ namespace UnityEngine
             return ms.ToArray();
         }
 
-        public static byte[] EncodeToTGA(this Texture2D tex)
-        {
-            var buf = TopDownRgba(tex, out int w, out int h);
-            using var ms = new MemoryStream();
-            new StbWrite.ImageWriter().WriteTga(buf, w, h, StbWrite.ColorComponents.RedGreenBlueAlpha, ms);
-            return ms.ToArray();
-        }
     }
 }

@@ -10,23 +10,13 @@ namespace UnityEngine
 
     public struct Touch
     {
-        public int fingerId { get; set; }
         public Vector2 position { get; set; }
-        public Vector2 rawPosition { get; set; }
         public Vector2 deltaPosition { get; set; }
         public float deltaTime { get; set; }
-        public int tapCount { get; set; }
         public TouchPhase phase { get; set; }
-        public float pressure { get; set; }
-        public float maximumPossiblePressure { get; set; }
         public TouchType type { get; set; }
         public float radius { get; set; }
-        public float radiusVariance { get; set; }
-        public float altitudeAngle { get; set; }
-        public float azimuthAngle { get; set; }
     }
-
-    public enum IMECompositionMode { Auto = 0, On = 1, Off = 2 }
 
     public static class Input
     {
@@ -39,17 +29,7 @@ namespace UnityEngine
 
         public static Vector3 mousePosition { get; private set; }
         public static Vector2 mouseScrollDelta { get; private set; }
-        public static bool mousePresent => true;
-        public static bool touchSupported => false;
-        public static bool multiTouchEnabled { get; set; } = true;
-        public static bool simulateMouseWithTouches { get; set; } = true;
-        public static bool imeIsSelected => false;
-        public static IMECompositionMode imeCompositionMode { get; set; }
-        public static string compositionString => string.Empty;
-        public static Vector2 compositionCursorPos { get; set; }
         public static Vector3 acceleration => Vector3.zero;
-        public static DeviceOrientation deviceOrientation => DeviceOrientation.Unknown;
-        public static string inputString => s_InputString;
         public static bool anyKey => s_Held.Count > 0;
         public static bool anyKeyDown => s_Down.Count > 0;
         public static int touchCount => s_Touches.Length;
@@ -70,9 +50,6 @@ namespace UnityEngine
         public static bool GetMouseButton(int button) => GetKey(KeyCode.Mouse0 + button);
         public static bool GetMouseButtonDown(int button) => GetKeyDown(KeyCode.Mouse0 + button);
         public static bool GetMouseButtonUp(int button) => GetKeyUp(KeyCode.Mouse0 + button);
-        public static bool GetButton(string buttonName) => GetAxisRaw(buttonName) != 0f;
-        public static bool GetButtonDown(string buttonName) => false;
-        public static bool GetButtonUp(string buttonName) => false;
         public static float GetAxis(string axisName) { lock (s_Axes) return s_Axes.TryGetValue(axisName, out var v) ? v : 0f; }
         public static float GetAxisRaw(string axisName) => GetAxis(axisName);
         public static void ResetInputAxes() { lock (s_Axes) s_Axes.Clear(); s_Held.Clear(); s_Down.Clear(); s_Up.Clear(); }
@@ -101,10 +78,6 @@ namespace UnityEngine
         public static void SimulateMouseButtonDown(int button) => SimulateKeyDown(KeyCode.Mouse0 + button);
         public static void SimulateMouseButtonUp(int button) => SimulateKeyUp(KeyCode.Mouse0 + button);
         public static void SetMousePosition(Vector3 position) => mousePosition = position;
-        public static void SetMouseScrollDelta(Vector2 delta) => mouseScrollDelta = delta;
-        public static void SetAxis(string axisName, float value) { lock (s_Axes) s_Axes[axisName] = value; }
-        public static void SetTouches(params Touch[] touches) => s_Touches = (Touch[])(touches ?? new Touch[0]).Clone();
-        public static void SetInputString(string s) => s_InputString = s ?? string.Empty;
 
         /// <summary>Called by Engine.Tick at the end of each frame.</summary>
         internal static void EndFrame()
@@ -125,5 +98,4 @@ namespace UnityEngine
         }
     }
 
-    public enum DeviceOrientation { Unknown = 0, Portrait = 1, PortraitUpsideDown = 2, LandscapeLeft = 3, LandscapeRight = 4, FaceUp = 5, FaceDown = 6 }
 }

@@ -54,17 +54,6 @@ namespace UnityEngine
             return obj;
         }
 
-        public static void FromJsonOverwrite(string json, object objectToOverwrite)
-        {
-            if (string.IsNullOrEmpty(json)) return;
-            if (objectToOverwrite == null) throw new ArgumentNullException(nameof(objectToOverwrite));
-            using (var doc = Parse(json))
-            {
-                if (doc.RootElement.ValueKind != JsonValueKind.Object) throw new ArgumentException("JSON must represent an object type.");
-                ReadObject(doc.RootElement, objectToOverwrite, objectToOverwrite.GetType(), 0);
-            }
-        }
-
         static JsonDocument Parse(string json)
         {
             try

@@ -76,10 +76,7 @@ namespace UnityEngine
 
         internal static Shader Default => Find("Standard");
 
-        public bool isSupported => true;
-        public int maximumLOD { get; set; } = -1;
         public int renderQueue { get; set; } = 2000;
-        public static int globalMaximumLOD { get; set; } = -1;
 
         public static int PropertyToID(string name)
         {
@@ -95,17 +92,9 @@ namespace UnityEngine
             lock (s_Ids) return id >= 1 && id <= s_Names.Count ? s_Names[id - 1] : "_" + id;
         }
 
-        public static void SetGlobalFloat(string name, float value) { lock (s_Globals) s_Globals[name] = value; }
-        public static void SetGlobalColor(string name, Color value) { lock (s_Globals) s_Globals[name] = value; }
-        public static void SetGlobalVector(string name, Vector4 value) { lock (s_Globals) s_Globals[name] = value; }
-        public static void SetGlobalTexture(string name, Texture value) { lock (s_Globals) s_Globals[name] = value; }
-        public static void SetGlobalMatrix(string name, Matrix4x4 value) { lock (s_Globals) s_Globals[name] = value; }
-        public static void SetGlobalInt(string name, int value) { lock (s_Globals) s_Globals[name] = (float)value; }
-        public static float GetGlobalFloat(string name) { lock (s_Globals) return s_Globals.TryGetValue(name, out var v) && v is float f ? f : 0f; }
         public static void EnableKeyword(string keyword) { }
         public static void DisableKeyword(string keyword) { }
         public static bool IsKeywordEnabled(string keyword) => false;
-        public static void WarmupAllShaders() { }
     }
 
     public class Material : Object
@@ -147,15 +136,9 @@ namespace UnityEngine
 
         public Shader shader { get => m_Shader; set => m_Shader = value; }
         public int renderQueue { get; set; } = -1;
-        public bool enableInstancing { get; set; }
-        public bool doubleSidedGI { get; set; }
-        public MaterialGlobalIlluminationFlags globalIlluminationFlags { get; set; }
-        public int passCount => 1;
 
         public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
         public Texture mainTexture { get => GetTexture("_MainTex"); set => SetTexture("_MainTex", value); }
-        public Vector2 mainTextureOffset { get => GetTextureOffset("_MainTex"); set => SetTextureOffset("_MainTex", value); }
-        public Vector2 mainTextureScale { get => GetTextureScale("_MainTex"); set => SetTextureScale("_MainTex", value); }
 
         public string[] shaderKeywords { get => m_Keywords.ToArray(); set => m_Keywords = new List<string>(value ?? new string[0]); }
         public void EnableKeyword(string keyword) { if (!m_Keywords.Contains(keyword)) m_Keywords.Add(keyword); }
@@ -190,7 +173,6 @@ namespace UnityEngine
         public Vector4 GetVector(int nameID) => GetVector(Shader.IdToName(nameID));
         public void SetMatrix(string name, Matrix4x4 value) => m_Props[name] = value;
         public void SetMatrix(int nameID, Matrix4x4 value) => SetMatrix(Shader.IdToName(nameID), value);
-        public Matrix4x4 GetMatrix(string name) => Get(name, Matrix4x4.identity);
         public void SetTexture(string name, Texture value) => m_Props[name] = value;
         public void SetTexture(int nameID, Texture value) => SetTexture(Shader.IdToName(nameID), value);
         public Texture GetTexture(string name) => Value(name) as Texture;
@@ -203,20 +185,8 @@ namespace UnityEngine
         public Vector2 GetTextureScale(string name) => m_Scales.TryGetValue(name, out var v) ? v : Vector2.one;
         public void SetFloatArray(string name, float[] values) => m_Props[name] = (float[])values.Clone();
         public void SetFloatArray(string name, List<float> values) => m_Props[name] = values.ToArray();
-        public float[] GetFloatArray(string name) => Get<float[]>(name, null);
         public void SetVectorArray(string name, Vector4[] values) => m_Props[name] = (Vector4[])values.Clone();
         public void SetVectorArray(string name, List<Vector4> values) => m_Props[name] = values.ToArray();
-        public void SetColorArray(string name, Color[] values) => m_Props[name] = (Color[])values.Clone();
-        public void SetMatrixArray(string name, Matrix4x4[] values) => m_Props[name] = (Matrix4x4[])values.Clone();
-        public void SetBuffer(string name, object buffer) { }
-
-        public string[] GetTexturePropertyNames()
-        {
-            var l = new List<string>();
-            if (m_Shader != null) lock (m_Shader.m_Declared) foreach (var kv in m_Shader.m_Declared) if (kv.Value == null) l.Add(kv.Key);
-            foreach (var kv in m_Props) if (kv.Value is Texture && !l.Contains(kv.Key)) l.Add(kv.Key);
-            return l.ToArray();
-        }
 
         public void SetOverrideTag(string tag, string val) => m_Tags[tag] = val;
         public string GetTag(string tag, bool searchFallbacks) => GetTag(tag, searchFallbacks, string.Empty);
@@ -242,10 +212,6 @@ namespace UnityEngine
             }
         }
 
-        public bool SetPass(int pass) => true;
-        public int FindPass(string passName) => -1;
-        public string GetPassName(int pass) => string.Empty;
-        public void SetShaderPassEnabled(string passName, bool enabled) { }
     }
 
     [Flags]

@@ -56,9 +56,6 @@ namespace UnityEngine
         public static Matrix4x4 identity => new Matrix4x4 { m00 = 1f, m11 = 1f, m22 = 1f, m33 = 1f };
 
         public Vector4 GetColumn(int index) => new Vector4(this[0, index], this[1, index], this[2, index], this[3, index]);
-        public Vector4 GetRow(int index) => new Vector4(this[index, 0], this[index, 1], this[index, 2], this[index, 3]);
-        public void SetColumn(int index, Vector4 column) { this[0, index] = column.x; this[1, index] = column.y; this[2, index] = column.z; this[3, index] = column.w; }
-        public void SetRow(int index, Vector4 row) { this[index, 0] = row.x; this[index, 1] = row.y; this[index, 2] = row.z; this[index, 3] = row.w; }
 
         public static Matrix4x4 operator *(Matrix4x4 lhs, Matrix4x4 rhs)
         {
@@ -154,7 +151,6 @@ namespace UnityEngine
         {
             get { var r = new Matrix4x4(); for (int i = 0; i < 4; i++) for (int j = 0; j < 4; j++) r[i, j] = this[j, i]; return r; }
         }
-        public static Matrix4x4 Transpose(Matrix4x4 m) => m.transpose;
         public static Matrix4x4 Inverse(Matrix4x4 m) => m.inverse;
 
         public float determinant
@@ -181,10 +177,8 @@ namespace UnityEngine
             }
         }
 
-        public bool isIdentity => this == identity;
         public Quaternion rotation => Quaternion.FromMatrixColumns(((Vector3)GetColumn(0)).normalized, ((Vector3)GetColumn(1)).normalized, ((Vector3)GetColumn(2)).normalized);
         public Vector3 lossyScale => new Vector3(((Vector3)GetColumn(0)).magnitude, ((Vector3)GetColumn(1)).magnitude, ((Vector3)GetColumn(2)).magnitude);
-        public bool ValidTRS() => true;
 
         static double[] ToArray(Matrix4x4 m) { var a = new double[16]; for (int i = 0; i < 16; i++) a[i] = m[i]; return a; }
 

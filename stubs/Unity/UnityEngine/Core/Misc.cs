@@ -7,33 +7,21 @@ using UnityEngine.Rendering;
 
 namespace UnityEngine
 {
-    public enum RenderMode { ScreenSpaceOverlay = 0, ScreenSpaceCamera = 1, WorldSpace = 2 }
-
     public sealed class Canvas : Behaviour
     {
-        public RenderMode renderMode { get; set; } = RenderMode.ScreenSpaceOverlay;
         public Camera worldCamera { get; set; }
         public float scaleFactor { get; set; } = 1f;
-        public float referencePixelsPerUnit { get; set; } = 100f;
-        public float planeDistance { get; set; } = 100f;
-        public bool overrideSorting { get; set; }
         public int sortingOrder { get; set; }
         public int sortingLayerID { get; set; }
         public string sortingLayerName { get; set; } = "Default";
-        public bool pixelPerfect { get; set; }
         public int targetDisplay { get; set; }
-        public bool isRootCanvas => transform.parent == null || transform.parent.GetComponentInParent<Canvas>() == null;
-        public Canvas rootCanvas { get { Canvas c = this; foreach (var p in GetComponentsInParent<Canvas>(true)) c = p; return c; } }
         public Rect pixelRect => new Rect(0f, 0f, Screen.width, Screen.height);
-        public static void ForceUpdateCanvases() { }
     }
 
     public sealed class CanvasGroup : Behaviour
     {
         public float alpha { get; set; } = 1f;
         public bool interactable { get; set; } = true;
-        public bool blocksRaycasts { get; set; } = true;
-        public bool ignoreParentGroups { get; set; }
     }
 
     public sealed class CanvasRenderer : Component
@@ -41,8 +29,6 @@ namespace UnityEngine
         public Color GetColor() => m_Color;
         public void SetColor(Color color) { m_Color = color; }
         Color m_Color = Color.white;
-        public float GetAlpha() => m_Color.a;
-        public void SetAlpha(float alpha) { m_Color.a = alpha; }
         public bool cull { get; set; }
         public void Clear() { }
     }
@@ -54,9 +40,7 @@ namespace UnityEngine
         public float range { get; set; } = 10f;
         public float spotAngle { get; set; } = 30f;
         public Color color { get; set; } = Color.white;
-        public float shadowStrength { get; set; } = 1f;
         public LightShadows shadows { get; set; }
-        public float bounceIntensity { get; set; } = 1f;
         public int cullingMask { get; set; } = -1;
         public Texture cookie { get; set; }
     }
@@ -75,24 +59,16 @@ namespace UnityEngine
     {
         LOD[] m_LODs = new LOD[0];
         public bool enabled { get; set; } = true;
-        public int lodCount => m_LODs.Length;
         public float size { get; set; } = 1f;
-        public Vector3 localReferencePoint { get; set; }
-        public bool animateCrossFading { get; set; }
-        public LOD[] GetLODs() => (LOD[])m_LODs.Clone();
         public void SetLODs(LOD[] lods) => m_LODs = (LOD[])(lods ?? new LOD[0]).Clone();
         public void RecalculateBounds() { }
-        public void ForceLOD(int index) { }
     }
 
     public sealed class ParticleSystem : Component
     {
         bool m_Playing;
         public bool isPlaying => m_Playing;
-        public bool isStopped => !m_Playing;
         public bool isPaused => false;
-        public bool isEmitting => m_Playing;
-        public int particleCount => 0;
         public float time { get; set; }
         public void Play() => Play(true);
         public void Play(bool withChildren) { m_Playing = true; }
@@ -100,7 +76,6 @@ namespace UnityEngine
         public void Stop(bool withChildren) { m_Playing = false; }
         public void Pause() { m_Playing = false; }
         public void Clear() { }
-        public void Emit(int count) { }
         public void Simulate(float t) { }
     }
 
@@ -115,7 +90,6 @@ namespace UnityEngine
         public float length { get; set; }
         public int samples { get; set; }
         public int channels { get; set; } = 1;
-        public int frequency { get; set; } = 44100;
     }
 
     public sealed class AudioSource : Behaviour
@@ -124,8 +98,6 @@ namespace UnityEngine
         public float volume { get; set; } = 1f;
         public float pitch { get; set; } = 1f;
         public bool loop { get; set; }
-        public bool mute { get; set; }
-        public bool playOnAwake { get; set; } = true;
         public bool isPlaying { get; private set; }
         public float time { get; set; }
         public void Play() { isPlaying = true; }
@@ -142,16 +114,11 @@ namespace UnityEngine
         public static void DrawLine(Vector3 from, Vector3 to) { }
         public static void DrawRay(Vector3 from, Vector3 direction) { }
         public static void DrawRay(Ray r) { }
-        public static void DrawSphere(Vector3 center, float radius) { }
         public static void DrawWireSphere(Vector3 center, float radius) { }
-        public static void DrawCube(Vector3 center, Vector3 size) { }
-        public static void DrawWireCube(Vector3 center, Vector3 size) { }
         public static void DrawMesh(Mesh mesh) { }
         public static void DrawMesh(Mesh mesh, Vector3 position, Quaternion rotation, Vector3 scale) { }
         public static void DrawWireMesh(Mesh mesh) { }
         public static void DrawWireMesh(Mesh mesh, Vector3 position, Quaternion rotation, Vector3 scale) { }
-        public static void DrawIcon(Vector3 center, string name) { }
-        public static void DrawFrustum(Vector3 center, float fov, float maxRange, float minRange, float aspect) { }
     }
 
     public class GUIStyleState
@@ -177,7 +144,6 @@ namespace UnityEngine
         public FontStyle fontStyle { get; set; }
         public Font font { get; set; }
         public bool wordWrap { get; set; }
-        public bool richText { get; set; } = true;
         public static GUIStyle none => new GUIStyle();
     }
 
@@ -204,7 +170,6 @@ namespace UnityEngine
     {
         public static Color color { get; set; } = Color.white;
         public static Color backgroundColor { get; set; } = Color.white;
-        public static Color contentColor { get; set; } = Color.white;
         public static bool enabled { get; set; } = true;
         public static int depth { get; set; }
         public static Matrix4x4 matrix { get; set; } = Matrix4x4.identity;
@@ -220,9 +185,7 @@ namespace UnityEngine
         public static bool Button(Rect position, string text, GUIStyle style) => false;
         public static void DrawTexture(Rect position, Texture image) { }
         public static void DrawTexture(Rect position, Texture image, ScaleMode scaleMode) { }
-        public static string TextField(Rect position, string text) => text;
         public static bool Toggle(Rect position, bool value, string text) => value;
-        public static float HorizontalSlider(Rect position, float value, float leftValue, float rightValue) => value;
     }
 
     public enum ScaleMode { StretchToFill = 0, ScaleAndCrop = 1, ScaleToFit = 2 }
@@ -232,64 +195,26 @@ namespace UnityEngine
         static int s_Level = 2;
         public static string[] names { get; set; } = { "Very Low", "Low", "Medium", "High", "Very High", "Ultra" };
         public static ColorSpace activeColorSpace { get; set; } = ColorSpace.Linear;
-        public static ColorSpace desiredColorSpace => activeColorSpace;
         public static int antiAliasing { get; set; }
-        public static int vSyncCount { get; set; } = 1;
-        public static int pixelLightCount { get; set; } = 4;
-        public static float shadowDistance { get; set; } = 40f;
-        public static float lodBias { get; set; } = 1f;
-        public static int maximumLODLevel { get; set; }
         public static int masterTextureLimit { get; set; }
         public static AnisotropicFiltering anisotropicFiltering { get; set; }
-        public static bool softParticles { get; set; }
-        public static bool realtimeReflectionProbes { get; set; }
-        public static bool billboardsFaceCameraPosition { get; set; }
         public static int GetQualityLevel() => s_Level;
         public static void SetQualityLevel(int index) => SetQualityLevel(index, true);
         public static void SetQualityLevel(int index, bool applyExpensiveChanges) { if (index >= 0 && index < names.Length) s_Level = index; }
-        public static void IncreaseLevel(bool applyExpensiveChanges = false) => SetQualityLevel(Math.Min(s_Level + 1, names.Length - 1));
-        public static void DecreaseLevel(bool applyExpensiveChanges = false) => SetQualityLevel(Math.Max(s_Level - 1, 0));
     }
 
     /// <summary>Device facts: the machine's processor count and name; a GPU of no particular make that supports the uncompressed formats.</summary>
     public static class SystemInfo
     {
-        public const string unsupportedIdentifier = "n/a";
         public static string deviceName { get; set; } = Environment.MachineName;
-        public static string deviceModel { get; set; } = "PC";
-        public static string deviceUniqueIdentifier { get; set; } = "standin-device-0001";
-        public static DeviceType deviceType { get; set; } = DeviceType.Desktop;
-        public static string operatingSystem => Environment.OSVersion.ToString();
-        public static OperatingSystemFamily operatingSystemFamily => OperatingSystemFamily.Linux;
         public static int processorCount => Environment.ProcessorCount;
         public static int processorFrequency { get; set; } = 2400;
         public static string processorType { get; set; } = System.Runtime.InteropServices.RuntimeInformation.ProcessArchitecture.ToString();
-        public static int systemMemorySize { get; set; } = 8192;
         public static int graphicsMemorySize { get; set; } = 2048;
         public static string graphicsDeviceName { get; set; } = "Stand-in GPU";
-        public static string graphicsDeviceVendor { get; set; } = "Stand-in";
-        public static string graphicsDeviceVersion { get; set; } = "OpenGL 4.5 (stand-in)";
-        public static int graphicsDeviceID => 0;
-        public static int graphicsDeviceVendorID => 0;
         public static GraphicsDeviceType graphicsDeviceType { get; set; } = GraphicsDeviceType.OpenGLCore;
-        public static int graphicsShaderLevel => 50;
-        public static bool graphicsMultiThreaded => false;
         public static int maxTextureSize { get; set; } = 16384;
-        public static int maxCubemapSize => 16384;
-        public static int supportedRenderTargetCount => 8;
-        public static bool supportsComputeShaders => false;
-        public static bool supportsInstancing => true;
-        public static bool supportsAsyncGPUReadback => true;
-        public static bool supportsImageEffects => true;
-        public static bool supportsRenderTextures => true;
-        public static bool supportsShadows => true;
-        public static bool supportsGyroscope => false;
-        public static bool supportsAccelerometer => false;
-        public static bool supportsVibration => false;
         public static CopyTextureSupport copyTextureSupport { get; set; } = CopyTextureSupport.Basic | CopyTextureSupport.Copy3D | CopyTextureSupport.DifferentTypes | CopyTextureSupport.TextureToRT | CopyTextureSupport.RTToTexture;
-        public static NPOTSupport npotSupport => NPOTSupport.Full;
-        public static float batteryLevel => -1f;
-        public static BatteryStatus batteryStatus => BatteryStatus.Unknown;
 
         /// <summary>Uncompressed formats, DXT and BC: yes; mobile formats (PVRTC, ETC, ASTC): no — as a desktop GPU.</summary>
         public static bool SupportsTextureFormat(TextureFormat format)
@@ -299,12 +224,8 @@ namespace UnityEngine
         }
 
         public static bool SupportsRenderTextureFormat(RenderTextureFormat format) => true;
-        public static bool SupportsBlendingOnRenderTextureFormat(RenderTextureFormat format) => true;
     }
 
-    public enum OperatingSystemFamily { Other = 0, MacOSX = 1, Windows = 2, Linux = 3 }
-    public enum NPOTSupport { None = 0, Restricted = 1, Full = 2 }
-    public enum BatteryStatus { Unknown = 0, Charging = 1, Discharging = 2, NotCharging = 3, Full = 4 }
 
     /// <summary>Seedable random numbers (System.Random under the hood); same seed, same sequence.</summary>
     public static class Random
@@ -365,9 +286,7 @@ namespace UnityEngine
                 }
             }
         }
-        public static Vector3 onUnitSphere { get { var v = insideUnitSphere; return v.sqrMagnitude < 1e-6f ? Vector3.up : v.normalized; } }
         public static Quaternion rotation => Quaternion.Euler(Range(0f, 360f), Range(0f, 360f), Range(0f, 360f));
-        public static Quaternion rotationUniform => rotation;
         public static Color ColorHSV() => Color.HSVToRGB(value, value, value);
         public static Color ColorHSV(float hueMin, float hueMax) => Color.HSVToRGB(Range(hueMin, hueMax), value, value);
     }

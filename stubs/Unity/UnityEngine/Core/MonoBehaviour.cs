@@ -21,8 +21,6 @@ namespace UnityEngine
 
         internal MessageTable Messages => m_Messages ??= MessageTable.For(GetType());
 
-        public bool useGUILayout { get; set; } = true;
-        public bool runInEditMode { get; set; }
 
         public static void print(object message) => Debug.Log(message);
 
@@ -89,8 +87,6 @@ namespace UnityEngine
             return co;
         }
 
-        public Coroutine StartCoroutine_Auto(IEnumerator routine) => StartCoroutine(routine);
-
         public void StopCoroutine(Coroutine routine)
         {
             if (routine == null) return;
@@ -119,7 +115,6 @@ namespace UnityEngine
         // ---- Invoke ----
 
         public void Invoke(string methodName, float time) => Engine.AddInvoke(this, methodName, time, -1f);
-        public void InvokeRepeating(string methodName, float time, float repeatRate) => Engine.AddInvoke(this, methodName, time, repeatRate);
         public void CancelInvoke() => Engine.CancelInvoke(this, null);
         public void CancelInvoke(string methodName) => Engine.CancelInvoke(this, methodName);
         public bool IsInvoking() => Engine.IsInvoking(this, null);

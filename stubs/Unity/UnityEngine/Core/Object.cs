@@ -88,18 +88,10 @@ namespace UnityEngine
             obj.DestroyNow();
         }
 
-        public static void DestroyObject(Object obj) => Destroy(obj);
-
         /// <summary>Runs the object's destruction at once (callbacks, detach, mark destroyed).</summary>
         internal virtual void DestroyNow()
         {
             m_Destroyed = true;
-        }
-
-        public static void DontDestroyOnLoad(Object target)
-        {
-            GameObject go = target as GameObject ?? (target as Component)?.gameObject;
-            if (go != null) go.transform.root.gameObject.m_DontDestroyOnLoad = true;
         }
 
         // ---- cloning ----
@@ -145,7 +137,5 @@ namespace UnityEngine
         }
         public static Object[] FindObjectsOfType(Type type) => new List<Object>(Engine.FindObjects(type, false)).ToArray();
         public static Object[] FindObjectsOfType(Type type, bool includeInactive) => new List<Object>(Engine.FindObjects(type, includeInactive)).ToArray();
-        public static T FindAnyObjectByType<T>() where T : Object => FindObjectOfType<T>();
-        public static T FindFirstObjectByType<T>() where T : Object => FindObjectOfType<T>();
     }
 }

@@ -7,9 +7,6 @@ namespace UnityEngine
     public class Collider : Component
     {
         public bool enabled { get; set; } = true;
-        public bool isTrigger { get; set; }
-        public float contactOffset { get; set; } = 0.01f;
-        public Rigidbody attachedRigidbody => GetComponentInParent<Rigidbody>();
         public PhysicMaterial sharedMaterial { get; set; }
         public PhysicMaterial material { get; set; }
         internal virtual Bounds LocalBounds => new Bounds();
@@ -28,7 +25,6 @@ namespace UnityEngine
         }
         public bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance) { hitInfo = default; return false; }
         public Vector3 ClosestPoint(Vector3 position) => bounds.ClosestPoint(position);
-        public Vector3 ClosestPointOnBounds(Vector3 position) => bounds.ClosestPoint(position);
     }
 
     public class BoxCollider : Collider
@@ -65,15 +61,11 @@ namespace UnityEngine
     public class MeshCollider : Collider
     {
         public Mesh sharedMesh { get; set; }
-        public bool convex { get; set; }
         internal override Bounds LocalBounds => sharedMesh != null ? sharedMesh.bounds : new Bounds();
     }
 
     public class PhysicMaterial : Object
     {
-        public float bounciness { get; set; }
-        public float dynamicFriction { get; set; } = 0.6f;
-        public float staticFriction { get; set; } = 0.6f;
     }
 
     public enum RigidbodyConstraints
@@ -88,12 +80,9 @@ namespace UnityEngine
         public Vector3 angularVelocity { get; set; }
         public float mass { get; set; } = 1f;
         public float drag { get; set; }
-        public float angularDrag { get; set; } = 0.05f;
         public bool useGravity { get; set; } = true;
-        public bool isKinematic { get; set; }
         public bool freezeRotation { get; set; }
         public float maxAngularVelocity { get; set; } = 7f;
-        public RigidbodyConstraints constraints { get; set; }
         public Vector3 position { get => transform.position; set => transform.position = value; }
         public Quaternion rotation { get => transform.rotation; set => transform.rotation = value; }
         public void AddForce(Vector3 force) { }
@@ -104,10 +93,7 @@ namespace UnityEngine
         public void AddRelativeTorque(Vector3 torque, ForceMode mode) { }
         public void AddRelativeForce(Vector3 force) { }
         public void AddRelativeForce(Vector3 force, ForceMode mode) { }
-        public void MovePosition(Vector3 position) => this.position = position;
-        public void MoveRotation(Quaternion rot) => rotation = rot;
         public void Sleep() { }
-        public void WakeUp() { }
     }
 
     public struct RaycastHit
@@ -116,22 +102,14 @@ namespace UnityEngine
         public Vector3 point { get; set; }
         public Vector3 normal { get; set; }
         public float distance { get; set; }
-        public Vector2 textureCoord { get; set; }
-        public int triangleIndex { get; set; }
         public Transform transform => collider != null ? collider.transform : null;
-        public Rigidbody rigidbody => collider != null ? collider.attachedRigidbody : null;
     }
 
     public enum QueryTriggerInteraction { UseGlobal = 0, Ignore = 1, Collide = 2 }
 
     public static class Physics
     {
-        public const int DefaultRaycastLayers = -5;
-        public const int IgnoreRaycastLayer = 4;
-        public const int AllLayers = -1;
         public static Vector3 gravity { get; set; } = new Vector3(0f, -9.81f, 0f);
-        public static bool queriesHitTriggers { get; set; } = true;
-        public static bool autoSimulation { get; set; } = true;
 
         public static bool Raycast(Ray ray) => false;
         public static bool Raycast(Ray ray, float maxDistance) => false;
@@ -166,9 +144,6 @@ namespace UnityEngine
         public static bool SphereCast(Ray ray, float radius, out RaycastHit hitInfo, float maxDistance) { hitInfo = default; return false; }
         public static Collider[] OverlapSphere(Vector3 position, float radius) => new Collider[0];
         public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask) => new Collider[0];
-        public static bool CheckSphere(Vector3 position, float radius) => false;
-        public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore = true) { }
         public static void Simulate(float step) { }
-        public static void SyncTransforms() { }
     }
 }

@@ -89,11 +89,6 @@ namespace UnityEngine
             lock (s_Lock) Values.Remove(key);
         }
 
-        public static void DeleteAll()
-        {
-            lock (s_Lock) Values.Clear();
-        }
-
         public static void Save()
         {
             string json;

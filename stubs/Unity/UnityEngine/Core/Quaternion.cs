@@ -78,14 +78,6 @@ namespace UnityEngine
             return new Quaternion(axis.x * s, axis.y * s, axis.z * s, (float)Math.Cos(h));
         }
 
-        public void ToAngleAxis(out float angle, out Vector3 axis)
-        {
-            var q = Normalize(this);
-            angle = 2f * (float)Math.Acos(Mathf.Clamp(q.w, -1f, 1f)) * Mathf.Rad2Deg;
-            float s = (float)Math.Sqrt(1f - q.w * q.w);
-            axis = s < 0.0001f ? new Vector3(1f, 0f, 0f) : new Vector3(q.x / s, q.y / s, q.z / s);
-        }
-
         public static Quaternion Euler(float x, float y, float z)
         {
             var qx = AngleAxisUnit(x, 1, 0, 0);
@@ -159,12 +151,6 @@ namespace UnityEngine
         {
             if (Dot(a, b) < 0f) b = new Quaternion(-b.x, -b.y, -b.z, -b.w);
             return Normalize(new Quaternion(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t, a.z + (b.z - a.z) * t, a.w + (b.w - a.w) * t));
-        }
-        public static Quaternion RotateTowards(Quaternion from, Quaternion to, float maxDegreesDelta)
-        {
-            float angle = Angle(from, to);
-            if (angle == 0f) return to;
-            return SlerpUnclamped(from, to, Math.Min(1f, maxDegreesDelta / angle));
         }
 
         public static Quaternion LookRotation(Vector3 forward) => LookRotation(forward, Vector3.up);

@@ -13,7 +13,6 @@ namespace UnityEngine
         public Rect(Rect source) : this(source.x, source.y, source.width, source.height) { }
 
         public static Rect zero => new Rect(0f, 0f, 0f, 0f);
-        public static Rect MinMaxRect(float xmin, float ymin, float xmax, float ymax) => new Rect(xmin, ymin, xmax - xmin, ymax - ymin);
         public void Set(float x, float y, float width, float height) { m_XMin = x; m_YMin = y; m_Width = width; m_Height = height; }
 
         public float x { get => m_XMin; set => m_XMin = value; }

@@ -6,8 +6,6 @@ namespace UnityEngine
 {
     public sealed class RectTransform : Transform
     {
-        public enum Edge { Left = 0, Right = 1, Top = 2, Bottom = 3 }
-        public enum Axis { Horizontal = 0, Vertical = 1 }
 
         Vector2 m_AnchorMin = new Vector2(0.5f, 0.5f);
         Vector2 m_AnchorMax = new Vector2(0.5f, 0.5f);
@@ -76,28 +74,6 @@ namespace UnityEngine
             }
         }
 
-        public void SetSizeWithCurrentAnchors(Axis axis, float size)
-        {
-            var ps = ParentSize;
-            int i = (int)axis;
-            var sd = m_SizeDelta;
-            sd[i] = size - ps[i] * (m_AnchorMax[i] - m_AnchorMin[i]);
-            m_SizeDelta = sd;
-        }
-
-        public void SetInsetAndSizeFromParentEdge(Edge edge, float inset, float size)
-        {
-            int axis = (edge == Edge.Top || edge == Edge.Bottom) ? 1 : 0;
-            bool end = edge == Edge.Top || edge == Edge.Right;
-            float v = end ? 1f : 0f;
-            var amin = m_AnchorMin; amin[axis] = v; m_AnchorMin = amin;
-            var amax = m_AnchorMax; amax[axis] = v; m_AnchorMax = amax;
-            var sd = m_SizeDelta; sd[axis] = size; m_SizeDelta = sd;
-            var ap = anchoredPosition;
-            ap[axis] = end ? -inset - size * (1f - m_Pivot[axis]) : inset + size * m_Pivot[axis];
-            anchoredPosition = ap;
-        }
-
         public void GetLocalCorners(Vector3[] fourCornersArray)
         {
             if (fourCornersArray == null || fourCornersArray.Length < 4) { Debug.LogError("Calling GetLocalCorners with an array that is null or has less than 4 elements."); return; }
@@ -116,7 +92,6 @@ namespace UnityEngine
             for (int i = 0; i < 4; i++) fourCornersArray[i] = m.MultiplyPoint(fourCornersArray[i]);
         }
 
-        public void ForceUpdateRectTransforms() { }
     }
 
     public static class RectTransformUtility

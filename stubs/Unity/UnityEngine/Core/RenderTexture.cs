@@ -32,8 +32,6 @@ namespace UnityEngine
         public int antiAliasing { get; set; } = 1;
         public bool useMipMap { get; set; }
         public bool autoGenerateMips { get; set; } = true;
-        public RenderTextureMemoryless memorylessMode { get; set; }
-        public bool useDynamicScale { get; set; }
         public RenderTextureDescriptor descriptor => new RenderTextureDescriptor(m_Width, m_Height, format, depth);
 
         internal Color[] Pixels
@@ -60,8 +58,6 @@ namespace UnityEngine
         public void Release() { m_Created = false; m_Pixels = null; }
         public void DiscardContents() { }
         public void DiscardContents(bool discardColor, bool discardDepth) { }
-        public void MarkRestoreExpected() { }
-        public void GenerateMips() { }
 
         public static RenderTexture GetTemporary(int width, int height) => GetTemporary(width, height, 0, RenderTextureFormat.Default, RenderTextureReadWrite.Default);
         public static RenderTexture GetTemporary(int width, int height, int depthBuffer) => GetTemporary(width, height, depthBuffer, RenderTextureFormat.Default, RenderTextureReadWrite.Default);
@@ -83,7 +79,6 @@ namespace UnityEngine
             temp.Release();
         }
 
-        public static bool SupportsStencil(RenderTexture rt) => true;
     }
 
     public struct RenderTextureDescriptor
@@ -143,14 +138,6 @@ namespace UnityEngine
             return Color.LerpUnclamped(a, b, ty);
         }
 
-        public static void CopyTexture(Texture src, Texture dst)
-        {
-            if (src == null || dst == null) return;
-            var px = src.ReadAllPixels();
-            if (dst is Texture2D t2 && px.Length == t2.width * t2.height) t2.SetPixels(px);
-            else if (dst is RenderTexture rt && px.Length == rt.width * rt.height) Array.Copy(px, rt.Pixels, px.Length);
-        }
-
         public static bool ConvertTexture(Texture src, Texture dst)
         {
             if (dst is RenderTexture rt) { Blit(src, rt); return true; }
@@ -165,14 +152,10 @@ namespace UnityEngine
         }
 
         public static void DrawMesh(Mesh mesh, Matrix4x4 matrix, Material material, int layer) { }
-        public static void DrawMeshNow(Mesh mesh, Matrix4x4 matrix) { }
         public static void DrawTexture(Rect screenRect, Texture texture) { }
-        public static void SetRenderTarget(RenderTexture rt) { RenderTexture.active = rt; }
-        public static RenderTexture activeColorBuffer => RenderTexture.active;
     }
 
     public enum SpriteMeshType { FullRect = 0, Tight = 1 }
-    public enum SpritePackingMode { Tight = 0, Rectangle = 1 }
 
     public sealed class Sprite : Object
     {
@@ -180,13 +163,10 @@ namespace UnityEngine
 
         public Texture2D texture { get; private set; }
         public Rect rect { get; private set; }
-        public Rect textureRect => rect;
-        public Vector2 textureRectOffset => Vector2.zero;
         public Vector2 pivot { get; private set; }
         public float pixelsPerUnit { get; private set; } = 100f;
         public Vector4 border { get; private set; }
         public bool packed => false;
-        public Texture2D associatedAlphaSplitTexture => null;
         public Bounds bounds => new Bounds(new Vector3((rect.width / 2f - pivot.x) / pixelsPerUnit, (rect.height / 2f - pivot.y) / pixelsPerUnit, 0f),
                                            new Vector3(rect.width / pixelsPerUnit, rect.height / pixelsPerUnit, 0.2f));
         public Vector2[] uv

@@ -13,17 +13,10 @@ namespace UnityEngine
         MaterialPropertyBlock m_Block;
 
         public bool enabled { get; set; } = true;
-        public bool isVisible => enabled && gameObject != null && gameObject.activeInHierarchy;
-        public bool receiveShadows { get; set; } = true;
         public int sortingOrder { get; set; }
         public int sortingLayerID { get; set; }
         public string sortingLayerName { get; set; } = "Default";
-        public int lightmapIndex { get; set; } = -1;
         public Vector4 lightmapScaleOffset { get; set; }
-        public Transform probeAnchor { get; set; }
-        public bool forceRenderingOff { get; set; }
-        public uint renderingLayerMask { get; set; } = 1;
-        public int rendererPriority { get; set; }
         public Matrix4x4 localToWorldMatrix => transform.localToWorldMatrix;
         public Matrix4x4 worldToLocalMatrix => transform.worldToLocalMatrix;
 
@@ -68,14 +61,12 @@ namespace UnityEngine
             set { m_Materials = (Material[])(value ?? new Material[0]).Clone(); }
         }
 
-        public void GetSharedMaterials(List<Material> m) { m.Clear(); m.AddRange(m_Materials); }
         public void GetMaterials(List<Material> m) { Instantiate(); m.Clear(); m.AddRange(m_Materials); }
 
         public void GetPropertyBlock(MaterialPropertyBlock dest) { if (m_Block != null) dest.CopyFrom(m_Block); else dest.Clear(); }
         public void GetPropertyBlock(MaterialPropertyBlock dest, int materialIndex) => GetPropertyBlock(dest);
         public void SetPropertyBlock(MaterialPropertyBlock properties) { m_Block ??= new MaterialPropertyBlock(); if (properties == null) m_Block.Clear(); else m_Block.CopyFrom(properties); }
         public void SetPropertyBlock(MaterialPropertyBlock properties, int materialIndex) => SetPropertyBlock(properties);
-        public bool HasPropertyBlock() => m_Block != null && !m_Block.isEmpty;
 
         /// <summary>Mesh-space bounds of what this renderer draws.</summary>
         internal virtual Bounds LocalBoundsInternal => new Bounds();
@@ -131,8 +122,6 @@ namespace UnityEngine
 
     public class MeshRenderer : Renderer
     {
-        public Mesh additionalVertexStreams { get; set; }
-
         internal override Bounds LocalBoundsInternal
         {
             get
@@ -158,7 +147,6 @@ namespace UnityEngine
         public Transform rootBone { get; set; }
         public bool updateWhenOffscreen { get; set; }
         public SkinQuality quality { get; set; }
-        public bool skinnedMotionVectors { get; set; }
 
         public Bounds localBounds
         {
@@ -261,14 +249,7 @@ namespace UnityEngine
     public sealed class LineRenderer : Renderer
     {
         Vector3[] m_Positions = new Vector3[0];
-        public int positionCount { get => m_Positions.Length; set => Array.Resize(ref m_Positions, value); }
-        public float startWidth { get; set; } = 1f;
-        public float endWidth { get; set; } = 1f;
-        public Color startColor { get; set; } = Color.white;
-        public Color endColor { get; set; } = Color.white;
-        public bool useWorldSpace { get; set; } = true;
         public void SetPosition(int index, Vector3 position) => m_Positions[index] = position;
         public Vector3 GetPosition(int index) => m_Positions[index];
-        public void SetPositions(Vector3[] positions) => m_Positions = (Vector3[])positions.Clone();
     }
 }

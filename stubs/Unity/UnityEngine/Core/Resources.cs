@@ -175,16 +175,6 @@ namespace UnityEngine
 
         public static T GetBuiltinResource<T>(string path) where T : Object => (T)GetBuiltinResource(typeof(T), path);
 
-        public static void UnloadAsset(Object assetToUnload)
-        {
-            lock (s_Cache)
-            {
-                var keys = new List<(string, Type)>();
-                foreach (var kv in s_Cache) if (ReferenceEquals(kv.Value, assetToUnload)) keys.Add(kv.Key);
-                foreach (var k in keys) s_Cache.Remove(k);
-            }
-        }
-
         public static AsyncOperation UnloadUnusedAssets()
         {
             var op = new AsyncOperation();

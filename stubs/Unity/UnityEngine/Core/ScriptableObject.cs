@@ -37,7 +37,6 @@ namespace UnityEngine
 
         public static T CreateInstance<T>() where T : ScriptableObject => (T)CreateInstance(typeof(T));
 
-        public void SetDirty() { }
     }
 
     public class TextAsset : Object
@@ -50,7 +49,6 @@ namespace UnityEngine
 
         public string text => Encoding.UTF8.GetString(m_Bytes);
         public byte[] bytes => (byte[])m_Bytes.Clone();
-        public long dataSize => m_Bytes.Length;
         public override string ToString() => text;
     }
 
@@ -59,13 +57,7 @@ namespace UnityEngine
         public Font() { }
         public Font(string name) { this.name = name; }
         public Material material { get; set; }
-        public string[] fontNames { get; set; } = new string[0];
-        public bool dynamic => true;
         public int fontSize => 16;
-        public int lineHeight => 16;
-        public static Font CreateDynamicFontFromOSFont(string fontname, int size) => new Font(fontname);
-        public static string[] GetOSInstalledFontNames() => new string[0];
-        public bool HasCharacter(char c) => true;
         public void RequestCharactersInTexture(string characters) { }
         public void RequestCharactersInTexture(string characters, int size) { }
         public void RequestCharactersInTexture(string characters, int size, FontStyle style) { }
@@ -87,9 +79,6 @@ namespace UnityEngine
 
         public static implicit operator int(LayerMask mask) => mask.m_Mask;
         public static implicit operator LayerMask(int intVal) => new LayerMask { m_Mask = intVal };
-
-        /// <summary>Names a user layer (the host may define the project's layers).</summary>
-        public static void DefineLayer(int layer, string name) { s_Names[layer] = name; }
 
         public static string LayerToName(int layer) => layer >= 0 && layer < 32 ? s_Names[layer] ?? string.Empty : string.Empty;
 

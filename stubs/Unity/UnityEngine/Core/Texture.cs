@@ -14,22 +14,13 @@ namespace UnityEngine
 
         public virtual int width { get => m_Width; set => m_Width = value; }
         public virtual int height { get => m_Height; set => m_Height = value; }
-        public virtual FilterMode filterMode { get; set; } = FilterMode.Bilinear;
         public virtual TextureWrapMode wrapMode { get; set; } = TextureWrapMode.Repeat;
-        public TextureWrapMode wrapModeU { get => wrapMode; set => wrapMode = value; }
-        public TextureWrapMode wrapModeV { get => wrapMode; set => wrapMode = value; }
-        public int anisoLevel { get; set; } = 1;
-        public float mipMapBias { get; set; }
         public virtual int mipmapCount => 1;
-        public Vector2 texelSize => new Vector2(m_Width > 0 ? 1f / m_Width : 0f, m_Height > 0 ? 1f / m_Height : 0f);
         public virtual bool isReadable => true;
         public uint updateCount { get; internal set; }
-        public Hash128 imageContentsHash { get; set; }
         public static int masterTextureLimit { get; set; }
         public static AnisotropicFiltering anisotropicFiltering { get; set; }
 
-        public IntPtr GetNativeTexturePtr() => new IntPtr(GetInstanceID());
-        public void IncrementUpdateCount() => updateCount++;
 
         /// <summary>Level-0 pixels as colors (row by row from the bottom); overridden by textures that hold pixels.</summary>
         internal virtual Color[] ReadAllPixels()
@@ -93,16 +84,6 @@ namespace UnityEngine
             }
         }
         public override bool isReadable => m_Readable;
-        public bool alphaIsTransparency { get; set; }
-        public int requestedMipmapLevel { get; set; }
-        public bool streamingMipmaps => false;
-
-        public static Texture2D whiteTexture => Solid(Color.white);
-        public static Texture2D blackTexture => Solid(new Color(0f, 0f, 0f, 0f));
-        public static Texture2D redTexture => Solid(Color.red);
-        public static Texture2D grayTexture => Solid(new Color(0.5f, 0.5f, 0.5f, 0.5f));
-        public static Texture2D linearGrayTexture => grayTexture;
-        public static Texture2D normalTexture => Solid(new Color(0.5f, 0.5f, 1f, 0.5f));
 
         static Texture2D Solid(Color c)
         {
@@ -143,17 +124,6 @@ namespace UnityEngine
         }
 
         public Color GetPixel(int x, int y, int mipLevel) => GetPixel(x, y);
-
-        public Color GetPixelBilinear(float u, float v)
-        {
-            if (m_Width == 0 || m_Height == 0) return Color.clear;
-            float fx = u * m_Width - 0.5f, fy = v * m_Height - 0.5f;
-            int x0 = (int)Math.Floor(fx), y0 = (int)Math.Floor(fy);
-            float tx = fx - x0, ty = fy - y0;
-            var a = Color.LerpUnclamped(GetPixel(x0, y0), GetPixel(x0 + 1, y0), tx);
-            var b = Color.LerpUnclamped(GetPixel(x0, y0 + 1), GetPixel(x0 + 1, y0 + 1), tx);
-            return Color.LerpUnclamped(a, b, ty);
-        }
 
         public Color[] GetPixels() => GetPixels(0, 0, m_Width, m_Height);
         public Color[] GetPixels(int miplevel) => GetPixels();

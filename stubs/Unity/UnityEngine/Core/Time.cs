@@ -13,18 +13,8 @@ namespace UnityEngine
         public static float unscaledTime { get; private set; }
         public static float unscaledDeltaTime { get; private set; }
         public static float fixedTime => time;
-        public static float fixedDeltaTime { get; set; } = 0.02f;
-        public static float fixedUnscaledDeltaTime => fixedDeltaTime;
-        public static float smoothDeltaTime => deltaTime;
-        public static float maximumDeltaTime { get; set; } = 0.3333333f;
-        public static float timeSinceLevelLoad => time;
         public static int frameCount { get; private set; }
-        public static int renderedFrameCount => frameCount;
         public static float realtimeSinceStartup => unscaledTime;
-        public static double realtimeSinceStartupAsDouble => s_UnscaledTime;
-        public static double timeAsDouble => s_Time;
-        public static int captureFramerate { get; set; }
-        public static bool inFixedTimeStep => false;
 
         public static float timeScale
         {

@@ -32,7 +32,6 @@ namespace UnityEngine
 
         public bool hasChanged { get; set; }
         public int hierarchyCapacity { get; set; } = 1;
-        public int hierarchyCount { get { int n = 1; foreach (var c in m_Children) n += c.hierarchyCount; return n; } }
 
         public Vector3 localPosition { get => m_LocalPosition; set { m_LocalPosition = value; hasChanged = true; } }
         public Quaternion localRotation { get => m_LocalRotation; set { m_LocalRotation = Quaternion.Normalize(value); hasChanged = true; } }
@@ -77,8 +76,6 @@ namespace UnityEngine
         public Vector3 up { get => rotation * Vector3.up; set => rotation = Quaternion.FromToRotation(Vector3.up, value); }
         public Vector3 forward { get => rotation * Vector3.forward; set => rotation = Quaternion.LookRotation(value); }
 
-        public void SetPositionAndRotation(Vector3 position, Quaternion rotation) { this.position = position; this.rotation = rotation; }
-        public void SetLocalPositionAndRotation(Vector3 localPosition, Quaternion localRotation) { this.localPosition = localPosition; this.localRotation = localRotation; }
 
         public Vector3 TransformPoint(Vector3 position) => localToWorldMatrix.MultiplyPoint3x4(position);
         public Vector3 TransformPoint(float x, float y, float z) => TransformPoint(new Vector3(x, y, z));
@@ -86,9 +83,6 @@ namespace UnityEngine
         public Vector3 InverseTransformPoint(float x, float y, float z) => InverseTransformPoint(new Vector3(x, y, z));
         public Vector3 TransformDirection(Vector3 direction) => rotation * direction;
         public Vector3 TransformDirection(float x, float y, float z) => TransformDirection(new Vector3(x, y, z));
-        public Vector3 InverseTransformDirection(Vector3 direction) => Quaternion.Inverse(rotation) * direction;
-        public Vector3 TransformVector(Vector3 vector) => localToWorldMatrix.MultiplyVector(vector);
-        public Vector3 InverseTransformVector(Vector3 vector) => worldToLocalMatrix.MultiplyVector(vector);
 
         public void Translate(Vector3 translation) => Translate(translation, Space.Self);
         public void Translate(Vector3 translation, Space relativeTo)
@@ -212,16 +206,6 @@ namespace UnityEngine
             return cur;
         }
 
-        public Transform FindChild(string n) => Find(n);
-
-        public bool IsChildOf(Transform parent)
-        {
-            for (var t = this; t != null; t = t.m_Parent) if (t == parent) return true;
-            return false;
-        }
-
-        public int GetSiblingIndex() => m_Parent != null ? m_Parent.m_Children.IndexOf(this) : Engine.RootSiblingIndex(this);
-
         public void SetSiblingIndex(int index)
         {
             if (m_Parent == null) return;
@@ -232,13 +216,6 @@ namespace UnityEngine
             list.Insert(index, this);
         }
 
-        public void SetAsFirstSibling() => SetSiblingIndex(0);
-        public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
-
-        public void DetachChildren()
-        {
-            foreach (var c in m_Children.ToArray()) c.SetParent(null, true);
-        }
 
         public IEnumerator GetEnumerator() => new Enumerator(this);
 

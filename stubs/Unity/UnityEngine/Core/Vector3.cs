@@ -30,8 +30,6 @@ namespace UnityEngine
         public static Vector3 down => new Vector3(0f, -1f, 0f);
         public static Vector3 left => new Vector3(-1f, 0f, 0f);
         public static Vector3 right => new Vector3(1f, 0f, 0f);
-        public static Vector3 positiveInfinity => new Vector3(float.PositiveInfinity, float.PositiveInfinity, float.PositiveInfinity);
-        public static Vector3 negativeInfinity => new Vector3(float.NegativeInfinity, float.NegativeInfinity, float.NegativeInfinity);
 
         public float magnitude => (float)Math.Sqrt(x * x + y * y + z * z);
         public float sqrMagnitude => x * x + y * y + z * z;
@@ -39,7 +37,6 @@ namespace UnityEngine
         public void Normalize() { this = Normalize(this); }
         public static Vector3 Normalize(Vector3 value) { float m = Magnitude(value); return m > kEpsilon ? value / m : zero; }
         public static float Magnitude(Vector3 v) => v.magnitude;
-        public static float SqrMagnitude(Vector3 v) => v.sqrMagnitude;
 
         public static Vector3 Lerp(Vector3 a, Vector3 b, float t) { t = Mathf.Clamp01(t); return LerpUnclamped(a, b, t); }
         public static Vector3 LerpUnclamped(Vector3 a, Vector3 b, float t) => new Vector3(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t, a.z + (b.z - a.z) * t);
@@ -74,20 +71,12 @@ namespace UnityEngine
             if (sq < Mathf.Epsilon) return zero;
             return onNormal * (Dot(vector, onNormal) / sq);
         }
-        public static Vector3 ProjectOnPlane(Vector3 vector, Vector3 planeNormal) => vector - Project(vector, planeNormal);
-        public static Vector3 Reflect(Vector3 inDirection, Vector3 inNormal) => -2f * Dot(inNormal, inDirection) * inNormal + inDirection;
         public static float Angle(Vector3 from, Vector3 to)
         {
             float d = (float)Math.Sqrt(from.sqrMagnitude * to.sqrMagnitude);
             if (d < kEpsilonNormalSqrt) return 0f;
             return (float)Math.Acos(Mathf.Clamp(Dot(from, to) / d, -1f, 1f)) * Mathf.Rad2Deg;
         }
-        public static float SignedAngle(Vector3 from, Vector3 to, Vector3 axis)
-        {
-            float a = Angle(from, to);
-            return Dot(axis, Cross(from, to)) < 0f ? -a : a;
-        }
-        public static Vector3 ClampMagnitude(Vector3 vector, float maxLength) => vector.sqrMagnitude > maxLength * maxLength ? vector.normalized * maxLength : vector;
 
         public static Vector3 operator +(Vector3 a, Vector3 b) => new Vector3(a.x + b.x, a.y + b.y, a.z + b.z);
         public static Vector3 operator -(Vector3 a, Vector3 b) => new Vector3(a.x - b.x, a.y - b.y, a.z - b.z);

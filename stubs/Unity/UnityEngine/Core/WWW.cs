@@ -78,11 +78,9 @@ namespace UnityEngine
         public override bool keepWaiting => !m_Done;
         public float progress => m_Done ? 1f : 0f;
         public float uploadProgress => m_Done ? 1f : 0f;
-        public int bytesDownloaded => m_Done ? m_Bytes.Length : 0;
         public string error => m_Done ? m_Error : null;
         public byte[] bytes => m_Done ? m_Bytes : new byte[0];
         public string text => m_Done ? Encoding.UTF8.GetString(m_Bytes) : string.Empty;
-        public Dictionary<string, string> responseHeaders => m_Done ? new Dictionary<string, string>(m_ResponseHeaders) : new Dictionary<string, string>();
 
         public Texture2D texture
         {
@@ -94,8 +92,6 @@ namespace UnityEngine
             }
         }
 
-        public Texture2D textureNonReadable => texture;
-
         public void LoadImageIntoTexture(Texture2D texture)
         {
             if (texture == null || !m_Done) return;
@@ -104,7 +100,5 @@ namespace UnityEngine
 
         public void Dispose() { }
 
-        public static string EscapeURL(string s) => Uri.EscapeDataString(s ?? string.Empty).Replace("%20", "+");
-        public static string UnEscapeURL(string s) => Uri.UnescapeDataString((s ?? string.Empty).Replace('+', ' '));
     }
 }

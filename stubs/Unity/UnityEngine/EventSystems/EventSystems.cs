@@ -43,10 +43,6 @@ namespace UnityEngine.EventSystems
 
         public bool alreadySelecting { get { return m_SelectionGuard; } }
 
-        public GameObject firstSelectedGameObject { get; set; }
-
-        public bool sendNavigationEvents { get; set; } = true;
-
         protected override void OnEnable()
         {
             base.OnEnable();
@@ -133,23 +129,14 @@ namespace UnityEngine.EventSystems
             clickCount = 0;
         }
 
-        public GameObject pointerEnter { get; set; }
-        public GameObject pointerPress { get; set; }
-        public GameObject pointerDrag { get; set; }
-        public GameObject rawPointerPress { get; set; }
         public bool eligibleForClick { get; set; }
         public int pointerId { get; set; }
         public Vector2 position { get; set; }
         public Vector2 delta { get; set; }
-        public Vector2 pressPosition { get; set; }
-        public float clickTime { get; set; }
         public int clickCount { get; set; }
-        public Vector2 scrollDelta { get; set; }
-        public bool useDragThreshold { get; set; } = true;
         public bool dragging { get; set; }
         public InputButton button { get; set; }
 
-        public bool IsPointerMoving() { return delta.sqrMagnitude > 0.0f; }
     }
 
     public interface IEventSystemHandler { }
@@ -184,15 +171,9 @@ namespace UnityEngine.EventSystems
         public static readonly EventFunction<IPointerExitHandler> pointerExitHandler = (h, d) => h.OnPointerExit(ValidateEventData<PointerEventData>(d));
         public static readonly EventFunction<IPointerDownHandler> pointerDownHandler = (h, d) => h.OnPointerDown(ValidateEventData<PointerEventData>(d));
         public static readonly EventFunction<IPointerUpHandler> pointerUpHandler = (h, d) => h.OnPointerUp(ValidateEventData<PointerEventData>(d));
-        public static readonly EventFunction<IPointerClickHandler> pointerClickHandler = (h, d) => h.OnPointerClick(ValidateEventData<PointerEventData>(d));
-        public static readonly EventFunction<IInitializePotentialDragHandler> initializePotentialDrag = (h, d) => h.OnInitializePotentialDrag(ValidateEventData<PointerEventData>(d));
-        public static readonly EventFunction<IBeginDragHandler> beginDragHandler = (h, d) => h.OnBeginDrag(ValidateEventData<PointerEventData>(d));
         public static readonly EventFunction<IDragHandler> dragHandler = (h, d) => h.OnDrag(ValidateEventData<PointerEventData>(d));
-        public static readonly EventFunction<IEndDragHandler> endDragHandler = (h, d) => h.OnEndDrag(ValidateEventData<PointerEventData>(d));
-        public static readonly EventFunction<IScrollHandler> scrollHandler = (h, d) => h.OnScroll(ValidateEventData<PointerEventData>(d));
         public static readonly EventFunction<ISelectHandler> selectHandler = (h, d) => h.OnSelect(d);
         public static readonly EventFunction<IDeselectHandler> deselectHandler = (h, d) => h.OnDeselect(d);
-        public static readonly EventFunction<ISubmitHandler> submitHandler = (h, d) => h.OnSubmit(d);
 
         /// <summary>Calls the handler on every enabled component of the object that implements T; true if any did.</summary>
         public static bool Execute<T>(GameObject target, BaseEventData eventData, EventFunction<T> functor) where T : IEventSystemHandler
@@ -214,15 +195,6 @@ namespace UnityEngine.EventSystems
             return handlers.Count > 0;
         }
 
-        /// <summary>Sends the event to the first object up the hierarchy that handles it; returns that object.</summary>
-        public static GameObject ExecuteHierarchy<T>(GameObject root, BaseEventData eventData, EventFunction<T> callbackFunction) where T : IEventSystemHandler
-        {
-            for (Transform t = root != null ? root.transform : null; t != null; t = t.parent)
-            {
-                if (Execute(t.gameObject, eventData, callbackFunction)) return t.gameObject;
-            }
-            return null;
-        }
     }
 
     public abstract class BaseRaycaster : UIBehaviour

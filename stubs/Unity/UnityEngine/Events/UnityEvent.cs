@@ -39,8 +39,6 @@ namespace UnityEngine.Events
             listeners.Clear();
         }
 
-        /// <summary>Number of listeners added at run time (stand-in helper, not a Unity member).</summary>
-        public int ListenerCount { get { return listeners.Count; } }
     }
 
     [Serializable]

@@ -31,7 +31,6 @@ namespace UnityEngine.Networking
         public const string kHttpVerbHEAD = "HEAD";
         public const string kHttpVerbPOST = "POST";
         public const string kHttpVerbPUT = "PUT";
-        public const string kHttpVerbCREATE = "CREATE";
         public const string kHttpVerbDELETE = "DELETE";
 
         public enum Result { InProgress, Success, ConnectionError, ProtocolError, DataProcessingError }
@@ -72,8 +71,6 @@ namespace UnityEngine.Networking
         public int timeout { get; set; }
 
         public int redirectLimit { get; set; } = 32;
-        public bool chunkedTransfer { get; set; }
-        public bool useHttpContinue { get; set; } = true;
         public DownloadHandler downloadHandler { get; set; }
         public UploadHandler uploadHandler { get; set; }
         public bool disposeDownloadHandlerOnDispose { get; set; } = true;
@@ -86,7 +83,6 @@ namespace UnityEngine.Networking
         public bool isHttpError { get { return result == Result.ProtocolError; } }
         public bool isDone { get { return m_Operation != null && m_Operation.isDone; } }
         public bool isModifiable { get { return m_Operation == null; } }
-        public float downloadProgress { get { return isDone ? 1f : (m_Operation == null ? -1f : 0f); } }
         public float uploadProgress { get { return isDone ? 1f : (m_Operation == null ? -1f : 0f); } }
         public ulong downloadedBytes { get; private set; }
         public ulong uploadedBytes { get; private set; }
@@ -201,23 +197,6 @@ namespace UnityEngine.Networking
             m_RequestHeaders[name] = value;
         }
 
-        public string GetRequestHeader(string name)
-        {
-            string v;
-            return m_RequestHeaders.TryGetValue(name, out v) ? v : "";
-        }
-
-        public string GetResponseHeader(string name)
-        {
-            string v;
-            return m_ResponseHeaders != null && m_ResponseHeaders.TryGetValue(name, out v) ? v : null;
-        }
-
-        public Dictionary<string, string> GetResponseHeaders()
-        {
-            return m_ResponseHeaders;
-        }
-
         /// <summary>Starts the request; the operation is done when the response or the error has arrived.</summary>
         public UnityWebRequestAsyncOperation SendWebRequest()
         {
@@ -294,7 +273,8 @@ namespace UnityEngine.Networking
 
         void RunFile(Uri target)
         {
-            string path = target.LocalPath;
+            // "file:///" + an absolute path ("file:////tmp/x") is a local path to Unity; .NET reads it as a UNC share.
+            string path = target.IsUnc ? "/" + target.Host + Uri.UnescapeDataString(target.AbsolutePath) : target.LocalPath;
             if (!File.Exists(path))
             {
                 Fail("Cannot connect to destination host");

@@ -35,15 +35,6 @@ namespace UnityEngine
             AddField(fieldName, i.ToString());
         }
 
-        public void AddBinaryData(string fieldName, byte[] contents, string fileName = null, string mimeType = null)
-        {
-            m_ContainsFiles = true;
-            m_Names.Add(fieldName);
-            m_Data.Add(contents);
-            m_FileNames.Add(fileName ?? fieldName + ".dat");
-            m_Types.Add(mimeType ?? "application/octet-stream");
-        }
-
         public Dictionary<string, string> headers
         {
             get

@@ -41,7 +41,6 @@ namespace UnityEngine.Rendering
         public int height { get { return m_State != null ? m_State.height : 0; } }
         public int depth { get { return 1; } }
         public int layerCount { get { return 1; } }
-        public int layerDataSize { get { return m_State != null && m_State.data != null ? m_State.data.Length : 0; } }
 
         public void Update() { }
 

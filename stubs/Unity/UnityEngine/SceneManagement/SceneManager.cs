@@ -16,10 +16,7 @@ namespace UnityEngine.SceneManagement
 
         public string name { get { return m_Name; } set { m_Name = value; } }
         public string path { get { return m_Name == null ? "" : "Assets/" + m_Name + ".unity"; } }
-        public int buildIndex { get { return m_BuildIndex; } }
         public int handle { get { return m_Handle; } }
-        public bool isLoaded { get { return m_Handle != 0; } }
-        public bool IsValid() { return m_Handle != 0; }
 
         public bool Equals(Scene other) { return m_Handle == other.m_Handle; }
         public override bool Equals(object obj) { return obj is Scene && Equals((Scene)obj); }
@@ -36,15 +33,7 @@ namespace UnityEngine.SceneManagement
         public static event UnityAction<Scene, LoadSceneMode> sceneLoaded;
         public static event UnityAction<Scene, Scene> activeSceneChanged;
 
-        public static int sceneCount { get { return 1; } }
-
         public static Scene GetActiveScene() { return s_Active; }
-
-        /// <summary>Stand-in: the host names the scene it builds.</summary>
-        public static void SetActiveSceneName(string name)
-        {
-            s_Active.m_Name = name;
-        }
 
         public static void LoadScene(string sceneName)
         {

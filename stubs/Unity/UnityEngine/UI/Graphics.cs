@@ -22,16 +22,12 @@ namespace UnityEngine.UI
             set { m_Material = value; }
         }
 
-        public bool raycastTarget { get; set; } = true;
-
         public RectTransform rectTransform { get { return transform as RectTransform; } }
 
-        public virtual void SetAllDirty() { }
     }
 
     public abstract class MaskableGraphic : Graphic
     {
-        public bool maskable { get; set; } = true;
     }
 
     public class Image : MaskableGraphic
@@ -48,16 +44,12 @@ namespace UnityEngine.UI
 
         public Type type { get; set; }
 
-        public float fillAmount { get; set; } = 1f;
-
-        public bool preserveAspect { get; set; }
     }
 
     public class RawImage : MaskableGraphic
     {
         public Texture texture { get; set; }
 
-        public Rect uvRect { get; set; } = new Rect(0f, 0f, 1f, 1f);
     }
 
     public class Text : MaskableGraphic

@@ -6,26 +6,17 @@ namespace UnityEngine.UI
 {
     public class LayoutElement : UIBehaviour
     {
-        public bool ignoreLayout { get; set; }
-        public float minWidth { get; set; } = -1f;
-        public float minHeight { get; set; } = -1f;
         public float preferredWidth { get; set; } = -1f;
         public float preferredHeight { get; set; } = -1f;
-        public float flexibleWidth { get; set; } = -1f;
-        public float flexibleHeight { get; set; } = -1f;
     }
 
     public abstract class LayoutGroup : UIBehaviour
     {
-        public TextAnchor childAlignment { get; set; }
     }
 
     public abstract class HorizontalOrVerticalLayoutGroup : LayoutGroup
     {
         public float spacing { get; set; }
-        public bool childForceExpandWidth { get; set; } = true;
-        public bool childForceExpandHeight { get; set; } = true;
-        public bool childControlWidth { get; set; } = true;
         public bool childControlHeight { get; set; } = true;
     }
 
@@ -46,7 +37,6 @@ namespace UnityEngine.UI
         /// <summary>No layout engine: nothing to rebuild.</summary>
         public static void ForceRebuildLayoutImmediate(RectTransform layoutRoot) { }
 
-        public static void MarkLayoutForRebuild(RectTransform rect) { }
     }
 
     /// <summary>Raycaster of a Canvas. There is no pointer device, so it never hits; eventCamera is settable for tests.</summary>
@@ -56,7 +46,5 @@ namespace UnityEngine.UI
 
         public override Camera eventCamera { get { return m_EventCamera; } }
 
-        /// <summary>Stand-in helper: the camera a screen-space-camera or world-space canvas would use.</summary>
-        public void SetEventCamera(Camera camera) { m_EventCamera = camera; }
     }
 }

@@ -13,10 +13,7 @@ namespace UnityEngine.UI
         public enum Mode { None = 0, Horizontal = 1, Vertical = 2, Automatic = 3, Explicit = 4 }
 
         public Mode mode { get; set; }
-        public Selectable selectOnUp { get; set; }
         public Selectable selectOnDown { get; set; }
-        public Selectable selectOnLeft { get; set; }
-        public Selectable selectOnRight { get; set; }
 
         public static Navigation defaultNavigation
         {
@@ -30,8 +27,6 @@ namespace UnityEngine.UI
 
         bool m_Interactable = true;
         Navigation m_Navigation = Navigation.defaultNavigation;
-
-        public static Selectable[] allSelectablesArray { get { return s_Selectables.ToArray(); } }
 
         public bool interactable
         {
@@ -82,13 +77,6 @@ namespace UnityEngine.UI
         {
             if (EventSystem.current == null || EventSystem.current.alreadySelecting) return;
             EventSystem.current.SetSelectedGameObject(gameObject);
-        }
-
-        public virtual Selectable FindSelectableOnUp()
-        {
-            if (m_Navigation.mode == Navigation.Mode.Explicit) return m_Navigation.selectOnUp;
-            if ((m_Navigation.mode & Navigation.Mode.Vertical) != 0) return FindSelectable(transform.rotation * Vector3.up);
-            return null;
         }
 
         public virtual Selectable FindSelectableOnDown()
@@ -181,11 +169,6 @@ namespace UnityEngine.UI
         {
             get { return m_IsOn; }
             set { Set(value, true); }
-        }
-
-        public void SetIsOnWithoutNotify(bool value)
-        {
-            Set(value, false);
         }
 
         void Set(bool value, bool sendCallback)

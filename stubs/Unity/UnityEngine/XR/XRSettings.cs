@@ -4,7 +4,5 @@ namespace UnityEngine.XR
     public static class XRSettings
     {
         public static bool enabled { get; set; }
-        public static bool isDeviceActive { get { return false; } }
-        public static string loadedDeviceName { get { return ""; } }
     }
 }
