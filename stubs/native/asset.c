@@ -159,16 +159,23 @@ BZ_EXPORT uint32_t bradaza_asset_fetch(int32_t guid_count, const char* const* gu
 
 static int64_t g_zero_block[64];   /* handed out when a task is unknown: the C# needs non-NULL arrays */
 
-/* fills an int32 length array and a pointer array from task list `list` */
-static void list_arrays(uint32_t id, int list, size_t n, void** lens, void** ptrs)
+/* copies the first n items of task list `list` into the caller's `ptrs` / `lens` (either may be NULL) */
+void list_copy(uint32_t id, int list, size_t n, void** ptrs, int32_t* lens)
+{
+    for (size_t i = 0; i < n; i++) {
+        size_t len = 0;
+        void* d = (void*)task_list_item(id, list, i, &len);
+        if (ptrs) ptrs[i] = d;
+        if (lens) lens[i] = d ? (int32_t)len : 0;
+    }
+}
+
+/* fills an int32 length array and a pointer array (owned by the task) from task list `list` */
+void list_arrays(uint32_t id, int list, size_t n, void** lens, void** ptrs)
 {
     int32_t* l = task_alloc(id, n * sizeof(int32_t) + 8);
     void** p = task_alloc(id, n * sizeof(void*) + 8);
-    for (size_t i = 0; i < n && l && p; i++) {
-        size_t len = 0;
-        p[i] = (void*)task_list_item(id, list, i, &len);
-        l[i] = p[i] ? (int32_t)len : 0;
-    }
+    if (l && p) list_copy(id, list, n, p, l);
     if (lens) *lens = l ? (void*)l : (void*)g_zero_block;
     if (ptrs) *ptrs = p ? (void*)p : (void*)g_zero_block;
 }

@@ -82,13 +82,7 @@ BZ_EXPORT int32_t bradaza_avatars_fetch_available_count(uint32_t task, int32_t* 
 
 BZ_EXPORT int32_t bradaza_avatars_fetch_available_data(uint32_t task, void** primitives, int32_t* lengths)
 {
-    size_t n = task_list_count(task, 0);
-    for (size_t i = 0; i < n; i++) {
-        size_t len = 0;
-        const uint8_t* d = task_list_item(task, 0, i, &len);
-        if (primitives) primitives[i] = (void*)d;
-        if (lengths) lengths[i] = (int32_t)len;
-    }
+    list_copy(task, 0, task_list_count(task, 0), primitives, lengths);
     return task_exists(task) ? 0 : -1;
 }
 

@@ -64,6 +64,9 @@ const uint8_t* task_list_item(uint32_t id, int list, size_t i, size_t* len);  /*
 
 /* zeroed memory owned by the task, freed by bradaza_task_free (for native arrays handed to C#) */
 void*    task_alloc(uint32_t id, size_t n);
+/* task list `list` -> caller arrays (either NULL-able) / task-owned arrays handed out through lens/ptrs (asset.c) */
+void     list_copy(uint32_t id, int list, size_t n, void** ptrs, int32_t* lens);
+void     list_arrays(uint32_t id, int list, size_t n, void** lens, void** ptrs);
 
 /* ------------------------------------------------------------------ protobuf wire codec */
 enum { PB_VARINT = 0, PB_FIXED64 = 1, PB_LEN = 2, PB_FIXED32 = 5 };

@@ -325,13 +325,7 @@ BZ_EXPORT int32_t bradaza_projection_find_paired_morphables_count(uint32_t task,
 
 BZ_EXPORT int32_t bradaza_projection_find_paired_morphables_data(uint32_t task_id, void** primitives, int32_t* lengths)
 {
-    size_t n = task_list_count(task_id, 0);
-    for (size_t i = 0; i < n; i++) {
-        size_t len = 0;
-        const uint8_t* d = task_list_item(task_id, 0, i, &len);
-        if (primitives) primitives[i] = (void*)d;
-        if (lengths) lengths[i] = (int32_t)len;
-    }
+    list_copy(task_id, 0, task_list_count(task_id, 0), primitives, lengths);
     return task_exists(task_id) ? 0 : -1;
 }
 

@@ -572,8 +572,7 @@ static int32_t closet_count(uint32_t task, int list, int32_t* n)
 static int32_t closet_fill(uint32_t task, int list, void** out)
 {
     if (!task_exists(task) || !out) return 0;
-    size_t n = task_list_count(task, list);
-    for (size_t i = 0; i < n; i++) out[i] = (void*)task_list_item(task, list, i, NULL);
+    list_copy(task, list, task_list_count(task, list), out, NULL);
     return 1;
 }
 

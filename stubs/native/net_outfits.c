@@ -143,14 +143,9 @@ BZ_EXPORT int32_t bradaza_net_outfit_list_contents(uint32_t task, void** ids, vo
 {
     if (!task_exists(task)) return 0;
     size_t n = task_list_count(task, 0);
-    for (size_t i = 0; i < n; i++) {
-        size_t len = 0;
-        if (ids) ids[i] = (void*)task_list_item(task, 0, i, NULL);
-        if (names) names[i] = (void*)task_list_item(task, 1, i, NULL);
-        const uint8_t* d = task_list_item(task, 2, i, &len);
-        if (defs) defs[i] = (void*)d;
-        if (def_lens) def_lens[i] = (int32_t)len;
-    }
+    list_copy(task, 0, n, ids, NULL);
+    list_copy(task, 1, n, names, NULL);
+    list_copy(task, 2, n, defs, def_lens);
     return 1;
 }
 

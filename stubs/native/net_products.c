@@ -210,7 +210,8 @@ int net_h_category_detail(const uint8_t* req, size_t len, buf_t* out)
     return rc;
 }
 
-int net_h_product_slab(const uint8_t* req, size_t len, buf_t* out)
+/* one product by id, written by `write` (slab or detail) */
+static int product_one(const uint8_t* req, size_t len, buf_t* out, void (*write)(buf_t*, const catalog*, const cat_product*))
 {
     uint64_t id = req_id(req, len);
     net_lock();
@@ -218,23 +219,13 @@ int net_h_product_slab(const uint8_t* req, size_t len, buf_t* out)
     const cat_product* p = cat_product_by_id(c, id);
     int rc = 0;
     if (!p) rc = net_err(out, "product %llu not found", (unsigned long long)id);
-    else cat_write_slab(out, c, p);
+    else write(out, c, p);
     net_unlock();
     return rc;
 }
 
-int net_h_product_detail(const uint8_t* req, size_t len, buf_t* out)
-{
-    uint64_t id = req_id(req, len);
-    net_lock();
-    const catalog* c = net_catalog();
-    const cat_product* p = cat_product_by_id(c, id);
-    int rc = 0;
-    if (!p) rc = net_err(out, "product %llu not found", (unsigned long long)id);
-    else cat_write_detail(out, c, p);
-    net_unlock();
-    return rc;
-}
+int net_h_product_slab(const uint8_t* req, size_t len, buf_t* out)   { return product_one(req, len, out, cat_write_slab); }
+int net_h_product_detail(const uint8_t* req, size_t len, buf_t* out) { return product_one(req, len, out, cat_write_detail); }
 
 int net_h_products_by_assets(const uint8_t* req, size_t len, buf_t* out)
 {

@@ -273,17 +273,7 @@ BZ_EXPORT int32_t bradaza_resource_import_status(uint32_t task_id, int32_t* reso
 /* header: an `out IntPtr` to the pointer array (issue 5 mends the C# `out IntPtr[]`) */
 BZ_EXPORT int32_t bradaza_resource_import_data(uint32_t task, void** header_len, void** header)
 {
-    size_t n = task_list_count(task, 0);
-    int32_t* l = task_alloc(task, n * sizeof(int32_t) + 8);
-    void** p = task_alloc(task, n * sizeof(void*) + 8);
-    static int64_t zero[4];
-    for (size_t i = 0; i < n && l && p; i++) {
-        size_t len = 0;
-        p[i] = (void*)task_list_item(task, 0, i, &len);
-        l[i] = (int32_t)len;
-    }
-    if (header_len) *header_len = l ? (void*)l : (void*)zero;
-    if (header) *header = p ? (void*)p : (void*)zero;
+    list_arrays(task, 0, task_list_count(task, 0), header_len, header);
     return task_get_status(task, 0);
 }
 

@@ -355,7 +355,6 @@ namespace DG.Tweening
         {
             return t == null ? 0f : t.duration;
         }
-
     }
 
     /// <summary>Robert Penner's easing equations, as DOTween uses them (overshoot 1.70158, period 0 for elastic).</summary>

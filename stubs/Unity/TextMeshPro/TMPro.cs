@@ -70,11 +70,6 @@ namespace TMPro
             set { SetText(value, true); }
         }
 
-        public void SetTextWithoutNotify(string input)
-        {
-            SetText(input, false);
-        }
-
         void SetText(string value, bool sendCallback)
         {
             if (value == null) value = "";
@@ -126,112 +121,5 @@ namespace TMPro
         }
     }
 
-    public class TMP_Dropdown : Selectable, IPointerClickHandler, ISubmitHandler
-    {
-        [Serializable]
-        public class OptionData
-        {
-            public OptionData() { }
-            public OptionData(string text) { this.text = text; }
-            public OptionData(Sprite image) { this.image = image; }
-            public OptionData(string text, Sprite image) { this.text = text; this.image = image; }
-
-            public string text { get; set; }
-            public Sprite image { get; set; }
-        }
-
-        [Serializable]
-        public class DropdownEvent : UnityEvent<int> { }
-
-        List<OptionData> m_Options = new List<OptionData>();
-        int m_Value;
-        DropdownEvent m_OnValueChanged = new DropdownEvent();
-        bool m_Expanded;
-
-        public TMP_Text captionText { get; set; }
-        public Image captionImage { get; set; }
-
-        public List<OptionData> options
-        {
-            get { return m_Options; }
-            set { m_Options = value; RefreshShownValue(); }
-        }
-
-        public DropdownEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
-
-        /// <summary>Clamped to the option range; a change fires onValueChanged.</summary>
-        public int value
-        {
-            get { return m_Value; }
-            set { Set(value, true); }
-        }
-
-        public bool IsExpanded { get { return m_Expanded; } }
-
-        public void SetValueWithoutNotify(int input)
-        {
-            Set(input, false);
-        }
-
-        void Set(int v, bool sendCallback)
-        {
-            if (v == m_Value || m_Options.Count == 0) return;
-            m_Value = Mathf.Clamp(v, 0, m_Options.Count - 1);
-            RefreshShownValue();
-            if (sendCallback) m_OnValueChanged.Invoke(m_Value);
-        }
-
-        public void RefreshShownValue()
-        {
-            OptionData data = m_Options.Count > 0 ? m_Options[Mathf.Clamp(m_Value, 0, m_Options.Count - 1)] : null;
-            if (captionText != null) captionText.text = data != null && data.text != null ? data.text : "";
-            if (captionImage != null) captionImage.sprite = data != null ? data.image : null;
-        }
-
-        public void AddOptions(List<OptionData> options)
-        {
-            m_Options.AddRange(options);
-            RefreshShownValue();
-        }
-
-        public void AddOptions(List<string> options)
-        {
-            foreach (var s in options) m_Options.Add(new OptionData(s));
-            RefreshShownValue();
-        }
-
-        public void AddOptions(List<Sprite> options)
-        {
-            foreach (var s in options) m_Options.Add(new OptionData(s));
-            RefreshShownValue();
-        }
-
-        public void ClearOptions()
-        {
-            m_Options.Clear();
-            m_Value = 0;
-            RefreshShownValue();
-        }
-
-        public void Show()
-        {
-            if (!IsActive() || !IsInteractable()) return;
-            m_Expanded = true;
-        }
-
-        public void Hide()
-        {
-            m_Expanded = false;
-        }
-
-        public virtual void OnPointerClick(PointerEventData eventData)
-        {
-            Show();
-        }
-
-        public virtual void OnSubmit(BaseEventData eventData)
-        {
-            Show();
-        }
-    }
+    public class TMP_Dropdown : DropdownBase<TMP_Text> { public TMP_Dropdown() : base((c, s) => c.text = s) { } }
 }

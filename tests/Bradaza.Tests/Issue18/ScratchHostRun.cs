@@ -1,6 +1,9 @@
 using System.Linq;
+using System.Runtime.InteropServices;
 using BradazaImplementationFramework;
+using Host;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 using Xunit.Abstractions;
 using static Bradaza.Tests.Issue18.StoreApp;
@@ -10,35 +13,43 @@ namespace Bradaza.Tests.Issue18
     [Collection("Unity engine")]
     public class ScratchHostRun
     {
+        [DllImport("Bradaza")] static extern long bradaza_stub_grant_currency(long amount);
         readonly ITestOutputHelper output;
         public ScratchHostRun(ITestOutputHelper output) { this.output = output; }
 
         [Fact]
-        public void CoinStore()
+        public void PurchaseAndLanguage()
         {
             using var app = new StoreApp();
-            var packs = Find<FiatCartItemList>(); var form = Find<FiatAddCreditCard>(); var cards = Find<FiatViewCreditCardList>();
-            var store = FiatCartStateControl.Instance;
-            store.OnFiatCartStateChanged += (a, b) => output.WriteLine("fiat state " + a + " -> " + b + " frame " + Time.frameCount);
             int n0 = app.Log.Count;
-            Click(store.AddCoinsButton);
-            var offers = packs.CoinOffersParent.GetComponentsInChildren<FiatCartItem>(true);
-            output.WriteLine("offers " + string.Join(",", offers.Select(o => o.CoinText.text)));
-            Click(offers[0].SelectedButton);
-            app.RunUntil(() => store.CurrentFiatCartState == FiatCartState.NewCreditCard, 500);
-            form.FirstNameInput.text = "Test"; form.LastNameInput.text = "User"; form.MMInput.text = "11"; form.YYInput.text = "37";
-            form.CVVInput.text = "456"; form.CityInput.text = "Town"; form.PostalCodeInput.text = "12345"; form.AddressInput.text = "1 Street";
-            form.CountryDropdown.value = 1; form.StateDropdown.value = 1;
-            form.CardInput.text = "4111 1111 1111 1111";
-            form.CardInput.onEndEdit.Invoke(form.CardInput.text);
-            Click(form.ConfirmAndPayButton);
-            app.RunUntil(() => form.creditCardStatus.MainPanel.activeSelf, 500);
-            output.WriteLine("status: " + form.creditCardStatus.SubText.text);
-            Click(form.creditCardStatus.OkayButton);
-            bool shown = app.RunUntil(() => cards.MainPanel.activeSelf, 500);
-            output.WriteLine("shown " + shown + " state " + store.CurrentFiatCartState + " loading " + cards.LoadingGameObject.activeSelf + " options " + cards.CCListInput.options.Count + " total " + cards.TotalText.text);
-            Find<BuyItem>();
-            foreach (var l in app.Log.Skip(n0)) output.WriteLine(l);
+            var buy = Find<BuyItem>(); var status = buy.statusPopup; var confirm = buy.confirmCoinPopup;
+            var panel = Find<CollapsibleUI.SelectionPanelManager>();
+            panel.SetSelectionFromGuid(PlaceholderContent.Clothing, true);
+            output.WriteLine("SEEN price: " + buy.priceText.text + " balance: " + FiatCartStateControl.Instance.CoinBalance.text);
+            Click(buy.BuyNowButton);
+            app.RunUntil(() => status.MainPanel.activeSelf || confirm.MainPanel.activeSelf, 1000);
+            output.WriteLine("SEEN no coins: status=" + status.MainPanel.activeSelf + " '" + status.SubText.text + "' confirm=" + confirm.MainPanel.activeSelf);
+            Click(status.OkayButton);
+            output.WriteLine("SEEN after OK: store state " + FiatCartStateControl.Instance.CurrentFiatCartState);
+            FiatCartStateControl.Instance.CurrentFiatCartState = FiatCartState.Closed;
+            output.WriteLine("SEEN grant -> " + bradaza_stub_grant_currency(250));
+            Click(buy.BuyNowButton);
+            app.RunUntil(() => confirm.MainPanel.activeSelf || status.MainPanel.activeSelf, 1000);
+            output.WriteLine("SEEN confirm: '" + confirm.ConfirmText.text + "' / '" + confirm.ConfirmButtonText.text + "'");
+            Click(confirm.OkayButton);
+            app.RunUntil(() => status.MainPanel.activeSelf, 1000);
+            app.Frames(20);
+            output.WriteLine("SEEN result: '" + status.SubText.text + "' owned=" + BradazaAssetCart.Instance.DoIOwn(PlaceholderContent.Clothing) + " balance=" + FiatCartStateControl.Instance.CoinBalance.text);
+            Click(status.OkayButton);
+
+            var texts = Find<AppLocalizationTextRef>();
+            var dd = texts.LanguageSelectionDropdown;
+            output.WriteLine("SEEN languages: " + string.Join(", ", dd.options.Select(o => o.text)) + " current=" + dd.value + " labels: " + string.Join(" | ", texts.Save.Concat(texts.Logout).Concat(texts.Buy).Concat(texts.Okay).Select(t => t.text)));
+            dd.value = dd.options.FindIndex(o => o.text == "Deutsch");
+            output.WriteLine("SEEN after Deutsch: labels: " + string.Join(" | ", texts.Save.Concat(texts.Logout).Concat(texts.Buy).Concat(texts.Okay).Select(t => t.text)) + " pref=" + PlayerPrefs.GetString("LanguageKey"));
+            dd.value = dd.options.FindIndex(o => o.text == "English");
+            output.WriteLine("SEEN back to English: " + string.Join(" | ", texts.Save.Select(t => t.text)));
+            foreach (var l in app.Log.Skip(n0).Where(l => !l.Contains("mecanimToLocal"))) output.WriteLine("LOG " + l);
         }
     }
 }

@@ -91,7 +91,6 @@ namespace UnityEngine
             return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, tangent), new Keyframe(timeEnd, valueEnd, tangent, 0f));
         }
 
-
         public bool Equals(AnimationCurve other)
         {
             if (other is null || other.m_Keys.Count != m_Keys.Count) return false;
@@ -113,9 +112,7 @@ namespace UnityEngine
         public Bounds localBounds { get; set; }
     }
 
-    public class RuntimeAnimatorController : Object
-    {
-    }
+    public class RuntimeAnimatorController : Object { }
 
     public class AnimatorOverrideController : RuntimeAnimatorController
     {
@@ -154,13 +151,10 @@ namespace UnityEngine
         public float weight { get; internal set; }
     }
 
-
     /// <summary>Inert animator: parameters and the requested state are kept; nothing is animated.</summary>
     public class Animator : Behaviour
     {
         readonly Dictionary<int, float> m_Floats = new Dictionary<int, float>();
-        readonly Dictionary<int, bool> m_Bools = new Dictionary<int, bool>();
-        readonly Dictionary<int, int> m_Ints = new Dictionary<int, int>();
         readonly HashSet<int> m_Triggers = new HashSet<int>();
         int m_StateHash;
         float m_StateTime;
@@ -171,7 +165,6 @@ namespace UnityEngine
         public Vector3 rootPosition { get => transform.position; set => transform.position = value; }
         public int layerCount => runtimeAnimatorController != null ? 1 : 0;
         public float speed { get; set; } = 1f;
-        public bool isHuman => avatar != null && avatar.isHuman;
         public Vector3 deltaPosition => Vector3.zero;
         public Quaternion deltaRotation => Quaternion.identity;
 
@@ -201,27 +194,14 @@ namespace UnityEngine
         public void Play(int stateNameHash, int layer, float normalizedTime) { m_StateHash = stateNameHash; m_StateTime = float.IsNegativeInfinity(normalizedTime) ? 0f : normalizedTime; }
         public void PlayInFixedTime(string stateName, int layer = -1, float fixedTime = 0f) => Play(StringToHash(stateName), layer, 0f);
         public void PlayInFixedTime(int stateNameHash, int layer, float fixedTime) => Play(stateNameHash, layer, 0f);
-        public void CrossFade(string stateName, float normalizedTransitionDuration) => Play(stateName);
-        public void CrossFade(string stateName, float normalizedTransitionDuration, int layer) => Play(stateName, layer);
-        public void CrossFade(int stateHashName, float normalizedTransitionDuration, int layer) => Play(stateHashName, layer);
 
         public void SetTrigger(string name) => m_Triggers.Add(StringToHash(name));
         public void SetTrigger(int id) => m_Triggers.Add(id);
-        public void ResetTrigger(string name) => m_Triggers.Remove(StringToHash(name));
-        public void ResetTrigger(int id) => m_Triggers.Remove(id);
         public void SetFloat(string name, float value) => m_Floats[StringToHash(name)] = value;
         public void SetFloat(int id, float value) => m_Floats[id] = value;
         public void SetFloat(string name, float value, float dampTime, float deltaTime) => SetFloat(name, value);
         public float GetFloat(string name) => m_Floats.TryGetValue(StringToHash(name), out var v) ? v : 0f;
         public float GetFloat(int id) => m_Floats.TryGetValue(id, out var v) ? v : 0f;
-        public void SetBool(string name, bool value) => m_Bools[StringToHash(name)] = value;
-        public void SetBool(int id, bool value) => m_Bools[id] = value;
-        public bool GetBool(string name) => m_Bools.TryGetValue(StringToHash(name), out var v) && v;
-        public bool GetBool(int id) => m_Bools.TryGetValue(id, out var v) && v;
-        public void SetInteger(string name, int value) => m_Ints[StringToHash(name)] = value;
-        public void SetInteger(int id, int value) => m_Ints[id] = value;
-        public int GetInteger(string name) => m_Ints.TryGetValue(StringToHash(name), out var v) ? v : 0;
-        public int GetInteger(int id) => m_Ints.TryGetValue(id, out var v) ? v : 0;
 
         public void Update(float deltaTime) { m_StateTime += deltaTime; }
     }
@@ -231,7 +211,6 @@ namespace UnityEngine
         internal HumanDescription m_Description;
         internal bool m_Human;
         public bool isValid => true;
-        public bool isHuman => m_Human;
         public HumanDescription humanDescription => m_Description;
 
         internal Transform FindBone(HumanBodyBones bone, Transform root)

@@ -20,36 +20,10 @@ namespace UnityEngine
         public void SetMinMax(Vector3 min, Vector3 max) { extents = (max - min) * 0.5f; center = min + extents; }
         public void Encapsulate(Vector3 point) => SetMinMax(Vector3.Min(min, point), Vector3.Max(max, point));
         public void Encapsulate(Bounds bounds) { Encapsulate(bounds.center - bounds.extents); Encapsulate(bounds.center + bounds.extents); }
-        public void Expand(float amount) { amount *= 0.5f; extents += new Vector3(amount, amount, amount); }
-        public void Expand(Vector3 amount) { extents += amount * 0.5f; }
         public bool Contains(Vector3 point)
         {
             var mn = min; var mx = max;
             return point.x >= mn.x && point.x <= mx.x && point.y >= mn.y && point.y <= mx.y && point.z >= mn.z && point.z <= mx.z;
-        }
-        public Vector3 ClosestPoint(Vector3 point) => Vector3.Max(min, Vector3.Min(max, point));
-        public bool IntersectRay(Ray ray) => IntersectRay(ray, out _);
-        public bool IntersectRay(Ray ray, out float distance)
-        {
-            float tmin = float.NegativeInfinity, tmax = float.PositiveInfinity;
-            var mn = min; var mx = max;
-            for (int i = 0; i < 3; i++)
-            {
-                float o = ray.origin[i], d = ray.direction[i];
-                if (Math.Abs(d) < 1e-12f)
-                {
-                    if (o < mn[i] || o > mx[i]) { distance = 0f; return false; }
-                }
-                else
-                {
-                    float t1 = (mn[i] - o) / d, t2 = (mx[i] - o) / d;
-                    if (t1 > t2) { var t = t1; t1 = t2; t2 = t; }
-                    tmin = Math.Max(tmin, t1); tmax = Math.Min(tmax, t2);
-                }
-            }
-            if (tmax < Math.Max(tmin, 0f)) { distance = 0f; return false; }
-            distance = tmin > 0f ? tmin : 0f;
-            return true;
         }
 
         public static bool operator ==(Bounds lhs, Bounds rhs) => lhs.center == rhs.center && lhs.extents == rhs.extents;

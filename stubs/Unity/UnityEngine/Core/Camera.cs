@@ -82,7 +82,6 @@ namespace UnityEngine
             set { }
         }
 
-
         public Vector3 WorldToViewportPoint(Vector3 position)
         {
             var local = CameraToWorld.inverse.MultiplyPoint3x4(position);
@@ -147,7 +146,6 @@ namespace UnityEngine
             if (clearFlags == CameraClearFlags.SolidColor || clearFlags == CameraClearFlags.Skybox) rt.Fill(backgroundColor);
         }
 
-
         public void CopyFrom(Camera other)
         {
             if (other == null) return;
@@ -182,11 +180,6 @@ namespace UnityEngine
         /// <summary>Screen size in pixels; a test or the host may set it.</summary>
         public static int width { get => s_Width; set => s_Width = value; }
         public static int height { get => s_Height; set => s_Height = value; }
-        public static bool fullScreen { get; set; }
-        public static FullScreenMode fullScreenMode { get; set; } = FullScreenMode.Windowed;
         public static Resolution currentResolution => new Resolution { width = s_Width, height = s_Height, refreshRate = 60 };
-        public static void SetResolution(int width, int height, bool fullscreen) { s_Width = width; s_Height = height; fullScreen = fullscreen; }
-        public static void SetResolution(int width, int height, bool fullscreen, int preferredRefreshRate) => SetResolution(width, height, fullscreen);
-        public static void SetResolution(int width, int height, FullScreenMode fullscreenMode) { s_Width = width; s_Height = height; fullScreenMode = fullscreenMode; }
     }
 }

@@ -46,8 +46,6 @@ namespace UnityEngine
         public void SendMessage(string methodName, object value) => m_GameObject?.SendMessage(methodName, value);
         public void SendMessage(string methodName, SendMessageOptions options) => m_GameObject?.SendMessage(methodName, options);
         public void SendMessage(string methodName, object value, SendMessageOptions options) => m_GameObject?.SendMessage(methodName, value, options);
-        public void SendMessageUpwards(string methodName, SendMessageOptions options = SendMessageOptions.RequireReceiver) => m_GameObject?.SendMessageUpwards(methodName, null, options);
-        public void SendMessageUpwards(string methodName, object value, SendMessageOptions options = SendMessageOptions.RequireReceiver) => m_GameObject?.SendMessageUpwards(methodName, value, options);
         public void BroadcastMessage(string methodName, SendMessageOptions options = SendMessageOptions.RequireReceiver) => m_GameObject?.BroadcastMessage(methodName, null, options);
         public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options = SendMessageOptions.RequireReceiver) => m_GameObject?.BroadcastMessage(methodName, parameter, options);
 

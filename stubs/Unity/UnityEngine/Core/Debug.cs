@@ -40,20 +40,12 @@ namespace UnityEngine
 
         public static void Log(object message) => Write(LogType.Log, Str(message), null);
         public static void Log(object message, Object context) => Write(LogType.Log, Str(message), null);
-        public static void LogFormat(string format, params object[] args) => Write(LogType.Log, string.Format(format, args), null);
-        public static void LogFormat(Object context, string format, params object[] args) => Write(LogType.Log, string.Format(format, args), null);
         public static void LogWarning(object message) => Write(LogType.Warning, Str(message), null);
         public static void LogWarning(object message, Object context) => Write(LogType.Warning, Str(message), null);
-        public static void LogWarningFormat(string format, params object[] args) => Write(LogType.Warning, string.Format(format, args), null);
-        public static void LogWarningFormat(Object context, string format, params object[] args) => Write(LogType.Warning, string.Format(format, args), null);
         public static void LogError(object message) => Write(LogType.Error, Str(message), null);
         public static void LogError(object message, Object context) => Write(LogType.Error, Str(message), null);
-        public static void LogErrorFormat(string format, params object[] args) => Write(LogType.Error, string.Format(format, args), null);
-        public static void LogErrorFormat(Object context, string format, params object[] args) => Write(LogType.Error, string.Format(format, args), null);
         public static void LogException(Exception exception) => Write(LogType.Exception, exception == null ? "Null" : exception.GetType().Name + ": " + exception.Message, exception?.ToString());
         public static void LogException(Exception exception, Object context) => LogException(exception);
-        public static void LogAssertion(object message) => Write(LogType.Assert, Str(message), null);
-        public static void LogAssertion(object message, Object context) => Write(LogType.Assert, Str(message), null);
 
         [Conditional("UNITY_ASSERTIONS")]
         public static void Assert(bool condition) { if (!condition) Write(LogType.Assert, "Assertion failed", null); }

@@ -435,11 +435,6 @@ namespace UnityEngine.StandIn
             lock (s_Lock) s_Invokes.RemoveAll(e => e.target == (object)mb && (method == null || e.method == method));
         }
 
-        internal static bool IsInvoking(MonoBehaviour mb, string method)
-        {
-            lock (s_Lock) return s_Invokes.Exists(e => e.target == (object)mb && (method == null || e.method == method));
-        }
-
         static void RunInvokes()
         {
             InvokeEntry[] all;

@@ -274,16 +274,6 @@ namespace UnityEngine
                 Debug.LogError("SendMessage " + methodName + " has no receiver!");
         }
 
-        public void SendMessageUpwards(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-        {
-            bool received = false;
-            for (var t = transform; t != null; t = t.m_Parent) received |= SendTo(t.m_GameObject, methodName, value);
-            if (!received && options == SendMessageOptions.RequireReceiver)
-                Debug.LogError("SendMessage " + methodName + " has no receiver!");
-        }
-
-        public void SendMessageUpwards(string methodName, SendMessageOptions options) => SendMessageUpwards(methodName, null, options);
-
         public void BroadcastMessage(string methodName, object parameter = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
         {
             bool received = false;

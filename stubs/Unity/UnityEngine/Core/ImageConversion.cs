@@ -80,6 +80,5 @@ namespace UnityEngine
             new StbWrite.ImageWriter().WriteJpg(buf, w, h, StbWrite.ColorComponents.RedGreenBlueAlpha, ms, Mathf.Clamp(quality, 1, 100));
             return ms.ToArray();
         }
-
     }
 }

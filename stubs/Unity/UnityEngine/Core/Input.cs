@@ -97,5 +97,4 @@ namespace UnityEngine
             s_InputString = string.Empty;
         }
     }
-
 }

@@ -13,7 +13,6 @@ namespace UnityEngine
         static readonly Dictionary<string, Shader> s_Shaders = new Dictionary<string, Shader>();
         static readonly Dictionary<string, int> s_Ids = new Dictionary<string, int>();
         static readonly List<string> s_Names = new List<string>();
-        static readonly Dictionary<string, object> s_Globals = new Dictionary<string, object>();
 
         internal readonly Dictionary<string, object> m_Declared = new Dictionary<string, object>();
 
@@ -94,7 +93,6 @@ namespace UnityEngine
 
         public static void EnableKeyword(string keyword) { }
         public static void DisableKeyword(string keyword) { }
-        public static bool IsKeywordEnabled(string keyword) => false;
     }
 
     public class Material : Object
@@ -143,7 +141,6 @@ namespace UnityEngine
         public string[] shaderKeywords { get => m_Keywords.ToArray(); set => m_Keywords = new List<string>(value ?? new string[0]); }
         public void EnableKeyword(string keyword) { if (!m_Keywords.Contains(keyword)) m_Keywords.Add(keyword); }
         public void DisableKeyword(string keyword) => m_Keywords.Remove(keyword);
-        public bool IsKeywordEnabled(string keyword) => m_Keywords.Contains(keyword);
 
         /// <summary>True when the shader declares the property or it was set on this material.</summary>
         public bool HasProperty(string name) => name != null && (m_Props.ContainsKey(name) || m_Offsets.ContainsKey(name) || m_Scales.ContainsKey(name) || (m_Shader != null && m_Shader.Declares(name)));
@@ -165,8 +162,6 @@ namespace UnityEngine
         public void SetInt(int nameID, int value) => SetInt(Shader.IdToName(nameID), value);
         public int GetInt(string name) => (int)GetFloat(name);
         public int GetInt(int nameID) => GetInt(Shader.IdToName(nameID));
-        public void SetInteger(string name, int value) => SetInt(name, value);
-        public int GetInteger(string name) => GetInt(name);
         public void SetVector(string name, Vector4 value) => m_Props[name] = value;
         public void SetVector(int nameID, Vector4 value) => SetVector(Shader.IdToName(nameID), value);
         public Vector4 GetVector(string name) { var v = Value(name); return v is Vector4 x ? x : v is Color c ? (Vector4)c : Vector4.zero; }
@@ -183,10 +178,6 @@ namespace UnityEngine
         public void SetTextureScale(string name, Vector2 value) => m_Scales[name] = value;
         public void SetTextureScale(int nameID, Vector2 value) => SetTextureScale(Shader.IdToName(nameID), value);
         public Vector2 GetTextureScale(string name) => m_Scales.TryGetValue(name, out var v) ? v : Vector2.one;
-        public void SetFloatArray(string name, float[] values) => m_Props[name] = (float[])values.Clone();
-        public void SetFloatArray(string name, List<float> values) => m_Props[name] = values.ToArray();
-        public void SetVectorArray(string name, Vector4[] values) => m_Props[name] = (Vector4[])values.Clone();
-        public void SetVectorArray(string name, List<Vector4> values) => m_Props[name] = values.ToArray();
 
         public void SetOverrideTag(string tag, string val) => m_Tags[tag] = val;
         public string GetTag(string tag, bool searchFallbacks) => GetTag(tag, searchFallbacks, string.Empty);
@@ -211,7 +202,6 @@ namespace UnityEngine
                 else if (kv.Value is Color ca && e is Color cb) m_Props[kv.Key] = Color.Lerp(ca, cb, t);
             }
         }
-
     }
 
     [Flags]

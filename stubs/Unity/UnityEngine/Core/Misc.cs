@@ -11,9 +11,6 @@ namespace UnityEngine
     {
         public Camera worldCamera { get; set; }
         public float scaleFactor { get; set; } = 1f;
-        public int sortingOrder { get; set; }
-        public int sortingLayerID { get; set; }
-        public string sortingLayerName { get; set; } = "Default";
         public int targetDisplay { get; set; }
         public Rect pixelRect => new Rect(0f, 0f, Screen.width, Screen.height);
     }
@@ -103,8 +100,6 @@ namespace UnityEngine
         public void Play() { isPlaying = true; }
         public void Stop() { isPlaying = false; }
         public void Pause() { isPlaying = false; }
-        public void PlayOneShot(AudioClip clip) { }
-        public void PlayOneShot(AudioClip clip, float volumeScale) { }
     }
 
     public static class Gizmos
@@ -115,8 +110,6 @@ namespace UnityEngine
         public static void DrawRay(Vector3 from, Vector3 direction) { }
         public static void DrawRay(Ray r) { }
         public static void DrawWireSphere(Vector3 center, float radius) { }
-        public static void DrawMesh(Mesh mesh) { }
-        public static void DrawMesh(Mesh mesh, Vector3 position, Quaternion rotation, Vector3 scale) { }
         public static void DrawWireMesh(Mesh mesh) { }
         public static void DrawWireMesh(Mesh mesh, Vector3 position, Quaternion rotation, Vector3 scale) { }
     }
@@ -183,12 +176,8 @@ namespace UnityEngine
         public static void Box(Rect position, string text, GUIStyle style) { }
         public static bool Button(Rect position, string text) => false;
         public static bool Button(Rect position, string text, GUIStyle style) => false;
-        public static void DrawTexture(Rect position, Texture image) { }
-        public static void DrawTexture(Rect position, Texture image, ScaleMode scaleMode) { }
         public static bool Toggle(Rect position, bool value, string text) => value;
     }
-
-    public enum ScaleMode { StretchToFill = 0, ScaleAndCrop = 1, ScaleToFit = 2 }
 
     public static class QualitySettings
     {
@@ -196,8 +185,6 @@ namespace UnityEngine
         public static string[] names { get; set; } = { "Very Low", "Low", "Medium", "High", "Very High", "Ultra" };
         public static ColorSpace activeColorSpace { get; set; } = ColorSpace.Linear;
         public static int antiAliasing { get; set; }
-        public static int masterTextureLimit { get; set; }
-        public static AnisotropicFiltering anisotropicFiltering { get; set; }
         public static int GetQualityLevel() => s_Level;
         public static void SetQualityLevel(int index) => SetQualityLevel(index, true);
         public static void SetQualityLevel(int index, bool applyExpensiveChanges) { if (index >= 0 && index < names.Length) s_Level = index; }
@@ -225,7 +212,6 @@ namespace UnityEngine
 
         public static bool SupportsRenderTextureFormat(RenderTextureFormat format) => true;
     }
-
 
     /// <summary>Seedable random numbers (System.Random under the hood); same seed, same sequence.</summary>
     public static class Random
@@ -287,7 +273,5 @@ namespace UnityEngine
             }
         }
         public static Quaternion rotation => Quaternion.Euler(Range(0f, 360f), Range(0f, 360f), Range(0f, 360f));
-        public static Color ColorHSV() => Color.HSVToRGB(value, value, value);
-        public static Color ColorHSV(float hueMin, float hueMax) => Color.HSVToRGB(Range(hueMin, hueMax), value, value);
     }
 }

@@ -21,7 +21,6 @@ namespace UnityEngine
 
         internal MessageTable Messages => m_Messages ??= MessageTable.For(GetType());
 
-
         public static void print(object message) => Debug.Log(message);
 
         // ---- lifecycle (called by GameObject / Engine) ----
@@ -117,7 +116,5 @@ namespace UnityEngine
         public void Invoke(string methodName, float time) => Engine.AddInvoke(this, methodName, time, -1f);
         public void CancelInvoke() => Engine.CancelInvoke(this, null);
         public void CancelInvoke(string methodName) => Engine.CancelInvoke(this, methodName);
-        public bool IsInvoking() => Engine.IsInvoking(this, null);
-        public bool IsInvoking(string methodName) => Engine.IsInvoking(this, methodName);
     }
 }

@@ -24,7 +24,6 @@ namespace UnityEngine
             }
         }
         public bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance) { hitInfo = default; return false; }
-        public Vector3 ClosestPoint(Vector3 position) => bounds.ClosestPoint(position);
     }
 
     public class BoxCollider : Collider
@@ -64,9 +63,7 @@ namespace UnityEngine
         internal override Bounds LocalBounds => sharedMesh != null ? sharedMesh.bounds : new Bounds();
     }
 
-    public class PhysicMaterial : Object
-    {
-    }
+    public class PhysicMaterial : Object { }
 
     public enum RigidbodyConstraints
     {
@@ -85,14 +82,8 @@ namespace UnityEngine
         public float maxAngularVelocity { get; set; } = 7f;
         public Vector3 position { get => transform.position; set => transform.position = value; }
         public Quaternion rotation { get => transform.rotation; set => transform.rotation = value; }
-        public void AddForce(Vector3 force) { }
-        public void AddForce(Vector3 force, ForceMode mode) { }
-        public void AddTorque(Vector3 torque) { }
-        public void AddTorque(Vector3 torque, ForceMode mode) { }
         public void AddRelativeTorque(Vector3 torque) { }
         public void AddRelativeTorque(Vector3 torque, ForceMode mode) { }
-        public void AddRelativeForce(Vector3 force) { }
-        public void AddRelativeForce(Vector3 force, ForceMode mode) { }
         public void Sleep() { }
     }
 
@@ -122,9 +113,6 @@ namespace UnityEngine
         public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo) { hitInfo = default; return false; }
         public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance) { hitInfo = default; return false; }
         public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance, int layerMask) { hitInfo = default; return false; }
-        public static RaycastHit[] RaycastAll(Ray ray) => new RaycastHit[0];
-        public static RaycastHit[] RaycastAll(Ray ray, float maxDistance) => new RaycastHit[0];
-        public static RaycastHit[] RaycastAll(Ray ray, float maxDistance, int layerMask) => new RaycastHit[0];
         public static int RaycastNonAlloc(Ray ray, RaycastHit[] results) => RaycastNonAlloc(ray, results, float.PositiveInfinity);
         public static int RaycastNonAlloc(Ray ray, RaycastHit[] results, float maxDistance, int layerMask) => RaycastNonAlloc(ray, results, maxDistance);
         public static int RaycastNonAlloc(Ray ray, RaycastHit[] results, float maxDistance)
@@ -142,8 +130,6 @@ namespace UnityEngine
         public static bool SphereCast(Vector3 origin, float radius, Vector3 direction, out RaycastHit hitInfo, float maxDistance) { hitInfo = default; return false; }
         public static bool SphereCast(Vector3 origin, float radius, Vector3 direction, out RaycastHit hitInfo, float maxDistance, int layerMask) { hitInfo = default; return false; }
         public static bool SphereCast(Ray ray, float radius, out RaycastHit hitInfo, float maxDistance) { hitInfo = default; return false; }
-        public static Collider[] OverlapSphere(Vector3 position, float radius) => new Collider[0];
-        public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask) => new Collider[0];
         public static void Simulate(float step) { }
     }
 }

@@ -6,7 +6,6 @@ namespace UnityEngine
 {
     public sealed class RectTransform : Transform
     {
-
         Vector2 m_AnchorMin = new Vector2(0.5f, 0.5f);
         Vector2 m_AnchorMax = new Vector2(0.5f, 0.5f);
         Vector2 m_SizeDelta = new Vector2(100f, 100f);
@@ -91,7 +90,6 @@ namespace UnityEngine
             var m = localToWorldMatrix;
             for (int i = 0; i < 4; i++) fourCornersArray[i] = m.MultiplyPoint(fourCornersArray[i]);
         }
-
     }
 
     public static class RectTransformUtility
@@ -124,14 +122,6 @@ namespace UnityEngine
             var pos = (Vector3)screenPos;
             pos.z -= 100f;
             return new Ray(pos, Vector3.forward);
-        }
-
-        public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint) => RectangleContainsScreenPoint(rect, screenPoint, null);
-
-        public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint, Camera cam)
-        {
-            if (!ScreenPointToLocalPointInRectangle(rect, screenPoint, cam, out var local)) return false;
-            return rect.rect.Contains(local);
         }
 
         public static Vector2 WorldToScreenPoint(Camera cam, Vector3 worldPoint) => cam == null ? new Vector2(worldPoint.x, worldPoint.y) : (Vector2)cam.WorldToScreenPoint(worldPoint);

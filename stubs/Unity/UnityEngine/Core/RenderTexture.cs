@@ -56,8 +56,6 @@ namespace UnityEngine
         public bool Create() { m_Created = true; _ = Pixels; return true; }
         public bool IsCreated() => m_Created;
         public void Release() { m_Created = false; m_Pixels = null; }
-        public void DiscardContents() { }
-        public void DiscardContents(bool discardColor, bool discardDepth) { }
 
         public static RenderTexture GetTemporary(int width, int height) => GetTemporary(width, height, 0, RenderTextureFormat.Default, RenderTextureReadWrite.Default);
         public static RenderTexture GetTemporary(int width, int height, int depthBuffer) => GetTemporary(width, height, depthBuffer, RenderTextureFormat.Default, RenderTextureReadWrite.Default);
@@ -78,7 +76,6 @@ namespace UnityEngine
             lock (s_Temporary) s_Temporary.Remove(temp);
             temp.Release();
         }
-
     }
 
     public struct RenderTextureDescriptor
@@ -150,9 +147,6 @@ namespace UnityEngine
             }
             return false;
         }
-
-        public static void DrawMesh(Mesh mesh, Matrix4x4 matrix, Material material, int layer) { }
-        public static void DrawTexture(Rect screenRect, Texture texture) { }
     }
 
     public enum SpriteMeshType { FullRect = 0, Tight = 1 }

@@ -13,10 +13,6 @@ namespace UnityEngine
         MaterialPropertyBlock m_Block;
 
         public bool enabled { get; set; } = true;
-        public int sortingOrder { get; set; }
-        public int sortingLayerID { get; set; }
-        public string sortingLayerName { get; set; } = "Default";
-        public Vector4 lightmapScaleOffset { get; set; }
         public Matrix4x4 localToWorldMatrix => transform.localToWorldMatrix;
         public Matrix4x4 worldToLocalMatrix => transform.worldToLocalMatrix;
 
@@ -65,8 +61,6 @@ namespace UnityEngine
 
         public void GetPropertyBlock(MaterialPropertyBlock dest) { if (m_Block != null) dest.CopyFrom(m_Block); else dest.Clear(); }
         public void GetPropertyBlock(MaterialPropertyBlock dest, int materialIndex) => GetPropertyBlock(dest);
-        public void SetPropertyBlock(MaterialPropertyBlock properties) { m_Block ??= new MaterialPropertyBlock(); if (properties == null) m_Block.Clear(); else m_Block.CopyFrom(properties); }
-        public void SetPropertyBlock(MaterialPropertyBlock properties, int materialIndex) => SetPropertyBlock(properties);
 
         /// <summary>Mesh-space bounds of what this renderer draws.</summary>
         internal virtual Bounds LocalBoundsInternal => new Bounds();

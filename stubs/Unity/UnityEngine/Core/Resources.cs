@@ -156,34 +156,12 @@ namespace UnityEngine
             return r;
         }
 
-        public static ResourceRequest LoadAsync(string path) => LoadAsync(path, typeof(Object));
-        public static ResourceRequest LoadAsync<T>(string path) where T : Object => LoadAsync(path, typeof(T));
-
-        public static ResourceRequest LoadAsync(string path, Type type)
-        {
-            var r = new ResourceRequest { m_Asset = Load(path, type) };
-            r.SetDone();
-            return r;
-        }
-
-        public static Object GetBuiltinResource(Type type, string path)
-        {
-            if (type == typeof(Font)) return new Font(Path.GetFileNameWithoutExtension(path));
-            if (type == typeof(Shader)) return Shader.Find(path);
-            return null;
-        }
-
-        public static T GetBuiltinResource<T>(string path) where T : Object => (T)GetBuiltinResource(typeof(T), path);
-
         public static AsyncOperation UnloadUnusedAssets()
         {
             var op = new AsyncOperation();
             op.SetDone();
             return op;
         }
-
-        public static Object[] FindObjectsOfTypeAll(Type type) => Object.FindObjectsOfType(type, true);
-        public static T[] FindObjectsOfTypeAll<T>() where T : Object => Object.FindObjectsOfType<T>(true);
 
         internal static void ClearCache() { lock (s_Cache) s_Cache.Clear(); }
     }

@@ -36,7 +36,6 @@ namespace UnityEngine
         }
 
         public static T CreateInstance<T>() where T : ScriptableObject => (T)CreateInstance(typeof(T));
-
     }
 
     public class TextAsset : Object
@@ -58,9 +57,6 @@ namespace UnityEngine
         public Font(string name) { this.name = name; }
         public Material material { get; set; }
         public int fontSize => 16;
-        public void RequestCharactersInTexture(string characters) { }
-        public void RequestCharactersInTexture(string characters, int size) { }
-        public void RequestCharactersInTexture(string characters, int size, FontStyle style) { }
     }
 
     public struct LayerMask

@@ -18,9 +18,6 @@ namespace UnityEngine
         public virtual int mipmapCount => 1;
         public virtual bool isReadable => true;
         public uint updateCount { get; internal set; }
-        public static int masterTextureLimit { get; set; }
-        public static AnisotropicFiltering anisotropicFiltering { get; set; }
-
 
         /// <summary>Level-0 pixels as colors (row by row from the bottom); overridden by textures that hold pixels.</summary>
         internal virtual Color[] ReadAllPixels()
@@ -84,13 +81,6 @@ namespace UnityEngine
             }
         }
         public override bool isReadable => m_Readable;
-
-        static Texture2D Solid(Color c)
-        {
-            var t = new Texture2D(4, 4, TextureFormat.RGBA32, false);
-            for (int i = 0; i < 16; i++) PixelCodec.Write(t.m_Format, t.m_Data, i, c);
-            return t;
-        }
 
         internal override Object CloneAsset()
         {

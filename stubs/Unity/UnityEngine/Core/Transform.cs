@@ -76,7 +76,6 @@ namespace UnityEngine
         public Vector3 up { get => rotation * Vector3.up; set => rotation = Quaternion.FromToRotation(Vector3.up, value); }
         public Vector3 forward { get => rotation * Vector3.forward; set => rotation = Quaternion.LookRotation(value); }
 
-
         public Vector3 TransformPoint(Vector3 position) => localToWorldMatrix.MultiplyPoint3x4(position);
         public Vector3 TransformPoint(float x, float y, float z) => TransformPoint(new Vector3(x, y, z));
         public Vector3 InverseTransformPoint(Vector3 position) => worldToLocalMatrix.MultiplyPoint3x4(position);
@@ -215,7 +214,6 @@ namespace UnityEngine
             if (index > list.Count) index = list.Count;
             list.Insert(index, this);
         }
-
 
         public IEnumerator GetEnumerator() => new Enumerator(this);
 

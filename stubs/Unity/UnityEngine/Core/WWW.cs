@@ -77,7 +77,6 @@ namespace UnityEngine
         public bool isDone => m_Done;
         public override bool keepWaiting => !m_Done;
         public float progress => m_Done ? 1f : 0f;
-        public float uploadProgress => m_Done ? 1f : 0f;
         public string error => m_Done ? m_Error : null;
         public byte[] bytes => m_Done ? m_Bytes : new byte[0];
         public string text => m_Done ? Encoding.UTF8.GetString(m_Bytes) : string.Empty;
@@ -99,6 +98,5 @@ namespace UnityEngine
         }
 
         public void Dispose() { }
-
     }
 }

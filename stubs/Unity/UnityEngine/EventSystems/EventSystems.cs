@@ -81,17 +81,6 @@ namespace UnityEngine.EventSystems
                 m_SelectionGuard = false;
             }
         }
-
-        /// <summary>No pointer device: the pointer is never over UI.</summary>
-        public bool IsPointerOverGameObject()
-        {
-            return false;
-        }
-
-        public bool IsPointerOverGameObject(int pointerId)
-        {
-            return false;
-        }
     }
 
     public abstract class AbstractEventData
@@ -136,7 +125,6 @@ namespace UnityEngine.EventSystems
         public int clickCount { get; set; }
         public bool dragging { get; set; }
         public InputButton button { get; set; }
-
     }
 
     public interface IEventSystemHandler { }
@@ -194,7 +182,6 @@ namespace UnityEngine.EventSystems
             }
             return handlers.Count > 0;
         }
-
     }
 
     public abstract class BaseRaycaster : UIBehaviour

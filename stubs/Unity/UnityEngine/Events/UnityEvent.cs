@@ -38,7 +38,6 @@ namespace UnityEngine.Events
         {
             listeners.Clear();
         }
-
     }
 
     [Serializable]

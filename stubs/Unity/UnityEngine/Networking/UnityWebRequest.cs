@@ -83,7 +83,6 @@ namespace UnityEngine.Networking
         public bool isHttpError { get { return result == Result.ProtocolError; } }
         public bool isDone { get { return m_Operation != null && m_Operation.isDone; } }
         public bool isModifiable { get { return m_Operation == null; } }
-        public float uploadProgress { get { return isDone ? 1f : (m_Operation == null ? -1f : 0f); } }
         public ulong downloadedBytes { get; private set; }
         public ulong uploadedBytes { get; private set; }
 

@@ -23,12 +23,9 @@ namespace UnityEngine.UI
         }
 
         public RectTransform rectTransform { get { return transform as RectTransform; } }
-
     }
 
-    public abstract class MaskableGraphic : Graphic
-    {
-    }
+    public abstract class MaskableGraphic : Graphic { }
 
     public class Image : MaskableGraphic
     {
@@ -43,13 +40,11 @@ namespace UnityEngine.UI
         }
 
         public Type type { get; set; }
-
     }
 
     public class RawImage : MaskableGraphic
     {
         public Texture texture { get; set; }
-
     }
 
     public class Text : MaskableGraphic

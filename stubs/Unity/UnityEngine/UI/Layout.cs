@@ -10,9 +10,7 @@ namespace UnityEngine.UI
         public float preferredHeight { get; set; } = -1f;
     }
 
-    public abstract class LayoutGroup : UIBehaviour
-    {
-    }
+    public abstract class LayoutGroup : UIBehaviour { }
 
     public abstract class HorizontalOrVerticalLayoutGroup : LayoutGroup
     {
@@ -36,7 +34,6 @@ namespace UnityEngine.UI
     {
         /// <summary>No layout engine: nothing to rebuild.</summary>
         public static void ForceRebuildLayoutImmediate(RectTransform layoutRoot) { }
-
     }
 
     /// <summary>Raycaster of a Canvas. There is no pointer device, so it never hits; eventCamera is settable for tests.</summary>
@@ -45,6 +42,5 @@ namespace UnityEngine.UI
         Camera m_EventCamera;
 
         public override Camera eventCamera { get { return m_EventCamera; } }
-
     }
 }

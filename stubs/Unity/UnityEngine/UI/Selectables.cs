@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine API (UnityEngine.UI: Selectable, Navigation, Button, Toggle, Slider, Dropdown, InputField, ScrollRect); not Unity's code.
+// Stand-in for the Unity engine API (UnityEngine.UI: Selectable, Navigation, Button, Toggle, Slider, Dropdown (DropdownBase is shared with TMPro.TMP_Dropdown), InputField, ScrollRect); not Unity's code.
 // The controls keep Unity's state rules and fire their events as Unity does; nothing is drawn.
 using System;
 using System.Collections.Generic;
@@ -244,11 +244,6 @@ namespace UnityEngine.UI
             set { this.value = Mathf.Lerp(minValue, maxValue, value); }
         }
 
-        public virtual void SetValueWithoutNotify(float input)
-        {
-            Set(input, false);
-        }
-
         float ClampValue(float input)
         {
             float newValue = Mathf.Clamp(input, minValue, maxValue);
@@ -265,8 +260,14 @@ namespace UnityEngine.UI
         }
     }
 
-    public class Dropdown : Selectable, IPointerClickHandler, ISubmitHandler
+    public class Dropdown : DropdownBase<Text> { public Dropdown() : base((c, s) => c.text = s) { } }
+
+    /// <summary>The body Dropdown and TMPro.TMP_Dropdown share; they differ only in the caption's text type.</summary>
+    public class DropdownBase<TCaption> : Selectable, IPointerClickHandler, ISubmitHandler
     {
+        readonly Action<TCaption, string> m_SetCaption;
+        protected DropdownBase(Action<TCaption, string> setCaption) { m_SetCaption = setCaption; }
+
         [Serializable]
         public class OptionData
         {
@@ -287,7 +288,7 @@ namespace UnityEngine.UI
         DropdownEvent m_OnValueChanged = new DropdownEvent();
         bool m_Expanded;
 
-        public Text captionText { get; set; }
+        public TCaption captionText { get; set; }
         public Image captionImage { get; set; }
 
         public List<OptionData> options
@@ -311,11 +312,6 @@ namespace UnityEngine.UI
 
         public bool IsExpanded { get { return m_Expanded; } }
 
-        public void SetValueWithoutNotify(int input)
-        {
-            Set(input, false);
-        }
-
         void Set(int v, bool sendCallback)
         {
             if (v == m_Value || m_Options.Count == 0) return;
@@ -327,7 +323,7 @@ namespace UnityEngine.UI
         public void RefreshShownValue()
         {
             OptionData data = m_Options.Count > 0 ? m_Options[Mathf.Clamp(m_Value, 0, m_Options.Count - 1)] : null;
-            if (captionText != null) captionText.text = data != null && data.text != null ? data.text : "";
+            if (captionText != null) m_SetCaption(captionText, data != null && data.text != null ? data.text : "");
             if (captionImage != null) captionImage.sprite = data != null ? data.image : null;
         }
 
@@ -416,11 +412,6 @@ namespace UnityEngine.UI
         {
             get { return m_Text; }
             set { SetText(value, true); }
-        }
-
-        public void SetTextWithoutNotify(string input)
-        {
-            SetText(input, false);
         }
 
         void SetText(string value, bool sendCallback)
