@@ -71,6 +71,10 @@ namespace Host
                 "Confirm", "Cancel", "TextElement", "MainPanel");
             Fill(billing, "AddCardButton");
             billing.addCreditCard = form;
+            // Panels the scene holds hidden (their classes show them, and hide only some at Start).
+            foreach (var hidden in new[] { buy.confirmCoinPopup.MainPanel, buy.BuyNowUIBlock, buy.ProcessingObject, packs.SettingUpObject, packs.Loading,
+                                           packs.loginPopup.MainPanel, cards.ProcessingGameObject, cards.LoadingGameObject, form.ProcessingPanel })
+                hidden.SetActive(false);
             settings.heightTextUpdate = UnityEngine.Object.FindObjectOfType<HeightTextUpdate>();
             settings.editAvatarView.PostProcessing = GameObject.Find("Main Camera").AddComponent<UnityEngine.Rendering.PostProcessing.PostProcessLayer>();
 

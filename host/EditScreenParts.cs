@@ -17,6 +17,8 @@ namespace Host
         public static void Add(Transform canvas, SelectionPanelManager panel, CameraController cameraController, MobileEditAvatarView editView)
         {
             new GameObject("CameraBoneTarget").AddComponent<CameraBoneTarget>();
+            // The eye override material's shader (EyeOverride's colour slots 0 and 1): the iris colours it holds.
+            Shader.DeclareProperties("Bradaza/Eye_Color_Customize", "_IrisPrimaryColor", "_IrisSecondaryColor");
             // The picker camera's quad shows the hue pad; its material is the one the pickers set the hue on.
             GameObject.Find("ColorPickerQuad").GetComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("UI/ColorPickerHue"));
 

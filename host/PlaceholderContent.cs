@@ -62,11 +62,13 @@ namespace Host
             Directory.CreateDirectory(catalogDir);
             Directory.CreateDirectory(Application.streamingAssetsPath);
             var made = new List<GameObject>();
+            // The eyes first: each figure names them (FigureItem.Eyes -> its schematic's EyeGuid), so they load with it (issue 16).
+            var eyes = EyePrimitives(made);
             var meshes = new[] {
                 Figure("Male", MaleFigure, MaleRig, MaleMesh, MalePose, catalogDir, made),
                 Figure("Female", FemaleFigure, FemaleRig, FemaleMesh, FemalePose, catalogDir, made) };
-            Avatars("Male", MaleAvatars, made[0], catalogDir, made);
-            Avatars("Female", FemaleAvatars, made[1], catalogDir, made);
+            Avatars("Male", MaleAvatars, made[1], catalogDir, made);
+            Avatars("Female", FemaleAvatars, made[2], catalogDir, made);
             // A second skin of the male body (the edit screen's Skin list; FigureItem.Swap). (issue 16)
             Figure("MaleSkin", MaleSkin, MaleRig, MaleSkinMesh, MalePose, catalogDir, made);
 
@@ -76,7 +78,7 @@ namespace Host
             var hair = Compound<HairItem>("Placeholder Hair", Hair, made);
             hair.HELZBias = 6;
             Export(catalogDir, "Hair", Pack(hair, "HEAD"));
-            Export(catalogDir, "Eyes", EyePrimitives(made));
+            Export(catalogDir, "Eyes", eyes);
             Export(catalogDir, "Nose", MorphPrimitives(meshes));
             Export(catalogDir, "Tattoo", DecalPrimitives(meshes));
 
@@ -110,6 +112,7 @@ namespace Host
             figure.Init(guid, name + " Figure");
             var rig = Skeleton(go.transform, rigGuid, name + " Rig");
             var mesh = Body(go.transform, "Body", rig, meshGuid);
+            figure.Eyes = made[0].GetComponent<EyeItem>(); // the placeholder eyes, made first (issue 16)
 
             var prims = Pack(figure, null, true);
             var pose = new PrimitivePose { Id = poseGuid, Name = name + " T-Pose", RigId = rigGuid, PoseType = PoseType.PoseT };

@@ -34,8 +34,6 @@ namespace TMPro
 
     public class TextMeshProUGUI : TMP_Text { }
 
-    public class TextMeshPro : TMP_Text { }
-
     public class TMP_InputField : Selectable, IPointerClickHandler, ISubmitHandler
     {
         [Serializable]
@@ -57,13 +55,12 @@ namespace TMPro
         public SubmitEvent onEndEdit { get { return m_OnEndEdit; } set { m_OnEndEdit = value; } }
         public OnChangeEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
 
-        public int characterLimit { get; set; }
         public TMP_Text textComponent { get; set; }
         public Graphic placeholder { get; set; }
 
         public bool isFocused { get { return m_Focused; } }
 
-        /// <summary>Setting a different text fires onValueChanged (cut to characterLimit when it is above 0).</summary>
+        /// <summary>Setting a different text fires onValueChanged.</summary>
         public string text
         {
             get { return m_Text; }
@@ -73,7 +70,6 @@ namespace TMPro
         void SetText(string value, bool sendCallback)
         {
             if (value == null) value = "";
-            if (characterLimit > 0 && value.Length > characterLimit) value = value.Substring(0, characterLimit);
             if (m_Text == value) return;
             m_Text = value;
             if (textComponent != null) textComponent.text = value;

@@ -13,7 +13,7 @@ namespace UnityEngine
         public Keyframe(float time, float value, float inTangent, float outTangent, float inWeight, float outWeight)
         {
             this.time = time; this.value = value; this.inTangent = inTangent; this.outTangent = outTangent;
-            this.inWeight = inWeight; this.outWeight = outWeight; weightedMode = WeightedMode.None; tangentMode = 0;
+            this.inWeight = inWeight; this.outWeight = outWeight; weightedMode = WeightedMode.None;
         }
         public float time { get; set; }
         public float value { get; set; }
@@ -22,7 +22,6 @@ namespace UnityEngine
         public float inWeight { get; set; }
         public float outWeight { get; set; }
         public WeightedMode weightedMode { get; set; }
-        public int tangentMode { get; set; }
     }
 
     [Serializable]
@@ -272,8 +271,6 @@ namespace UnityEngine
 
     public struct HumanPose
     {
-        public Vector3 bodyPosition;
-        public Quaternion bodyRotation;
         public float[] muscles;
     }
 
@@ -283,19 +280,14 @@ namespace UnityEngine
         HumanPose m_Pose;
         public HumanPoseHandler(Avatar avatar, Transform root)
         {
-            m_Pose = new HumanPose { bodyRotation = Quaternion.identity, muscles = new float[HumanTrait.MuscleCount] };
-            if (root != null) m_Pose.bodyPosition = root.position;
+            m_Pose = new HumanPose { muscles = new float[HumanTrait.MuscleCount] };
         }
         public void GetHumanPose(ref HumanPose humanPose)
         {
-            humanPose.bodyPosition = m_Pose.bodyPosition;
-            humanPose.bodyRotation = m_Pose.bodyRotation;
             humanPose.muscles = (float[])m_Pose.muscles.Clone();
         }
         public void SetHumanPose(ref HumanPose humanPose)
         {
-            m_Pose.bodyPosition = humanPose.bodyPosition;
-            m_Pose.bodyRotation = humanPose.bodyRotation;
             if (humanPose.muscles != null) m_Pose.muscles = (float[])humanPose.muscles.Clone();
         }
         public void Dispose() { }
@@ -326,10 +318,6 @@ namespace UnityEngine
 
         public static int BoneCount => s_BoneNames.Length;
         public static int MuscleCount => 95;
-        public static string[] MuscleName
-        {
-            get { var n = new string[MuscleCount]; for (int i = 0; i < n.Length; i++) n[i] = "Muscle " + i; return n; }
-        }
 
         /// <summary>The stand-in has no muscle limit table: every muscle ranges over -100..100 (degrees).</summary>
         public static float GetMuscleDefaultMin(int i) => -100f;

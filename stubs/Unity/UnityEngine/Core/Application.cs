@@ -1,5 +1,5 @@
-// Stand-in for the Unity engine API (UnityEngine.Application, RuntimePlatform, SystemLanguage,
-// NetworkReachability); not Unity's code. Paths live under Engine.DataRoot and are created on demand.
+// Stand-in for the Unity engine API (UnityEngine.Application, RuntimePlatform); not Unity's code.
+// Paths live under Engine.DataRoot and are created on demand.
 using System;
 using UnityEngine.StandIn;
 
@@ -27,23 +27,6 @@ namespace UnityEngine
         Stadia = 34
     }
 
-    public enum NetworkReachability
-    {
-        NotReachable = 0,
-        ReachableViaCarrierDataNetwork = 1,
-        ReachableViaLocalAreaNetwork = 2
-    }
-
-    public enum SystemLanguage
-    {
-        Afrikaans = 0, Arabic = 1, Basque = 2, Belarusian = 3, Bulgarian = 4, Catalan = 5, Chinese = 6, Czech = 7, Danish = 8,
-        Dutch = 9, English = 10, Estonian = 11, Faroese = 12, Finnish = 13, French = 14, German = 15, Greek = 16, Hebrew = 17,
-        Hugarian = 18, Icelandic = 19, Indonesian = 20, Italian = 21, Japanese = 22, Korean = 23, Latvian = 24, Lithuanian = 25,
-        Norwegian = 26, Polish = 27, Portuguese = 28, Romanian = 29, Russian = 30, SerboCroatian = 31, Slovak = 32, Slovenian = 33,
-        Spanish = 34, Swedish = 35, Thai = 36, Turkish = 37, Ukrainian = 38, Vietnamese = 39, ChineseSimplified = 40,
-        ChineseTraditional = 41, Unknown = 42, Hungarian = 18
-    }
-
     public static class Application
     {
         internal static bool s_Quitting;
@@ -54,8 +37,6 @@ namespace UnityEngine
         public static event LogCallback logMessageReceived;
         public static event LogCallback logMessageReceivedThreaded;
         public static event Action quitting;
-        public static event Func<bool> wantsToQuit;
-        public static event Action<bool> focusChanged;
 
         internal static void RaiseLog(string condition, string stackTrace, LogType type)
         {

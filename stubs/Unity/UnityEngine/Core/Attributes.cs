@@ -14,12 +14,6 @@ namespace UnityEngine
 
     public sealed class ExecuteInEditMode : Attribute { }
 
-    public sealed class ExecuteAlways : Attribute { }
-
-    public sealed class DisallowMultipleComponent : Attribute { }
-
-    public sealed class SelectionBaseAttribute : Attribute { }
-
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true, Inherited = true)]
     public sealed class RequireComponent : Attribute
     {
@@ -37,33 +31,6 @@ namespace UnityEngine
         public int componentOrder { get; }
     }
 
-    public sealed class CreateAssetMenuAttribute : Attribute
-    {
-        public string menuName { get; set; }
-        public string fileName { get; set; }
-        public int order { get; set; }
-    }
-
-    public sealed class ContextMenu : Attribute
-    {
-        public ContextMenu(string itemName) { menuItem = itemName; }
-        public ContextMenu(string itemName, bool isValidateFunction) { menuItem = itemName; }
-        public string menuItem { get; }
-    }
-
-    public sealed class ContextMenuItemAttribute : Attribute
-    {
-        public ContextMenuItemAttribute(string name, string function) { }
-    }
-
-    public sealed class DefaultExecutionOrder : Attribute
-    {
-        public DefaultExecutionOrder(int order) { this.order = order; }
-        public int order { get; }
-    }
-
-    public sealed class ImageEffectOpaque : Attribute { }
-    public sealed class ImageEffectAllowedInSceneView : Attribute { }
 
     public abstract class PropertyAttribute : Attribute
     {
@@ -96,51 +63,10 @@ namespace UnityEngine
         public RangeAttribute(float min, float max) { this.min = min; this.max = max; }
     }
 
-    public sealed class MinAttribute : PropertyAttribute
-    {
-        public readonly float min;
-        public MinAttribute(float min) { this.min = min; }
-    }
-
-    public sealed class MultilineAttribute : PropertyAttribute
-    {
-        public MultilineAttribute() { }
-        public MultilineAttribute(int lines) { }
-    }
-
-    public sealed class TextAreaAttribute : PropertyAttribute
-    {
-        public TextAreaAttribute() { }
-        public TextAreaAttribute(int minLines, int maxLines) { }
-    }
-
-    public sealed class ColorUsageAttribute : PropertyAttribute
-    {
-        public ColorUsageAttribute(bool showAlpha) { }
-        public ColorUsageAttribute(bool showAlpha, bool hdr) { }
-    }
-
-    public sealed class RuntimeInitializeOnLoadMethodAttribute : Attribute
-    {
-        public RuntimeInitializeOnLoadMethodAttribute() { }
-        public RuntimeInitializeOnLoadMethodAttribute(RuntimeInitializeLoadType loadType) { }
-    }
-
-    public enum RuntimeInitializeLoadType
-    {
-        AfterSceneLoad = 0,
-        BeforeSceneLoad = 1
-    }
 }
 
 namespace UnityEngine.Serialization
 {
-    public sealed class FormerlySerializedAsAttribute : System.Attribute
-    {
-        public FormerlySerializedAsAttribute(string oldName) { oldName_ = oldName; }
-        readonly string oldName_;
-        public string oldName => oldName_;
-    }
 }
 
 namespace UnityEditor

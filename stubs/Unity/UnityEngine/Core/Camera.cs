@@ -26,8 +26,6 @@ namespace UnityEngine
         public RenderTexture targetTexture { get; set; }
         public int targetDisplay { get; set; }
         public StereoTargetEyeMask stereoTargetEye { get; set; } = StereoTargetEyeMask.Both;
-        public bool allowHDR { get; set; } = true;
-        public bool allowMSAA { get; set; } = true;
         public float aspect { get => m_Aspect > 0f ? m_Aspect : (pixelHeight > 0 ? (float)pixelWidth / pixelHeight : 1f); set => m_Aspect = value; }
         float m_Aspect = -1f;
 
@@ -55,32 +53,8 @@ namespace UnityEngine
         }
 
         public static Camera current => null;
-        public static Camera[] allCameras
-        {
-            get { lock (s_Cameras) { s_Cameras.RemoveAll(c => !c); return s_Cameras.FindAll(c => c.isActiveAndEnabled).ToArray(); } }
-        }
 
         Matrix4x4 CameraToWorld => Matrix4x4.TRS(transform.position, transform.rotation, Vector3.one);
-
-        public Matrix4x4 worldToCameraMatrix
-        {
-            get => Matrix4x4.Scale(new Vector3(1f, 1f, -1f)) * CameraToWorld.inverse;
-            set { }
-        }
-
-        public Matrix4x4 projectionMatrix
-        {
-            get
-            {
-                if (orthographic)
-                {
-                    float h = orthographicSize, w = h * aspect;
-                    return Matrix4x4.Ortho(-w, w, -h, h, nearClipPlane, farClipPlane);
-                }
-                return Matrix4x4.Perspective(fieldOfView, aspect, nearClipPlane, farClipPlane);
-            }
-            set { }
-        }
 
         public Vector3 WorldToViewportPoint(Vector3 position)
         {
@@ -152,7 +126,7 @@ namespace UnityEngine
             fieldOfView = other.fieldOfView; nearClipPlane = other.nearClipPlane; farClipPlane = other.farClipPlane;
             orthographic = other.orthographic; orthographicSize = other.orthographicSize; rect = other.rect;
             clearFlags = other.clearFlags; backgroundColor = other.backgroundColor; cullingMask = other.cullingMask;
-            depth = other.depth; targetTexture = other.targetTexture; allowHDR = other.allowHDR; allowMSAA = other.allowMSAA;
+            depth = other.depth; targetTexture = other.targetTexture;
             if (transform != null && other.transform != null) { transform.position = other.transform.position; transform.rotation = other.transform.rotation; }
         }
 
@@ -162,8 +136,6 @@ namespace UnityEngine
             base.DestroyNow();
         }
     }
-
-    public sealed class Cubemap : Texture { }
 
     public struct Resolution
     {

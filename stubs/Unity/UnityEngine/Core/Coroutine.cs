@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine API (UnityEngine.Coroutine, YieldInstruction, WaitForSeconds, WaitUntil,
-// WaitWhile, WaitForEndOfFrame, WaitForFixedUpdate, WaitForSecondsRealtime, CustomYieldInstruction,
+// WaitWhile, WaitForEndOfFrame, WaitForSecondsRealtime, CustomYieldInstruction,
 // AsyncOperation); not Unity's code.
 using System;
 using System.Collections;
@@ -115,8 +115,6 @@ namespace UnityEngine
     }
 
     public sealed class WaitForEndOfFrame : YieldInstruction { }
-
-    public sealed class WaitForFixedUpdate : YieldInstruction { }
 
     public abstract class CustomYieldInstruction : IEnumerator
     {

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine API (UnityEngine.Debug, LogType, ILogger); not Unity's code.
+// Stand-in for the Unity engine API (UnityEngine.Debug, LogType); not Unity's code.
 // Writes to the console (unless Engine.LogToConsole is false) and raises Application.logMessageReceived.
 using System;
 using System.Diagnostics;
@@ -63,25 +63,4 @@ namespace UnityEngine
         public static void Break() { }
     }
 
-    public interface ILogger
-    {
-        bool logEnabled { get; set; }
-        LogType filterLogType { get; set; }
-        void Log(object message);
-        void Log(LogType logType, object message);
-        void LogError(string tag, object message);
-        void LogWarning(string tag, object message);
-        void LogException(Exception exception);
-    }
-
-    public class Logger : ILogger
-    {
-        public bool logEnabled { get; set; } = true;
-        public LogType filterLogType { get; set; } = LogType.Log;
-        public void Log(object message) { if (logEnabled) Debug.Log(message); }
-        public void Log(LogType logType, object message) { if (logEnabled && logType <= filterLogType) Debug.Write(logType, message?.ToString() ?? "Null", null); }
-        public void LogError(string tag, object message) { if (logEnabled) Debug.LogError(tag + ": " + message); }
-        public void LogWarning(string tag, object message) { if (logEnabled) Debug.LogWarning(tag + ": " + message); }
-        public void LogException(Exception exception) { if (logEnabled) Debug.LogException(exception); }
-    }
 }

@@ -41,11 +41,6 @@ namespace UnityEngine
         LowerLeft = 6, LowerCenter = 7, LowerRight = 8
     }
 
-    public enum FontStyle
-    {
-        Normal = 0, Bold = 1, Italic = 2, BoldAndItalic = 3
-    }
-
     public enum ForceMode
     {
         Force = 0,
@@ -108,41 +103,6 @@ namespace UnityEngine
     public enum TextureWrapMode
     {
         Repeat = 0, Clamp = 1, Mirror = 2, MirrorOnce = 3
-    }
-
-    public enum FilterMode
-    {
-        Point = 0, Bilinear = 1, Trilinear = 2
-    }
-
-    public enum DepthTextureMode
-    {
-        None = 0, Depth = 1, DepthNormals = 2, MotionVectors = 4
-    }
-
-    public enum AnisotropicFiltering
-    {
-        Disable = 0, Enable = 1, ForceEnable = 2
-    }
-
-    public enum ScreenOrientation
-    {
-        Unknown = 0, Portrait = 1, PortraitUpsideDown = 2, LandscapeLeft = 3, LandscapeRight = 4, AutoRotation = 5, Landscape = 3
-    }
-
-    public enum FullScreenMode
-    {
-        ExclusiveFullScreen = 0, FullScreenWindow = 1, MaximizedWindow = 2, Windowed = 3
-    }
-
-    public enum DeviceType
-    {
-        Unknown = 0, Handheld = 1, Console = 2, Desktop = 3
-    }
-
-    public enum CursorLockMode
-    {
-        None = 0, Locked = 1, Confined = 2
     }
 
     public enum HumanBodyBones

@@ -204,12 +204,6 @@ namespace UnityEngine
         }
     }
 
-    [Flags]
-    public enum MaterialGlobalIlluminationFlags
-    {
-        None = 0, RealtimeEmissive = 1, BakedEmissive = 2, EmissiveIsBlack = 4, AnyEmissive = 3
-    }
-
     public sealed class MaterialPropertyBlock
     {
         readonly Dictionary<string, object> m_Props = new Dictionary<string, object>();

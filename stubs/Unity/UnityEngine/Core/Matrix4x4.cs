@@ -124,22 +124,6 @@ namespace UnityEngine
         }
         public void SetTRS(Vector3 pos, Quaternion q, Vector3 s) { this = TRS(pos, q, s); }
 
-        public static Matrix4x4 Perspective(float fov, float aspect, float zNear, float zFar)
-        {
-            float cot = 1f / (float)Math.Tan(fov * Mathf.Deg2Rad * 0.5f);
-            var m = new Matrix4x4();
-            m.m00 = cot / aspect; m.m11 = cot;
-            m.m22 = (zFar + zNear) / (zNear - zFar); m.m23 = 2f * zFar * zNear / (zNear - zFar);
-            m.m32 = -1f;
-            return m;
-        }
-        public static Matrix4x4 Ortho(float left, float right, float bottom, float top, float zNear, float zFar)
-        {
-            var m = identity;
-            m.m00 = 2f / (right - left); m.m11 = 2f / (top - bottom); m.m22 = -2f / (zFar - zNear);
-            m.m03 = -(right + left) / (right - left); m.m13 = -(top + bottom) / (top - bottom); m.m23 = -(zFar + zNear) / (zFar - zNear);
-            return m;
-        }
         public static Matrix4x4 LookAt(Vector3 from, Vector3 to, Vector3 up)
         {
             var r = Rotate(Quaternion.LookRotation(to - from, up));
@@ -152,17 +136,6 @@ namespace UnityEngine
             get { var r = new Matrix4x4(); for (int i = 0; i < 4; i++) for (int j = 0; j < 4; j++) r[i, j] = this[j, i]; return r; }
         }
         public static Matrix4x4 Inverse(Matrix4x4 m) => m.inverse;
-
-        public float determinant
-        {
-            get
-            {
-                double[] a = ToArray(this);
-                double[] inv = new double[16];
-                Invert(a, inv, out double det);
-                return (float)det;
-            }
-        }
 
         public Matrix4x4 inverse
         {

@@ -1,5 +1,5 @@
-// Stand-in for the Unity engine API (UnityEngine.Canvas, CanvasGroup, Light, LODGroup, ParticleSystem, AudioListener,
-// AudioSource, AudioClip, Gizmos, GUI, GUIStyle, GUIStyleState, QualitySettings, SystemInfo, Random); not Unity's code.
+// Stand-in for the Unity engine API (UnityEngine.Canvas, Light, LODGroup, ParticleSystem, AudioListener,
+// Gizmos, GUI, GUIStyle, GUIStyleState, QualitySettings, SystemInfo, Random); not Unity's code.
 // Rendering, audio, particles and GUI are inert; Random is seedable (System.Random based).
 using System;
 using System.Collections.Generic;
@@ -13,21 +13,6 @@ namespace UnityEngine
         public float scaleFactor { get; set; } = 1f;
         public int targetDisplay { get; set; }
         public Rect pixelRect => new Rect(0f, 0f, Screen.width, Screen.height);
-    }
-
-    public sealed class CanvasGroup : Behaviour
-    {
-        public float alpha { get; set; } = 1f;
-        public bool interactable { get; set; } = true;
-    }
-
-    public sealed class CanvasRenderer : Component
-    {
-        public Color GetColor() => m_Color;
-        public void SetColor(Color color) { m_Color = color; }
-        Color m_Color = Color.white;
-        public bool cull { get; set; }
-        public void Clear() { }
     }
 
     public sealed class Light : Behaviour
@@ -46,9 +31,8 @@ namespace UnityEngine
 
     public struct LOD
     {
-        public LOD(float screenRelativeTransitionHeight, Renderer[] renderers) { this.screenRelativeTransitionHeight = screenRelativeTransitionHeight; this.renderers = renderers; fadeTransitionWidth = 0f; }
+        public LOD(float screenRelativeTransitionHeight, Renderer[] renderers) { this.screenRelativeTransitionHeight = screenRelativeTransitionHeight; this.renderers = renderers; }
         public float screenRelativeTransitionHeight;
-        public float fadeTransitionWidth;
         public Renderer[] renderers;
     }
 
@@ -73,33 +57,12 @@ namespace UnityEngine
         public void Stop(bool withChildren) { m_Playing = false; }
         public void Pause() { m_Playing = false; }
         public void Clear() { }
-        public void Simulate(float t) { }
     }
 
     public sealed class AudioListener : Behaviour
     {
         public static float volume { get; set; } = 1f;
         public static bool pause { get; set; }
-    }
-
-    public sealed class AudioClip : Object
-    {
-        public float length { get; set; }
-        public int samples { get; set; }
-        public int channels { get; set; } = 1;
-    }
-
-    public sealed class AudioSource : Behaviour
-    {
-        public AudioClip clip { get; set; }
-        public float volume { get; set; } = 1f;
-        public float pitch { get; set; } = 1f;
-        public bool loop { get; set; }
-        public bool isPlaying { get; private set; }
-        public float time { get; set; }
-        public void Play() { isPlaying = true; }
-        public void Stop() { isPlaying = false; }
-        public void Pause() { isPlaying = false; }
     }
 
     public static class Gizmos
@@ -127,16 +90,14 @@ namespace UnityEngine
         {
             if (other == null) return;
             normal = new GUIStyleState { textColor = other.normal.textColor, background = other.normal.background };
-            alignment = other.alignment; fontSize = other.fontSize; fontStyle = other.fontStyle; font = other.font; wordWrap = other.wordWrap;
+            alignment = other.alignment; fontSize = other.fontSize; font = other.font;
         }
         public GUIStyleState normal { get; set; } = new GUIStyleState();
         public GUIStyleState hover { get; set; } = new GUIStyleState();
         public GUIStyleState active { get; set; } = new GUIStyleState();
         public TextAnchor alignment { get; set; }
         public int fontSize { get; set; }
-        public FontStyle fontStyle { get; set; }
         public Font font { get; set; }
-        public bool wordWrap { get; set; }
         public static GUIStyle none => new GUIStyle();
     }
 
@@ -250,28 +211,6 @@ namespace UnityEngine
         }
 
         public static float value => (float)Next();
-        public static Vector3 insideUnitSphere
-        {
-            get
-            {
-                while (true)
-                {
-                    var v = new Vector3(Range(-1f, 1f), Range(-1f, 1f), Range(-1f, 1f));
-                    if (v.sqrMagnitude <= 1f) return v;
-                }
-            }
-        }
-        public static Vector2 insideUnitCircle
-        {
-            get
-            {
-                while (true)
-                {
-                    var v = new Vector2(Range(-1f, 1f), Range(-1f, 1f));
-                    if (v.sqrMagnitude <= 1f) return v;
-                }
-            }
-        }
         public static Quaternion rotation => Quaternion.Euler(Range(0f, 360f), Range(0f, 360f), Range(0f, 360f));
     }
 }

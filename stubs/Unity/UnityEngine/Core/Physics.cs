@@ -65,12 +65,6 @@ namespace UnityEngine
 
     public class PhysicMaterial : Object { }
 
-    public enum RigidbodyConstraints
-    {
-        None = 0, FreezePositionX = 2, FreezePositionY = 4, FreezePositionZ = 8, FreezeRotationX = 16, FreezeRotationY = 32,
-        FreezeRotationZ = 64, FreezePosition = 14, FreezeRotation = 112, FreezeAll = 126
-    }
-
     public class Rigidbody : Component
     {
         public Vector3 velocity { get; set; }
@@ -130,6 +124,5 @@ namespace UnityEngine
         public static bool SphereCast(Vector3 origin, float radius, Vector3 direction, out RaycastHit hitInfo, float maxDistance) { hitInfo = default; return false; }
         public static bool SphereCast(Vector3 origin, float radius, Vector3 direction, out RaycastHit hitInfo, float maxDistance, int layerMask) { hitInfo = default; return false; }
         public static bool SphereCast(Ray ray, float radius, out RaycastHit hitInfo, float maxDistance) { hitInfo = default; return false; }
-        public static void Simulate(float step) { }
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine API (UnityEngine.PlayerPrefs, PlayerPrefsException); not Unity's code.
+// Stand-in for the Unity engine API (UnityEngine.PlayerPrefs); not Unity's code.
 // Backed by a JSON file under Engine.DataRoot (PlayerPrefs.json); each set is kept in memory, Save writes the file.
 using System;
 using System.Collections.Generic;
@@ -9,11 +9,6 @@ using UnityEngine.StandIn;
 
 namespace UnityEngine
 {
-    public sealed class PlayerPrefsException : Exception
-    {
-        public PlayerPrefsException(string error) : base(error) { }
-    }
-
     public class PlayerPrefs
     {
         sealed class Entry { public string Type { get; set; } public string Value { get; set; } }

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine API (UnityEngine.Rect, RectInt); not Unity's code.
+// Stand-in for the Unity engine API (UnityEngine.Rect); not Unity's code.
 using System;
 using System.Globalization;
 
@@ -41,9 +41,4 @@ namespace UnityEngine
         public override string ToString() => string.Format(CultureInfo.InvariantCulture, "(x:{0:F2}, y:{1:F2}, width:{2:F2}, height:{3:F2})", x, y, width, height);
     }
 
-    public struct RectInt
-    {
-        public int x, y, width, height;
-        public RectInt(int x, int y, int width, int height) { this.x = x; this.y = y; this.width = width; this.height = height; }
-    }
 }

@@ -62,17 +62,6 @@ namespace UnityEngine
             }
         }
 
-        public Vector2 offsetMax
-        {
-            get => anchoredPosition + Vector2.Scale(m_SizeDelta, Vector2.one - m_Pivot);
-            set
-            {
-                var offset = value - (anchoredPosition + Vector2.Scale(m_SizeDelta, Vector2.one - m_Pivot));
-                m_SizeDelta += offset;
-                anchoredPosition += Vector2.Scale(offset, m_Pivot);
-            }
-        }
-
         public void GetLocalCorners(Vector3[] fourCornersArray)
         {
             if (fourCornersArray == null || fourCornersArray.Length < 4) { Debug.LogError("Calling GetLocalCorners with an array that is null or has less than 4 elements."); return; }

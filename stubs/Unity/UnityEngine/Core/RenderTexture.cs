@@ -30,8 +30,6 @@ namespace UnityEngine
         public bool sRGB { get; }
         public bool enableRandomWrite { get; set; }
         public int antiAliasing { get; set; } = 1;
-        public bool useMipMap { get; set; }
-        public bool autoGenerateMips { get; set; } = true;
         public RenderTextureDescriptor descriptor => new RenderTextureDescriptor(m_Width, m_Height, format, depth);
 
         internal Color[] Pixels
@@ -85,17 +83,13 @@ namespace UnityEngine
         public RenderTextureDescriptor(int width, int height, RenderTextureFormat colorFormat, int depthBufferBits)
         {
             this.width = width; this.height = height; this.colorFormat = colorFormat; this.depthBufferBits = depthBufferBits;
-            msaaSamples = 1; volumeDepth = 1; sRGB = false; useMipMap = false; autoGenerateMips = true; enableRandomWrite = false;
+            sRGB = false; enableRandomWrite = false;
         }
         public int width { get; set; }
         public int height { get; set; }
-        public int msaaSamples { get; set; }
-        public int volumeDepth { get; set; }
         public RenderTextureFormat colorFormat { get; set; }
         public int depthBufferBits { get; set; }
         public bool sRGB { get; set; }
-        public bool useMipMap { get; set; }
-        public bool autoGenerateMips { get; set; }
         public bool enableRandomWrite { get; set; }
     }
 

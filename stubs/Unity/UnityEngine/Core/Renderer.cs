@@ -240,10 +240,4 @@ namespace UnityEngine
         public Vector2 size { get; set; }
     }
 
-    public sealed class LineRenderer : Renderer
-    {
-        Vector3[] m_Positions = new Vector3[0];
-        public void SetPosition(int index, Vector3 position) => m_Positions[index] = position;
-        public Vector3 GetPosition(int index) => m_Positions[index];
-    }
 }

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine API (UnityEngine.Resources, ResourceRequest); not Unity's code.
+// Stand-in for the Unity engine API (UnityEngine.Resources); not Unity's code.
 // Assets come from the folder Engine.DataRoot/Resources: Load(path) finds a file whose path without extension is
 // `path` and returns an object of the type asked for: TextAsset = the file's bytes; Texture2D/Sprite = the decoded
 // image (a blank 4x4 white placeholder when the file is not an image); GameObject = a blank placeholder prefab
@@ -11,12 +11,6 @@ using UnityEngine.StandIn;
 
 namespace UnityEngine
 {
-    public class ResourceRequest : AsyncOperation
-    {
-        internal Object m_Asset;
-        public Object asset => m_Asset;
-    }
-
     public sealed class Resources
     {
         static readonly Dictionary<(string, Type), Object> s_Cache = new Dictionary<(string, Type), Object>();

@@ -17,7 +17,6 @@ namespace UnityEngine
         public virtual TextureWrapMode wrapMode { get; set; } = TextureWrapMode.Repeat;
         public virtual int mipmapCount => 1;
         public virtual bool isReadable => true;
-        public uint updateCount { get; internal set; }
 
         /// <summary>Level-0 pixels as colors (row by row from the bottom); overridden by textures that hold pixels.</summary>
         internal virtual Color[] ReadAllPixels()
@@ -25,12 +24,6 @@ namespace UnityEngine
             var c = new Color[Math.Max(0, m_Width * m_Height)];
             return c;
         }
-    }
-
-    public struct Hash128
-    {
-        public ulong u64_0, u64_1;
-        public override string ToString() => u64_0.ToString("x16") + u64_1.ToString("x16");
     }
 
     public sealed class Texture2D : Texture
@@ -184,7 +177,6 @@ namespace UnityEngine
         public void Apply(bool updateMipmaps) => Apply(updateMipmaps, false);
         public void Apply(bool updateMipmaps, bool makeNoLongerReadable)
         {
-            updateCount++;
             if (makeNoLongerReadable) m_Readable = false;
         }
 

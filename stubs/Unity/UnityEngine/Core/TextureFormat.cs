@@ -28,11 +28,6 @@ namespace UnityEngine
         Default = 0, Linear = 1, sRGB = 2
     }
 
-    public enum RenderTextureMemoryless
-    {
-        None = 0, Color = 1, Depth = 2, MSAA = 4
-    }
-
     internal static class PixelCodec
     {
         /// <summary>Bytes per pixel of an uncompressed format; 0 for block-compressed formats.</summary>

@@ -30,12 +30,11 @@ namespace UnityEngine
             hierarchyCapacity = other.hierarchyCapacity;
         }
 
-        public bool hasChanged { get; set; }
         public int hierarchyCapacity { get; set; } = 1;
 
-        public Vector3 localPosition { get => m_LocalPosition; set { m_LocalPosition = value; hasChanged = true; } }
-        public Quaternion localRotation { get => m_LocalRotation; set { m_LocalRotation = Quaternion.Normalize(value); hasChanged = true; } }
-        public Vector3 localScale { get => m_LocalScale; set { m_LocalScale = value; hasChanged = true; } }
+        public Vector3 localPosition { get => m_LocalPosition; set { m_LocalPosition = value; } }
+        public Quaternion localRotation { get => m_LocalRotation; set { m_LocalRotation = Quaternion.Normalize(value); } }
+        public Vector3 localScale { get => m_LocalScale; set { m_LocalScale = value; } }
         public Vector3 localEulerAngles { get => m_LocalRotation.eulerAngles; set { localRotation = Quaternion.Euler(value); } }
 
         public Vector3 position
@@ -173,7 +172,6 @@ namespace UnityEngine
                 }
                 else m_LocalScale = ws;
             }
-            hasChanged = true;
             if (m_GameObject != null && m_GameObject.activeSelf)
             {
                 bool nowActive = m_GameObject.activeInHierarchy;

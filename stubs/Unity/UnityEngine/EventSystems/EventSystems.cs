@@ -100,29 +100,16 @@ namespace UnityEngine.EventSystems
             m_EventSystem = eventSystem;
         }
 
-        public GameObject selectedObject
-        {
-            get { return m_EventSystem != null ? m_EventSystem.currentSelectedGameObject : null; }
-            set { if (m_EventSystem != null) m_EventSystem.SetSelectedGameObject(value, this); }
-        }
     }
 
     public class PointerEventData : BaseEventData
     {
         public enum InputButton { Left = 0, Right = 1, Middle = 2 }
 
-        public PointerEventData(EventSystem eventSystem) : base(eventSystem)
-        {
-            eligibleForClick = false;
-            pointerId = -1;
-            clickCount = 0;
-        }
+        public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
 
-        public bool eligibleForClick { get; set; }
-        public int pointerId { get; set; }
         public Vector2 position { get; set; }
         public Vector2 delta { get; set; }
-        public int clickCount { get; set; }
         public bool dragging { get; set; }
         public InputButton button { get; set; }
     }

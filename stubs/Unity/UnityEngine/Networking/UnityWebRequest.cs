@@ -70,7 +70,6 @@ namespace UnityEngine.Networking
         /// <summary>Seconds; 0 means no timeout.</summary>
         public int timeout { get; set; }
 
-        public int redirectLimit { get; set; } = 32;
         public DownloadHandler downloadHandler { get; set; }
         public UploadHandler uploadHandler { get; set; }
         public bool disposeDownloadHandlerOnDispose { get; set; } = true;

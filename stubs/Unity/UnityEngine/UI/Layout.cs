@@ -20,8 +20,6 @@ namespace UnityEngine.UI
 
     public class VerticalLayoutGroup : HorizontalOrVerticalLayoutGroup { }
 
-    public class HorizontalLayoutGroup : HorizontalOrVerticalLayoutGroup { }
-
     public class AspectRatioFitter : UIBehaviour
     {
         public enum AspectMode { None, WidthControlsHeight, HeightControlsWidth, FitInParent, EnvelopeParent }

@@ -238,12 +238,6 @@ namespace UnityEngine.UI
             set { Set(value, true); }
         }
 
-        public float normalizedValue
-        {
-            get { return Mathf.Approximately(minValue, maxValue) ? 0 : Mathf.InverseLerp(minValue, maxValue, value); }
-            set { this.value = Mathf.Lerp(minValue, maxValue, value); }
-        }
-
         float ClampValue(float input)
         {
             float newValue = Mathf.Clamp(input, minValue, maxValue);
@@ -399,7 +393,6 @@ namespace UnityEngine.UI
             set { m_OnValueChanged = value; }
         }
 
-        public int characterLimit { get; set; }
 
         public Text textComponent { get; set; }
 
@@ -407,7 +400,7 @@ namespace UnityEngine.UI
 
         public bool isFocused { get { return m_Focused; } }
 
-        /// <summary>Setting a different text fires onValueChanged (cut to characterLimit when it is above 0).</summary>
+        /// <summary>Setting a different text fires onValueChanged.</summary>
         public string text
         {
             get { return m_Text; }
@@ -417,7 +410,6 @@ namespace UnityEngine.UI
         void SetText(string value, bool sendCallback)
         {
             if (value == null) value = "";
-            if (characterLimit > 0 && value.Length > characterLimit) value = value.Substring(0, characterLimit);
             if (m_Text == value) return;
             m_Text = value;
             if (textComponent != null) textComponent.text = value;
@@ -480,30 +472,6 @@ namespace UnityEngine.UI
         {
             get { return m_OnValueChanged; }
             set { m_OnValueChanged = value; }
-        }
-
-        /// <summary>Scroll position, 0..1 on each axis (no layout: it is kept as state); a change fires onValueChanged.</summary>
-        public Vector2 normalizedPosition
-        {
-            get { return m_NormalizedPosition; }
-            set
-            {
-                if (m_NormalizedPosition == value) return;
-                m_NormalizedPosition = value;
-                m_OnValueChanged.Invoke(m_NormalizedPosition);
-            }
-        }
-
-        public float horizontalNormalizedPosition
-        {
-            get { return m_NormalizedPosition.x; }
-            set { normalizedPosition = new Vector2(value, m_NormalizedPosition.y); }
-        }
-
-        public float verticalNormalizedPosition
-        {
-            get { return m_NormalizedPosition.y; }
-            set { normalizedPosition = new Vector2(m_NormalizedPosition.x, value); }
         }
 
         public virtual void OnBeginDrag(PointerEventData eventData) { }
