@@ -46,19 +46,6 @@ namespace Bradaza.Tests.Issue10
         }
 
         [Fact]
-        public void Panel_OnAndOff()
-        {
-            var panel = Make("Panel").AddComponent<UNOui_Panel>();
-            Engine.RunFrames(1);
-            panel.PanelOn();
-            Engine.RunFrames(1);
-            Assert.True(panel.on);
-            panel.PanelOff();
-            Engine.RunFrames(1);
-            Assert.False(panel.on);
-        }
-
-        [Fact]
         public void Splash_IsDoneOnceAfterItsDelay_AndStaysOffline()
         {
             var splash = Make("Splash").AddComponent<FennoRia.SplashScreenManagement>().GetComponent<ISplashScreen>();

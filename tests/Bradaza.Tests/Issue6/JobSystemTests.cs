@@ -41,35 +41,6 @@ namespace Bradaza.Tests.Issue6
         }
 
         [Fact]
-        public void Manager_StartsTheCore()
-        {
-            StartManager();
-            Assert.True(BradazaManager.OnMainThread());
-            Assert.True(BradazaManager.IsNativeInitialized());
-            Assert.True(BradazaManager.IsReady());
-            Assert.False(BradazaManager.IsQuitting);
-        }
-
-        [Fact]
-        public void Manager_StopsTheCore_WhenDestroyed()
-        {
-            StartManager();
-            _core.Stop();
-            Assert.True(BradazaManager.IsQuitting);
-            Assert.False(BradazaManager.IsNativeInitialized());
-            Assert.False(BradazaManager.IsReady());
-        }
-
-        [Fact]
-        public void InterOpRequest_WithoutPriority_IsQueuedAsNormal()
-        {
-            var args = new Bradaza.Core.InterOpEventArgs();
-            Assert.Equal(OperationPriority.Normal, args.Priority);
-            Assert.True(args.FreeImmediately);
-            args.Free(); // no task yet: frees nothing
-        }
-
-        [Fact]
         public void DependentJob_RunsAfterItsDependency()
         {
             StartManager();

@@ -909,7 +909,7 @@ namespace Bradaza.FileFormats.MCSExporter
 				process.StartInfo.FileName = cmdfile;
 				process.StartInfo.Arguments = args;
 				// Where there is no CMD.exe (Linux, macOS) the same command line runs through sh.
-				if (!OperatingSystem.IsWindows()) { process.StartInfo.FileName = "/bin/sh"; process.StartInfo.Arguments = "-c \"" + args.Substring(3).Replace("\"", "\\\"") + "\""; }
+				if (!OperatingSystem.IsWindows()) { process.StartInfo.FileName = "/bin/sh"; process.StartInfo.Arguments = ""; process.StartInfo.ArgumentList.Add("-c"); process.StartInfo.ArgumentList.Add(args.Substring(3)); }
 				process.StartInfo.WindowStyle = System.Diagnostics.ProcessWindowStyle.Hidden;
 				process.StartInfo.CreateNoWindow = true;
 
