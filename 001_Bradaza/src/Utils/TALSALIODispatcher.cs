@@ -149,7 +149,7 @@ namespace Bradaza.Utils
                     Debug.LogException(ex);
                     SetActionStatus(actionId, ACTION_STATUS.ERROR);
                 }
-                _actionCount = _actions.Count;
+                lock (_lockObject) { _actionCount = _actions.Count; }
 
                 // The budget is checked only after an action has run, so each frame runs at least
                 // one action, and one slow action always finishes. With a 100 ms budget, ten 15 ms
@@ -203,7 +203,7 @@ namespace Bradaza.Utils
                     {
                         // A duplicate id makes Add throw. The catch then marks that id ERROR,
                         // overwriting its earlier status, and the action does not run.
-                        _actionIdMap.Add(actionId, ACTION_STATUS.PENDING);
+                        lock (_lockEnqueue) { _actionIdMap.Add(actionId, ACTION_STATUS.PENDING); }
                         action();
                         SetActionStatus(actionId, ACTION_STATUS.DONE);
                     }
@@ -228,7 +228,7 @@ namespace Bradaza.Utils
                     _actionIds.Enqueue(actionId);
                     // Add throws to the caller on a duplicate id. By then the action and id are
                     // already queued.
-                    _actionIdMap.Add(actionId, ACTION_STATUS.PENDING);
+                    lock (_lockEnqueue) { _actionIdMap.Add(actionId, ACTION_STATUS.PENDING); }
                     _actionCount = _actions.Count;
                 }
             }
