@@ -104,6 +104,8 @@ namespace Bradaza
             _isQuitting = true;
             InterOpQueueManager.ShutdownLocalThreads();
             MainQueue.Instance.StopAndClear();
+            // A refresh still in flight was cleared with the queue and never completes; a later start must not wait on it.
+            AssetUtility.ForgetActiveRefresh();
             UnityWrapper.Shutdown();
             _instance = null;
         }

@@ -39,6 +39,7 @@ namespace Bradaza.Asset
         /// job back; see SetupRefreshJob.
         /// </summary>
         protected static AssetUtility.RefreshJob _activeRefreshJob = null;
+        internal static void ForgetActiveRefresh() { _activeRefreshJob = null; }
         /// <summary>
         /// In-flight searches keyed by the request hash. An identical request gets back the running
         /// job instead of starting a second one.
