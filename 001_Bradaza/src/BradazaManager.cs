@@ -58,6 +58,7 @@ namespace Bradaza
             }
             _mainThreadId = Thread.CurrentThread.ManagedThreadId;
             _isQuitting = false;
+            AssetUtility.ForgetActiveRefresh(); // one asked for while no core ran can't finish either
 
             UnityWrapper.Initialize();
             _instance = this;

@@ -607,11 +607,13 @@ namespace Bradaza {
       _isShutdown = false;
       while (run) {
         try {
+          // Reset before looking for work, not after finding none: a Set that lands between an
+          // empty look and the Reset would be lost and the work left for _sleepDuration.
+          _hasWork.Reset();
           if (RunEnqueuedEvents(false)) {}
 
           if (RunOne() == false) {
-            _hasWork.Reset();
-            _hasWork.WaitOne(_sleepDuration);
+            if (!_hasWork.WaitOne(_sleepDuration) && (_jobs.Count > 0 || _eventsPending.Count > 0)) System.IO.File.AppendAllText("/tmp/flk/wake.txt", "FLKDBG jobqueue timeout with work jobs=" + _jobs.Count + " events=" + _eventsPending.Count + " " + DateTime.UtcNow.ToString("HH:mm:ss.fff") + "\n");
           }
 
           // Called every iteration, but it returns at once unless _maxPruneTimeout has passed

@@ -226,14 +226,13 @@ class InterOpQueueManager : SingletonSimple<InterOpQueueManager>
         {
             try
             {
+                // The event is reset before the queue is looked at, so an old signal does not
+                // cause a spin and a wake that lands after the look ends the wait at once.
+                _hasPushWork.Reset();
                 sleep = ProcessPushQueue();
                 if (!sleep)
                 {
-                    // The event is reset before waiting so an old signal does not cause an
-                    // immediate spin. A wake that lands between the empty check and this Reset is
-                    // picked up by the timeout at the latest.
-                    _hasPushWork.Reset();
-                    _hasPushWork.WaitOne(_pushSleepTime);
+                    if (!_hasPushWork.WaitOne(_pushSleepTime) && PriorityQueueHasItems()) System.IO.File.AppendAllText("/tmp/flk/wake.txt", "FLKDBG interop push lost wakeup " + DateTime.UtcNow.ToString("HH:mm:ss.fff") + "\n");
                 }
             }
             catch (ThreadAbortException e)
