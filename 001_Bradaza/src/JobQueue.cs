@@ -613,7 +613,7 @@ namespace Bradaza {
           if (RunEnqueuedEvents(false)) {}
 
           if (RunOne() == false) {
-            if (!_hasWork.WaitOne(_sleepDuration) && (_jobs.Count > 0 || _eventsPending.Count > 0)) System.IO.File.AppendAllText("/tmp/flk/wake.txt", "FLKDBG jobqueue timeout with work jobs=" + _jobs.Count + " events=" + _eventsPending.Count + " " + DateTime.UtcNow.ToString("HH:mm:ss.fff") + "\n");
+            _hasWork.WaitOne(_sleepDuration);
           }
 
           // Called every iteration, but it returns at once unless _maxPruneTimeout has passed

@@ -232,7 +232,7 @@ class InterOpQueueManager : SingletonSimple<InterOpQueueManager>
                 sleep = ProcessPushQueue();
                 if (!sleep)
                 {
-                    if (!_hasPushWork.WaitOne(_pushSleepTime) && PriorityQueueHasItems()) System.IO.File.AppendAllText("/tmp/flk/wake.txt", "FLKDBG interop push lost wakeup " + DateTime.UtcNow.ToString("HH:mm:ss.fff") + "\n");
+                    _hasPushWork.WaitOne(_pushSleepTime);
                 }
             }
             catch (ThreadAbortException e)

@@ -59,7 +59,6 @@ namespace Bradaza.Tests.Issue16
 
         public void Dispose()
         {
-            System.IO.File.AppendAllText("/tmp/flk/dq.txt", "FLKDBG16 dispose downloadQueue=[" + string.Join(",", BradazaAppManager.downloadQueue) + "]\n");
             Scene.Dispose();
             Engine.LogToConsole = true;
             var dump = Environment.GetEnvironmentVariable("ISSUE16_LOG");

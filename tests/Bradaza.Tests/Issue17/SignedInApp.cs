@@ -27,7 +27,6 @@ namespace Bradaza.Tests.Issue17
         public SignedInApp()
         {
             Engine.LogToConsole = false;
-            System.IO.File.AppendAllText("/tmp/flk/dq.txt", "FLKDBG17 ctor downloadQueue=[" + string.Join(",", BradazaAppManager.downloadQueue) + "] lastAdd=" + (typeof(BradazaAppManager).GetField("_lastAddJob", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null) is Bradaza.Job j ? j.name + ":" + j.state : "null") + " hair=" + PlaceholderContent.Hair + "\n");
             var live = Environment.GetEnvironmentVariable("ISSUE17_LIVE_LOG");
             Scene = AppScene.Load(null, line => { lock (Log) { Log.Add(line); if (live != null) System.IO.File.AppendAllText(live, line + "\n"); } });
             Session = Scene.Web.SignIn("h17-" + Guid.NewGuid().ToString("N").Substring(0, 8));
@@ -111,7 +110,6 @@ namespace Bradaza.Tests.Issue17
 
         public void Dispose()
         {
-            System.IO.File.AppendAllText("/tmp/flk/dq.txt", "FLKDBG17 dispose downloadQueue=[" + string.Join(",", BradazaAppManager.downloadQueue) + "]\n");
             Scene.Dispose();
             BradazaAppManager.IsLoggedIn = false;
             Engine.LogToConsole = true;
