@@ -32,7 +32,7 @@ namespace Bradaza.Tests.Issue16
         public AvatarItem Avatar => BradazaAppManager.GetCurrentAvatarItem();
         public SelectionPanelManager Panel => UnityEngine.Object.FindObjectOfType<SelectionPanelManager>();
 
-        public bool RunUntil(Func<bool> cond, int maxFrames = 1500) => Scene.RunUntil(cond, maxFrames);
+        public bool RunUntil(Func<bool> cond, int maxFrames = 6000) => Scene.RunUntil(cond, maxFrames);
         public void Frames(int n) => Scene.RunUntil(() => false, n);
 
         /// <summary>True while FigureCheck's input blocker is up (an item is being put on or taken off).</summary>

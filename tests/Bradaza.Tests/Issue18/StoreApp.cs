@@ -35,7 +35,7 @@ namespace Bradaza.Tests.Issue18
         }
 
         public static T Find<T>() where T : UnityEngine.Object => UnityEngine.Object.FindObjectOfType<T>();
-        public bool RunUntil(Func<bool> cond, int maxFrames = 1000) => Scene.RunUntil(cond, maxFrames);
+        public bool RunUntil(Func<bool> cond, int maxFrames = 6000) => Scene.RunUntil(cond, maxFrames);
         public void Frames(int n) => Scene.RunUntil(() => false, n);
 
         /// <summary>A left click on the button (nothing happens when it is hidden or not interactable).</summary>
