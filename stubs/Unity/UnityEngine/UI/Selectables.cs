@@ -368,8 +368,14 @@ namespace UnityEngine.UI
         }
     }
 
-    public class InputField : Selectable, IPointerClickHandler, ISubmitHandler
+    public class InputField : InputFieldBase<Text> { public InputField() : base((c, s) => c.text = s) { } }
+
+    /// <summary>The body InputField and TMPro.TMP_InputField share; they differ only in the text component's type.</summary>
+    public class InputFieldBase<TText> : Selectable, IPointerClickHandler, ISubmitHandler where TText : class
     {
+        readonly Action<TText, string> m_SetText;
+        protected InputFieldBase(Action<TText, string> setText) { m_SetText = setText; }
+
         [Serializable]
         public class SubmitEvent : UnityEvent<string> { }
 
@@ -394,7 +400,7 @@ namespace UnityEngine.UI
         }
 
 
-        public Text textComponent { get; set; }
+        public TText textComponent { get; set; }
 
         public Graphic placeholder { get; set; }
 
@@ -412,7 +418,7 @@ namespace UnityEngine.UI
             if (value == null) value = "";
             if (m_Text == value) return;
             m_Text = value;
-            if (textComponent != null) textComponent.text = value;
+            if (textComponent != null) m_SetText(textComponent, value);
             if (sendCallback) m_OnValueChanged.Invoke(m_Text);
         }
 
@@ -423,7 +429,7 @@ namespace UnityEngine.UI
         }
 
         /// <summary>Ends editing: fires onEndEdit with the text if the field had focus.</summary>
-        public void DeactivateInputField()
+        public void DeactivateInputField(bool clearSelection = false)
         {
             if (!m_Focused) return;
             m_Focused = false;
