@@ -1,0 +1,30 @@
+using Xunit;
+
+namespace Bradaza.Tests.Core
+{
+    // Job 40 (start and stop the core): a started BradazaManager serves native requests through the
+    // interop threads; once it is destroyed the core is down, and a new manager starts it again.
+    [Collection("Unity engine")]
+    public class CoreStartTests
+    {
+        [Fact]
+        public void Core_StopsAndStartsAgain_ServingNativeRequestsEachTime()
+        {
+            using var core = new CoreFixture();
+            var first = Auth.SetApp(7, "secret");
+            Assert.True(CoreFixture.RunUntilDone(first));
+            Assert.True(first.wasSuccess == true);
+
+            core.Stop();
+            Assert.False(BradazaManager.IsReady());
+            Assert.False(BradazaManager.IsNativeInitialized());
+
+            core.Start();
+            Assert.True(BradazaManager.IsReady());
+            var second = Auth.SetApp(8, "secret");
+            Assert.True(CoreFixture.RunUntilDone(second));
+            Assert.True(second.wasSuccess == true);
+            Assert.Equal("8", Auth.GetAppId());
+        }
+    }
+}

@@ -1,0 +1,57 @@
+using System.Collections.Generic;
+using System.IO;
+using Bradaza.FileFormats.MCSExporter;
+using UnityEngine.StandIn;
+using Xunit;
+using Content = Host.PlaceholderContent;
+
+namespace Bradaza.Tests.Core
+{
+    // Job 48 (figure export): MCSExportControl.RunAllExport copies a loaded avatar, bakes its
+    // textures and body mask into the output folder, and ExportFigure hands the figure's JSON to the
+    // exporter program its setting points at (here the stand-in stubs/exporter/fbx-exporter, which
+    // records what it was handed) and reports the export complete.
+    [Collection("Unity engine")]
+    public class FigureExportTests
+    {
+        [Fact]
+        public void RunAllExport_HandsTheFigureToTheExporter()
+        {
+            using var core = new CoreFixture(withContent: true);
+            var avatarJob = Loader.LoadAvatar(Content.MaleAvatars[1]);
+            Assert.True(CoreFixture.RunUntilDone(avatarJob));
+            var avatar = avatarJob.GetResult();
+
+            var config = new FigureConfiguarionData { BoneItems = new List<BoneItem>(), BlendshapeItems = new List<BlendshapeItem>(), SettingData = new SettingsData() };
+            // The export definition names every node under the figure's root bone, with its parent.
+            var rootBone = avatar.BodyManager.BaseFigure.Meshes.GetItemAtIndex<Bradaza.Asset.MeshItem>(0).SMR.rootBone;
+            foreach (var bone in rootBone.GetComponentsInChildren<UnityEngine.Transform>())
+                config.BoneItems.Add(new BoneItem { name = bone.name, keep = true, ParentName = bone == rootBone ? null : bone.parent.name });
+            string configPath = core.TempPath("export-config.json");
+            config.SerializeAndSaveToFile(configPath);
+            string exporter = Path.GetFullPath(Path.Combine(System.AppContext.BaseDirectory, "../../../../../stubs/exporter/fbx-exporter"));
+            string outDir = core.TempPath("export");
+            string done = null;
+            ExportFigure.ExportComplete onDone = (textures, parent) => done = textures;
+            ExportFigure.OnExportComplete += onDone;
+            try
+            {
+                MCSExportControl.RunAllExport(avatar.gameObject, configPath, outDir, "figure", exporter);
+                Assert.True(Engine.RunUntil(() => done != null, 3000));
+            }
+            finally
+            {
+                ExportFigure.OnExportComplete -= onDone;
+            }
+
+            Assert.Equal(outDir + "/figure.fbm", done);
+            Assert.NotEmpty(Directory.GetFiles(done, "*.png"));
+            Assert.True(File.Exists(Path.Combine(outDir, "figure-alpha_body_mask.png")));
+            string fbx = outDir + "/figure.fbx";
+            Assert.True(Engine.RunUntil(() => File.Exists(fbx + ".json") && File.ReadAllText(fbx + ".json").TrimEnd().EndsWith("]"), 3000));
+            Assert.Equal(fbx, File.ReadAllLines(Path.Combine(outDir, "exporter-calls.txt"))[0]);
+            string json = File.ReadAllText(fbx + ".json");
+            Assert.Contains("\"hip\"", json);
+        }
+    }
+}

@@ -1,0 +1,107 @@
+using System.IO;
+using System.Linq;
+using BradazaImplementationFramework;
+using CollapsibleUI;
+using FennoRia;
+using Host;
+using UnityEngine;
+using UnityEngine.StandIn;
+using UnityEngine.UI;
+using Xunit;
+using Xunit.Abstractions;
+using static Bradaza.Tests.Purchases.StoreApp;
+
+namespace Bradaza.Tests.Purchases
+{
+    // Issue 18, job 38: the start and premium notices of a scene that holds a BetaPopup, the link
+    // opener (logged, not opened) and the version check. VersionControl reads
+    // <dataPath>/Resources/testversiondata.json (never its fixed web address): missing, listeners
+    // hear "no dialog"; present, its versions and the platform's download link decide.
+    [Collection("Unity engine")]
+    public class PopupTests
+    {
+        readonly ITestOutputHelper output;
+
+        public PopupTests(ITestOutputHelper output) { this.output = output; }
+
+        static T Part<T>(string name) where T : Component => new GameObject(name, typeof(RectTransform)).AddComponent<T>();
+
+        [Fact]
+        public void Notices_Links_AndVersionCheck()
+        {
+            Engine.LogToConsole = false;
+            var scene = AppScene.Load(null, line => output.WriteLine(line));
+            try
+            {
+                var beta = new GameObject("BetaPopup").AddComponent<BetaPopup>();
+                beta.StartPopupPanel = new GameObject("StartPopupPanel");
+                beta.OkayStartupButton = Part<Button>("OkayStartup");
+                beta.StartupDontShowAgain = Part<Toggle>("StartupDontShowAgain");
+                beta.PremiumPopupPanel = new GameObject("PremiumPopupPanel");
+                beta.OkayPremiumButton = Part<Button>("OkayPremium");
+                beta.PremiumDontShowAgain = Part<Toggle>("PremiumDontShowAgain");
+                beta.SelectionManager = Find<SelectionPanelManager>();
+                beta.cameraController = Find<CameraController>();
+                beta.StartPopupPanel.SetActive(false);
+                beta.PremiumPopupPanel.SetActive(false);
+                Assert.True(scene.RunUntil(() => scene.InEditScreen, 3000), "edit screen not reached: " + string.Join(", ", scene.StateChanges));
+
+                // The start notice comes a few frames after the edit screen and holds the camera.
+                Assert.True(scene.RunUntil(() => beta.StartPopupPanel.activeSelf, 50));
+                Assert.False(beta.cameraController.isEnabled);
+                beta.StartupDontShowAgain.isOn = true;
+                Click(beta.OkayStartupButton);
+                Assert.False(beta.StartPopupPanel.activeSelf);
+                Assert.True(beta.cameraController.isEnabled);
+                Assert.Equal(0, PlayerPrefs.GetInt("shouldshowstartpopup", 1));
+
+                // Picking a premium item shows the premium notice; OK without the tick keeps it on.
+                var panel = beta.SelectionManager;
+                Assert.True(panel.SetSelectionFromGuid("Tops", false));
+                Assert.False(beta.PremiumPopupPanel.activeSelf);
+                var card = panel.GetComponentsInChildren<ItemSelection>().First(c => c.name == PlaceholderContent.Clothing);
+                card.GetComponent<Button>().onClick.Invoke();
+                Assert.True(scene.RunUntil(() => beta.PremiumPopupPanel.activeSelf, 500), "no premium notice");
+                Click(beta.OkayPremiumButton);
+                Assert.False(beta.PremiumPopupPanel.activeSelf);
+                Assert.True(beta.ShouldShowPremiumPopup);
+
+                new GameObject("URLOpener").AddComponent<URLOpener>().OpenURL("https://www.avatarmaker.example/vrchat-eula");
+                Assert.Equal("https://www.avatarmaker.example/vrchat-eula", Application.LastOpenedURL);
+
+                (bool dialog, bool blocking, string uri)? heard = null;
+                VersionControl.VersionInfoReceived listener = (d, b, u) => heard = (d, b, u);
+                VersionControl.OnVersionInfoReceived += listener;
+                try
+                {
+                    VersionControl.GetVersionInfo();
+                    Assert.True(scene.RunUntil(() => heard != null, 200));
+                    Assert.Equal((false, false, ""), heard.Value);
+
+                    Directory.CreateDirectory(Path.Combine(Application.dataPath, "Resources"));
+                    File.WriteAllText(Path.Combine(Application.dataPath, "Resources", "testversiondata.json"),
+                        "{\"current_version\":{\"major\":1,\"minor\":2,\"build\":0},\"minimum_version\":{\"major\":1,\"minor\":0,\"build\":1}," +
+                        "\"download_uris\":{\"win\":\"https://downloads.example/win\",\"win_vr\":\"https://downloads.example/vr\",\"osx\":\"\",\"ios\":\"\",\"android\":\"\"}}");
+                    Engine.Platform = RuntimePlatform.WindowsPlayer;
+                    heard = null;
+                    VersionControl.GetVersionInfo();
+                    Assert.True(scene.RunUntil(() => heard != null, 200));
+                    Assert.Equal((true, true, "https://downloads.example/win"), heard.Value);
+                    VersionControl.GoToDownloadURL();
+                    Assert.Equal("https://downloads.example/win", Application.LastOpenedURL);
+                }
+                finally
+                {
+                    VersionControl.OnVersionInfoReceived -= listener;
+                    Engine.Platform = RuntimePlatform.LinuxPlayer;
+                }
+            }
+            finally
+            {
+                scene.Dispose();
+                BradazaAppManager.IsLoggedIn = false;
+                Engine.LogToConsole = true;
+            }
+        }
+    }
+}
