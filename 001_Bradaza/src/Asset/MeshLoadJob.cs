@@ -136,12 +136,13 @@ namespace Bradaza.Asset
 
                 //remap all bone weights to the correct values
                 BoneWeight[] boneWeights = null;
-                // mesh.boneWeights returns a copy, so edits here only take effect once the array
-                // is assigned back further down.
+                // The remap maps the record's bone slots, so it is applied to a copy of the record's
+                // weights, not to the mesh's: a pooled mesh already linked by an earlier load keeps
+                // the same weights. The copy takes effect once assigned back further down.
                 if(boneRemap.Count > 0)
                 {
                     //get bone weight references
-                    boneWeights = mesh.boneWeights;
+                    boneWeights = (BoneWeight[])container.boneWeights.Clone();
                     for(int i=0;i<boneWeights.Length;i++)
                     {
                         //copy and save bws to patch indices
@@ -299,8 +300,7 @@ namespace Bradaza.Asset
                 this.meshItem.MarkBoundsDirty();
                 this.meshItem.AssignRigItem(rigItem);
 
-                // The mesh is assigned only here for skinned meshes that already had bindposes,
-                // after bindposes and weights are final.
+                // The mesh is assigned again once bindposes and weights are final.
                 smr.sharedMesh = mesh;
             }
 
@@ -356,8 +356,7 @@ namespace Bradaza.Asset
                 Material[] mats;
                 if (container.submeshTriangles != null) mats = new Material[meshItem.UnityMesh.subMeshCount]; else mats = new Material[container.MeshData.Submeshes.Count];
 
-                // The mesh is attached here as well, since Execute holds back skinned meshes that
-                // already carry bindposes.
+                // The mesh is attached here as well (Execute has attached it already).
                 if (container.MeshData.IsSkinned)
                 {
                     smr.sharedMesh = mesh;
@@ -593,12 +592,9 @@ namespace Bradaza.Asset
             
             if(container.MeshData.IsSkinned)            
             {
-                //this may not be the best way to handle this, but we need to delay the assignment of this
-                //to the SMR so we can script the bindposes
-                if(mesh.bindposes.Length == 0)
-                {
-                    smr.sharedMesh = mesh;
-                }
+                // A pooled mesh already carries the bindposes of its first link; LinkWithRig
+                // scripts them again for this rig.
+                smr.sharedMesh = mesh;
             } else
             {
                 mf.sharedMesh = mesh;
