@@ -122,6 +122,7 @@ namespace Bradaza.Asset
 			{
 				Bradaza.Messages.Images.ImageProcessRequest req = new Bradaza.Messages.Images.ImageProcessRequest();
 				req.Guids.Add(request.srcGuid);
+				req.FlipY = true;
 				req.OutputType = Bradaza.Messages.Images.ImageProcessOutputType.Engine;
 				
 				Images.ProcessJob processJob = Images.Process(req);
