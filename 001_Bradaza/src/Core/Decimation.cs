@@ -189,7 +189,7 @@ namespace Bradaza.Core
             resultJob.parentId = parentJobId;
             resultJob.mainThread = true;
             // Frozen so the returned job cannot finish before the native result arrives; it is
-            // thawed by the apply chain, or thawed as failed if generation fails.
+            // thawed by the apply chain, or ended unsuccessful if generation fails.
             resultJob.Freeze();
             Job applyCallbackJob = null;
 
@@ -245,7 +245,7 @@ namespace Bradaza.Core
                 else
                 {
                     Debug.LogError("Failed to generate decimated mesh.");
-                    resultJob.Thaw(false);
+                    resultJob.CompleteWithFailure();
                 }
             };
             InterOpQueueManager.Instance.RequestTask(args, resultJob.id);
