@@ -509,9 +509,136 @@ BZ_EXPORT uint32_t bradaza_mesh_hash(const char* primitive_mesh, uint32_t len, i
 }
 
 /* ------------------------------------------------------------------ decimation stand-in
- * The source mesh (from the store) comes back under the new id, packed, with its submesh ids;
- * saved as PRIM_MESH when `save`. Status 1 ok, 0 source missing or unreadable. */
-typedef struct { uint32_t id; char* src; char* dst; int save; } decim_req;
+ * The source mesh (from the store), reduced by edge collapse, comes back under the new id, packed,
+ * with its submesh ids; saved as PRIM_MESH when `save`. From the DecimationOptions it reads
+ * triangle_reduction (2), the share of the triangles to remove, and max_cost (3), the longest edge
+ * that may collapse (0: no limit). Edges collapse shortest first: the second vertex of an edge goes
+ * onto the first, whose channels (position, normal, tangent, colour, uvs, bone weights) its corners
+ * take; triangles left with two equal corners are dropped, then the vertices no triangle uses.
+ * Status 1 ok, 0 source missing or unreadable. */
+typedef struct { uint32_t id; char* src; char* dst; int save; double reduction, max_cost; } decim_req;
+typedef struct { int32_t a, b; float len; } decim_edge;
+
+static int edge_cmp(const void* x, const void* y)
+{
+    float a = ((const decim_edge*)x)->len, b = ((const decim_edge*)y)->len;
+    return (a > b) - (a < b);
+}
+
+static int32_t decim_rep(const int32_t* to, int32_t v) { while (to[v] != v) v = to[v]; return v; }
+
+static float decim_len(const bz_mesh* m, int32_t a, int32_t b)
+{
+    const float* p = m->v + 3 * (size_t)a; const float* q = m->v + 3 * (size_t)b;
+    return sqrtf((p[0] - q[0]) * (p[0] - q[0]) + (p[1] - q[1]) * (p[1] - q[1]) + (p[2] - q[2]) * (p[2] - q[2]));
+}
+
+/* moves the rows (`size` bytes each) of the kept vertices of a per-vertex channel down to their new index */
+static void decim_rows(void* a, size_t count, size_t nv, size_t size, const int32_t* newidx)
+{
+    if (!a || count != nv) return;
+    for (size_t v = 0; v < nv; v++)
+        if (newidx[v] >= 0) memmove((uint8_t*)a + (size_t)newidx[v] * size, (uint8_t*)a + v * size, size);
+}
+
+static void decimate(bz_mesh* m, double reduction, double max_cost)
+{
+    /* the triangle lists: the submeshes, or the whole list when there are none */
+    size_t nlists = m->nsm ? m->nsm : 1, total = 0;
+    for (size_t l = 0; l < nlists; l++) total += (m->nsm ? m->sm[l].nidx : m->ntri) / 3;
+    if (!m->nv || !total || reduction <= 0) return;
+    int32_t* corner = malloc(total * 3 * sizeof(int32_t));
+    int32_t* to = malloc(m->nv * sizeof(int32_t));
+    int32_t** adj = calloc(m->nv, sizeof(int32_t*));   /* triangles at each vertex */
+    size_t* nadj = calloc(m->nv, sizeof(size_t));
+    char* alive = malloc(total);
+    decim_edge* edges = malloc(total * 3 * sizeof(decim_edge));
+    size_t t = 0, ne = 0;
+    for (int32_t v = 0; v < (int32_t)m->nv; v++) to[v] = v;
+    for (size_t l = 0; l < nlists; l++) {
+        int32_t* idx = m->nsm ? m->sm[l].idx : m->tri; size_t n = (m->nsm ? m->sm[l].nidx : m->ntri) / 3;
+        for (size_t i = 0; i < n; i++, t++) {
+            int ok = 1;
+            for (int k = 0; k < 3; k++) ok &= idx[3 * i + k] >= 0 && (size_t)idx[3 * i + k] < m->nv;
+            alive[t] = (char)ok;
+            for (int k = 0; k < 3; k++) corner[3 * t + k] = ok ? idx[3 * i + k] : 0;
+            if (!ok) continue;
+            for (int k = 0; k < 3; k++) {
+                int32_t a = corner[3 * t + k], b = corner[3 * t + (k + 1) % 3];
+                adj[a] = realloc(adj[a], (nadj[a] + 1) * sizeof(int32_t));
+                adj[a][nadj[a]++] = (int32_t)t;
+                edges[ne].a = a < b ? a : b; edges[ne].b = a < b ? b : a; edges[ne].len = decim_len(m, a, b); ne++;
+            }
+        }
+    }
+    qsort(edges, ne, sizeof(decim_edge), edge_cmp);
+    size_t live = 0;
+    for (size_t i = 0; i < total; i++) live += (size_t)alive[i];
+    size_t target = total - (size_t)(total * (reduction < 1 ? reduction : 1));
+    for (size_t e = 0; e < ne && live > target; e++) {
+        int32_t a = decim_rep(to, edges[e].a), b = decim_rep(to, edges[e].b);
+        if (a == b || (max_cost > 0 && decim_len(m, a, b) > max_cost)) continue;
+        to[b] = a;
+        for (size_t i = 0; i < nadj[b]; i++) {   /* b's triangles that also hold a lose their area */
+            int32_t tr = adj[b][i];
+            if (!alive[tr]) continue;
+            int has = 0;
+            for (int k = 0; k < 3; k++) has += decim_rep(to, corner[3 * tr + k]) == a;
+            if (has > 1) { alive[tr] = 0; live--; }
+        }
+        adj[a] = realloc(adj[a], (nadj[a] + nadj[b] + 1) * sizeof(int32_t));
+        memcpy(adj[a] + nadj[a], adj[b], nadj[b] * sizeof(int32_t));
+        nadj[a] += nadj[b];
+    }
+    /* the vertices the remaining triangles and quads use, renumbered in order */
+    int32_t* newidx = malloc(m->nv * sizeof(int32_t));
+    for (size_t v = 0; v < m->nv; v++) newidx[v] = -1;
+    for (size_t i = 0; i < total; i++)
+        if (alive[i]) for (int k = 0; k < 3; k++) newidx[decim_rep(to, corner[3 * i + k])] = 0;
+    for (size_t q = 0; q < m->nsmq; q++)
+        for (size_t i = 0; i < m->smq[q].nidx; i++)
+            if (m->smq[q].idx[i] >= 0 && (size_t)m->smq[q].idx[i] < m->nv) newidx[decim_rep(to, m->smq[q].idx[i])] = 0;
+    size_t nv = 0;
+    for (size_t v = 0; v < m->nv; v++) if (newidx[v] == 0) newidx[v] = (int32_t)nv++;
+    t = 0;
+    for (size_t l = 0; l < nlists; l++) {
+        int32_t* idx = m->nsm ? m->sm[l].idx : m->tri; size_t n = (m->nsm ? m->sm[l].nidx : m->ntri) / 3, kept = 0;
+        for (size_t i = 0; i < n; i++, t++)
+            if (alive[t]) { for (int k = 0; k < 3; k++) idx[3 * kept + k] = newidx[decim_rep(to, corner[3 * t + k])]; kept++; }
+        if (m->nsm) m->sm[l].nidx = kept * 3; else m->ntri = kept * 3;
+    }
+    for (size_t q = 0; q < m->nsmq; q++) {   /* quads keep four distinct corners */
+        size_t kept = 0;
+        for (size_t i = 0; i + 3 < m->smq[q].nidx; i += 4) {
+            int32_t c[4]; int ok = 1;
+            for (int k = 0; k < 4; k++) {
+                int32_t v = m->smq[q].idx[i + k];
+                ok &= v >= 0 && (size_t)v < m->nv;
+                c[k] = ok ? newidx[decim_rep(to, v)] : -1;
+                for (int j = 0; j < k; j++) ok &= c[j] != c[k];
+            }
+            if (ok) { memcpy(m->smq[q].idx + kept, c, sizeof c); kept += 4; }
+        }
+        m->smq[q].nidx = kept;
+    }
+    if (m->nsm) {   /* the plain triangle list is the concatenation of the submeshes */
+        free(m->tri); m->tri = NULL; m->ntri = 0;
+        for (size_t i = 0; i < m->nsm; i++) {
+            m->tri = realloc(m->tri, (m->ntri + m->sm[i].nidx + 1) * sizeof(int32_t));
+            if (m->sm[i].nidx) memcpy(m->tri + m->ntri, m->sm[i].idx, m->sm[i].nidx * sizeof(int32_t));
+            m->ntri += m->sm[i].nidx;
+        }
+    }
+    for (size_t v = 0; v < m->nv; v++) free(adj[v]);
+    size_t k = m->nskin % m->nv == 0 ? m->nskin / m->nv : 0;   /* bone weights per vertex */
+    decim_rows(m->n, m->nn, m->nv, 12, newidx); if (m->nn == m->nv) m->nn = nv;
+    decim_rows(m->t, m->nt, m->nv, 16, newidx); if (m->nt == m->nv) m->nt = nv;
+    decim_rows(m->c, m->nc, m->nv, 16, newidx); if (m->nc == m->nv) m->nc = nv;
+    for (size_t i = 0; i < m->nuv; i++) { decim_rows(m->uv[i].uv, m->uv[i].n, m->nv, 8, newidx); if (m->uv[i].n == m->nv) m->uv[i].n = nv; }
+    if (k) { decim_rows(m->skin, m->nv, m->nv, 4 * k, newidx); decim_rows(m->skinw, m->nv, m->nv, 4 * k, newidx); m->nskin = nv * k; }
+    decim_rows(m->v, m->nv, m->nv, 12, newidx); m->nv = nv;
+    free(newidx); free(edges); free(alive); free(corner); free(to); free(adj); free(nadj);
+}
 
 static void decim_work(void* p)
 {
@@ -521,6 +648,7 @@ static void decim_work(void* p)
     if (q->src && store_get(q->src, NULL, NULL, &body, &blen, NULL) && body && mesh_parse(body, blen, &m)) {
         free(m.id);
         m.id = strdup(q->dst && *q->dst ? q->dst : q->src);
+        decimate(&m, q->reduction, q->max_cost);
         mesh_hashes(&m);
         buf_t out; buf_init(&out);
         mesh_write(&m, 1, &out);
@@ -543,10 +671,15 @@ static void decim_work(void* p)
 BZ_EXPORT uint32_t bradaza_decimation_generate_mesh(const char* source_mesh_guid, const char* decimated_guid,
                                                     uint64_t options_length, void* options_data, int32_t save)
 {
-    (void)options_length; (void)options_data;   /* DecimationOptions: nothing is reduced by the stand-in */
     uint32_t id = task_new();
     decim_req* q = calloc(1, sizeof *q);
     q->id = id; q->src = bz_strdup(source_mesh_guid); q->dst = bz_strdup(decimated_guid); q->save = save != 0;
+    pb_reader r; pb_field f;
+    pbr_init(&r, options_data, options_data ? (size_t)options_length : 0);
+    while (pbr_next(&r, &f)) {   /* DecimationOptions */
+        if (f.field == 2 && f.wire == PB_FIXED64) q->reduction = pbf_double(&f);
+        else if (f.field == 3 && f.wire == PB_FIXED64) q->max_cost = pbf_double(&f);
+    }
     return task_run_async(id, decim_work, q);
 }
 
