@@ -1,6 +1,8 @@
 // Stand-in for the Unity engine API (UnityEngine.AnimationCurve, Keyframe, AnimationClip, Animator, Avatar and the
 // humanoid types); not Unity's code. AnimationCurve.Evaluate is real (Hermite with tangents, wrap modes);
-// the animation system itself is inert (no clips play, no poses change).
+// the Animator reports the clip of the state it was told to play, from its controller's states (one per clip in
+// animationClips, named after it, the first the default state) or an override controller's clip in its place;
+// no poses change.
 using System;
 using System.Collections.Generic;
 
@@ -111,7 +113,12 @@ namespace UnityEngine
         public Bounds localBounds { get; set; }
     }
 
-    public class RuntimeAnimatorController : Object { }
+    public class RuntimeAnimatorController : Object
+    {
+        AnimationClip[] m_Clips = new AnimationClip[0];
+        /// <summary>The controller asset's states, one per clip and named after it; the first is the default state.</summary>
+        public AnimationClip[] animationClips { get => (AnimationClip[])m_Clips.Clone(); set => m_Clips = value ?? new AnimationClip[0]; }
+    }
 
     public class AnimatorOverrideController : RuntimeAnimatorController
     {
@@ -150,7 +157,7 @@ namespace UnityEngine
         public float weight { get; internal set; }
     }
 
-    /// <summary>Inert animator: parameters and the requested state are kept; nothing is animated.</summary>
+    /// <summary>Parameters and the requested state are kept, and the state's clip reported; nothing is animated.</summary>
     public class Animator : Behaviour
     {
         readonly Dictionary<int, float> m_Floats = new Dictionary<int, float>();
@@ -181,7 +188,15 @@ namespace UnityEngine
         }
 
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) => new AnimatorStateInfo { m_Hash = m_StateHash, m_Time = m_StateTime };
-        public AnimatorClipInfo[] GetCurrentAnimatorClipInfo(int layerIndex) => new AnimatorClipInfo[0];
+        public AnimatorClipInfo[] GetCurrentAnimatorClipInfo(int layerIndex)
+        {
+            var over = runtimeAnimatorController as AnimatorOverrideController;
+            var states = (over != null ? over.runtimeAnimatorController : runtimeAnimatorController)?.animationClips;
+            if (layerIndex != 0 || states == null || states.Length == 0) return new AnimatorClipInfo[0];
+            var state = m_StateHash == 0 ? states[0] : Array.Find(states, c => c != null && StringToHash(c.name) == m_StateHash);
+            var clip = over != null && state != null ? over[state] ?? state : state;
+            return clip != null ? new[] { new AnimatorClipInfo { clip = clip, weight = 1f } } : new AnimatorClipInfo[0];
+        }
         public int GetLayerIndex(string layerName) => layerName == "Base Layer" ? 0 : -1;
         public Transform GetBoneTransform(HumanBodyBones humanBoneId) => avatar != null ? avatar.FindBone(humanBoneId, transform) : null;
 
