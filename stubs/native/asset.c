@@ -1,5 +1,5 @@
 /* Stand-in for the native library Bradaza (libBradaza.so); not the product's code. */
-/* asset.c: the asset store entry points (group C): upsert, fetch, download, sync, uninstall,
+/* asset.c: the asset store entry points: upsert, fetch, download, sync, uninstall,
  * header/all-header fetch, info, search. */
 #include "internal.h"
 #include <ctype.h>
@@ -230,7 +230,7 @@ BZ_EXPORT uint32_t bradaza_asset_header_fetch(int32_t guid_count, const char* co
     return task_run_async(id, header_work, guids_req_new(id, guid_count, guids, NULL));
 }
 
-/* the C# declares the second out as `out IntPtr` once issue 5 mends `out IntPtr[]` */
+/* both outs are `out IntPtr` in the C#: each receives a pointer to an array */
 BZ_EXPORT int32_t bradaza_asset_header_fetch_data(uint32_t task_id, void** sub_header_lens, void** ptr_sub_headers)
 {
     size_t n = task_list_count(task_id, 0);

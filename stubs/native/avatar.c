@@ -1,5 +1,5 @@
 /* Stand-in for the native library Bradaza (libBradaza.so); not the product's code. */
-/* avatar.c: avatars (group H) answered from the asset store and the key/value table:
+/* avatar.c: avatars answered from the asset store and the key/value table:
  *   PRIM_AVATAR bodies in the store, plus KV "avatars.user" (key: avatar id, value:
  *   PrimitiveAvatarSchematic bytes; the net side may mirror a user's outfits there);
  *   recipes in KV "avatars.recipe.app" / "avatars.recipe.global" (key "<id_type>:<id>");

@@ -1,5 +1,5 @@
 /* Stand-in for the native library Bradaza (libBradaza.so); not the product's code. */
-/* image.c: bradaza_image_process (group G): ImageProcessRequest sources (store texture guids, file
+/* image.c: bradaza_image_process: ImageProcessRequest sources (store texture guids, file
  * paths, raw data) decoded (PNG via libpng, JPEG via libjpeg) to RGBA8, flipped, scaled down to the
  * size limits, with a mip chain when asked, returned as ImageProcessResult{PrimitiveTexture...}. */
 #include "internal.h"

@@ -1,6 +1,6 @@
 /* Stand-in for the native library Bradaza (libBradaza.so); not the product's code. */
 /* internal.h: the stand-in's internal API, shared by every .c file of stubs/native/.
- * Doc: /work/coord/native-api.md. Nothing here is exported by name to the C# side. */
+ * Nothing here is exported by name to the C# side. */
 #ifndef BRADAZA_INTERNAL_H
 #define BRADAZA_INTERNAL_H
 
@@ -154,7 +154,7 @@ int    prefs_networking_retry_count(void);
 char*  prefs_temp_dir(void);             /* malloc'ed copy */
 char*  prefs_db_path(void);              /* malloc'ed copy of the effective DB file path */
 
-/* ------------------------------------------------------------------ meshes (mesh.c; N1's own use)
+/* ------------------------------------------------------------------ meshes (mesh.c)
  * PrimitiveMesh in either form (plain fields or is_packed + PrimitiveMeshBuffer) read into one struct. */
 typedef struct { char* id; char* name; int32_t* idx; size_t nidx; int32_t topo; } bz_submesh;
 typedef struct { char* key; float* uv; size_t n; /* n pairs */ } bz_uvset;

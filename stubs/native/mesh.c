@@ -1,6 +1,6 @@
 /* Stand-in for the native library Bradaza (libBradaza.so); not the product's code. */
 /* mesh.c: PrimitiveMesh read/write in plain and packed (PrimitiveMeshBuffer) form; mesh_pack,
- * mesh_unpack, mesh_prepare, mesh_hash; decimation stand-in (group E). */
+ * mesh_unpack, mesh_prepare, mesh_hash; decimation stand-in. */
 #include "internal.h"
 #include <math.h>
 #include <stdio.h>

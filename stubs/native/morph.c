@@ -1,5 +1,5 @@
 /* Stand-in for the native library Bradaza (libBradaza.so); not the product's code. */
-/* morph.c: morph projection stand-ins (group F): generate_morphable copies the morph's deltas onto
+/* morph.c: morph projection stand-ins: generate_morphable copies the morph's deltas onto
  * the target (same mesh: as is; other mesh: from the nearest source vertex, scaled by the mask);
  * find_paired_morphables / paired_morphable look up stored morphables by info.paired_mesh_id. */
 #include "internal.h"

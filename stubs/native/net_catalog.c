@@ -7,7 +7,7 @@
  *   *.mr                      one package per file (read with resource.c's mr_file_read)
  *   <name>.header + <name>.body  one record: PrimitiveBase bytes + body bytes; a pair at the top level
  *                             is a package of its own, the pairs of one sub-folder form one package
- *   catalog.txt               index, one entry per line (see parse_index and native-api.md)
+ *   catalog.txt               index, one entry per line (see parse_index)
  * Downloading a guid installs its package, the compat records that describe it, and, recursively,
  * every catalogue record whose guid its body names. */
 #include "net_internal.h"
@@ -459,7 +459,7 @@ typedef void (*progress_fn)(uint64_t, uint64_t);
 
 typedef struct { uint32_t id; progress_fn cb; } closet_req;
 
-/* Hooks for the asset store's download / sync (asset.c, N1): install one guid from the
+/* Hooks for the asset store's download / sync (asset.c): install one guid from the
  * catalogue (1 if the catalogue has it), and bring the whole catalogue into the store. */
 int net_catalog_install(const char* guid)
 {

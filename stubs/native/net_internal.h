@@ -1,7 +1,6 @@
 /* Stand-in for the native library Bradaza's remote server (libBradaza.so); not the product's code. */
 /* net_internal.h: shared by the net_*.c files (the "server" half of the stand-in).
- * State lives in N1's key/value store (kv_*, namespaces "net.*"), so a second run sees it.
- * Doc: /work/coord/native-api.md, heading "Server (net_*.c)". */
+ * State lives in the key/value store of store.c (kv_*, namespaces "net.*"), so a second run sees it. */
 #ifndef BRADAZA_NET_INTERNAL_H
 #define BRADAZA_NET_INTERNAL_H
 
@@ -116,7 +115,7 @@ int    net_h_products_by_category(const uint8_t* req, size_t len, buf_t* out);
 void   cat_write_detail(buf_t* b, const catalog* c, const cat_product* p);
 void   cat_write_slab(buf_t* b, const catalog* c, const cat_product* p);
 
-/* ---- outfits (net_outfits.c); also for N1's group H */
+/* ---- outfits (net_outfits.c); also for avatar.c */
 /* app = 0: the signed-in user's outfits; app = 1: the app's outfits (catalogue avatars +
  * outfits saved with is_app). All out arrays malloc'ed (free each item, then the arrays). 1 = ok */
 int    net_outfits_collect(int app, size_t* n, char*** ids, char*** names, uint8_t*** defs, size_t** lens);

@@ -1,5 +1,5 @@
 /* Stand-in for the native library Bradaza (libBradaza.so); not the product's code. */
-/* resource.c: .mr resource files (group D).
+/* resource.c: .mr resource files.
  * File layout (the stand-in's own): "BZMR" | uint32 LE version (1) | uint32 LE header length |
  * MRHeader protobuf {file_path, directory_path, sub_headers[{key, primitive_meta_info, data_position,
  * data_length}]} | bodies, concatenated; data_position counts from the start of the bodies. */
@@ -270,7 +270,7 @@ BZ_EXPORT int32_t bradaza_resource_import_status(uint32_t task_id, int32_t* reso
     return task_get_status(task_id, 0);
 }
 
-/* header: an `out IntPtr` to the pointer array (issue 5 mends the C# `out IntPtr[]`) */
+/* header: an `out IntPtr` to the pointer array */
 BZ_EXPORT int32_t bradaza_resource_import_data(uint32_t task, void** header_len, void** header)
 {
     list_arrays(task, 0, task_list_count(task, 0), header_len, header);

@@ -1,5 +1,5 @@
 /* Stand-in for the native library Bradaza (libBradaza.so); not the product's code. */
-/* store.c: the SQLite-backed asset store and key/value table, preferences (I) and DB entry points (J). */
+/* store.c: the SQLite-backed asset store and key/value table, preferences and DB entry points. */
 #include "internal.h"
 #include <errno.h>
 #include <pthread.h>
