@@ -535,6 +535,13 @@ namespace Bradaza.Asset
         #endregion
 
         #region Asset Sync
+        /// <summary>
+        /// Completes with success only when the native sync reports Completed.
+        /// </summary>
+        public class SyncAssetsJob : Job
+        {
+            public SyncAssetsJob() : base() { }
+        };
         internal class AssetSyncInterOpEventArgs : _EventArgs
         {
             public delegate void Progress(ulong current, ulong total);
@@ -643,9 +650,9 @@ namespace Bradaza.Asset
                 }
             }
         }
-        public static SyncAssetsJob SyncAssets(bool installMissing = false, int parentJobId = -1)
+        public static Bradaza.Asset.SyncAssetsJob SyncAssets(bool installMissing = false, int parentJobId = -1)
         {
-            SyncAssetsJob job = new SyncAssetsJob();
+            Bradaza.Asset.SyncAssetsJob job = new Bradaza.Asset.SyncAssetsJob();
             job.parentId = parentJobId;
             job.name = "AssetUtilities.SyncAssetsJob";
             // As with the refresh, the job completes through the interop callback, not by
