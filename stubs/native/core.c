@@ -432,7 +432,7 @@ uint32_t task_run_async(uint32_t id, void (*fn)(void*), void* arg)
 
 uint32_t task_done(uint32_t id) { task_post(id); return id; }
 
-/* ------------------------------------------------------------------ A. init / utility */
+/* ------------------------------------------------------------------ init / utility */
 void store_close(void);   /* store.c */
 
 BZ_EXPORT int32_t bradaza_init(void)
