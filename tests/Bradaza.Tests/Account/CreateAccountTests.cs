@@ -7,7 +7,7 @@ using static Bradaza.Tests.Account.SignInScene;
 
 namespace Bradaza.Tests.Account
 {
-    // JOBS.md 3: create an account. The login view's create-account button -> CreateAccount state ->
+    // Create an account. The login view's create-account button -> CreateAccount state ->
     // DesktopCreateAccountView (the ICreateAccount view) -> AppStateControl -> BradazaAppManager.CreateAccount
     // -> Auth.RegisterRemote -> bradaza_net_register_remote -> AccountCreationComplete.
     [Collection("Unity engine")]

@@ -5,7 +5,7 @@ using static Bradaza.Tests.Account.SignInScene;
 
 namespace Bradaza.Tests.Account
 {
-    // JOBS.md 4: forgot password. The login view's forgot-password button -> ForgotPassword state ->
+    // Forgot password. The login view's forgot-password button -> ForgotPassword state ->
     // DesktopForgotPasswordView.SendForgotPasswordEmail -> AppStateControl -> BradazaAppManager.ForgotPassword
     // -> Auth.ForgotPasswordForBradazaId -> bradaza_net_forgot_pass -> ForgotPasswordComplete.
     [Collection("Unity engine")]

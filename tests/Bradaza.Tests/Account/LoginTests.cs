@@ -7,7 +7,7 @@ using static Bradaza.Tests.Account.SignInScene;
 
 namespace Bradaza.Tests.Account
 {
-    // JOBS.md 2: log in with e-mail and password. DesktopLoginView's fields and login button ->
+    // Log in with e-mail and password. DesktopLoginView's fields and login button ->
     // ILogin.LoginAttempt -> AppStateControl -> BradazaAppManager.Login -> Auth.LoginWithBradazaId ->
     // LoginJob -> bradaza_net_login -> LoginComplete. (The flow never shows the login panel, so the
     // test fills its fields and presses its button where it is.)

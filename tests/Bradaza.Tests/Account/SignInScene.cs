@@ -10,7 +10,7 @@ using Xunit.Abstractions;
 
 namespace Bradaza.Tests.Account
 {
-    // Issue 15: the app's scene as the host builds it, run to the edit screen; the sign-in tests
+    // The app's scene as the host builds it, run to the edit screen; the sign-in tests
     // then press the views' buttons as a user would.
     static class SignInScene
     {

@@ -7,7 +7,7 @@ using static Bradaza.Tests.Account.SignInScene;
 
 namespace Bradaza.Tests.Account
 {
-    // JOBS.md 5: VRChat sign-in and log out. VRChatMenu's login button -> LoginVRChat ->
+    // VRChat sign-in and log out. VRChatMenu's login button -> LoginVRChat ->
     // VRChatOAuthManager (the web stand-in's OAuth route, then Auth.RestoreSession) -> coin balance,
     // main figures, owned products, avatar lists; SettingsProfile's logout button -> LogoutButtonClicked
     // -> VRChatMenu.LogoutVRChat -> Auth.Logout -> the default avatar is loaded again.

@@ -27,9 +27,9 @@ namespace Bradaza.Tests.Avatars
         public SignedInApp()
         {
             Engine.LogToConsole = false;
-            var live = Environment.GetEnvironmentVariable("ISSUE17_LIVE_LOG");
+            var live = Environment.GetEnvironmentVariable("BRADAZA_SIGNED_IN_APP_LIVE_LOG");
             Scene = AppScene.Load(null, line => { lock (Log) { Log.Add(line); if (live != null) System.IO.File.AppendAllText(live, line + "\n"); } });
-            Session = Scene.Web.SignIn("h17-" + Guid.NewGuid().ToString("N").Substring(0, 8));
+            Session = Scene.Web.SignIn("avatars-" + Guid.NewGuid().ToString("N").Substring(0, 8));
             VRChatOAuthManager.Instance.SaveSessionId(Session);
             if (!Scene.RunUntil(() => Scene.InEditScreen && VRChatMenu._instance.IsLoggedInToVRChat() && VRChatMenu._instance.initialLoginDone, 3000))
                 throw new InvalidOperationException("signed-in edit screen not reached: " + string.Join(", ", Scene.StateChanges) + "\n" + string.Join("\n", Log.TakeLast(40)));
@@ -113,7 +113,7 @@ namespace Bradaza.Tests.Avatars
             Scene.Dispose();
             BradazaAppManager.IsLoggedIn = false;
             Engine.LogToConsole = true;
-            var dump = Environment.GetEnvironmentVariable("ISSUE17_LOG");
+            var dump = Environment.GetEnvironmentVariable("BRADAZA_SIGNED_IN_APP_LOG");
             if (!string.IsNullOrEmpty(dump)) System.IO.File.WriteAllLines(dump, Log);
         }
     }

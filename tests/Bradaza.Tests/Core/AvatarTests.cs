@@ -6,7 +6,7 @@ using Content = Host.PlaceholderContent;
 
 namespace Bradaza.Tests.Core
 {
-    // Jobs 43 and 44, on the placeholder catalogue imported into the store: the Loader builds an
+    // On the placeholder catalogue imported into the store: the Loader builds an
     // avatar and each kind of item from the store, and the loaded avatar serializes to a
     // PrimitiveAvatarSchematic that loads back into an avatar with the same items.
     [Collection("Unity engine")]

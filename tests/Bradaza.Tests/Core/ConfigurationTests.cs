@@ -4,37 +4,42 @@ using Xunit;
 
 namespace Bradaza.Tests.Core
 {
-    // Job 41 (configuration): Configuration.Initialize with a ProjectConfiguration sets the app, the
-    // log path, logging and level, and the DB path in the native library.
+    // Configuration: Configuration.Initialize with a ProjectConfiguration sets the app, and the native
+    // library then keeps its asset store in the configured DB file and writes its log to the configured
+    // log file; a configuration without an app secret is refused before anything is applied.
     [Collection("Unity engine")]
     public class ConfigurationTests
     {
         [Fact]
-        public void Initialize_AppliesTheProjectConfiguration()
+        public void Initialize_PutsTheStoreAndTheLogInTheConfiguredFiles_AndRefusesAConfigWithoutASecret()
         {
             using var core = new CoreFixture();
             var config = ScriptableObject.CreateInstance<ProjectConfiguration>();
             config.appId = "4242";
-            config.appSecret = "secret";
             config.appEnvironment = "http://127.0.0.1:9";
             config.logEnabled = true;
             config.logPath = core.TempPath("logs/bradaza.log");
             config.logLevel = LogLevel.Debug;
             config.dbPath = core.TempPath("db/Configured.db");
+            try
+            {
+                var refused = Configuration.Initialize(config);
+                Assert.Equal(Configuration.ProjectConfigError.FailedToSetAppId, refused.GetError());
+                Assert.False(File.Exists(config.dbPath));
 
-            var job = Configuration.Initialize(config);
-            Assert.True(CoreFixture.RunUntilDone(job));
-
-            Assert.True(job.wasSuccess == true);
-            Assert.True(job.GetResult());
-            Assert.Equal(Configuration.ProjectConfigError.Success, job.GetError());
-            Assert.Equal("4242", Auth.GetAppId());
-            Assert.Equal(Path.GetFullPath(config.logPath), Configuration.GetLogPath());
-            Assert.True(Configuration.GetLoggingEnabled());
-            Assert.Equal(LogLevel.Debug, Configuration.GetLogLevel());
-            Assert.Equal(Path.GetFullPath(config.dbPath), Configuration.GetDBPath());
-            Configuration.SetLoggingEnabled(false);
-            Configuration.SetLogLevel(LogLevel.Info);
+                config.appSecret = "secret";
+                var job = Configuration.Initialize(config);
+                Assert.True(CoreFixture.RunUntilDone(job));
+                Assert.True(job.wasSuccess == true);
+                Assert.True(File.Exists(config.dbPath));
+                core.Stop(); // the library logs its shutdown
+                Assert.True(File.Exists(config.logPath), "nothing logged to the configured file");
+            }
+            finally
+            {
+                Configuration.SetLoggingEnabled(false);
+                Configuration.SetLogLevel(LogLevel.Info);
+            }
         }
     }
 }

@@ -2,7 +2,7 @@ using Xunit;
 
 namespace Bradaza.Tests.Core
 {
-    // Job 40 (start and stop the core): a started BradazaManager serves native requests through the
+    // Start and stop the core: a started BradazaManager serves native requests through the
     // interop threads; once it is destroyed the core is down, and a new manager starts it again.
     [Collection("Unity engine")]
     public class CoreStartTests

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Bradaza.Tests.Core
 {
-    // Job 53 (feature detection): the core's start runs FeatureDetection.Init, which reads the GPU's
+    // Feature detection: the core's start runs FeatureDetection.Init, which reads the GPU's
     // capabilities; the queries answer from them and from the native texture-size preference.
     [Collection("Unity engine")]
     public class FeatureDetectionTests

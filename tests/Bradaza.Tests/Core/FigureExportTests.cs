@@ -7,7 +7,7 @@ using Content = Host.PlaceholderContent;
 
 namespace Bradaza.Tests.Core
 {
-    // Job 48 (figure export): MCSExportControl.RunAllExport copies a loaded avatar, bakes its
+    // Figure export: MCSExportControl.RunAllExport copies a loaded avatar, bakes its
     // textures and body mask into the output folder, and ExportFigure hands the figure's JSON to the
     // exporter program its setting points at (here the stand-in stubs/exporter/fbx-exporter, which
     // records what it was handed) and reports the export complete.

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Bradaza.Tests.Core
 {
-    // Job 50 (image processing and the texture pipeline): Images.Process decodes a PNG in the native
+    // Image processing and the texture pipeline: Images.Process decodes a PNG in the native
     // library into a primitive texture and an engine texture; TextureManager.GetTexture2D turns the
     // primitive texture into a Texture2D again (sent to the GPU on the manager's tick).
     [Collection("Unity engine")]

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Bradaza.Tests.Core
 {
-    // Job 42 (job queue): a paused MainQueue hands out no jobs; Clear drops the queued ones; after
+    // Job queue: a paused MainQueue hands out no jobs; Clear drops the queued ones; after
     // Resume new jobs run, and a coroutine waiting on WaitForJob goes on once its job is finished;
     // AbortAllJobs aborts what is still waiting.
     [Collection("Unity engine")]

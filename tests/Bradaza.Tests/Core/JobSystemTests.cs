@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Bradaza.Tests.Core
 {
-    // Issue 6: the job system as the core joins it. A BradazaManager on a GameObject starts the
+    // The job system as the core joins it. A BradazaManager on a GameObject starts the
     // native library, MainQueue.Instance (side threads and the main-thread coroutine on the manager)
     // and the interop threads; the jobs below go through MainQueue.Instance while the stand-in's
     // player loop runs frames. Each test starts the core (CoreFixture) on its own thread, which then

@@ -9,9 +9,10 @@ using Xunit;
 
 namespace Bradaza.Tests.Core
 {
-    // Job 46 (MR export and import; issue 8's done-when): the primitives of an authored item go out
-    // through MRExporter.ExportMRFromItem, come back into the store through the MR import request
-    // (Loader.ImportMR), and Loader.LoadMesh builds a mesh with the same vertices and submeshes.
+    // Authoring, then MR export and import: CompoundHammer.Discover finds the rig, mesh and materials of
+    // placeholder objects and Pack makes them primitives; these go out through MRExporter.ExportMRFromItem,
+    // come back into the store through the MR import request (Loader.ImportMR), and Loader.LoadMesh
+    // builds a mesh with the same vertices and submeshes.
     [Collection("Unity engine")]
     public class MRExportImportTests
     {
@@ -23,6 +24,9 @@ namespace Bradaza.Tests.Core
             var hammer = item.gameObject.AddComponent<CompoundHammer>();
             hammer.ci = item;
             hammer.Discover();
+            Assert.Equal(1, item.Meshes.Count);
+            Assert.Equal(1, item.Rigs.Count);
+            Assert.Equal(2, item.Materials.Count);
             List<Primitive> prims = hammer.Pack(hammer);
             var source = item.GetComponentInChildren<SkinnedMeshRenderer>().sharedMesh;
             string meshGuid = item.GetComponentInChildren<MeshItem>().BradazaGuid;

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Bradaza.Tests.Core
 {
-    // Job 45 (OBJ export and import): ObjFile.Export of a GameObject with a mesh writes an OBJ that
+    // OBJ export and import: ObjFile.Export of a GameObject with a mesh writes an OBJ that
     // ObjFile.Import reads back to the same vertices and faces.
     public class ObjFileTests
     {

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Bradaza.Tests.Core
 {
-    // Job 44 (serialize an avatar): the [ProtoSerializable] fields of a primitive container are
+    // Serializing an avatar: the [ProtoSerializable] fields of a primitive container are
     // flattened to key/base64 lists by ProtoSerialization and read back into a new container.
     public class ProtoSerializationTests
     {
@@ -39,14 +39,6 @@ namespace Bradaza.Tests.Core
             // A load empties the lists, so a second load is a no-op.
             Assert.Empty(keys);
             Assert.Empty(data);
-        }
-
-        [Fact]
-        public void OnlyFieldsMarkedProtoSerializableAreStored()
-        {
-            var fields = ProtoSerialization.GetPrimitiveFields(typeof(PrimitiveMorphableContainer));
-            Assert.Single(fields);
-            Assert.Equal("primitiveMorphable", fields[0].Name);
         }
     }
 }

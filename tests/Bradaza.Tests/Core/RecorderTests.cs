@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Bradaza.Tests.Core
 {
-    // Job 51 (Recorder): a recording of a subject writes a PNG screenshot per frame into the
+    // Recorder: a recording of a subject writes a PNG screenshot per frame into the
     // recorder's folder until it stops, and TakeScreenshotOfSubject writes one of the given size.
     // (Making a GIF of the frames needs ffmpeg, an outside program the code has no path for.)
     [Collection("Unity engine")]

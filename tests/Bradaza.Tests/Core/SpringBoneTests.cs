@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Bradaza.Tests.Core
 {
-    // Job 52 (spring-bone physics): a JointChain over a chain of bones (nodes and springs as the
+    // Spring-bone physics: a JointChain over a chain of bones (nodes and springs as the
     // editor binds and saves them) makes the bones follow a moved parent with a lag over frames.
     [Collection("Unity engine")]
     public class SpringBoneTests

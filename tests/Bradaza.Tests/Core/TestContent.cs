@@ -6,7 +6,7 @@ using UnityEngine;
 namespace Bradaza.Tests.Core
 {
     /// <summary>
-    /// Small placeholder objects the Issue 19 tests author content from: a compound item on a two-bone
+    /// Small placeholder objects the core's tests author content from: a compound item on a two-bone
     /// rig with a skinned mesh of two submeshes, each with a blank material of the project's shader.
     /// </summary>
     static class TestContent

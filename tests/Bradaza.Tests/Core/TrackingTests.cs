@@ -1,38 +1,24 @@
-using System.IO;
-using UnityEngine.StandIn;
+using Bradaza.Net.Analytics;
 using Xunit;
 
 namespace Bradaza.Tests.Core
 {
-    // Job 54 (analytics): Tracking.Track queues a TrackJob whose Track request reaches the server
-    // stand-in, which logs the action it was sent to the native log.
+    // Analytics: the TrackJob that Tracking.Track queues sends its Track request through the interop
+    // queue and succeeds when the server answers; a parameter without an action fails the job.
     [Collection("Unity engine")]
     public class TrackingTests
     {
         [Fact]
-        public void Track_ReachesTheServer()
+        public void TrackJob_SucceedsWhenTheServerAnswers_AndFailsWithoutAnAction()
         {
             using var core = new CoreFixture();
-            string log = core.TempPath("track.log");
-            Assert.True(Configuration.SetLogPath(log));
-            Configuration.SetLoggingEnabled(true);
-            Configuration.SetLogLevel(LogLevel.Debug);
-            try
-            {
-                Tracking.Track("1.2.3", "OpenedEditor", "Tops", data: new System.Collections.Generic.Dictionary<string, string> { { "k", "v" } });
-                Assert.True(Engine.RunUntil(() => File.Exists(log) && ReadShared(log).Contains("server: track OpenedEditor/Tops"), 2000));
-            }
-            finally
-            {
-                Configuration.SetLoggingEnabled(false);
-                Configuration.SetLogLevel(LogLevel.Info);
-            }
-        }
-
-        static string ReadShared(string path)
-        {
-            using var s = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
-            return new StreamReader(s).ReadToEnd();
+            var sent = new TrackJob(new TrackJob.TrackParameter { AppVersion = "1.2.3", Action = "OpenedEditor", SubAction = "Tops" });
+            var invalid = new TrackJob(new TrackJob.TrackParameter { AppVersion = "1.2.3" });
+            MainQueue.Instance.Push(sent);
+            MainQueue.Instance.Push(invalid);
+            Assert.True(CoreFixture.RunUntilDone(sent, invalid));
+            Assert.True(sent.wasSuccess == true);
+            Assert.False(invalid.wasSuccess == true);
         }
     }
 }

@@ -61,7 +61,7 @@ namespace Bradaza.Tests.Editing
         {
             Scene.Dispose();
             Engine.LogToConsole = true;
-            var dump = Environment.GetEnvironmentVariable("ISSUE16_LOG");
+            var dump = Environment.GetEnvironmentVariable("BRADAZA_EDIT_SCREEN_LOG");
             if (!string.IsNullOrEmpty(dump)) System.IO.File.AppendAllLines(dump, Log);
         }
     }

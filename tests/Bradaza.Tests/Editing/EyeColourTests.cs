@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Bradaza.Tests.Editing
 {
-    // Issue 16, JOBS.md 14: the eye colour, from the started app through the panel's Eye Style helper.
+    // The eye colour, from the started app through the panel's Eye Style helper.
     [Collection("Unity engine")]
     public class EyeColourTests : IClassFixture<EditScreen>
     {

@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Bradaza.Tests.Editing
 {
-    // Issue 16, JOBS.md 6-14 and 19: editing the avatar on the edit screen, from the started app
+    // Editing the avatar on the edit screen, from the started app
     // (the host's scene with the placeholder content) through the panel's own handlers.
     [Collection("Unity engine")]
     public class ItemEditingTests : IClassFixture<EditScreen>
@@ -18,7 +18,7 @@ namespace Bradaza.Tests.Editing
 
         public ItemEditingTests(EditScreen app) { this.app = app; }
 
-        // Job 6: the catalogue, searched per sub-category at the start (GetItemGUIDSInSubCategory ->
+        // The catalogue, searched per sub-category at the start (GetItemGUIDSInSubCategory ->
         // Catalog.SearchFor*), is the panel's categories; opening one shows its items.
         [Fact]
         public void Browse_OpensACategory_AndShowsItsItems()
@@ -31,7 +31,7 @@ namespace Bradaza.Tests.Editing
             Assert.Contains(PlaceholderContent.Clothing, panel.GetComponentsInChildren<ItemSelection>().Select(c => c.name));
         }
 
-        // Job 7: an item's card icon is the asset's thumbnail (Shop.GetAssetInfo -> sprite).
+        // An item's card icon is the asset's thumbnail (Shop.GetAssetInfo -> sprite), not the app's none icon.
         [Fact]
         public void ItemIcon_IsTheAssetThumbnail()
         {
@@ -40,21 +40,28 @@ namespace Bradaza.Tests.Editing
             CollapsibleUIBridge._instance.GetItemIcon(PlaceholderContent.Hair, s => { icon = s; done = true; });
             Assert.True(app.RunUntil(() => done, 500));
             Assert.NotNull(icon);
-            Assert.True(icon.texture.width > 0);
+            Assert.NotSame(BradazaAppManager.NoneIcon, icon);
+            Assert.Equal("BradazaAppManager:Icon:" + PlaceholderContent.Hair, icon.texture.name);
         }
 
-        // Job 8: clicking a card of an item not yet downloaded downloads it (Catalog.DownloadAsset),
-        // marks it downloaded and then puts it on.
+        // Clicking a card of an item not downloaded downloads it (Catalog.DownloadAsset),
+        // marks it downloaded and then puts it on. No other test here presses the hair's card first;
+        // the collection may have put the hair on, and then the click takes it off after the download.
         [Fact]
         public void Download_ThenWear()
         {
-            app.TakeOff("Hair", PlaceholderContent.Hair);
-            app.Pick("Hair", PlaceholderContent.Hair);
-            Assert.True(BaseFigure._instance.IsItemDownloaded(PlaceholderContent.Hair));
-            Assert.Contains(app.Avatar.GetComponentsInChildren<HairItem>(), h => h.BradazaGuid == PlaceholderContent.Hair);
+            string hair = PlaceholderContent.Hair;
+            Assert.False(BaseFigure._instance.IsItemDownloaded(hair));
+            bool downloaded = false, worn = app.Wears(hair);
+            FigureCheck._instance.OnDoneDownload.AddListener(id => downloaded |= id == hair);
+            app.Pick("Hair", hair);
+            Assert.True(downloaded);
+            Assert.True(BaseFigure._instance.IsItemDownloaded(hair));
+            if (worn) app.Pick("Hair", hair);
+            Assert.Contains(app.Avatar.GetComponentsInChildren<HairItem>(), h => h.BradazaGuid == hair);
         }
 
-        // Job 9: a clothing card puts the item on (Loader.LoadCloth); its card again takes it off.
+        // A clothing card puts the item on (Loader.LoadCloth); its card again takes it off.
         [Fact]
         public void Clothing_PutOn_ThenTakenOff()
         {
@@ -69,28 +76,23 @@ namespace Bradaza.Tests.Editing
             Assert.True(top == null);
         }
 
-        // Job 9: a collection puts on all its items (Loader.LoadCollection); its top evicts the worn top
-        // of the same regions and layer (ALEManager), so one top is worn.
+        // A collection's card puts on all its items (Loader.LoadCollection); its top evicts the worn top
+        // of the same regions and layer (ALEManager), so one top is worn. The app's collection
+        // sub-category has no catalogue path, so the card is listed here as the bridge lists a path.
         [Fact]
         public void Collection_PutsOnItsItems_EvictingTheWornTop()
         {
             if (!app.Wears(PlaceholderContent.Clothing)) app.Pick("Tops", PlaceholderContent.Clothing);
             app.TakeOff("Hair", PlaceholderContent.Hair);
             var wornTop = app.Avatar.CompoundManager.GetCompoundItem(PlaceholderContent.Clothing);
-            // A collection is shown by no sub-category: FigureCheck's own download, then its put-on.
-            bool downloaded = false;
-            FigureCheck._instance.OnDoneDownload.AddListener(id => downloaded |= id == PlaceholderContent.Collection);
-            FigureCheck._instance.DownloadItem(PlaceholderContent.Collection);
-            Assert.True(app.RunUntil(() => downloaded));
-            FigureCheck._instance.UpdateFigureWithItem(PlaceholderContent.Collection, "None");
-            Assert.True(app.RunUntil(() => !app.Busy));
-            app.Frames(5);
+            app.Panel.ApplyCategorySetup(new System.Collections.Generic.List<string> { "Wardrobe/Collection/AllCollections/" + PlaceholderContent.Collection });
+            app.Pick("AllCollections", PlaceholderContent.Collection);
             Assert.True(app.Wears(PlaceholderContent.Hair));
             Assert.Single(app.Avatar.GetComponentsInChildren<ClothItem>(), c => c.BradazaGuid == PlaceholderContent.Clothing);
             Assert.True(wornTop == null, "the worn top was not evicted");
         }
 
-        // Job 10: a morph card sets the morph (MorphableManager.SetMorph, weight 1); the panel's morph
+        // A morph card sets the morph (MorphableManager.SetMorph, weight 1); the panel's morph
         // slider then sets its weight (BradazaAppManager.SetMorphValue).
         [Fact]
         public void Morph_CardThenSlider_SetTheBlendShapeWeight()
@@ -109,7 +111,7 @@ namespace Bradaza.Tests.Editing
             Assert.True(app.RunUntil(() => System.Math.Abs(body.GetBlendShapeWeight(shape) - 25f) < 0.5f, 500), "weight " + body.GetBlendShapeWeight(shape));
         }
 
-        // Rule under job 10: a morph the store lacks (the app's own blink morph is not in the placeholder content)
+        // A morph the store lacks (the app's own blink morph is not in the placeholder content)
         // fails its job cleanly: no exception, no morph on the avatar, and the slider's callback still runs.
         [Fact]
         public void Morph_MissingFromTheStore_FailsWithoutException()

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using BradazaImplementationFramework;
 using UnityEngine;
 using Xunit;
@@ -6,10 +7,9 @@ using static Bradaza.Tests.Purchases.StoreApp;
 
 namespace Bradaza.Tests.Purchases
 {
-    // Issue 18, jobs 35 and 36 from the started app (signed in through the VRChat menu): a card added
-    // through the settings' billing tab and the store's card form, and the settings panel's profile
-    // and settings tabs. (The coin purchases, the card list check-out and card removal run in
-    // Issue12/ShopHostTests through the same scene.)
+    // From the started app (signed in through the VRChat menu): a card added through the settings'
+    // billing tab and the store's card form, then removed, and the settings panel's profile and
+    // settings tabs. (The coin purchases and the card list's check-out run in ShopHostTests.)
     [Collection("Unity engine")]
     public class CardAndSettingsTests : IClassFixture<StoreApp>
     {
@@ -25,11 +25,12 @@ namespace Bradaza.Tests.Purchases
             return cards.Count;
         }
 
-        // Job 35: Settings -> Billing -> Add Card opens the card form. Its own checks refuse an empty
-        // card number (Pay stays off) and a non-numeric CVV (refused before the server is asked); a
-        // good card is added on the server and listed in the tab.
+        // Settings -> Billing -> Add Card opens the card form. Its own checks refuse an empty card
+        // number (Pay stays off) and a non-numeric CVV (refused before the server is asked); a good
+        // card is added on the server and listed in the tab; its delete button and the popup's
+        // confirm remove it again.
         [Fact]
-        public void AddCard_FromTheBillingTab_RefusesWhatTheFormRejects_AndListsTheAddedCard()
+        public void AddCard_FromTheBillingTab_RefusesWhatTheFormRejects_ListsTheAddedCard_AndRemovesIt()
         {
             var side = Find<SettingsSide>();
             var billing = side.settingsBilling;
@@ -77,6 +78,13 @@ namespace Bradaza.Tests.Purchases
                 Assert.True(app.RunUntil(() => Rows().Length == before + 1, 500), "added card not listed");
                 app.Frames(2);
                 Assert.Contains(Rows(), r => r.NumberText.text == "ending in 4444");
+
+                var popup = billing.removeCreditCardPopup;
+                Click(Rows().First(r => r.NumberText.text == "ending in 4444").DeleteBtn);
+                Assert.Contains("4444", popup.TextElement.text);
+                Click(popup.Confirm);
+                Assert.True(app.RunUntil(() => Rows().Length == before, 500), "removed card still listed");
+                Assert.Equal(before, CardsOnServer());
             }
             finally
             {
@@ -85,7 +93,7 @@ namespace Bradaza.Tests.Purchases
             }
         }
 
-        // Job 36: the panel opens on the signed-in profile; the settings tab's units switch the
+        // The panel opens on the signed-in profile; the settings tab's units switch the
         // height text and are saved, whichever toggle the user turns (turning one off turns the
         // other on); the quality slider switches the camera's post-processing; links are logged.
         [Fact]
@@ -97,7 +105,7 @@ namespace Bradaza.Tests.Purchases
             {
                 Assert.True(side.IsShowing);
                 Assert.True(side.ProfileGameObject.activeSelf);
-                Assert.StartsWith("User: h18-", side.settingsProfile.username.text);
+                Assert.StartsWith("User: store-", side.settingsProfile.username.text);
                 Assert.Equal("LOGOUT", side.settingsProfile.Logout.GetComponentInChildren<TMPro.TextMeshProUGUI>().text);
                 Assert.StartsWith("Currently In Use: 0/", side.settingsProfile.currentlyInUseText.text);
 

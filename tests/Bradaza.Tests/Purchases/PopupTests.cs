@@ -13,7 +13,7 @@ using static Bradaza.Tests.Purchases.StoreApp;
 
 namespace Bradaza.Tests.Purchases
 {
-    // Issue 18, job 38: the start and premium notices of a scene that holds a BetaPopup, the link
+    // The start and premium notices of a scene that holds a BetaPopup, the link
     // opener (logged, not opened) and the version check. VersionControl reads
     // <dataPath>/Resources/testversiondata.json (never its fixed web address): missing, listeners
     // hear "no dialog"; present, its versions and the platform's download link decide.

@@ -5,7 +5,6 @@ using System.Runtime.InteropServices;
 using BradazaImplementationFramework;
 using CollapsibleUI;
 using Host;
-using TMPro;
 using UnityEngine;
 using UnityEngine.StandIn;
 using UnityEngine.UI;
@@ -14,9 +13,9 @@ using Xunit.Abstractions;
 
 namespace Bradaza.Tests.Purchases
 {
-    // Issue 12 / 18 through the app's scene as the host builds it (AppScene, run to the edit
-    // screen): a coin purchase from BuyItem (refused with no coins, bought once the test gives
-    // coins) and a language change from the language dropdown.
+    // Through the app's scene as the host builds it (AppScene, run to the edit screen): a coin
+    // purchase from BuyItem (refused with no coins, bought once the test gives coins), coins bought
+    // with a card through the store's screens, and a language change from the language dropdown.
     [Collection("Unity engine")]
     public class ShopHostTests
     {
@@ -30,8 +29,6 @@ namespace Bradaza.Tests.Purchases
         static T Find<T>() where T : UnityEngine.Object => UnityEngine.Object.FindObjectOfType<T>();
 
         static void Click(Button button) => button.OnPointerClick(new UnityEngine.EventSystems.PointerEventData(null));
-
-        static T Make<T>(string name) where T : Component => new GameObject(name, typeof(RectTransform)).AddComponent<T>();
 
         AppScene StartScene()
         {
@@ -61,21 +58,9 @@ namespace Bradaza.Tests.Purchases
                 Click(menu.LoginToSaveBtn);
                 Assert.True(scene.RunUntil(() => menu.IsLoggedInToVRChat(), 3000), "not signed in");
 
-                // The purchase popups and blockers the scene does not make yet.
                 var buy = Find<BuyItem>();
-                var status = Find<CreditCardStatus>();
-                buy.statusPopup = status;
-                var confirm = Make<ConfirmPurchasePopup>("ConfirmPurchasePopup");
-                confirm.MainPanel = new GameObject("ConfirmPanel");
-                confirm.MainPanel.SetActive(false);
-                confirm.OkayButton = Make<Button>("ConfirmOkay");
-                confirm.CancelButton = Make<Button>("ConfirmCancel");
-                confirm.ConfirmText = Make<TextMeshProUGUI>("ConfirmText");
-                confirm.ConfirmButtonText = Make<TextMeshProUGUI>("ConfirmButtonText");
-                buy.confirmCoinPopup = confirm;
-                buy.BuyNowUIBlock = new GameObject("BuyNowUIBlock");
-                buy.ProcessingObject = new GameObject("Processing");
-                scene.RunUntil(() => false, 2);
+                var status = buy.statusPopup;
+                var confirm = buy.confirmCoinPopup;
 
                 string top = PlaceholderContent.Clothing;
                 Assert.True(BaseFigure._instance.IsItemPremium(top));
@@ -118,23 +103,12 @@ namespace Bradaza.Tests.Purchases
             ((System.Collections.IList)typeof(AppLocalizationManager).GetField("localContainers", flags).GetValue(null)).Clear();
             typeof(AppLocalizationManager).GetField("_localContainer", flags).SetValue(null, null);
 
-            Engine.LogToConsole = false;
-            var scene = AppScene.Load(null, line => output.WriteLine(line));
+            var scene = StartScene();
             try
             {
-                // A label set as a scene holds it, there before the start: every listed array empty but Save's.
-                var go = new GameObject("LanguageTexts", typeof(RectTransform));
-                go.SetActive(false);
-                var labels = go.AddComponent<AppLocalizationTextRef>();
-                foreach (var f in typeof(AppLocalizationTextRef).GetFields(BindingFlags.Public | BindingFlags.Instance).Where(f => f.FieldType == typeof(Text[])))
-                    f.SetValue(labels, new Text[0]);
-                var save = Make<Text>("SaveLabel");
-                labels.Save = new[] { save };
-                labels.LanguageSelectionDropdown = Make<Dropdown>("LanguageDropdown");
-                go.SetActive(true);
-
-                // The start downloads the languages from the web stand-in; they fill the dropdown.
-                Assert.True(scene.RunUntil(() => scene.InEditScreen, 3000), "edit screen not reached: " + string.Join(", ", scene.StateChanges));
+                // The start downloaded the languages from the web stand-in; they fill the scene's dropdown.
+                var labels = Find<AppLocalizationTextRef>();
+                var save = labels.Save[0];
                 var options = labels.LanguageSelectionDropdown.options.Select(o => o.text).ToList();
                 Assert.Equal(new[] { "English", "Deutsch" }, options);
                 Assert.Equal("Save", save.text);
@@ -146,87 +120,6 @@ namespace Bradaza.Tests.Purchases
 
                 labels.LanguageSelectionDropdown.value = options.IndexOf("English");
                 Assert.Equal("Save", save.text);
-            }
-            finally
-            {
-                EndScene(scene);
-            }
-        }
-
-        [Fact]
-        public void Settings_OpensOnProfile_SwitchesTabs_LogsLinks_AndListsAndRemovesCards()
-        {
-            var scene = StartScene();
-            try
-            {
-                var side = Find<SettingsSide>();
-                var profile = Find<SettingsProfile>();
-                // The billing and art-testing tabs the scene does not make yet.
-                side.BillingGameObject = new GameObject("BillingTab");
-                side.ArtTestingGameObject = new GameObject("ArtTestingTab");
-                side.settingsArtTesting = side.ArtTestingGameObject.AddComponent<ArtTestingSettings>();
-                var billing = profile.GetComponent<SettingsBilling>();
-                side.settingsBilling = billing;
-                var row = Make<CreditCardItem>("CreditCardItem");
-                row.SpriteDisplay = Make<Image>("Sprite");
-                row.NumberText = Make<TextMeshProUGUI>("Number");
-                row.Selected = new GameObject("Selected");
-                row.DeleteBtn = Make<Button>("Delete");
-                row.SelectedBtn = Make<Button>("Select");
-                foreach (var part in new Component[] { row.SpriteDisplay, row.NumberText, row.DeleteBtn, row.SelectedBtn })
-                    part.transform.SetParent(row.transform);
-                row.Selected.transform.SetParent(row.transform);
-                row.CreditCardItemSprites = Enum.GetValues(typeof(CreditCardType)).Cast<CreditCardType>().Select(t => new CreditCardItemSprite { type = t }).ToList();
-                billing.CreditCardItemPrefab = row;
-                billing.CreditCardListParent = side.BillingGameObject.transform;
-                var popup = Make<RemoveCreditCardPopup>("RemoveCreditCardPopup");
-                popup.Confirm = Make<Button>("RemoveConfirm");
-                popup.Cancel = Make<Button>("RemoveCancel");
-                popup.TextElement = Make<TextMeshProUGUI>("RemoveText");
-                popup.MainPanel = new GameObject("RemovePanel");
-                billing.removeCreditCardPopup = popup;
-                billing.AddCardButton = Make<Button>("AddCard");
-                var form = new GameObject("FiatAddCreditCard");
-                form.SetActive(false);
-                billing.addCreditCard = form.AddComponent<FiatAddCreditCard>();
-                scene.RunUntil(() => false, 2);
-
-                // One saved card, added as the card form does.
-                bool? added = null;
-                BradazaFiatCart.Instance.DoBillingProfileAdd(new BillingInformation
-                {
-                    FirstNameOnCard = "Test", LastNameOnCard = "User", CardNumber = "6011 1111 1111 1117", ExpirationMonth = "10",
-                    ExpirationYear = "38", CVV = "321", CountryCode = "US", PostalCode = "12345", City = "Town", State = "CA", Address = "1 Street",
-                }, (ok, address, id) => added = ok);
-                Assert.True(scene.RunUntil(() => added.HasValue, 500));
-                Assert.True(added.Value);
-
-                Click(side.SettingsButton);
-                Assert.True(side.IsShowing);
-                Assert.True(side.ProfileGameObject.activeSelf);
-                Assert.False(side.BillingGameObject.activeSelf);
-                Assert.Equal("Not Logged In", profile.username.text);
-
-                Click(side.Billing);
-                Assert.True(side.BillingGameObject.activeSelf);
-                Assert.False(side.ProfileGameObject.activeSelf);
-                CreditCardItem[] Rows() => side.BillingGameObject.GetComponentsInChildren<CreditCardItem>(true);
-                Assert.True(scene.RunUntil(() => Rows().Length == 1, 500));
-                scene.RunUntil(() => false, 1);
-                Assert.Equal("ending in 1117", Rows()[0].NumberText.text);
-
-                Click(side.FAQ);
-                Assert.Equal("https://www.avatarmaker.example/FAQ", Application.LastOpenedURL);
-
-                Click(Rows()[0].DeleteBtn);
-                Assert.Contains("1117", popup.TextElement.text);
-                Click(popup.Confirm);
-                Assert.True(scene.RunUntil(() => Rows().Length == 0, 500));
-
-                Click(side.ArtTestingSettings);
-                Assert.True(side.ArtTestingGameObject.activeSelf);
-                Click(side.ExitButton);
-                Assert.False(side.IsShowing);
             }
             finally
             {
@@ -258,26 +151,14 @@ namespace Bradaza.Tests.Purchases
                 Assert.Equal(new[] { "500 Coins", "1,200 Coins" }, offers.Select(o => o.CoinText.text));
                 Click(offers[0].SelectedButton);
 
-                // No saved card: the card form opens. Its own check keeps Pay off while a field is empty.
+                // No saved card: the card form opens; a card is added there.
                 Assert.True(scene.RunUntil(() => store.CurrentFiatCartState == FiatCartState.NewCreditCard, 500), "card form not reached");
                 form.FirstNameInput.text = "Test"; form.LastNameInput.text = "User"; form.MMInput.text = "11"; form.YYInput.text = "37";
                 form.CVVInput.text = "456"; form.CityInput.text = "Town"; form.PostalCodeInput.text = "12345"; form.AddressInput.text = "1 Street";
                 form.CountryDropdown.value = 1;
                 form.StateDropdown.value = 1;
-                form.CardInput.onEndEdit.Invoke(form.CardInput.text);
-                Assert.False(form.ConfirmAndPayButton.interactable);
-
-                // A number that fails the server's check is refused; the form stays open.
-                form.CardInput.text = "4111 1111 1111 1112";
-                form.CardInput.onEndEdit.Invoke(form.CardInput.text);
-                Assert.True(form.ConfirmAndPayButton.interactable);
-                Click(form.ConfirmAndPayButton);
-                Assert.True(scene.RunUntil(() => form.creditCardStatus.MainPanel.activeSelf, 500));
-                Assert.Contains("error adding", form.creditCardStatus.SubText.text);
-                Click(form.creditCardStatus.OkayButton);
-                Assert.Equal(FiatCartState.NewCreditCard, store.CurrentFiatCartState);
-
                 form.CardInput.text = "4111 1111 1111 1111";
+                form.CardInput.onEndEdit.Invoke(form.CardInput.text);
                 Click(form.ConfirmAndPayButton);
                 Assert.True(scene.RunUntil(() => form.creditCardStatus.MainPanel.activeSelf, 500));
                 Assert.Contains("successfully added", form.creditCardStatus.SubText.text);

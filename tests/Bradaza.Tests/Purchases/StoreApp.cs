@@ -27,7 +27,7 @@ namespace Bradaza.Tests.Purchases
             if (!Scene.RunUntil(() => Scene.InEditScreen, 3000))
                 throw new InvalidOperationException("edit screen not reached: " + string.Join(", ", Scene.StateChanges));
             var menu = Find<VRChatMenu>();
-            VRChatOAuthManager.Instance.SaveUsername("h18-" + Guid.NewGuid().ToString("N").Substring(0, 8));
+            VRChatOAuthManager.Instance.SaveUsername("store-" + Guid.NewGuid().ToString("N").Substring(0, 8));
             Click(menu.LoginToSaveBtn);
             if (!Scene.RunUntil(() => menu.IsLoggedInToVRChat() && !menu.Loading.activeSelf, 3000))
                 throw new InvalidOperationException("not signed in:\n" + string.Join("\n", Log.TakeLast(30)));

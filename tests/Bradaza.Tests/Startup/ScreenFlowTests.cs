@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Bradaza.Tests.Startup
 {
-    // Issue 10: the screen flow's views as AppStateControl finds and drives them. The splash is
+    // The screen flow's views as AppStateControl finds and drives them. The splash is
     // FennoRia.SplashScreenManagement, the content install screen is SyncManager's progress bar, the
     // panels are UNOui_Panel; the Login state hands over to ContentInstall after the Login change
     // has finished. Only the engine stand-in runs here (no core, no server).

@@ -9,7 +9,7 @@ using Xunit.Abstractions;
 
 namespace Bradaza.Tests.Startup
 {
-    // Issue 14: the start. AppScene builds the app's scene as the host does (placeholder catalogue,
+    // The start. AppScene builds the app's scene as the host does (placeholder catalogue,
     // web stand-in, remoteAPISettings.json, the scene's objects); the player loop then runs the app's
     // own flow Splash -> Login -> ContentInstall -> EditAvatar, which loads the first app avatar of
     // the placeholder content (the male base avatar) onto the edit screen.
