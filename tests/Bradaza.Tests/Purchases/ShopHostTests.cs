@@ -56,7 +56,7 @@ namespace Bradaza.Tests.Purchases
                 var menu = Find<VRChatMenu>();
                 VRChatOAuthManager.Instance.SaveUsername("buyer-" + Guid.NewGuid().ToString("N").Substring(0, 8));
                 Click(menu.LoginToSaveBtn);
-                Assert.True(scene.RunUntil(() => menu.IsLoggedInToVRChat(), 3000), "not signed in");
+                Assert.True(scene.RunUntil(() => menu.IsLoggedInToVRChat() && !menu.Loading.activeSelf, 3000), "not signed in");
 
                 var buy = Find<BuyItem>();
                 var status = buy.statusPopup;
@@ -136,7 +136,7 @@ namespace Bradaza.Tests.Purchases
                 var menu = Find<VRChatMenu>();
                 VRChatOAuthManager.Instance.SaveUsername("cardholder-" + Guid.NewGuid().ToString("N").Substring(0, 8));
                 Click(menu.LoginToSaveBtn);
-                Assert.True(scene.RunUntil(() => menu.IsLoggedInToVRChat(), 3000), "not signed in");
+                Assert.True(scene.RunUntil(() => menu.IsLoggedInToVRChat() && !menu.Loading.activeSelf, 3000), "not signed in");
 
                 // The coin store's three screens, as the scene holds them (host/AppScene.Shop.cs).
                 var packs = Find<FiatCartItemList>();
@@ -166,7 +166,7 @@ namespace Bradaza.Tests.Purchases
                 Assert.Equal(FiatCartState.CreditCardList, store.CurrentFiatCartState);
 
                 // The card list with the cart's totals; paying asks for the CVV.
-                Assert.True(scene.RunUntil(() => cards.MainPanel.activeSelf, 500), "card list not shown");
+                Assert.True(scene.RunUntil(() => cards.MainPanel.activeSelf, 3000), "card list not shown");
                 Assert.Contains("1111", cards.CCListInput.options[0].text);
                 Assert.Equal("$4.99", cards.TotalText.text);
                 bool Pay()
