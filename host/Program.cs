@@ -7,8 +7,9 @@ using UnityEngine.StandIn;
 namespace Host
 {
     /// <summary>
-    /// The start: `dotnet run --project host [-- --data FOLDER --frames N]`. Builds the app's scene
-    /// (AppScene) in FOLDER (default: a fresh temporary folder) and runs the player loop, printing the
+    /// The start: `dotnet run --project host [-- --data FOLDER --frames N --desktop]`. Builds the app's scene
+    /// (AppScene; with --desktop the older desktop flow's, host/DesktopScene.cs) in FOLDER (default: a
+    /// fresh temporary folder) and runs the player loop, printing the
     /// app's state changes and log, until N frames have run, standard input closes or Ctrl+C; then
     /// the app quits and the web stand-in stops.
     /// </summary>
@@ -20,18 +21,20 @@ namespace Host
         {
             string data = null;
             int frames = -1;
-            for (int i = 0; i + 1 < args.Length; i += 2)
+            bool desktop = false;
+            for (int i = 0; i < args.Length; i++)
             {
-                if (args[i] == "--data") data = args[i + 1];
-                else if (args[i] == "--frames") frames = int.Parse(args[i + 1]);
+                if (args[i] == "--desktop") desktop = true;
+                else if (i + 1 == args.Length) return Usage();
+                else if (args[i] == "--data") data = args[++i];
+                else if (args[i] == "--frames") frames = int.Parse(args[++i]);
                 else return Usage();
             }
-            if (args.Length % 2 != 0) return Usage();
 
             Console.CancelKeyPress += (_, e) => { e.Cancel = true; stop = true; };
             new Thread(() => { string line; while ((line = Console.In.ReadLine()) != null) Commands.Pending.Enqueue(line); stop = true; }) { IsBackground = true }.Start();
 
-            using (var scene = AppScene.Load(data, Console.WriteLine))
+            using (var scene = desktop ? AppScene.LoadDesktop(data, Console.WriteLine) : AppScene.Load(data, Console.WriteLine))
             {
                 bool shown = false;
                 for (int frame = 0; (!stop || !Commands.Pending.IsEmpty) && (frames < 0 || frame < frames); frame++)
@@ -46,6 +49,8 @@ namespace Host
                             + "\", mesh \"" + avatar.GetComponentInChildren<MeshItem>()?.name + "\"");
                     }
                     while (shown && Commands.Pending.TryDequeue(out var command)) Commands.Run(scene, command);
+                    while (desktop && scene.Desktop.CurrentAppState != BradazaImplementationDesktopUIControl.AppState.Unknown
+                           && Commands.Pending.TryDequeue(out var command)) DesktopCommands.Run(scene, command);
                 }
                 Console.WriteLine("Quitting");
             }
@@ -54,7 +59,7 @@ namespace Host
 
         static int Usage()
         {
-            Console.Error.WriteLine("usage: dotnet run --project host [-- [--data FOLDER] [--frames N]]");
+            Console.Error.WriteLine("usage: dotnet run --project host [-- [--data FOLDER] [--frames N] [--desktop]]");
             return 2;
         }
     }

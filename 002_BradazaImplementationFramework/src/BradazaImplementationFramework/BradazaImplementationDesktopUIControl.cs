@@ -397,6 +397,9 @@ public class BradazaImplementationDesktopUIControl : MonoBehaviour
                 ContentInstallPanel.PanelOn();
                 ToggleNoClickPanel(false);
                 LoadingPanel.On();
+                // The closet's items report their progress (BradazaAppManager_OnWebContentFetchProgress),
+                // and the last one starts the morph and pose downloads and the data store update.
+                BradazaAppManager.DownloadCloset();
                 break;
             case AppState.MyAvatars:
             {
@@ -880,9 +883,14 @@ public class BradazaImplementationDesktopUIControl : MonoBehaviour
             InitialCameraPos = Camera1.transform.localPosition;
             InitialCameraRot = Camera1.transform.localRotation;
         }
-        // The backing field starts as Unknown, so this assignment counts as a change and runs the
-        // Splash setup.
-        CurrentAppState = AppState.Splash;
+        // As AppStateControl's start: the app and web API that StreamingAssets/remoteAPISettings.json
+        // names, then the localized texts (the result panel's, a new avatar's name); the splash shows
+        // once they are in. The backing field starts as Unknown, so this assignment counts as a change
+        // and runs the Splash setup.
+        AppStateControl.TryGetCustomRemote(out var remote);
+        BradazaAppManager.BaseURL = remote.url;
+        Auth.SetApp(remote.appId, remote.secret).OnJobFinally += (_) => Dispatcher.InvokeAsync(() =>
+            AppLocalizationManager.FetchLanguageContainersFromWeb(ok => { if (ok) CurrentAppState = AppState.Splash; }));
 
         // The camera's starting height is recorded after the first state is set, in Start.
         realOrignalCameraStartY = ThreeDCamera.position.y;
@@ -2049,6 +2057,7 @@ public class BradazaImplementationDesktopUIControl : MonoBehaviour
             if (!string.IsNullOrEmpty(email) && !string.IsNullOrEmpty(username) && !string.IsNullOrEmpty(password))
             {
                 ToggleNoClickPanel(true);
+                BradazaAppManager.CreateAccount(email, username, password, error => BradazaAppManager_OnAccountCreated(error == Auth.AuthError.None ? AppLocalizationManager.LocalContainer.Success : AppLocalizationManager.LocalContainer.Error, error == Auth.AuthError.None));
             }
         }
     }
