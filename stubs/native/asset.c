@@ -10,6 +10,7 @@
 typedef void (*progress_fn)(uint64_t, uint64_t);
 /* the server half (net_catalog.c): installs from the catalogue folder into the store */
 int net_catalog_install(const char* guid);
+int net_catalog_describe(const char* guid);
 void net_catalog_sync(int install_missing, progress_fn cb);
 
 enum { PRIM_MESH = 1, PRIM_MORPHABLE = 8, PRIM_COMPAT = 10 };
@@ -351,6 +352,7 @@ static void info_work(void* p)
     one_req* r = p;
     uint8_t *h = NULL, *b = NULL; size_t hl = 0;
     int installed = 0;
+    if (!store_has(r->guid)) net_catalog_describe(r->guid);   /* the server tells of a guid the store lacks */
     int have = store_get(r->guid, &h, &hl, &b, NULL, &installed);
     size_t nc = 0;
     compat_t* cs = load_compats(&nc);

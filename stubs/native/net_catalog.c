@@ -473,6 +473,23 @@ int net_catalog_install(const char* guid)
     return ok;
 }
 
+/* what the server tells of a guid (the asset info of one the store lacks): its record and the
+ * compat records that describe it, complete as the sync puts them (compat records and avatars),
+ * else the header; 1 if the catalogue has either */
+int net_catalog_describe(const char* guid)
+{
+    net_lock();
+    const catalog* c = net_catalog();
+    int found = 0;
+    for (size_t i = 0; i < c->nrecs; i++)
+        if (strcmp(c->recs[i].guid, guid) == 0 || (c->recs[i].compat_of && strcmp(c->recs[i].compat_of, guid) == 0)) {
+            put_rec(&c->recs[i], c->recs[i].type == 10 || c->recs[i].type == 7);
+            found = 1;
+        }
+    net_unlock();
+    return found;
+}
+
 void net_catalog_sync(int install_missing, progress_fn cb)
 {
     net_lock();
@@ -493,9 +510,9 @@ void net_catalog_sync(int install_missing, progress_fn cb)
 }
 
 /* ------------------------------------------------------------------ closet
- * list 0: guids the store holds as installed; list 1 (needs update): installed records whose
- * catalogue bytes differ from the stored ones, and assets the user bought that are not installed;
- * list 2 (new): catalogue items not installed yet.
+ * list 0: guids the store holds as installed; list 1 (the account's items): what the signed-in
+ * account owns, the assets it bought and the catalogue's items that cost nothing (no asset product
+ * of catalog.txt sells them for more than 0); list 2 (new): catalogue items not installed yet.
  * Each string is padded with NULs to at least 37 bytes (the C# reads exactly 36 chars). */
 static void closet_add(uint32_t id, int list, const char* g)
 {
@@ -503,6 +520,13 @@ static void closet_add(uint32_t id, int list, const char* g)
     char* s = calloc(1, cap + 1);
     memcpy(s, g, n);
     task_list_take(id, list, s, cap);
+}
+
+static int costs_nothing(const catalog* c, const char* guid)
+{
+    for (size_t i = 0; i < c->nprods; i++)
+        if (!c->prods[i].coins && c->prods[i].price > 0 && c->prods[i].guid && strcmp(c->prods[i].guid, guid) == 0) return 0;
+    return 1;
 }
 
 static void closet_work(void* arg)
@@ -515,13 +539,6 @@ static void closet_work(void* arg)
     char** inst = store_list(-1, 1, &n);
     for (size_t i = 0; i < n; i++) {
         closet_add(id, 0, inst[i]);
-        const cat_rec* r = cat_find(c, inst[i]);
-        if (r && r->body) {
-            uint8_t* body = NULL; size_t blen = 0;
-            store_get(inst[i], NULL, NULL, &body, &blen, NULL);
-            if (!body || blen != r->blen || memcmp(body, r->body, blen) != 0) closet_add(id, 1, inst[i]);
-            free(body);
-        }
         if (q->cb) q->cb((uint64_t)(i + 1), (uint64_t)n);
     }
     size_t np = 0;
@@ -529,13 +546,12 @@ static void closet_work(void* arg)
     for (size_t i = 0; i < np; i++) {
         char* sp = strchr(bought[i], ' ');
         if (sp) *sp = 0;
-        int have = 0;
-        for (size_t j = 0; j < n && !have; j++) have = strcmp(inst[j], bought[i]) == 0;
-        if (!have) closet_add(id, 1, bought[i]);
+        if (!cat_find(c, bought[i]) || !costs_nothing(c, bought[i])) closet_add(id, 1, bought[i]);
     }
     bz_strv_free(bought, np);
     for (size_t i = 0; i < c->nrecs; i++) {
         if (!c->recs[i].is_item) continue;
+        if (costs_nothing(c, c->recs[i].guid)) closet_add(id, 1, c->recs[i].guid);
         int have = 0;
         for (size_t j = 0; j < n && !have; j++) have = strcmp(inst[j], c->recs[i].guid) == 0;
         if (!have) closet_add(id, 2, c->recs[i].guid);

@@ -100,6 +100,7 @@ char*          cat_display(const catalog* c, const char* currency, uint64_t amou
  * describing it, every catalogue record its body names), 1 if the catalogue has it; copy the
  * catalogue into the store (progress cb per record) */
 int    net_catalog_install(const char* guid);
+int    net_catalog_describe(const char* guid);
 void   net_catalog_sync(int install_missing, void (*cb)(uint64_t, uint64_t));
 /* shop handlers (catalogue side) */
 int    net_h_app_info(const uint8_t* req, size_t len, buf_t* out);
