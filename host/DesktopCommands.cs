@@ -26,12 +26,11 @@ namespace Host
 
         public static void Run(AppScene scene, string line)
         {
-            var words = line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
-            if (words.Length == 0) return;
+            if (line.Trim() == "") return;
             Console.WriteLine("> " + line.Trim());
             try
             {
-                Console.WriteLine("= " + Do(scene, scene.Desktop, words[0], words.Skip(1).ToArray()));
+                Console.WriteLine("= " + Do(scene, line));
             }
             catch (Exception e)
             {
@@ -39,10 +38,15 @@ namespace Host
             }
         }
 
-        static string Do(AppScene scene, BradazaImplementationDesktopUIControl d, string command, string[] args)
+        /// <summary>Runs one command line and returns what the screen shows then.</summary>
+        public static string Do(AppScene scene, string line)
         {
+            var words = line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
+            var d = scene.Desktop;
+            var args = words.Skip(1).ToArray();
             Func<bool> answered = () => !d.NoClickPanel.activeSelf;
-            switch (command)
+            bool result = false;
+            switch (words[0])
             {
                 case "splash":
                     Click(d.SplashScreenButton);
@@ -53,8 +57,8 @@ namespace Host
                     d.CreateAccount_UsernameInput.text = args[1];
                     d.CreateAccount_PasswordInput.text = args[2];
                     if (!d.AgeGateToggle.isOn) Click(d.AgeGateToggle);
-                    d.NetworkDataPanel_DisplayText.text = "";
                     Click(d.CreateAccount_SignUpButton);
+                    result = true;
                     break;
                 case "ok":
                     Click(d.NetworkDataPanel_OkayButton);
@@ -65,8 +69,8 @@ namespace Host
                 case "login":
                     d.Login_UsernameInput.text = args[0];
                     d.Login_PasswordInput.text = args[1];
-                    d.NetworkDataPanel_DisplayText.text = "";
                     Click(d.Login_SubmitCredentialsButton);
+                    result = true;
                     answered = () => d.CurrentAppState == State.Login ? !d.NoClickPanel.activeSelf
                         : d.CurrentAppState != State.ContentInstall && !d.NoClickPanel.activeSelf;
                     break;
@@ -94,14 +98,14 @@ namespace Host
                     return "unknown command";
             }
             scene.RunUntil(answered, 3000);
-            return Screen(d);
+            return Screen(d, result);
         }
 
-        /// <summary>What the screen shows: the state, the result panel's text, and the avatars of the lists.</summary>
-        static string Screen(BradazaImplementationDesktopUIControl d)
+        /// <summary>What the screen shows: the state, the result panel's text (result: after a request), the avatars of the lists.</summary>
+        static string Screen(BradazaImplementationDesktopUIControl d, bool result)
         {
             var s = d.CurrentAppState.ToString();
-            if (d.NetworkDataPanel_DisplayText.text != "") s += ", result panel: " + d.NetworkDataPanel_DisplayText.text;
+            if (result && d.CurrentAppState <= State.ForgotPassword) s += ", result panel: " + d.NetworkDataPanel_DisplayText.text;
             if (d.CurrentAppState == State.NewAvatar)
                 s += ", base figures: " + string.Join(", ", BradazaAppManager.GetAppAvatarGuids().Select((g, i) => (i + 1) + " " + BradazaAppManager.GetAvatarName(g)));
             if (d.CurrentAppState == State.MyAvatars)
@@ -110,7 +114,7 @@ namespace Host
             if (d.CurrentAppState == State.EditAvatar)
             {
                 var avatar = BradazaAppManager.GetCurrentAvatarItem();
-                s += ", avatar \"" + avatar?.name + "\" with figure \"" + avatar?.GetComponentInChildren<Bradaza.Asset.FigureItem>()?.name + "\"";
+                s += ", avatar \"" + avatar?.BradazaName + "\" " + avatar?.BradazaGuid + " with figure \"" + avatar?.GetComponentInChildren<Bradaza.Asset.FigureItem>()?.name + "\"";
             }
             return s;
         }

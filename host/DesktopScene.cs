@@ -4,6 +4,7 @@ using System.Reflection;
 using Bradaza;
 using BradazaImplementationFramework;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.PostProcessing;
 using UnityEngine.UI;
 using DesktopUIControl = BradazaImplementationFramework.BradazaImplementationDesktopUIControl;
@@ -35,11 +36,19 @@ namespace Host
         {
             new GameObject("BradazaManager").AddComponent<BradazaManager>();
             new GameObject("PlatformHandler").AddComponent<PlatformHandler>().vendorType = VendorType.None;
+            new GameObject("EventSystem").AddComponent<EventSystem>(); // the controller's Start keeps EventSystem.current for its keys
             // The player's quality level: the controller's Awake raises a lower one to 5 and reloads the scene.
             QualitySettings.SetQualityLevel(5, true);
             var d = Desktop = new GameObject("DesktopUIControl").AddComponent<DesktopUIControl>();
             canvas = new GameObject("Canvas", typeof(RectTransform), typeof(Canvas)).transform;
             FillAll(new GameObject("UNO_CameraOrbit").AddComponent<UNO_CameraOrbit>());
+            // What BradazaAppManager looks up for an avatar opened for editing: the eye override and the idle poses.
+            var eyes = new GameObject("EyeOverride").AddComponent<EyeOverride>();
+            eyes.NewEyeMaterial = new Material(Shader.Find("Bradaza/Eye_Color_Customize"));
+            eyes.ClearMaterial = new Material(Shader.Find("Unlit/Transparent"));
+            var poses = new GameObject("AnimationPoseControl").AddComponent<AnimationPoseControl>();
+            poses.maleIdleAnimationController = new RuntimeAnimatorController { name = "MaleIdle" };
+            poses.femaleIdleAnimationController = new RuntimeAnimatorController { name = "FemaleIdle" };
 
             d.compileType = MyAvatarsControl.CompileType.Desktop;
             FillAll(d);
@@ -47,7 +56,21 @@ namespace Host
             d.EditMode_ZoomInButton.gameObject.AddComponent<ButtonTouchControl>();
             d.EditMode_ZoomOutButton.gameObject.AddComponent<ButtonTouchControl>();
             d.NewAvatar_ScrollRect.gameObject.AddComponent<ScrollRectControl>();
+            d.SaveParticles.AddComponent<ParticleSystem>();
             d.ThreeDCamera.gameObject.AddComponent<PostProcessingBehaviour>().profile = ScriptableObject.CreateInstance<PostProcessingProfile>();
+            // My Avatars' grid: its content in a scroll view's viewport; a tile (the prefab) has an edit button, a name and a delete button.
+            var view = new GameObject("MyAvatars.ScrollView", typeof(RectTransform)).transform;
+            view.SetParent(canvas, false);
+            var viewport = new GameObject("Viewport", typeof(RectTransform)).transform;
+            viewport.SetParent(view, false);
+            d.MyAvatars_ScrollRectContentObject.SetParent(viewport, false);
+            foreach (var part in new[] { "Edit_Button_Button", "Name", "DeleteButton" })
+            {
+                var go = new GameObject(part, typeof(RectTransform));
+                go.transform.SetParent(d.MyAvatarsPrefab.transform, false);
+                if (part == "Name") go.AddComponent<Text>();
+                else { go.AddComponent<Image>(); go.AddComponent<Button>(); go.AddComponent<ButtonTouchControl>(); }
+            }
             DesktopUIControl.OnAppStateChanged += DesktopStateChanged;
         }
 

@@ -7,11 +7,11 @@ using UnityEngine.StandIn;
 namespace Host
 {
     /// <summary>
-    /// The start: `dotnet run --project host [-- --data FOLDER --frames N --desktop]`. Builds the app's scene
-    /// (AppScene; with --desktop the older desktop flow's, host/DesktopScene.cs) in FOLDER (default: a
-    /// fresh temporary folder) and runs the player loop, printing the
-    /// app's state changes and log, until N frames have run, standard input closes or Ctrl+C; then
-    /// the app quits and the web stand-in stops.
+    /// The start: `dotnet run --project host [-- --data FOLDER --frames N --desktop]`. Builds the app's
+    /// scene (AppScene; with --desktop the older desktop flow's, host/DesktopScene.cs) in FOLDER (default:
+    /// a fresh temporary folder) and runs the player loop, printing the app's state changes and log,
+    /// until N frames have run, standard input closes or Ctrl+C; then the app quits and the web
+    /// stand-in stops.
     /// </summary>
     public static class Program
     {

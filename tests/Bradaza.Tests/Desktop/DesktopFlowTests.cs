@@ -1,25 +1,18 @@
 using System;
-using System.Collections.Generic;
-using System.Reflection;
-using Bradaza;
+using Bradaza.Asset;
 using BradazaImplementationFramework;
 using Host;
-using UnityEngine;
 using UnityEngine.StandIn;
-using UnityEngine.UI;
 using Xunit;
 using Xunit.Abstractions;
-using static Bradaza.Tests.Purchases.StoreApp;
 using DesktopState = BradazaImplementationFramework.BradazaImplementationDesktopUIControl.AppState;
 
 namespace Bradaza.Tests.Desktop
 {
-    // Issue 18, job 39: the older desktop controller (BradazaImplementationDesktopUIControl) on the
-    // started program (core, servers), its 151 fields filled as its scene would hold them. Its code
-    // goes splash -> login -> content install: the splash button opens the login panel, a wrong
-    // password is refused with the error panel, the right one stores the e-mail and moves on to
-    // ContentInstall. There it stays: nothing in the tree starts its sync (OnDataStoreUpdated and
-    // OnWebContentFetchProgress have no raiser), so My Avatars / New Avatar / edit are not reached.
+    // The older desktop controller (BradazaImplementationDesktopUIControl) in its own scene (the host's
+    // --desktop), driven by the host's typed commands: a new account signs up and signs in, the content
+    // install (the closet's free items, then morphs and poses) ends on New Avatar with the app's base
+    // figures, and picking the female one opens the edit mode with a new avatar on the female figure.
     [Collection("Unity engine")]
     public class DesktopFlowTests
     {
@@ -27,74 +20,28 @@ namespace Bradaza.Tests.Desktop
 
         public DesktopFlowTests(ITestOutputHelper output) { this.output = output; }
 
-        /// <summary>Gives every unset public object field of c an object of its type (lists and arrays empty).</summary>
-        static T FillAll<T>(T c) where T : Component
-        {
-            foreach (var f in c.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly))
-            {
-                var t = f.FieldType;
-                if (f.GetValue(c) is UnityEngine.Object o && o != null) continue;
-                if (t.IsArray && typeof(UnityEngine.Object).IsAssignableFrom(t.GetElementType())) { f.SetValue(c, Array.CreateInstance(t.GetElementType(), 0)); continue; }
-                if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) { f.SetValue(c, Activator.CreateInstance(t)); continue; }
-                if (t != typeof(GameObject) && (!typeof(Component).IsAssignableFrom(t) || t.IsAbstract)) continue;
-                var go = new GameObject(c.name + "." + f.Name, typeof(RectTransform));
-                f.SetValue(c, t == typeof(GameObject) ? go : typeof(Transform).IsAssignableFrom(t) ? go.transform : (object)go.AddComponent(t));
-            }
-            return c;
-        }
-
         [Fact]
-        public void Desktop_SplashLogin_RefusesAWrongPassword_ThenGoesToContentInstall()
+        public void Desktop_SignUpSignIn_ContentInstall_NewAvatarOnTheFemaleFigure()
         {
             Engine.LogToConsole = false;
-            var scene = AppScene.Load(null, line => output.WriteLine(line));
+            var scene = AppScene.LoadDesktop(null, line => output.WriteLine(line));
             try
             {
-                Assert.True(scene.RunUntil(() => scene.InEditScreen, 3000), "program not started: " + string.Join(", ", scene.StateChanges));
+                Assert.True(scene.RunUntil(() => scene.Desktop.CurrentAppState == DesktopState.Splash, 1000), "no splash");
                 var email = "desk-" + Guid.NewGuid().ToString("N").Substring(0, 8) + "@users.example";
-                Auth.AuthError? made = null;
-                BradazaAppManager.CreateAccount(email, "desk", "right-pass", e => made = e);
-                Assert.True(scene.RunUntil(() => made != null, 500));
+                Assert.Equal("Login", DesktopCommands.Do(scene, "splash"));
+                Assert.Equal("CreateAccount, result panel: Success", DesktopCommands.Do(scene, $"signup {email} desk right-pass"));
+                Assert.Equal("Login", DesktopCommands.Do(scene, "ok"));
+                Assert.Equal("NewAvatar, base figures: 1 Male (VRChat), 2 Male, 3 Female (VRChat), 4 Female",
+                    DesktopCommands.Do(scene, $"login {email} right-pass"));
 
-                // The desktop scene: its orbit camera and the controller (at quality 5, as its Awake leaves it, so no reload).
-                QualitySettings.SetQualityLevel(5, true);
-                var orbit = FillAll(new GameObject("UNO_CameraOrbit").AddComponent<UNO_CameraOrbit>());
-                var go = new GameObject("DesktopUIControl");
-                go.SetActive(false);
-                var desktop = FillAll(go.AddComponent<BradazaImplementationDesktopUIControl>());
-                desktop.compileType = MyAvatarsControl.CompileType.Desktop;
-                desktop.EditMode_ZoomInButton = desktop.EditMode_ZoomOutButton = null;
-                desktop.NewAvatar_ScrollRect.gameObject.AddComponent<ScrollRectControl>();
-                desktop.ThreeDCamera.gameObject.AddComponent<UnityEngine.PostProcessing.PostProcessingBehaviour>().profile =
-                    ScriptableObject.CreateInstance<UnityEngine.PostProcessing.PostProcessingProfile>();
-                var states = new List<string>();
-                BradazaImplementationDesktopUIControl.AppStateChanged listener = (now, before) => states.Add(before + " -> " + now);
-                BradazaImplementationDesktopUIControl.OnAppStateChanged += listener;
-                go.SetActive(true);
-                scene.RunUntil(() => false, 3);
-                Assert.Equal(DesktopState.Splash, desktop.CurrentAppState);
-
-                desktop.SplashScreenPanel.PanelOn();
-                Click(desktop.SplashScreenButton);
-                Assert.Equal(DesktopState.Login, desktop.CurrentAppState);
-
-                desktop.Login_UsernameInput.text = email;
-                desktop.Login_PasswordInput.text = "wrong-pass";
-                Click(desktop.Login_SubmitCredentialsButton);
-                Assert.True(scene.RunUntil(() => desktop.NetworkDataPanel_DisplayText.text != "", 500), "no answer to the login");
-                Assert.Equal(AppLocalizationManager.LocalContainer.Error, desktop.NetworkDataPanel_DisplayText.text);
-                Assert.Equal(DesktopState.Login, desktop.CurrentAppState);
-                Assert.False(desktop.NoClickPanel.activeSelf);
-
-                desktop.Login_PasswordInput.text = "right-pass";
-                Click(desktop.Login_SubmitCredentialsButton);
-                Assert.True(scene.RunUntil(() => desktop.CurrentAppState == DesktopState.ContentInstall, 500), "login not accepted");
-                Assert.Equal(email, PlayerPrefs.GetString("SavedEmail"));
-                Assert.Equal("", desktop.Login_PasswordInput.text);
-                scene.RunUntil(() => false, 100);
-                Assert.Equal(DesktopState.ContentInstall, desktop.CurrentAppState);
-                Assert.Equal(new[] { "Unknown -> Splash", "Splash -> Login", "Login -> ContentInstall" }, states);
-                BradazaImplementationDesktopUIControl.OnAppStateChanged -= listener;
+                var screen = DesktopCommands.Do(scene, "pick 4");
+                var avatar = BradazaAppManager.GetCurrentAvatarItem();
+                Assert.Equal($"EditAvatar, avatar \"New Avatar\" {avatar.BradazaGuid} with figure \"Female Figure\"", screen);
+                Assert.DoesNotContain(avatar.BradazaGuid, BradazaAppManager.GetAppAvatarGuids());
+                Assert.Equal(PlaceholderContent.FemaleFigure, avatar.GetComponentInChildren<FigureItem>().BradazaGuid);
+                Assert.Equal(new[] { "Unknown -> Splash", "Splash -> Login", "Login -> CreateAccount", "CreateAccount -> Login",
+                    "Login -> ContentInstall", "ContentInstall -> NewAvatar", "NewAvatar -> EditAvatar" }, scene.StateChanges);
             }
             finally
             {
