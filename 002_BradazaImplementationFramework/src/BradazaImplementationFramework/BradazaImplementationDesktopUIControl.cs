@@ -892,7 +892,7 @@ public class BradazaImplementationDesktopUIControl : MonoBehaviour
         Auth.SetApp(remote.appId, remote.secret).OnJobFinally += (_) => Dispatcher.InvokeAsync(() =>
             AppLocalizationManager.FetchLanguageContainersFromWeb(ok => { if (ok) CurrentAppState = AppState.Splash; }));
 
-        // The camera's starting height is recorded after the first state is set, in Start.
+        // The camera's starting height is recorded in Start.
         realOrignalCameraStartY = ThreeDCamera.position.y;
 
     }
