@@ -539,6 +539,7 @@ public class BradazaImplementationDesktopUIControl : MonoBehaviour
         {
             EditMode_ExportButton.onClick.AddListener(this.EditMode_ExportButtonClicked);
         }
+        DesktopExportView.OnExportDone += RPOExportControl_OnExportDone;
 
         if (EditMode_AutoSpinToggle != null)
         {
@@ -646,6 +647,7 @@ public class BradazaImplementationDesktopUIControl : MonoBehaviour
             ShareCaptureButton.onClick.AddListener(this.SharePanelCaptureButtonPushed);
             ShareToggleAnimationsButton.onClick.AddListener(this.SharePanelAnimationButtonPushed);
             ShareToggleBackgroundButton.onClick.AddListener(this.SharePanelBackgroundButtonPushed);
+            ShareToggleForegroundButton.onClick.AddListener(this.SharePanelForegroundButtonPushed);
 
             ShareControl.OnShareStatusChanged += this.ShareControl_OnShareStatusChanged;
         }
@@ -714,6 +716,7 @@ public class BradazaImplementationDesktopUIControl : MonoBehaviour
         {
             EditMode_ExportButton.onClick.RemoveListener(this.EditMode_ExportButtonClicked);
         }
+        DesktopExportView.OnExportDone -= RPOExportControl_OnExportDone;
         if (EditMode_AutoSpinToggle != null)
         {
             EditMode_AutoSpinToggle.onValueChanged.RemoveListener(this.EditMode_AutoSpinToggleClicked);
@@ -819,6 +822,7 @@ public class BradazaImplementationDesktopUIControl : MonoBehaviour
             ShareCaptureButton.onClick.RemoveListener(this.SharePanelCaptureButtonPushed);
             ShareToggleAnimationsButton.onClick.RemoveListener(this.SharePanelAnimationButtonPushed);
             ShareToggleBackgroundButton.onClick.RemoveListener(this.SharePanelBackgroundButtonPushed);
+            ShareToggleForegroundButton.onClick.RemoveListener(this.SharePanelForegroundButtonPushed);
             ShareControl.OnShareStatusChanged -= this.ShareControl_OnShareStatusChanged;
         }
 

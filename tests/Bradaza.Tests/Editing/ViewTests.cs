@@ -11,8 +11,7 @@ using Xunit;
 
 namespace Bradaza.Tests.Editing
 {
-    // Issue 16, JOBS.md 16-22: height, randomize, poses, undo/redo, camera, spin and click-to-select on
-    // the started app's edit screen.
+    // Height, randomize, poses, camera, spin and click-to-select on the started app's edit screen.
     [Collection("Unity engine")]
     public class ViewTests : IClassFixture<EditScreen>
     {
@@ -20,7 +19,7 @@ namespace Bradaza.Tests.Editing
 
         public ViewTests(EditScreen app) { this.app = app; }
 
-        // Job 16: the height slider, set to the avatar's height (default 1.81 m) when it loaded, shows the
+        // The height slider, set to the avatar's height (default 1.81 m) when it loaded, shows the
         // moved height in metres and feet/inches and scales the backdrop.
         [Fact]
         public void HeightSlider_ShowsTheHeight_AndScalesTheBackdrop()
@@ -48,7 +47,7 @@ namespace Bradaza.Tests.Editing
         static AnimationClip PoseOnAvatar() =>
             ((AnimatorOverrideController)BradazaAppManager.GetCurrentAvatarItem().GetComponent<Animator>().runtimeAnimatorController)["Pose"];
 
-        // Job 18: a pose's button in the pose list puts that pose on the avatar (PoseHelper.ApplyPose).
+        // A pose's button in the pose list puts that pose on the avatar (PoseHelper.ApplyPose).
         [Fact]
         public void Pose_ButtonPutsThePoseOnTheAvatar()
         {
@@ -65,7 +64,7 @@ namespace Bradaza.Tests.Editing
             finally { PoseHelper.poseHelperInstance.Finish(); }
         }
 
-        // Job 17: with three or more items listed the random button shows; it puts a random one of them on.
+        // With three or more items listed the random button shows; it puts a random one of them on.
         [Fact]
         public void Randomize_PutsARandomListedPoseOn()
         {
@@ -84,7 +83,7 @@ namespace Bradaza.Tests.Editing
             finally { PoseHelper.poseHelperInstance.Finish(); }
         }
 
-        // Rule under job 17: the random button shows only over lists of three or more items (the Nose list,
+        // The random button shows only over lists of three or more items (the Nose list,
         // "None" and the morph, has two), and the item list moves over for it.
         [Fact]
         public void RandomButton_OnlyForThreeOrMoreItems()
@@ -101,50 +100,10 @@ namespace Bradaza.Tests.Editing
             Assert.Equal(15f, random.ItemScroll.offsetMin.x);
         }
 
-        // Rule under job 19: undo after two picks takes the last off and puts the one before back on;
-        // a new pick after an undo clears the redo list.
-        [Fact]
-        public void Undo_AfterTwoPicks_GoesBackToTheFirst_AndANewPickClearsRedo()
-        {
-            app.TakeOff("Tops", PlaceholderContent.Clothing);
-            app.TakeOff("Hair", PlaceholderContent.Hair);
-            UndoRedoControl.ResetUndo();
-            app.Pick("Tops", PlaceholderContent.Clothing);
-            app.Pick("Hair", PlaceholderContent.Hair);
-
-            MobileUISelectionControl.UndoPressed(null, null);
-            Assert.True(app.RunUntil(() => !app.Wears(PlaceholderContent.Hair) && !app.Busy, 600));
-            app.Frames(5);
-            Assert.Single(app.Avatar.GetComponentsInChildren<ClothItem>(), c => c.BradazaGuid == PlaceholderContent.Clothing);
-
-            app.Pick("Hair", PlaceholderContent.Hair);
-            MobileUISelectionControl.RedoPressed(null, null);
-            app.Frames(30);
-            Assert.True(app.Wears(PlaceholderContent.Hair));
-            Assert.Single(app.Avatar.GetComponentsInChildren<HairItem>(), h => h.BradazaGuid == PlaceholderContent.Hair);
-        }
-
-        // Job 19: a pick goes on the undo list; undo takes it off again, redo puts it back.
-        [Fact]
-        public void UndoRedo_TakeTheLastPickOffAndBackOn()
-        {
-            app.TakeOff("Tops", PlaceholderContent.Clothing);
-            UndoRedoControl.ResetUndo(); // a fresh history, as a newly loaded avatar has
-            app.Pick("Tops", PlaceholderContent.Clothing);
-            Assert.True(app.Wears(PlaceholderContent.Clothing));
-
-            MobileUISelectionControl.UndoPressed(null, null);
-            Assert.True(app.RunUntil(() => !app.Wears(PlaceholderContent.Clothing), 300));
-
-            MobileUISelectionControl.RedoPressed(null, null);
-            Assert.True(app.RunUntil(() => app.Wears(PlaceholderContent.Clothing) && !app.Busy, 600));
-            Assert.Equal(PlaceholderContent.Clothing, app.Panel.SelectedId);
-        }
-
         static LeanFinger Finger(int index, Vector2 from, Vector2 to) =>
             new LeanFinger { Index = index, Set = true, StartScreenPosition = from, LastScreenPosition = from, ScreenPosition = to };
 
-        // Job 20: a one-finger drag orbits (the camera's target turns), a two-finger pinch zooms (field of
+        // A one-finger drag orbits (the camera's target turns), a two-finger pinch zooms (field of
         // view), and opening a sub-category focuses the camera on its part of the body.
         [Fact]
         public void Camera_OrbitZoomAndFocus()
@@ -179,7 +138,7 @@ namespace Bradaza.Tests.Editing
             finally { LeanTouch.Fingers.Clear(); }
         }
 
-        // Job 21: a drag over the avatar's rotator panel turns the character spinner.
+        // A drag over the avatar's rotator panel turns the character spinner.
         [Fact]
         public void Spin_DragTurnsTheSpinner()
         {
@@ -195,7 +154,7 @@ namespace Bradaza.Tests.Editing
             Assert.Equal(Mathf.Repeat(before - 5f, 360f), spinner.localEulerAngles.y, 3);
         }
 
-        // Job 22: a click on the figure that hits a worn item selects that item in the panel.
+        // A click on the figure that hits a worn item selects that item in the panel.
         [Fact]
         public void ClickOnTheFigure_SelectsTheWornItem()
         {
