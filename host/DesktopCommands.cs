@@ -91,7 +91,7 @@ namespace Host
                     Click(d.DeleteDialogConfirmButton);
                     break;
                 default:
-                    return "unknown command";
+                    return DesktopEditCommands.Do(scene, d, command, args) ?? "unknown command";
             }
             scene.RunUntil(answered, 3000);
             return Screen(d);

@@ -49,6 +49,7 @@ namespace Host
             d.NewAvatar_ScrollRect.gameObject.AddComponent<ScrollRectControl>();
             d.ThreeDCamera.gameObject.AddComponent<PostProcessingBehaviour>().profile = ScriptableObject.CreateInstance<PostProcessingProfile>();
             DesktopUIControl.OnAppStateChanged += DesktopStateChanged;
+            CreateDesktopEditObjects(d);
         }
 
         void DesktopStateChanged(DesktopUIControl.AppState current, DesktopUIControl.AppState previous)

@@ -1556,6 +1556,8 @@ public class BradazaImplementationDesktopUIControl : MonoBehaviour
             Avatar.transform.SetParent(AvatarSpinner.transform, false);
 
             BradazaAppManager.SetCurrentAvatarItem(Avatar);
+            // The save's thumbnail frames the head of the camera manager's avatar.
+            VRSingleton<CameraManager>.Instance.SetCurrentAvatar(Avatar);
             // When the state is already EditAvatar, the setter would skip setup. In that case the
             // no-click panel raised above has to be lowered here, or input stays blocked.
             if (CurrentAppState != AppState.EditAvatar)
