@@ -17,7 +17,6 @@ namespace Host
     ///   wear GUID    puts an item on, or takes it off (FigureCheck.UpdateFigureWithItem)
     ///   save         Send to VRChat: capture, the first unused slot, send (saves, then uploads)
     ///   load [GUID]  the settings' profile tab, that avatar's slot (default: the one saved last)
-    ///   export       the export screen (OBJ of the avatar)
     ///   items        the items on the avatar
     /// </summary>
     public static class Commands
@@ -97,15 +96,6 @@ namespace Host
                     scene.RunUntil(() => Avatar != null && Avatar != before && !profile.LoadingObject.activeSelf, 1500);
                     Click(Find<SettingsSide>().ExitButton);
                     return "loaded " + Avatar.BradazaGuid + " \"" + Avatar.BradazaName + "\"; items: " + Items();
-                }
-                case "export":
-                {
-                    var export = Find<DesktopExportView>();
-                    scene.StateControl.CurrentAppState = AppStateControl.AppState.Export;
-                    scene.RunUntil(() => scene.StateControl.CurrentAppState == AppStateControl.AppState.EditAvatar, 100);
-                    var lines = File.ReadAllLines(export.LastExportPath);
-                    return "exported " + export.LastExportPath + " (" + new FileInfo(export.LastExportPath).Length + " bytes, "
-                        + lines.Count(l => l.StartsWith("v ")) + " vertices, " + lines.Count(l => l.StartsWith("f ")) + " faces)";
                 }
                 case "items":
                     return Items();

@@ -19,6 +19,7 @@ namespace Host
     ///   pick N                      New Avatar: drags the base-figure list to the Nth figure, the select button
     ///   new                         My Avatars' New Avatar button
     ///   delete N                    My Avatars: the Nth avatar's delete button, then the dialog's confirm
+    /// and the edit mode's commands (DesktopEditCommands).
     /// </summary>
     public static class DesktopCommands
     {
@@ -95,7 +96,7 @@ namespace Host
                     Click(d.DeleteDialogConfirmButton);
                     break;
                 default:
-                    return DesktopEditCommands.Do(scene, d, command, args) ?? "unknown command";
+                    return DesktopEditCommands.Do(scene, d, words[0], args) ?? "unknown command";
             }
             scene.RunUntil(answered, 3000);
             return Screen(d, result);
