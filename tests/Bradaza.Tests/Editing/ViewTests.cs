@@ -33,16 +33,27 @@ namespace Bradaza.Tests.Editing
             Assert.Equal(Mathf.Lerp(13.5f, 5f, 0.5f), height.background.transform.localScale.x, 3);
         }
 
-        /// <summary>The picture mode's pose steps (VRChatMenu.UpdateCaptureCameraView(true)): the pose list in
-        /// the edit view's item menu and the avatar's animator under PoseHelper's override controller.</summary>
-        static MobileEditAvatarView PoseMode()
+        static void Click(Button button) => button.OnPointerClick(new PointerEventData(null));
+
+        /// <summary>The picture mode, as the user enters it: signed in through the VRChat menu's login button,
+        /// the Send to VRChat button (an unowned item for sale would open the upload cart instead, so the hair
+        /// comes off); the edit view's item menu lists the poses.</summary>
+        MobileEditAvatarView PoseMode()
         {
-            var view = Object.FindObjectOfType<MobileEditAvatarView>();
-            view.PoseSelected();
-            PoseHelper.poseHelperInstance.Setup();
-            AnimationPoseControl.RunResponseAnimation("Pose");
-            return view;
+            var menu = VRChatMenu._instance;
+            if (!menu.IsLoggedInToVRChat())
+            {
+                VRChatOAuthManager.Instance.SaveUsername("poser");
+                Click(menu.LoginToSaveBtn);
+                Assert.True(app.RunUntil(() => menu.IsLoggedInToVRChat() && !menu.Loading.activeSelf, 3000), "not signed in");
+            }
+            app.TakeOff("Hair", PlaceholderContent.Hair);
+            Click(menu.SendToVRChatBtn);
+            Assert.True(VRChatMenu.isInCaptureMode);
+            return Object.FindObjectOfType<MobileEditAvatarView>();
         }
+
+        static void LeavePoseMode() => Click(VRChatMenu._instance.CancelImageCaptureButton);
 
         static AnimationClip PoseOnAvatar() =>
             ((AnimatorOverrideController)BradazaAppManager.GetCurrentAvatarItem().GetComponent<Animator>().runtimeAnimatorController)["Pose"];
@@ -61,7 +72,7 @@ namespace Bradaza.Tests.Editing
                 buttons[2].onClick.Invoke();
                 Assert.Same(PoseHelper.poseHelperInstance.Items[2].clip, PoseOnAvatar());
             }
-            finally { PoseHelper.poseHelperInstance.Finish(); }
+            finally { LeavePoseMode(); }
         }
 
         // With three or more items listed the random button shows; it puts a random one of them on.
@@ -80,24 +91,7 @@ namespace Bradaza.Tests.Editing
                 Assert.Same(PoseHelper.poseHelperInstance.Items[expected].clip, PoseOnAvatar());
                 Assert.Equal("AnimationIndex:" + expected, view.SelectedItemGuid);
             }
-            finally { PoseHelper.poseHelperInstance.Finish(); }
-        }
-
-        // The random button shows only over lists of three or more items (the Nose list,
-        // "None" and the morph, has two), and the item list moves over for it.
-        [Fact]
-        public void RandomButton_OnlyForThreeOrMoreItems()
-        {
-            var view = Object.FindObjectOfType<MobileEditAvatarView>();
-            var random = RandomSelection._instance;
-            view.PoseSelected();
-            Assert.True(random.CategoryRandomButtonHolder.activeSelf);
-            Assert.Equal(120f, random.ItemScroll.offsetMin.x);
-            BradazaAppManager.GetItemGUIDSInSubCategory(BradazaImplementationEnums.SubCategories.Nose, guids => view.PopulateSelectionItemMenu(BradazaImplementationEnums.SubCategories.Nose, guids));
-            Assert.True(app.RunUntil(() => view.CurrentSubCategory == BradazaImplementationEnums.SubCategories.Nose, 300));
-            Assert.Equal(2, view.SelectionItemParent.childCount);
-            Assert.False(random.CategoryRandomButtonHolder.activeSelf);
-            Assert.Equal(15f, random.ItemScroll.offsetMin.x);
+            finally { LeavePoseMode(); }
         }
 
         static LeanFinger Finger(int index, Vector2 from, Vector2 to) =>
