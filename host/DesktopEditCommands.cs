@@ -53,7 +53,8 @@ namespace Host
                 case "card":
                     Click(d.EditMode_SelectionItemPanel.transform.Find(args[0]).GetComponent<Button>());
                     scene.RunUntil(changed, 600);
-                    break;
+                    scene.RunUntil(() => false, 20);
+                    return "items: " + Items() + "; undo " + On(d.EditMode_UndoButton) + ", redo " + On(d.EditMode_RedoButton) + "; reaction triggers on the avatar's Animator: " + Reactions();
                 case "undo":
                 case "redo":
                     Click(command == "undo" ? d.EditMode_UndoButton : d.EditMode_RedoButton);
@@ -96,7 +97,8 @@ namespace Host
                     var guid = Avatar?.BradazaGuid;
                     Click(command == "save" ? d.SavePanel_Save : d.SavePanel_DontSave);
                     scene.RunUntil(() => d.CurrentAppState != DesktopUIControl.AppState.EditAvatar && !d.NoClickPanel.activeSelf, 3000);
-                    return d.CurrentAppState + "; avatar " + guid + " on the server: " + OnServer(scene, guid);
+                    return d.CurrentAppState + ", my avatars: " + string.Join(", ", d.MyAvatars_ScrollRectContentObject.GetComponentsInChildren<Text>()
+                        .Where(t => t.name == "Name").Select(t => t.text)) + "; avatar " + guid + " on the server: " + OnServer(scene, guid);
                 case "export":
                     Click(d.EditMode_ExportButton);
                     var export = d.ExportControl.GetComponent<DesktopExportView>();
@@ -110,7 +112,18 @@ namespace Host
                     return null;
             }
             scene.RunUntil(() => false, 5);
-            return "items: " + Items() + "; undo " + (d.EditMode_UndoButton.interactable ? "on" : "off") + ", redo " + (d.EditMode_RedoButton.interactable ? "on" : "off");
+            return "items: " + Items() + "; undo " + On(d.EditMode_UndoButton) + ", redo " + On(d.EditMode_RedoButton);
+        }
+
+        static string On(Button b) => b.interactable ? "on" : "off";
+
+        /// <summary>The reaction triggers set on the avatar's Animator so far (the stand-in keeps them).</summary>
+        static string Reactions()
+        {
+            var set = (System.Collections.Generic.HashSet<int>)typeof(Animator).GetField("m_Triggers",
+                System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(Avatar.GetComponent<Animator>());
+            var names = new[] { "Headwear", "Top", "Armwear", "Bottom", "Footwear" }.Where(n => set.Contains(Animator.StringToHash(n)));
+            return names.Any() ? string.Join(", ", names) : "none";
         }
 
         static string Share(DesktopUIControl d)
@@ -120,12 +133,13 @@ namespace Host
                 + (BackgroundForegroundCTRL.Foregrounds.FirstOrDefault(f => f.activeSelf)?.name ?? "none");
         }
 
-        static bool OnServer(AppScene scene, string guid)
+        /// <summary>How the server's list of the account's avatars (fetched again) names the avatar.</summary>
+        static string OnServer(AppScene scene, string guid)
         {
             bool done = false;
             BradazaAppManager.GetAvatarLists((p, ok) => done = ok, true);
             scene.RunUntil(() => done, 500);
-            return guid != null && BradazaAppManager.GetUserAvatars().ContainsKey(guid);
+            return guid != null && BradazaAppManager.GetUserAvatars().TryGetValue(guid, out var entry) ? "\"" + entry.Name + "\"" : "not listed";
         }
     }
 }
