@@ -46,8 +46,9 @@ namespace Host
                     scene.RunUntil(() => false, 2);
                     return "sub-categories: " + Buttons(d.EditMode_SubCategoryNameScrollContentObject.transform);
                 case "sub":
+                    var shown = Buttons(d.EditMode_SelectionItemPanel.transform);
                     Click(d.EditMode_SubCategoryNameScrollContentObject.transform.Find(args[0]).GetComponent<Button>());
-                    scene.RunUntil(() => d.EditMode_SelectionItemPanel.transform.childCount > 0, 300);
+                    scene.RunUntil(() => Buttons(d.EditMode_SelectionItemPanel.transform) != shown, 300);
                     scene.RunUntil(() => false, 2);
                     return "cards: " + Buttons(d.EditMode_SelectionItemPanel.transform);
                 case "card":
