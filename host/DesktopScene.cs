@@ -72,6 +72,7 @@ namespace Host
                 else { go.AddComponent<Image>(); go.AddComponent<Button>(); go.AddComponent<ButtonTouchControl>(); }
             }
             DesktopUIControl.OnAppStateChanged += DesktopStateChanged;
+            CreateDesktopEditObjects(d);
         }
 
         void DesktopStateChanged(DesktopUIControl.AppState current, DesktopUIControl.AppState previous)

@@ -542,6 +542,7 @@ public class BradazaImplementationDesktopUIControl : MonoBehaviour
         {
             EditMode_ExportButton.onClick.AddListener(this.EditMode_ExportButtonClicked);
         }
+        DesktopExportView.OnExportDone += RPOExportControl_OnExportDone;
 
         if (EditMode_AutoSpinToggle != null)
         {
@@ -649,6 +650,7 @@ public class BradazaImplementationDesktopUIControl : MonoBehaviour
             ShareCaptureButton.onClick.AddListener(this.SharePanelCaptureButtonPushed);
             ShareToggleAnimationsButton.onClick.AddListener(this.SharePanelAnimationButtonPushed);
             ShareToggleBackgroundButton.onClick.AddListener(this.SharePanelBackgroundButtonPushed);
+            ShareToggleForegroundButton.onClick.AddListener(this.SharePanelForegroundButtonPushed);
 
             ShareControl.OnShareStatusChanged += this.ShareControl_OnShareStatusChanged;
         }
@@ -717,6 +719,7 @@ public class BradazaImplementationDesktopUIControl : MonoBehaviour
         {
             EditMode_ExportButton.onClick.RemoveListener(this.EditMode_ExportButtonClicked);
         }
+        DesktopExportView.OnExportDone -= RPOExportControl_OnExportDone;
         if (EditMode_AutoSpinToggle != null)
         {
             EditMode_AutoSpinToggle.onValueChanged.RemoveListener(this.EditMode_AutoSpinToggleClicked);
@@ -822,6 +825,7 @@ public class BradazaImplementationDesktopUIControl : MonoBehaviour
             ShareCaptureButton.onClick.RemoveListener(this.SharePanelCaptureButtonPushed);
             ShareToggleAnimationsButton.onClick.RemoveListener(this.SharePanelAnimationButtonPushed);
             ShareToggleBackgroundButton.onClick.RemoveListener(this.SharePanelBackgroundButtonPushed);
+            ShareToggleForegroundButton.onClick.RemoveListener(this.SharePanelForegroundButtonPushed);
             ShareControl.OnShareStatusChanged -= this.ShareControl_OnShareStatusChanged;
         }
 
@@ -1552,6 +1556,8 @@ public class BradazaImplementationDesktopUIControl : MonoBehaviour
             Avatar.transform.SetParent(AvatarSpinner.transform, false);
 
             BradazaAppManager.SetCurrentAvatarItem(Avatar);
+            // The save's thumbnail frames the head of the camera manager's avatar.
+            VRSingleton<CameraManager>.Instance.SetCurrentAvatar(Avatar);
             // When the state is already EditAvatar, the setter would skip setup. In that case the
             // no-click panel raised above has to be lowered here, or input stays blocked.
             if (CurrentAppState != AppState.EditAvatar)

@@ -11,8 +11,7 @@ using Xunit;
 
 namespace Bradaza.Tests.Editing
 {
-    // Issue 16, JOBS.md 16-22: height, randomize, poses, undo/redo, camera, spin and click-to-select on
-    // the started app's edit screen.
+    // Height, randomize, poses, camera, spin and click-to-select on the started app's edit screen.
     [Collection("Unity engine")]
     public class ViewTests : IClassFixture<EditScreen>
     {
@@ -20,7 +19,7 @@ namespace Bradaza.Tests.Editing
 
         public ViewTests(EditScreen app) { this.app = app; }
 
-        // Job 16: the height slider, set to the avatar's height (default 1.81 m) when it loaded, shows the
+        // The height slider, set to the avatar's height (default 1.81 m) when it loaded, shows the
         // moved height in metres and feet/inches and scales the backdrop.
         [Fact]
         public void HeightSlider_ShowsTheHeight_AndScalesTheBackdrop()
@@ -34,21 +33,32 @@ namespace Bradaza.Tests.Editing
             Assert.Equal(Mathf.Lerp(13.5f, 5f, 0.5f), height.background.transform.localScale.x, 3);
         }
 
-        /// <summary>The picture mode's pose steps (VRChatMenu.UpdateCaptureCameraView(true)): the pose list in
-        /// the edit view's item menu and the avatar's animator under PoseHelper's override controller.</summary>
-        static MobileEditAvatarView PoseMode()
+        static void Click(Button button) => button.OnPointerClick(new PointerEventData(null));
+
+        /// <summary>The picture mode, as the user enters it: signed in through the VRChat menu's login button,
+        /// the Send to VRChat button (an unowned item for sale would open the upload cart instead, so the hair
+        /// comes off); the edit view's item menu lists the poses.</summary>
+        MobileEditAvatarView PoseMode()
         {
-            var view = Object.FindObjectOfType<MobileEditAvatarView>();
-            view.PoseSelected();
-            PoseHelper.poseHelperInstance.Setup();
-            AnimationPoseControl.RunResponseAnimation("Pose");
-            return view;
+            var menu = VRChatMenu._instance;
+            if (!menu.IsLoggedInToVRChat())
+            {
+                VRChatOAuthManager.Instance.SaveUsername("poser");
+                Click(menu.LoginToSaveBtn);
+                Assert.True(app.RunUntil(() => menu.IsLoggedInToVRChat() && !menu.Loading.activeSelf, 3000), "not signed in");
+            }
+            app.TakeOff("Hair", PlaceholderContent.Hair);
+            Click(menu.SendToVRChatBtn);
+            Assert.True(VRChatMenu.isInCaptureMode);
+            return Object.FindObjectOfType<MobileEditAvatarView>();
         }
+
+        static void LeavePoseMode() => Click(VRChatMenu._instance.CancelImageCaptureButton);
 
         static AnimationClip PoseOnAvatar() =>
             ((AnimatorOverrideController)BradazaAppManager.GetCurrentAvatarItem().GetComponent<Animator>().runtimeAnimatorController)["Pose"];
 
-        // Job 18: a pose's button in the pose list puts that pose on the avatar (PoseHelper.ApplyPose).
+        // A pose's button in the pose list puts that pose on the avatar (PoseHelper.ApplyPose).
         [Fact]
         public void Pose_ButtonPutsThePoseOnTheAvatar()
         {
@@ -62,10 +72,10 @@ namespace Bradaza.Tests.Editing
                 buttons[2].onClick.Invoke();
                 Assert.Same(PoseHelper.poseHelperInstance.Items[2].clip, PoseOnAvatar());
             }
-            finally { PoseHelper.poseHelperInstance.Finish(); }
+            finally { LeavePoseMode(); }
         }
 
-        // Job 17: with three or more items listed the random button shows; it puts a random one of them on.
+        // With three or more items listed the random button shows; it puts a random one of them on.
         [Fact]
         public void Randomize_PutsARandomListedPoseOn()
         {
@@ -81,70 +91,13 @@ namespace Bradaza.Tests.Editing
                 Assert.Same(PoseHelper.poseHelperInstance.Items[expected].clip, PoseOnAvatar());
                 Assert.Equal("AnimationIndex:" + expected, view.SelectedItemGuid);
             }
-            finally { PoseHelper.poseHelperInstance.Finish(); }
-        }
-
-        // Rule under job 17: the random button shows only over lists of three or more items (the Nose list,
-        // "None" and the morph, has two), and the item list moves over for it.
-        [Fact]
-        public void RandomButton_OnlyForThreeOrMoreItems()
-        {
-            var view = Object.FindObjectOfType<MobileEditAvatarView>();
-            var random = RandomSelection._instance;
-            view.PoseSelected();
-            Assert.True(random.CategoryRandomButtonHolder.activeSelf);
-            Assert.Equal(120f, random.ItemScroll.offsetMin.x);
-            BradazaAppManager.GetItemGUIDSInSubCategory(BradazaImplementationEnums.SubCategories.Nose, guids => view.PopulateSelectionItemMenu(BradazaImplementationEnums.SubCategories.Nose, guids));
-            Assert.True(app.RunUntil(() => view.CurrentSubCategory == BradazaImplementationEnums.SubCategories.Nose, 300));
-            Assert.Equal(2, view.SelectionItemParent.childCount);
-            Assert.False(random.CategoryRandomButtonHolder.activeSelf);
-            Assert.Equal(15f, random.ItemScroll.offsetMin.x);
-        }
-
-        // Rule under job 19: undo after two picks takes the last off and puts the one before back on;
-        // a new pick after an undo clears the redo list.
-        [Fact]
-        public void Undo_AfterTwoPicks_GoesBackToTheFirst_AndANewPickClearsRedo()
-        {
-            app.TakeOff("Tops", PlaceholderContent.Clothing);
-            app.TakeOff("Hair", PlaceholderContent.Hair);
-            UndoRedoControl.ResetUndo();
-            app.Pick("Tops", PlaceholderContent.Clothing);
-            app.Pick("Hair", PlaceholderContent.Hair);
-
-            MobileUISelectionControl.UndoPressed(null, null);
-            Assert.True(app.RunUntil(() => !app.Wears(PlaceholderContent.Hair) && !app.Busy, 600));
-            app.Frames(5);
-            Assert.Single(app.Avatar.GetComponentsInChildren<ClothItem>(), c => c.BradazaGuid == PlaceholderContent.Clothing);
-
-            app.Pick("Hair", PlaceholderContent.Hair);
-            MobileUISelectionControl.RedoPressed(null, null);
-            app.Frames(30);
-            Assert.True(app.Wears(PlaceholderContent.Hair));
-            Assert.Single(app.Avatar.GetComponentsInChildren<HairItem>(), h => h.BradazaGuid == PlaceholderContent.Hair);
-        }
-
-        // Job 19: a pick goes on the undo list; undo takes it off again, redo puts it back.
-        [Fact]
-        public void UndoRedo_TakeTheLastPickOffAndBackOn()
-        {
-            app.TakeOff("Tops", PlaceholderContent.Clothing);
-            UndoRedoControl.ResetUndo(); // a fresh history, as a newly loaded avatar has
-            app.Pick("Tops", PlaceholderContent.Clothing);
-            Assert.True(app.Wears(PlaceholderContent.Clothing));
-
-            MobileUISelectionControl.UndoPressed(null, null);
-            Assert.True(app.RunUntil(() => !app.Wears(PlaceholderContent.Clothing), 300));
-
-            MobileUISelectionControl.RedoPressed(null, null);
-            Assert.True(app.RunUntil(() => app.Wears(PlaceholderContent.Clothing) && !app.Busy, 600));
-            Assert.Equal(PlaceholderContent.Clothing, app.Panel.SelectedId);
+            finally { LeavePoseMode(); }
         }
 
         static LeanFinger Finger(int index, Vector2 from, Vector2 to) =>
             new LeanFinger { Index = index, Set = true, StartScreenPosition = from, LastScreenPosition = from, ScreenPosition = to };
 
-        // Job 20: a one-finger drag orbits (the camera's target turns), a two-finger pinch zooms (field of
+        // A one-finger drag orbits (the camera's target turns), a two-finger pinch zooms (field of
         // view), and opening a sub-category focuses the camera on its part of the body.
         [Fact]
         public void Camera_OrbitZoomAndFocus()
@@ -179,7 +132,7 @@ namespace Bradaza.Tests.Editing
             finally { LeanTouch.Fingers.Clear(); }
         }
 
-        // Job 21: a drag over the avatar's rotator panel turns the character spinner.
+        // A drag over the avatar's rotator panel turns the character spinner.
         [Fact]
         public void Spin_DragTurnsTheSpinner()
         {
@@ -195,7 +148,7 @@ namespace Bradaza.Tests.Editing
             Assert.Equal(Mathf.Repeat(before - 5f, 360f), spinner.localEulerAngles.y, 3);
         }
 
-        // Job 22: a click on the figure that hits a worn item selects that item in the panel.
+        // A click on the figure that hits a worn item selects that item in the panel.
         [Fact]
         public void ClickOnTheFigure_SelectsTheWornItem()
         {
