@@ -178,7 +178,7 @@ namespace Bradaza.Asset {
                   // Failed instead of throwing further.
                   result.container = (PrimitiveSchematicContainer)primitive;
                }
-               catch( Exception e ) {
+               catch( System.Exception e ) {
                   Debug.LogError( "Attempting to load a non-schematic: " + param.guid + " => " + primitive.primitiveType );
                   Debug.LogException( e );
                   loadError = Loader.LoadError.Failed;
@@ -188,7 +188,7 @@ namespace Bradaza.Asset {
 
                PostSchematicContainer( job );
             }
-            catch( Exception e ) {
+            catch( System.Exception e ) {
                Debug.LogException( e );
             }
          }

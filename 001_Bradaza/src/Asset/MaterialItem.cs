@@ -420,6 +420,7 @@ namespace Bradaza.Asset
 			mainThread = true;			
 			function = Execute;
 			result = new MaterialLoadResult(param.isVariation, param.guid);
+			Freeze();
 
 			if (param.container == null) {
 
@@ -436,14 +437,17 @@ namespace Bradaza.Asset
 						// Now fetch Textures
 						OnFetchTextures(materialFetchJob.id);
 				};
+				// A record not in the store ends the fetch aborted, and this frozen job with it.
+				materialFetchJob.OnJobAborted += (Job job) => {
+					loadError = Loader.LoadError.Failed;
+					CompleteWithFailure();
+				};
 			}
 			else {
 				result.container = param.container;
 				
 				OnFetchTextures(id);
 			}
-
-			Freeze();
 		}
 
 		Job textureFetchJob;

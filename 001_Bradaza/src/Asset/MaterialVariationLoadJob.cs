@@ -85,17 +85,22 @@ namespace Bradaza.Asset {
 
 	        fetchJob.OnJobFinally += job => {
 	            Debug.Log("Job back: " + job.wasSuccess);
-	            if (job.wasSuccess == false) {
+	            // A record not in the store ends the fetch aborted, so anything but success fails.
+	            if (job.wasSuccess != true) {
 		            Debug.LogError("Can't locate MaterialVariation: "+this.param.guid);
-		            Abort();
+		            loadError = Loader.LoadError.Failed;
+		            CompleteWithFailure();
+		            postFetchJob.Abort();
 	            } else {
 		            Debug.Log("Assigning");
 		            try {
 			            result.container = (PrimitiveMaterialVariationContainer)fetchJob.primitives[this.param.guid];
-		            } catch (Exception e) {
+		            } catch (System.Exception e) {
 			            Debug.LogException(e);
-			            // If the cast or lookup fails, postFetchJob stays frozen, so this job
-			            // never completes.
+			            // A record of another kind fails this job; postFetchJob is never run.
+			            loadError = Loader.LoadError.Failed;
+			            CompleteWithFailure();
+			            postFetchJob.Abort();
 			            return;
 		            }
 

@@ -405,10 +405,13 @@ namespace Bradaza.Asset
             this.param = param;
             this.mainThread = true;
             this.function = Execute;
+            // Frozen before the fetch, whose success handler thaws this job.
+            this.Freeze();
 
             RecordJob fetchJob = RecordFetcher.Fetch(param.guid, true, false, true, this.id);
 
-            fetchJob.OnJobFailed += j =>
+            // A record not in the store ends the fetch aborted (its request failed), not failed.
+            fetchJob.OnJobAborted += j =>
             {
                 loadError = Loader.LoadError.Failed;
                 this.CompleteWithFailure();
@@ -438,8 +441,6 @@ namespace Bradaza.Asset
                     Thaw(false);
                 }
             };
-
-            this.Freeze();
         }
 
         private Loader.LoadError loadError;
