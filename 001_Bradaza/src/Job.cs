@@ -1077,8 +1077,8 @@ namespace Bradaza
         public event JobDone OnJobDone
         {
             // The same late-subscribe rule applies to the other completion events. Once the job is
-            // DONE the handler is not stored; it runs once right away, on the thread the job asks
-            // for.
+            // DONE the handler is not stored; it runs once, after the job's events have fired, on
+            // the thread the job asks for.
             add
             {
                 if (value == null)
@@ -1200,10 +1200,20 @@ namespace Bradaza
         }
         /// <summary>
         /// Same routing as above, but the callback is wrapped so an exception in user code is
-        /// logged instead of breaking the queue or the caller.
+        /// logged instead of breaking the queue or the caller. A late handler of a DONE job whose
+        /// completion events are still firing (maybe on another thread) waits until they have
+        /// fired, so it never runs before a handler that was added ahead of it.
         /// </summary>
         private void EnqueueOrRun(JobEventTrigger callback, bool ? fireOnMain = null)
         {
+            lock (_lock)
+            {
+                if (_state == State.DONE && _currentEventStage != JobEventStage.Finished)
+                {
+                    _OnPostEventsFired += (job) => EnqueueOrRun(callback, fireOnMain);
+                    return;
+                }
+            }
             if (fireOnMain == null)
             {
                 fireOnMain = mainThread;

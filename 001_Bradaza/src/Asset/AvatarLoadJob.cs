@@ -276,7 +276,6 @@ namespace Bradaza.Asset
 
                 return true;
             };
-            MainQueue.Instance.Push( localThreadJob );
 
             // param.container must be set by now; every caller path sets it before calling this.
             var figureSchematic = param.container.AvatarSchematicData;
@@ -375,6 +374,8 @@ namespace Bradaza.Asset
                 _containerJob.DependsOn( preloadDepends );
                 _containerJob.function = PhaseMeshConversion;
             };
+            // Queued last: the build reads _schematic, and its success handler must be in place.
+            MainQueue.Instance.Push( localThreadJob );
         }
 
         /// <summary>
