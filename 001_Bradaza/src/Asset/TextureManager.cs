@@ -56,7 +56,10 @@ namespace Bradaza.Asset
 		{
 			yield return eof;
 
-			for(int i=0; i<pendingRequestGPUSends.Count; i++)
+			// Only the requests queued before the flush; one queued by a completion below waits
+			// for the next flush.
+			int count = pendingRequestGPUSends.Count;
+			for(int i=0; i<count; i++)
 			{
 				TextureRequest request = pendingRequestGPUSends[i];
 				// Apply uploads with the request's mipmap and CPU-copy settings; once the CPU copy
@@ -67,7 +70,7 @@ namespace Bradaza.Asset
 				request.job.result.texture2D = request.dstTexture2D;
 			}
 
-			for(int i=0; i<pendingRequestGPUSends.Count; i++)
+			for(int i=0; i<count; i++)
 			{
 				TextureRequest request = pendingRequestGPUSends[i];
 				// The internal job takes precedence over the outer job, matching the rule in
@@ -82,9 +85,7 @@ namespace Bradaza.Asset
 				}
 			}
 
-			// Clearing after both passes means a request queued during this flush would be dropped
-			// without being uploaded.
-			pendingRequestGPUSends.Clear();
+			pendingRequestGPUSends.RemoveRange(0, count);
 		}
 
 		protected static void EnqueueGPUSend(TextureRequest request)
