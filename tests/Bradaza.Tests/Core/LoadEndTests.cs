@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using Bradaza.Asset;
 using Bradaza.FileFormats;
 using UnityEngine;
+using UnityEngine.StandIn;
 using WelsaDex.Primitives;
 using Xunit;
 using Content = Host.PlaceholderContent;
@@ -9,8 +10,8 @@ using Content = Host.PlaceholderContent;
 namespace Bradaza.Tests.Core
 {
     // Loads as a library caller starts them end: a material variation of colours only loads, a
-    // record of another kind or one not in the store fails the load, and avatar loads in a row all
-    // finish.
+    // record of another kind or one not in the store fails the load, a wrapper of a finishing job
+    // has its result when its handlers run, and avatar loads in a row all finish.
     [Collection("Unity engine")]
     public class LoadEndTests
     {
@@ -49,6 +50,27 @@ namespace Bradaza.Tests.Core
                 Assert.True(CoreFixture.RunUntilDone(300, job), job.name);
                 Assert.False(job.wasSuccess, job.name);
                 Assert.Equal(Loader.LoadError.Failed, error());
+            }
+        }
+
+        // A catalog search wraps a search job that may be finishing on another thread (a repeated
+        // search gets the running one): the wrapper's result is set before its success handlers run.
+        [Fact]
+        public void Wrapper_OfAFinishingJob_HasItsResultInItsSuccessHandlers()
+        {
+            using var core = new CoreFixture();
+            for (int i = 0; i < 100; i++)
+            {
+                var inner = new Job { name = "search" };
+                inner.OnJobSuccess += _ => { };
+                MainQueue.Instance.Push(inner);
+                inner.CompleteWithSuccess();
+                var search = new Catalog.SearchCatalogJob();
+                search.WrapAndQueueJob(inner, _ => search.catalogItems = new List<CatalogEntry>(), null);
+                bool? hadResult = null;
+                search.OnJobSuccess += _ => hadResult = search.GetResult() != null;
+                Assert.True(Engine.RunUntil(() => hadResult != null, 300));
+                Assert.True(hadResult, "search " + i);
             }
         }
 
