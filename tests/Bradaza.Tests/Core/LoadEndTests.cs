@@ -81,7 +81,7 @@ namespace Bradaza.Tests.Core
             for (int i = 0; i < 50; i++)
             {
                 var load = Loader.LoadAvatar(Content.MaleAvatars[i % 2]);
-                Assert.True(CoreFixture.RunUntilDone(600, load), "load " + i);
+                Assert.True(CoreFixture.RunUntilDone(load), "load " + i);
                 Assert.True(load.wasSuccess == true, "load " + i);
                 Object.DestroyImmediate(load.GetResult().gameObject);
             }
