@@ -1202,7 +1202,7 @@ namespace Bradaza
         /// Same routing as above, but the callback is wrapped so an exception in user code is
         /// logged instead of breaking the queue or the caller. A late handler of a DONE job whose
         /// completion events are still firing (maybe on another thread) waits until they have
-        /// fired, so it never runs before a handler that was added ahead of it.
+        /// fired, so it does not overtake the handlers those events run.
         /// </summary>
         private void EnqueueOrRun(JobEventTrigger callback, bool ? fireOnMain = null)
         {
