@@ -463,22 +463,49 @@ int net_h_whoami(const uint8_t* req, size_t len, buf_t* out)
     return rc;
 }
 
+/* the record of the sessions the sign-in service (stubs/server) issued: a file of lines
+ * "<session id>\t<user>" in its data folder, named by the host (bradaza_stub_set_sessions_file) */
+static char* g_sessions_file;
+
+BZ_EXPORT int32_t bradaza_stub_set_sessions_file(const char* path)
+{
+    net_lock();
+    set_str(&g_sessions_file, path);
+    net_unlock();
+    return 1;
+}
+
+/* the user the sign-in service issued session tok to, NULL if it issued no such session (malloc'ed) */
+static char* issued_user(const char* tok)
+{
+    FILE* f = g_sessions_file && *g_sessions_file ? fopen(g_sessions_file, "r") : NULL;
+    if (!f) return NULL;
+    char line[1024]; char* user = NULL; size_t n = strlen(tok);
+    while (!user && fgets(line, sizeof line, f)) {
+        line[strcspn(line, "\r\n")] = 0;
+        if (strncmp(line, tok, n) == 0 && line[n] == '\t' && line[n + 1]) user = bz_strdup(line + n + 1);
+    }
+    fclose(f);
+    return user;
+}
+
 int net_h_restore_session(const uint8_t* req, size_t len, buf_t* out)
 {
     char* tok = pb_get_str(req, len, 1);
     uint8_t* person = NULL; size_t n = 0; account a; int rc;
     net_lock();
-    if (tok && *tok && !kv_get(NS_SESSIONS, tok, &person, &n)) {
-        /* a session the sign-in service (stubs/server) issued: its user becomes an account of its own */
-        char* id = net_fmt("session-%s", tok);
+    char* user = tok && *tok && !kv_get(NS_SESSIONS, tok, &person, &n) ? issued_user(tok) : NULL;
+    if (user) {
+        /* a session the sign-in service issued: its user becomes an account of its own */
+        char* id = net_fmt("oauth:%s", user);
         char g[37]; net_new_guid(g);
-        if (acc_get(id, &a) || do_register("session", id, id, g) == 0) {
-            acc_get(id, &a);
+        if (acc_get(id, &a) || (do_register("oauth", id, user, g) == 0 && acc_get(id, &a))) {
             kv_put(NS_SESSIONS, tok, a.person, strlen(a.person));
+            person = (uint8_t*)bz_strdup(a.person);
         }
-        free(id);
+        free(id); free(user);
     }
-    if (!tok || !*tok || !kv_get(NS_SESSIONS, tok, &person, &n)) rc = net_err(out, "unknown or expired session");
+    if (!person) rc = net_err(out, "unknown or expired session");
     else if (!acc_by_person((char*)person, &a)) rc = net_err(out, "account not found");
     else {
         snprintf(g_token, sizeof g_token, "%s", tok);

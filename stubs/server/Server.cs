@@ -1,7 +1,9 @@
 // Stand-in for the product's web API (the HTTP server at BradazaAppManager.BaseURL: localization, colour sets,
 // VRChat settings, avatar upload and its status, products and closet) and for its OAuth sign-in service
 // (remoteAPISettings.json "oauth_url"); not the product's server. It answers only the paths the app calls, from
-// the data files in data/ (copied to webstub-data/ beside the output) and the state the requests build up.
+// the data files in data/ (copied to webstub-data/ beside the output) and the state the requests build up. The
+// sessions it issues are kept in its data folder (sessions.txt, lines "<session id>\t<user>"), so a restart
+// knows them; the native library's stand-in reads the same record to take on only the sessions issued here.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -43,6 +45,8 @@ namespace WebStub
         /// <summary>The sign-in address to put in remoteAPISettings.json "oauth_url".</summary>
         public string OAuthUrl => BaseUrl + "/oauth/signin";
         public string DataDir { get; }
+        /// <summary>The record of the sessions this stand-in issued, in its data folder.</summary>
+        public string SessionsFile => Path.Combine(DataDir, "sessions.txt");
 
         private Server(HttpListener listener, string baseUrl, string dataDir)
         {
@@ -75,6 +79,9 @@ namespace WebStub
                     continue;
                 }
                 var server = new Server(l, "http://127.0.0.1:" + p, dataDir);
+                if (File.Exists(server.SessionsFile))
+                    foreach (var line in File.ReadAllLines(server.SessionsFile))
+                        if (line.Split('\t', 2) is { Length: 2 } kv) server.sessions[kv[0]] = kv[1];
                 Task.Run(server.Loop);
                 return server;
             }
@@ -99,7 +106,11 @@ namespace WebStub
         {
             if (string.IsNullOrEmpty(username)) throw new ArgumentException("username required", nameof(username));
             string id = Convert.ToHexString(RandomNumberGenerator.GetBytes(16)).ToLowerInvariant();
-            lock (gate) sessions[id] = username;
+            lock (gate)
+            {
+                sessions[id] = username;
+                File.AppendAllText(SessionsFile, id + "\t" + username + "\n");
+            }
             return id;
         }
 
