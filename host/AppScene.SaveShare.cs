@@ -5,8 +5,8 @@ using UnityEngine.UI;
 
 namespace Host
 {
-    // The scene's objects of the save / share / send-to-VRChat / reset / screenshot / export jobs
-    // (JOBS.md 23-32): the VRChat capture window with its avatar slots, the web API's VRChat client,
+    // The scene's objects of saving, sharing, sending to VRChat, the reset, screenshots and the export:
+    // the VRChat capture window with its avatar slots, the web API's VRChat client,
     // the height slider, the pose helper, the reset popup, the screenshot helpers, and the fields of
     // the share and export screens. Part of AppScene.CreateObjects.
     public sealed partial class AppScene

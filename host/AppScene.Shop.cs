@@ -8,7 +8,7 @@ using UnityEngine.UI;
 
 namespace Host
 {
-    // The scene's objects of the shop, card, settings and language jobs (JOBS.md 33-37): BuyItem's
+    // The scene's objects of the shop, the cards, the settings and the language: BuyItem's
     // confirmation popup and blockers, the coin store's screens (coin packs, card list, CVV popup,
     // card form with its country/state lists), the settings panel's billing and art-testing tabs and
     // the units' height text and the quality's post-processing layer, and the language picker with a few of the texts it relabels. All

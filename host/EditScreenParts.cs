@@ -6,7 +6,7 @@ using UnityEngine.UI;
 namespace Host
 {
     /// <summary>
-    /// The edit screen's parts that the item editing jobs reach (issue 16), as the scene would hold them:
+    /// The edit screen's parts that item editing reaches, as the scene would hold them:
     /// the camera's body-part targets (CameraBoneTarget, for FigureCheck.FocusCamera), the selection
     /// panel's morph slider, and HelperBasePrefabs with the colour helper's prefab (a ColorPickerController
     /// with its controls, the preset and slot prefabs) and the panel content it is shown under.

@@ -15,7 +15,7 @@ namespace Host
 {
     /// <summary>
     /// The blank placeholder content the server stand-in serves (the catalogue folder the native stand-in
-    /// reads, see README): the app's male and female base avatars and one item of each kind the jobs use.
+    /// reads, see README): the app's male and female base avatars and one item of each kind the editing uses.
     /// It is made by the project's own authoring code from blank placeholder objects: the Legacy hammers
     /// (CompoundHammer / EyeHammer Discover and pack, AvatarHammer) and MRExporter, one .mr file per package.
     /// Call it before the core starts (the hammers leave their own jobs and pools behind).
@@ -31,7 +31,7 @@ namespace Host
         // The items' guids: fixed, so that a catalogue made again keeps them.
         public static readonly string MaleFigure = Id("MaleFigure"), FemaleFigure = Id("FemaleFigure");
         public static readonly string MalePose = Id("MaleTPose"), FemalePose = Id("FemaleTPose");
-        public static readonly string MaleSkin = Id("MaleSkin"), MaleSkinMesh = Id("MaleSkinMesh");
+        public static readonly string MaleSkin = Id("MaleSkin");
         public static readonly string Clothing = Id("Top"), Hair = Id("Hair"), Morph = Id("Nose"), Decal = Id("Tattoo"), Eyes = Id("Eyes"), Collection = Id("Collection");
 
         // An MCS-style spine under a root bone that maps to no Mecanim bone (as the product's rigs have).
@@ -46,11 +46,17 @@ namespace Host
         /// <summary>The project's material shader (its source is not in the tree) with the properties the
         /// hammers' converter reads; a material of an undeclared property drops its textures on load.</summary>
         public const string Shader = "Bradaza/StandardColorCustomize";
+        /// <summary>The project's skin shader, the figures' body material's: the same slots, and the decal slots that
+        /// MeshItem.SyncDecals fills (FigureItem.SkinMaterialSlots tints the materials of a skin shader).</summary>
+        public const string SkinShader = "Bradaza/SkinColorCustomize";
 
         public static void DeclareShader()
         {
-            UnityEngine.Shader.DeclareProperties(Shader, "_Cutoff", "_BaseTexture", "_MainTex", "_BumpMap", "_IdTex", "_MetalSmoothAOEmissiveTex",
-                "_Color0", "_Color1", "_Color2", "_EmissionColor", "_SmoothnessMin", "_Smoothnessmax", "_texcoord", "__dirty");
+            var properties = new[] { "_Cutoff", "_BaseTexture", "_MainTex", "_BumpMap", "_IdTex", "_MetalSmoothAOEmissiveTex",
+                "_Color0", "_Color1", "_Color2", "_EmissionColor", "_SmoothnessMin", "_Smoothnessmax", "_texcoord", "__dirty" };
+            UnityEngine.Shader.DeclareProperties(Shader, properties);
+            UnityEngine.Shader.DeclareProperties(SkinShader, properties.Concat(new[] { "_DecalTex", "_DecalNormal", "_DecalGlossMap", "_DecalTint",
+                "_DecalAlbedoStrength", "_DecalNormalStrength" }).ToArray());
         }
 
         public static void Generate(string catalogDir)
@@ -62,18 +68,20 @@ namespace Host
             Directory.CreateDirectory(catalogDir);
             Directory.CreateDirectory(Application.streamingAssetsPath);
             var made = new List<GameObject>();
-            // The eyes first: each figure names them (FigureItem.Eyes -> its schematic's EyeGuid), so they load with it (issue 16).
+            // The eyes first: each figure names them (FigureItem.Eyes -> its schematic's EyeGuid), so they load with it.
             var eyes = EyePrimitives(made);
+            // The app reads a figure's gender from its name ("_M_" male, "_F_" female: BradazaAppManager).
             var meshes = new[] {
-                Figure("Male", MaleFigure, MaleRig, MaleMesh, MalePose, catalogDir, made),
-                Figure("Female", FemaleFigure, FemaleRig, FemaleMesh, FemalePose, catalogDir, made) };
+                Figure("Male", "Placeholder_M_Figure", MaleFigure, MaleRig, MaleMesh, MalePose, catalogDir, made),
+                Figure("Female", "Placeholder_F_Figure", FemaleFigure, FemaleRig, FemaleMesh, FemalePose, catalogDir, made) };
             Avatars("Male", MaleAvatars, made[1], catalogDir, made);
             Avatars("Female", FemaleAvatars, made[2], catalogDir, made);
-            // A second skin of the male body (the edit screen's Skin list; FigureItem.Swap). (issue 16)
-            Figure("MaleSkin", MaleSkin, MaleRig, MaleSkinMesh, MalePose, catalogDir, made);
+            // A second skin of the male figure (the edit screen's Skin list): the figure's mesh with another material;
+            // FigureItem.Swap maps the materials by the body's submesh guids.
+            Figure("MaleSkin", "Placeholder_M_Skin", MaleSkin, MaleRig, MaleMesh, MalePose, catalogDir, made, meshes[0]);
 
             var top = Compound<ClothItem>("Placeholder Top", Clothing, made);
-            top.HELZBias = 4; // the tops' layer over the body (0): evicts only items of its layer and regions (issue 16)
+            top.HELZBias = 4; // the tops' layer over the body (0): evicts only items of its layer and regions
             Export(catalogDir, "Top", Pack(top, "LEFT SHOULDER", "RIGHT SHOULDER"));
             var hair = Compound<HairItem>("Placeholder Hair", Hair, made);
             hair.HELZBias = 6;
@@ -103,18 +111,28 @@ namespace Host
             FeatureDetection.SetSupportsPackedMesh(packed);
         }
 
-        /// <summary>A figure: rig, few-triangle skinned mesh, blank material, packed by its CompoundHammer with its T-pose.</summary>
-        static MeshItem Figure(string name, string guid, string rigGuid, string meshGuid, string poseGuid, string dir, List<GameObject> made)
+        /// <summary>A figure: rig, few-triangle skinned mesh, blank material, packed by its CompoundHammer with its T-pose;
+        /// skinOf: another skin of that figure's mesh (its submesh guids), with a tinted material.</summary>
+        static MeshItem Figure(string name, string itemName, string guid, string rigGuid, string meshGuid, string poseGuid, string dir, List<GameObject> made,
+                               MeshItem skinOf = null)
         {
-            var go = new GameObject(name + " Figure");
+            var go = new GameObject(itemName);
             made.Add(go);
             var figure = go.AddComponent<FigureItem>();
-            figure.Init(guid, name + " Figure");
+            figure.Init(guid, itemName);
             var rig = Skeleton(go.transform, rigGuid, name + " Rig");
-            var mesh = Body(go.transform, "Body", rig, meshGuid);
-            figure.Eyes = made[0].GetComponent<EyeItem>(); // the placeholder eyes, made first (issue 16)
+            var mesh = Body(go.transform, "Body", rig, meshGuid, skinOf);
+            if (skinOf != null)
+            {
+                mesh.SMR.sharedMaterial.name = itemName + " Material";
+                mesh.SMR.sharedMaterial.SetColor("_Color0", new Color(0.8f, 0.6f, 0.45f));
+            }
+            figure.Eyes = made[0].GetComponent<EyeItem>(); // the placeholder eyes, made first
 
             var prims = Pack(figure, null, true);
+            // The runtime converter writes the standard shader only; the body's material is of the skin shader, whose slots it shares.
+            foreach (var material in prims.OfType<PrimitiveMaterialContainer>())
+                material.MaterialData.NodeName = SkinShader;
             var pose = new PrimitivePose { Id = poseGuid, Name = name + " T-Pose", RigId = rigGuid, PoseType = PoseType.PoseT };
             foreach (BoneItem bone in rig.Skeleton.Values)
             {
@@ -177,9 +195,9 @@ namespace Host
             hammer.ProcessingFigure = figure;
             hammer.ci = item;
             if (regions != null) item.Tags.AddRange(regions);
-            if (regions != null) item.HELRegions.AddRange(regions); // the eviction (ALEManager) regions (issue 16)
+            if (regions != null) item.HELRegions.AddRange(regions); // the eviction (ALEManager) regions
             hammer.Discover();
-            // The authoring step that gives the materials their tint regions from the shader's colour properties (issue 16: colour tint).
+            // The authoring step that gives the materials their tint regions from the shader's colour properties (colour tint).
             hammer.InjectColorPaletteData(ColorPaletteUtils.PopulateColorPaletteContainer(item.gameObject));
             var prims = hammer.Pack(hammer);
             if (!figure)
@@ -284,7 +302,7 @@ namespace Host
             return new PrimitiveCompatibilityContainer { CompatibilityData = c };
         }
 
-        /// <summary>A blank thumbnail for an item's compatibility record: the shop's asset info (item icons) reads it. (issue 16)</summary>
+        /// <summary>A blank thumbnail for an item's compatibility record: the shop's asset info (item icons) reads it.</summary>
         static PrimitiveThumbnail Thumbnail() => new PrimitiveThumbnail { RawData = Google.Protobuf.ByteString.CopyFrom(new Texture2D(4, 4).EncodeToPNG()), Width = 4, Height = 4 };
 
         /// <summary>MRExporter writes the package under the streaming assets folder; it is moved into the catalogue.</summary>
@@ -319,7 +337,7 @@ namespace Host
         }
 
         /// <summary>A strip of two triangles per bone, each vertex bound to one bone, with one blank material.</summary>
-        static MeshItem Body(Transform parent, string name, RigItem rig, string meshGuid)
+        static MeshItem Body(Transform parent, string name, RigItem rig, string meshGuid, MeshItem submeshesOf = null)
         {
             var go = new GameObject(name);
             go.transform.SetParent(parent, false);
@@ -351,6 +369,8 @@ namespace Host
             smr.rootBone = bones[0];
             smr.sharedMaterial = BlankMaterial(name + " Material");
             var item = go.AddComponent<MeshItem>();
+            if (submeshesOf != null)
+                foreach (var record in submeshesOf.SubmeshMap) item.SubmeshMap.Add(record.GUID, record.Name, record.Slot);
             item.Init(meshGuid, name);
             return item;
         }

@@ -130,8 +130,8 @@ namespace Bradaza.Tests.Editing
             finally { Application.logMessageReceived -= Log; }
         }
 
-        // Job 12: a decal card puts the decal on the body's mesh (Loader.LoadDecal); its card again
-        // removes it.
+        // Job 12: a decal card puts the decal on the body's mesh (Loader.LoadDecal), whose material takes it
+        // (MeshItem.SyncDecals); its card again removes it.
         [Fact]
         public void Decal_PutOn_ThenRemoved()
         {
@@ -139,9 +139,13 @@ namespace Bradaza.Tests.Editing
             if (Find() != null) app.Pick("On Body", PlaceholderContent.Decal);
             app.Pick("On Body", PlaceholderContent.Decal);
             Assert.NotNull(Find());
+            Assert.Equal(1f, BodyMaterial().GetFloat("_DecalAlbedoStrength"));
+            Assert.NotNull(BodyMaterial().GetTexture("_DecalTex"));
             app.Pick("On Body", PlaceholderContent.Decal);
             Assert.Null(Find());
         }
+
+        Material BodyMaterial() => app.Avatar.BodyManager.BaseFigure.Meshes.GetItemAtIndex<MeshItem>(0).SMR.sharedMaterial;
     
         // Job 13: the colour helper shown for a worn item (its ColorPickerController) tints the item:
         // a hex value typed into the picker reaches FigureCheck.SetColorsWithId -> MeshItem.ApplyColor.
@@ -159,6 +163,19 @@ namespace Bradaza.Tests.Editing
             var colour = mesh.GetColor(0, 0);
             Assert.True(colour.HasValue);
             Assert.Equal(Color.red, colour.Value);
+        }
+
+        // The skin's colour helper (Body > Physique) tints the body: FigureItem.ApplyColor -> the skin-shader slots.
+        [Fact]
+        public void SkinTint_FromThePicker_ChangesTheBodysColour()
+        {
+            Assert.True(app.Panel.SetSelectionFromGuid("Physique", false));
+            app.Frames(2);
+            var picker = HelperBasePrefabs._instance.SelectionPanelContent.GetComponentsInChildren<ColorPickerController>().LastOrDefault();
+            Assert.NotNull(picker);
+            picker.HexField.text = "8B4513";
+            picker.HexField.onEndEdit.Invoke("8B4513");
+            Assert.Equal(new Color32(0x8B, 0x45, 0x13, 255), (Color32)BodyMaterial().GetColor("_Color0"));
         }
     }
 }

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Bradaza.Tests.Editing
 {
-    // Issue 16, JOBS.md 11: skin swap on the started app (own scene: the swap rebuilds the figure).
+    // Skin swap on the started app (own scene: the swap rebuilds the figure).
     [Collection("Unity engine")]
     public class SkinSwapTests : IClassFixture<EditScreen>
     {
@@ -14,27 +14,28 @@ namespace Bradaza.Tests.Editing
 
         public SkinSwapTests(EditScreen app) { this.app = app; }
 
-        // Job 11: a skin card swaps the avatar's figure (FigureItem.Swap -> Loader.LoadFigure): the body keeps
-        // its mesh and rig and takes the skin's materials; the base skin's card swaps back.
+        // A skin card swaps the avatar's figure (FigureItem.Swap -> Loader.LoadFigure): the body keeps its
+        // mesh and rig and its renderer takes the skin's material; the base skin's card swaps back.
         [Fact]
-        public void Skin_SwapsTheFigure_AndBack()
+        public void Skin_SwapsTheBodysMaterial_AndBack()
         {
             FigureItem Figure() => app.Avatar.BodyManager.BaseFigure;
-            System.Collections.Generic.List<string> Materials() => Figure().Materials.Keys.ToList();
-            var baseMaterials = Materials();
+            Material Body() => Figure().Meshes.GetItemAtIndex<MeshItem>(0).SMR.sharedMaterial;
+            var baseMaterial = Body().name;
             try
             {
                 app.Pick("Skin", PlaceholderContent.MaleSkin);
                 Assert.Equal(PlaceholderContent.MaleSkin, Figure().BradazaGuid);
-                Assert.Equal("MaleSkin Figure", Figure().BradazaName);
-                Assert.NotEqual(baseMaterials, Materials());
+                Assert.Equal(PlaceholderContent.MaleMesh, Figure().Meshes.GetItemAtIndex<MeshItem>(0).BradazaGuid);
+                Assert.Equal("Placeholder_M_Skin Material", Body().name);
+                Assert.Equal(PlaceholderContent.SkinShader, Body().shader.name);
             }
             finally
             {
                 if (Figure().BradazaGuid != PlaceholderContent.MaleFigure) app.Pick("Skin", PlaceholderContent.MaleFigure);
             }
             Assert.Equal(PlaceholderContent.MaleFigure, Figure().BradazaGuid);
-            Assert.Equal(baseMaterials, Materials());
+            Assert.Equal(baseMaterial, Body().name);
         }
     }
 }
