@@ -6,15 +6,14 @@ using UnityEngine.UI;
 namespace Host
 {
     // The scene's objects of saving, sharing, sending to VRChat, the reset, screenshots and the export:
-    // the VRChat capture window with its avatar slots, the web API's VRChat client,
-    // the height slider, the pose helper, the reset popup, the screenshot helpers, and the fields of
-    // the share and export screens. Part of AppScene.CreateObjects.
+    // the VRChat capture window with its avatar slots, the height slider, the pose helper, the reset
+    // popup, the screenshot helpers, and the fields of the share and export screens. Part of
+    // AppScene.CreateObjects.
     public sealed partial class AppScene
     {
         void CreateSaveShareObjects(Camera mainCamera, CameraController cameraController, VRChatMenu menu, SettingsProfile profile,
                                     DesktopShareView share, DesktopExportView export)
         {
-            new GameObject("VRChatAppNetwork").AddComponent<VRChatAppNetwork>();
             Fill(new GameObject("AssetUploadCart").AddComponent<AssetUploadCart>(), "MainPanel", "ItemCountText", "TotalText", "BuyButton",
                 "CancelButton", "ProcessingObject").statusPopup = menu.statusPopup;
             Fill(new GameObject("HeightTextUpdate").AddComponent<HeightTextUpdate>(), "InputSlider", "MetricText", "ImperialText", "MetricButton", "ImperialButton");

@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using BradazaImplementationFramework;
@@ -42,8 +43,9 @@ namespace Host
                 "MMInput", "YYInput", "CVVInput", "CountryDropdown", "StateDropdown", "CityInput", "StateInput", "PostalCodeInput", "AddressInput",
                 "ConfirmAndPayButton", "ExitButton", "MainPanel", "ProcessingPanel");
             form.creditCardStatus = statusPopup;
-            form.statesDocument = new TextAsset("{\"States\":[{\"Text\":\"Select a state\",\"Abbreviation\":\"\"},{\"Text\":\"California\",\"Abbreviation\":\"CA\"},{\"Text\":\"New York\",\"Abbreviation\":\"NY\"}]}");
-            form.countriesDocument = new TextAsset("{\"Countries\":[{\"Text\":\"Select a country\",\"Code\":\"\"},{\"Text\":\"United States\",\"Code\":\"US\"},{\"Text\":\"Germany\",\"Code\":\"DE\"}]}");
+            // The lists the form's dropdowns show: the app's data files (002's data/, copied beside the program).
+            form.statesDocument = AppData("States");
+            form.countriesDocument = AppData("Countries");
 
             var cards = Fill(new GameObject("FiatViewCreditCardList").AddComponent<FiatViewCreditCardList>(), "UpdatePaymentMethodButton",
                 "VisaLogo", "MasterCardLogo", "AmexLogo", "DiscoverLogo", "TotalLabel", "CreditCardNumbersText", "ConfirmAndPayButton", "ExitButton",
@@ -90,6 +92,10 @@ namespace Host
             }
             Fill(texts, "LanguageSelectionDropdown");
         }
+
+        /// <summary>A data file of the app as the TextAsset a scene's reference to it holds.</summary>
+        static TextAsset AppData(string name) =>
+            new TextAsset(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "app-data", name + ".json"))) { name = name };
 
         /// <summary>Like Fill, with the made objects as children of c (a prefab keeps its parts when copied).</summary>
         T Parts<T>(T c, params string[] fields) where T : Component

@@ -14,11 +14,13 @@ namespace Host
     /// What a user does on the edit screen, typed into the host one command a line on standard input
     /// (run once the edit screen shows); each presses the app's own buttons and prints what came out:
     ///   signin NAME  the VRChat menu's login button (the sign-in stand-in signs NAME in)
-    ///   wear GUID    puts an item on, or takes it off (FigureCheck.UpdateFigureWithItem)
+    ///   wear GUID    the item's card in the item panel (its category, its sub-category, the card): puts
+    ///                the item on, or takes it off
     ///   save         Send to VRChat: capture, the first unused slot, send (saves, then uploads)
     ///   load [GUID]  the settings' profile tab, that avatar's slot (default: the one saved last)
     ///   export       the export screen (OBJ of the avatar)
     ///   items        the items on the avatar
+    ///   click NAME   the shown button of that name (e.g. a notice's BetaPopup.Link or BetaPopup.OkayStartupButton)
     /// </summary>
     public static class Commands
     {
@@ -57,16 +59,30 @@ namespace Host
                     scene.RunUntil(() => menu.IsLoggedInToVRChat() && menu.initialLoginDone && !menu.Loading.activeSelf, 1500);
                     return "signed in: " + menu.IsLoggedInToVRChat() + ", user " + menu.VRChatEmailDisplay.text + ", avatar slots " + menu.AvatarSlotCount;
                 case "wear":
-                    if (!FigureCheck._instance.IsDownloaded(arg))
-                    {
-                        FigureCheck._instance.DownloadItem(arg);
-                        scene.RunUntil(() => FigureCheck._instance.IsDownloaded(arg), 1500);
-                    }
-                    bool worn = Avatar.GetComponentsInChildren<ItemBase>(true).Any(i => i.BradazaGuid == arg);
-                    FigureCheck._instance.UpdateFigureWithItem(worn ? "None" : arg, worn ? arg : "None");
-                    scene.RunUntil(() => !FigureCheck._instance.NoClickPanel.activeSelf, 1500);
+                {
+                    // The catalogue path of the item ("Top/Category/SubCategory/guid") names the buttons to press.
+                    var path = BaseFigure._instance.CatalogData.Values.SelectMany(p => p).FirstOrDefault(p => p.EndsWith("/" + arg));
+                    if (path == null) return "no card for " + arg;
+                    var parts = path.Split('/');
+                    string sub = parts[parts.Length - 2], category = parts.Length > 3 ? parts[parts.Length - 3] : sub;
+                    var panel = Find<SelectionPanelManager>();
+                    Click(panel.GetComponentsInChildren<Button>().First(b => b.name == category));
+                    Click(panel.GetComponentsInChildren<Button>().Last(b => b.name == sub));
+                    var card = panel.GetComponentsInChildren<ItemSelection>().FirstOrDefault(c => c.name == arg);
+                    if (card == null) return "no card for " + arg + " in " + category + " / " + sub;
+                    Click(card.GetComponent<Button>());
+                    scene.RunUntil(() => !FigureCheck._instance.IsDownloading(arg) && !FigureCheck._instance.NoClickPanel.activeSelf, 1500);
                     scene.RunUntil(() => false, 5);
-                    return "items: " + Items();
+                    return "pressed " + category + " / " + sub + " / card; items: " + Items();
+                }
+                case "click":
+                {
+                    var button = UnityEngine.Object.FindObjectsOfType<Button>().FirstOrDefault(b => b.name == arg && b.gameObject.activeInHierarchy);
+                    if (button == null) return "no button " + arg + " shown";
+                    Click(button);
+                    scene.RunUntil(() => false, 5);
+                    return "pressed " + arg;
+                }
                 case "save":
                 {
                     var capture = CaptureVRChatImage._instance;

@@ -27,6 +27,15 @@ namespace Bradaza.Tests.Editing
             if (!Scene.RunUntil(() => Scene.InEditScreen, 10000))
                 throw new InvalidOperationException("edit screen not reached: " + string.Join(", ", Scene.StateChanges));
             Scene.RunUntil(() => false, 10);
+            CloseNotices();
+        }
+
+        /// <summary>The user closes the start or premium notice shown (BetaPopup; the camera is paused while one is open).</summary>
+        public void CloseNotices()
+        {
+            var notices = UnityEngine.Object.FindObjectOfType<BetaPopup>();
+            if (notices.StartPopupPanel.activeSelf) notices.OkayStartupButton.onClick.Invoke();
+            if (notices.PremiumPopupPanel.activeSelf) notices.OkayPremiumButton.onClick.Invoke();
         }
 
         public AvatarItem Avatar => BradazaAppManager.GetCurrentAvatarItem();
@@ -47,6 +56,7 @@ namespace Bradaza.Tests.Editing
             card.GetComponent<Button>().onClick.Invoke();
             Assert.True(RunUntil(() => !Busy && !FigureCheck._instance.IsDownloading(id)), "item " + id + " never settled");
             Frames(5);
+            CloseNotices();
         }
 
         public bool Wears(string guid) => Avatar.CompoundManager.GetCompoundItem(guid) != null;
