@@ -66,8 +66,12 @@ namespace Host
                     var parts = path.Split('/');
                     string sub = parts[parts.Length - 2], category = parts.Length > 3 ? parts[parts.Length - 3] : sub;
                     var panel = Find<SelectionPanelManager>();
-                    Click(panel.GetComponentsInChildren<Button>().First(b => b.name == category));
-                    Click(panel.GetComponentsInChildren<Button>().Last(b => b.name == sub));
+                    Button Shown(string name, bool last = false) => last ? panel.GetComponentsInChildren<Button>().LastOrDefault(b => b.name == name)
+                                                                         : panel.GetComponentsInChildren<Button>().FirstOrDefault(b => b.name == name);
+                    if (!scene.RunUntil(() => Shown(category) != null, 300)) return "no category " + category + " in the item panel";
+                    Click(Shown(category));
+                    if (Shown(sub, true) == null) return "no sub-category " + sub + " in " + category;
+                    Click(Shown(sub, true));
                     var card = panel.GetComponentsInChildren<ItemSelection>().FirstOrDefault(c => c.name == arg);
                     if (card == null) return "no card for " + arg + " in " + category + " / " + sub;
                     Click(card.GetComponent<Button>());
@@ -77,9 +81,9 @@ namespace Host
                 }
                 case "click":
                 {
-                    var button = UnityEngine.Object.FindObjectsOfType<Button>().FirstOrDefault(b => b.name == arg && b.gameObject.activeInHierarchy);
-                    if (button == null) return "no button " + arg + " shown";
-                    Click(button);
+                    Button Shown() => UnityEngine.Object.FindObjectsOfType<Button>().FirstOrDefault(b => b.name == arg && b.gameObject.activeInHierarchy);
+                    if (!scene.RunUntil(() => Shown() != null, 100)) return "no button " + arg + " shown";
+                    Click(Shown());
                     scene.RunUntil(() => false, 5);
                     return "pressed " + arg;
                 }
