@@ -24,8 +24,6 @@ namespace Bradaza.Tests.Purchases
 
         public PopupTests(ITestOutputHelper output) { this.output = output; }
 
-        static T Part<T>(string name) where T : Component => new GameObject(name, typeof(RectTransform)).AddComponent<T>();
-
         [Fact]
         public void Notices_Links_AndVersionCheck()
         {
@@ -33,22 +31,15 @@ namespace Bradaza.Tests.Purchases
             var scene = AppScene.Load(null, line => output.WriteLine(line));
             try
             {
-                var beta = new GameObject("BetaPopup").AddComponent<BetaPopup>();
-                beta.StartPopupPanel = new GameObject("StartPopupPanel");
-                beta.OkayStartupButton = Part<Button>("OkayStartup");
-                beta.StartupDontShowAgain = Part<Toggle>("StartupDontShowAgain");
-                beta.PremiumPopupPanel = new GameObject("PremiumPopupPanel");
-                beta.OkayPremiumButton = Part<Button>("OkayPremium");
-                beta.PremiumDontShowAgain = Part<Toggle>("PremiumDontShowAgain");
-                beta.SelectionManager = Find<SelectionPanelManager>();
-                beta.cameraController = Find<CameraController>();
-                beta.StartPopupPanel.SetActive(false);
-                beta.PremiumPopupPanel.SetActive(false);
+                var beta = Find<BetaPopup>();
                 Assert.True(scene.RunUntil(() => scene.InEditScreen, 3000), "edit screen not reached: " + string.Join(", ", scene.StateChanges));
 
                 // The start notice comes a few frames after the edit screen and holds the camera.
                 Assert.True(scene.RunUntil(() => beta.StartPopupPanel.activeSelf, 50));
                 Assert.False(beta.cameraController.isEnabled);
+                // Its link opens its address (through the scene's URLOpener).
+                Click(beta.StartPopupPanel.GetComponentsInChildren<Button>().First(b => b.name == "BetaPopup.Link"));
+                Assert.Equal("https://community.avatarmaker.example/invite/avatar-app", Application.LastOpenedURL);
                 beta.StartupDontShowAgain.isOn = true;
                 Click(beta.OkayStartupButton);
                 Assert.False(beta.StartPopupPanel.activeSelf);
@@ -66,8 +57,6 @@ namespace Bradaza.Tests.Purchases
                 Assert.False(beta.PremiumPopupPanel.activeSelf);
                 Assert.True(beta.ShouldShowPremiumPopup);
 
-                new GameObject("URLOpener").AddComponent<URLOpener>().OpenURL("https://www.avatarmaker.example/vrchat-eula");
-                Assert.Equal("https://www.avatarmaker.example/vrchat-eula", Application.LastOpenedURL);
 
                 (bool dialog, bool blocking, string uri)? heard = null;
                 VersionControl.VersionInfoReceived listener = (d, b, u) => heard = (d, b, u);
