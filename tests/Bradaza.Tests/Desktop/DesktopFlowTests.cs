@@ -37,7 +37,7 @@ namespace Bradaza.Tests.Desktop
 
                 var screen = DesktopCommands.Do(scene, "pick 4");
                 var avatar = BradazaAppManager.GetCurrentAvatarItem();
-                Assert.Equal($"EditAvatar, avatar \"New Avatar\" {avatar.BradazaGuid} with figure \"Female Figure\"", screen);
+                Assert.Equal($"EditAvatar, avatar \"New Avatar\" {avatar.BradazaGuid} with figure \"Placeholder_F_Figure\"", screen);
                 Assert.DoesNotContain(avatar.BradazaGuid, BradazaAppManager.GetAppAvatarGuids());
                 Assert.Equal(PlaceholderContent.FemaleFigure, avatar.GetComponentInChildren<FigureItem>().BradazaGuid);
                 Assert.Equal(new[] { "Unknown -> Splash", "Splash -> Login", "Login -> CreateAccount", "CreateAccount -> Login",
