@@ -18,6 +18,7 @@ namespace Host
     ///   login EMAIL PASSWORD        the login fields and the submit button (waits through content install)
     ///   pick N                      New Avatar: drags the base-figure list to the Nth figure, the select button
     ///   new                         My Avatars' New Avatar button
+    ///   edit N                      My Avatars: the Nth avatar's edit button
     ///   delete N                    My Avatars: the Nth avatar's delete button, then the dialog's confirm
     /// and the edit mode's commands (DesktopEditCommands).
     /// </summary>
@@ -89,6 +90,10 @@ namespace Host
                     break;
                 case "new":
                     Click(d.MyAvatars_NewAvatarButton);
+                    break;
+                case "edit":
+                    Click(d.MyAvatars_ScrollRectContentObject.GetChild(int.Parse(args[0]) - 1).GetComponentsInChildren<Button>().First(b => b.name == "Edit_Button_Button"));
+                    answered = () => d.CurrentAppState == State.EditAvatar && !d.NoClickPanel.activeSelf;
                     break;
                 case "delete":
                     var tile = d.MyAvatars_ScrollRectContentObject.GetChild(int.Parse(args[0]) - 1);

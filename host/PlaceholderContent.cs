@@ -32,7 +32,7 @@ namespace Host
         public static readonly string MaleFigure = Id("MaleFigure"), FemaleFigure = Id("FemaleFigure");
         public static readonly string MalePose = Id("MaleTPose"), FemalePose = Id("FemaleTPose");
         public static readonly string MaleSkin = Id("MaleSkin");
-        public static readonly string Clothing = Id("Top"), Hair = Id("Hair"), Morph = Id("Nose"), Decal = Id("Tattoo"), Eyes = Id("Eyes"), Collection = Id("Collection");
+        public static readonly string Clothing = Id("Top"), Bottom = Id("Bottom"), Hair = Id("Hair"), Morph = Id("Nose"), Decal = Id("Tattoo"), Eyes = Id("Eyes"), Collection = Id("Collection");
 
         // An MCS-style spine under a root bone that maps to no Mecanim bone (as the product's rigs have).
         static readonly string[] BoneNames = { "root", "hip", "abdomenLower", "abdomenUpper", "chestLower", "chestUpper", "neckLower", "head" };
@@ -83,6 +83,10 @@ namespace Host
             var top = Compound<ClothItem>("Placeholder Top", Clothing, made);
             top.HELZBias = 4; // the tops' layer over the body (0): evicts only items of its layer and regions
             Export(catalogDir, "Top", Pack(top, "LEFT SHOULDER", "RIGHT SHOULDER"));
+            // A piece of clothing the catalogue sells to no one: every account's closet holds it.
+            var bottom = Compound<ClothItem>("Placeholder Bottom", Bottom, made);
+            bottom.HELZBias = 4;
+            Export(catalogDir, "Bottom", Pack(bottom, "LEFT UPPER THIGH", "RIGHT UPPER THIGH"));
             var hair = Compound<HairItem>("Placeholder Hair", Hair, made);
             hair.HELZBias = 6;
             Export(catalogDir, "Hair", Pack(hair, "HEAD"));

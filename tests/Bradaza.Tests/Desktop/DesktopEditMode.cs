@@ -27,9 +27,6 @@ namespace Bradaza.Tests.Desktop
         {
             Engine.LogToConsole = false;
             Scene = AppScene.LoadDesktop(null, line => { lock (Log) Log.Add(line); });
-            // The server's catalogue gives the Top away (no price), so the new account's closet holds a piece of clothing.
-            var index = System.IO.Path.Combine(Scene.CatalogDir, "catalog.txt");
-            System.IO.File.WriteAllLines(index, System.IO.File.ReadAllLines(index).Where(l => !l.StartsWith("product " + PlaceholderContent.Clothing)));
             var email = "edit-" + Guid.NewGuid().ToString("N").Substring(0, 8) + "@users.example";
             Expect(RunUntil(() => D.CurrentAppState == DesktopState.Splash, 3000), "no splash");
             foreach (var command in new[] { "splash", $"signup {email} edit edit-pass", "ok", $"login {email} edit-pass" })

@@ -34,18 +34,18 @@ namespace Bradaza.Tests.Desktop
             app.StartOver();
             Assert.False(D.EditMode_UndoButton.interactable);
             app.Pick("FullBodyTattoos", PlaceholderContent.MaleFigure, body: true); // the figure it has
-            app.Pick("Tops", PlaceholderContent.Clothing);
+            app.Pick("Bottoms", PlaceholderContent.Bottom);
             Assert.True(D.EditMode_UndoButton.interactable);
             Click(D.EditMode_UndoButton);
-            Assert.True(app.RunUntil(() => !app.Wears(PlaceholderContent.Clothing), 600), "undo left the top on");
+            Assert.True(app.RunUntil(() => !app.Wears(PlaceholderContent.Bottom), 600), "undo left the bottom on");
             Assert.False(D.EditMode_UndoButton.interactable); // one pick left: nothing to go back to
             Click(D.EditMode_RedoButton);
-            Assert.True(app.RunUntil(() => app.Wears(PlaceholderContent.Clothing), 600), "redo did not put the top back");
+            Assert.True(app.RunUntil(() => app.Wears(PlaceholderContent.Bottom), 600), "redo did not put the bottom back");
             Assert.False(D.EditMode_RedoButton.interactable);
             Click(D.EditMode_UndoButton);
-            Assert.True(app.RunUntil(() => !app.Wears(PlaceholderContent.Clothing), 600));
+            Assert.True(app.RunUntil(() => !app.Wears(PlaceholderContent.Bottom), 600));
             Assert.True(D.EditMode_RedoButton.interactable);
-            app.Pick("Tops", PlaceholderContent.Clothing);
+            app.Pick("Bottoms", PlaceholderContent.Bottom);
             Assert.False(D.EditMode_RedoButton.interactable);
             Assert.True(D.EditMode_UndoButton.interactable);
         }
@@ -71,9 +71,9 @@ namespace Bradaza.Tests.Desktop
             var animator = app.Avatar.GetComponent<Animator>();
             var triggers = (System.Collections.Generic.HashSet<int>)typeof(Animator)
                 .GetField("m_Triggers", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(animator);
-            for (int i = 0; i < 10 && !triggers.Contains(Animator.StringToHash("Top")); i++)
-                app.Pick("Tops", PlaceholderContent.Clothing); // half the rolls play the reaction
-            Assert.Contains(Animator.StringToHash("Top"), triggers);
+            for (int i = 0; i < 10 && !triggers.Contains(Animator.StringToHash("Bottom")); i++)
+                app.Pick("Bottoms", PlaceholderContent.Bottom); // half the rolls play the reaction
+            Assert.Contains(Animator.StringToHash("Bottom"), triggers);
             Assert.Same(animator, ReponseAnimationControl.ResponseAnimator);
         }
 
@@ -140,7 +140,7 @@ namespace Bradaza.Tests.Desktop
         [Fact]
         public void Export_HandsTheAvatarWithItsItemsToTheExporter_ThenDone()
         {
-            if (!app.Wears(PlaceholderContent.Clothing)) app.Pick("Tops", PlaceholderContent.Clothing);
+            if (!app.Wears(PlaceholderContent.Bottom)) app.Pick("Bottoms", PlaceholderContent.Bottom);
             Click(D.EditMode_ExportButton);
             Assert.True(D.ExportControl.activeSelf);
             Assert.True(D.ExportingInProgressPanel.activeSelf);
@@ -151,7 +151,7 @@ namespace Bradaza.Tests.Desktop
             var meshes = JsonDocument.Parse(File.ReadAllText(path + ".json")).RootElement.EnumerateArray()
                 .Where(e => e.GetProperty("type").GetString() == "skinmesh").Select(e => e.GetProperty("name").GetString()).ToList();
             Assert.Contains("Body", meshes);
-            Assert.Contains("Placeholder Top Mesh", meshes);
+            Assert.Contains("Placeholder Bottom Mesh", meshes);
         }
     }
 }
