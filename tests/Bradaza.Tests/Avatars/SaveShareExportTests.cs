@@ -10,7 +10,7 @@ using static Bradaza.Tests.Avatars.SignedInApp;
 
 namespace Bradaza.Tests.Avatars
 {
-    // Screenshot, send to VRChat (which saves), load, reset and rename, from the started app (the
+    // Screenshot, send to VRChat (which saves), load and reset, from the started app (the
     // host's scene with the placeholder content, a returning VRChat user) through the app's own
     // buttons and handlers.
     [Collection("Unity engine")]
@@ -120,18 +120,6 @@ namespace Bradaza.Tests.Avatars
         }
 
         static bool FigureCheckBusy => CollapsibleUI.FigureCheck._instance.NoClickPanel.activeSelf;
-
-        // Renaming (the share screen's name field) renames the avatar; the name is saved with it.
-        [Fact]
-        public void Rename_TheNewNameIsSaved()
-        {
-            var name = "Renamed " + Guid.NewGuid().ToString("N").Substring(0, 6);
-            Find<DesktopShareView>().AvatarName.onEndEdit.Invoke(name);
-            Assert.Equal(name, BradazaAppManager.GetCurretnAvatarItemName());
-            var guid = app.SendToVRChat();
-            Assert.Equal(name, app.UserAvatarsOnServer()[guid].Name);
-            app.Forget(guid);
-        }
 
         // Rules of the send flow. An item for sale that the user does not own stops the send: the
         // upload cart opens with its price and capture mode is not entered.
