@@ -30,6 +30,8 @@ public static class DesktopNewAvatarControl
         avatarIds.AddRange(BradazaAppManager.GetAppAvatarGuids());
         scroll = 0;
         SelectedAvatarId = avatarIds.FirstOrDefault();
+        // Set up at once (no avatar objects to load): the click blocker that My Avatars' New Avatar button raised comes down.
+        BradazaImplementationDesktopUIControl.uiControl.ToggleNoClickPanel(false);
     }
 
     /// <summary>Drops the list; destroyObjects also destroys the avatar objects under NewAvatarParent.</summary>
