@@ -132,7 +132,7 @@ namespace Bradaza.Tests.Editing
             finally { Application.logMessageReceived -= Log; }
         }
 
-        // Job 12: a decal card puts the decal on the body's mesh (Loader.LoadDecal), whose material takes it
+        // A decal card puts the decal on the body's mesh (Loader.LoadDecal), whose material takes it
         // (MeshItem.SyncDecals); its card again removes it.
         [Fact]
         public void Decal_PutOn_ThenRemoved()
@@ -149,7 +149,7 @@ namespace Bradaza.Tests.Editing
 
         Material BodyMaterial() => app.Avatar.BodyManager.BaseFigure.Meshes.GetItemAtIndex<MeshItem>(0).SMR.sharedMaterial;
     
-        // Job 13: the colour helper shown for a worn item (its ColorPickerController) tints the item:
+        // The colour helper shown for a worn item (its ColorPickerController) tints the item:
         // a hex value typed into the picker reaches FigureCheck.SetColorsWithId -> MeshItem.ApplyColor.
         [Fact]
         public void ColourTint_FromThePicker_ChangesTheItemsMaterialColour()
