@@ -1,5 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Text.Json;
 using Bradaza.FileFormats.MCSExporter;
 using UnityEngine.StandIn;
 using Xunit;
@@ -10,12 +12,15 @@ namespace Bradaza.Tests.Core
     // Figure export: MCSExportControl.RunAllExport copies a loaded avatar, bakes its
     // textures and body mask into the output folder, and ExportFigure hands the figure's JSON to the
     // exporter program its setting points at (here the stand-in stubs/exporter/fbx-exporter, which
-    // records what it was handed) and reports the export complete.
+    // records what it was handed) and reports the export complete. Each export loads the avatar again
+    // (Loader.LoadAvatar), taking the pooled mesh of the first: every export hands the exporter the
+    // weights of the record (the placeholder body's vertices 0 and 1 on the hip, none on the root),
+    // and a pooled mesh loaded alone is on its renderer.
     [Collection("Unity engine")]
     public class FigureExportTests
     {
         [Fact]
-        public void RunAllExport_HandsTheFigureToTheExporter()
+        public void RunAllExport_HandsTheFigureToTheExporter_WithTheSameSkinWeightsEachTime()
         {
             using var core = new CoreFixture(withContent: true);
             var avatarJob = Loader.LoadAvatar(Content.MaleAvatars[1]);
@@ -30,28 +35,41 @@ namespace Bradaza.Tests.Core
             string configPath = core.TempPath("export-config.json");
             config.SerializeAndSaveToFile(configPath);
             string exporter = Path.GetFullPath(Path.Combine(System.AppContext.BaseDirectory, "../../../../../stubs/exporter/fbx-exporter"));
-            string outDir = core.TempPath("export");
-            string done = null;
-            ExportFigure.ExportComplete onDone = (textures, parent) => done = textures;
-            ExportFigure.OnExportComplete += onDone;
-            try
+            var clusters = new List<string[]>();
+            for (int i = 0; i < 3; i++)
             {
-                MCSExportControl.RunAllExport(avatar.gameObject, configPath, outDir, "figure", exporter);
-                Assert.True(Engine.RunUntil(() => done != null, 3000));
-            }
-            finally
-            {
-                ExportFigure.OnExportComplete -= onDone;
-            }
+                string outDir = core.TempPath("export" + i);
+                string done = null;
+                ExportFigure.ExportComplete onDone = (textures, parent) => done = textures;
+                ExportFigure.OnExportComplete += onDone;
+                try
+                {
+                    MCSExportControl.RunAllExport(avatar.gameObject, configPath, outDir, "figure", exporter);
+                    Assert.True(Engine.RunUntil(() => done != null, 3000));
+                }
+                finally
+                {
+                    ExportFigure.OnExportComplete -= onDone;
+                }
 
-            Assert.Equal(outDir + "/figure.fbm", done);
-            Assert.NotEmpty(Directory.GetFiles(done, "*.png"));
-            Assert.True(File.Exists(Path.Combine(outDir, "figure-alpha_body_mask.png")));
-            string fbx = outDir + "/figure.fbx";
-            Assert.True(Engine.RunUntil(() => File.Exists(fbx + ".json") && File.ReadAllText(fbx + ".json").TrimEnd().EndsWith("]"), 3000));
-            Assert.Equal(fbx, File.ReadAllLines(Path.Combine(outDir, "exporter-calls.txt"))[0]);
-            string json = File.ReadAllText(fbx + ".json");
-            Assert.Contains("\"hip\"", json);
+                Assert.Equal(outDir + "/figure.fbm", done);
+                Assert.NotEmpty(Directory.GetFiles(done, "*.png"));
+                Assert.True(File.Exists(Path.Combine(outDir, "figure-alpha_body_mask.png")));
+                string fbx = outDir + "/figure.fbx";
+                Assert.True(Engine.RunUntil(() => File.Exists(fbx + ".json") && File.ReadAllText(fbx + ".json").TrimEnd().EndsWith("]"), 3000));
+                Assert.Equal(fbx, File.ReadAllLines(Path.Combine(outDir, "exporter-calls.txt"))[0]);
+                clusters.Add(JsonDocument.Parse(File.ReadAllText(fbx + ".json")).RootElement.EnumerateArray()
+                    .Where(o => o.GetProperty("type").GetString() == "cluster")
+                    .Select(o => o.GetProperty("name").GetString() + "=" + string.Join(",", o.GetProperty("weights").EnumerateArray())).ToArray());
+            }
+            Assert.Equal("root=", clusters[0][0]);
+            Assert.Equal("hip=0,1,1,1", clusters[0][1]);
+            Assert.Equal(clusters[0], clusters[1]);
+            Assert.Equal(clusters[0], clusters[2]);
+
+            var mesh = Loader.LoadMesh(Content.MaleMesh);
+            Assert.True(CoreFixture.RunUntilDone(mesh));
+            Assert.NotNull(mesh.GetResult().meshItem.SMR.sharedMesh);
         }
     }
 }
