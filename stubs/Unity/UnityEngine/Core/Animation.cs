@@ -115,9 +115,8 @@ namespace UnityEngine
 
     public class RuntimeAnimatorController : Object
     {
-        AnimationClip[] m_Clips = new AnimationClip[0];
         /// <summary>The controller asset's states, one per clip and named after it; the first is the default state.</summary>
-        public AnimationClip[] animationClips { get => (AnimationClip[])m_Clips.Clone(); set => m_Clips = value ?? new AnimationClip[0]; }
+        public AnimationClip[] animationClips { get; set; } = new AnimationClip[0];
     }
 
     public class AnimatorOverrideController : RuntimeAnimatorController
