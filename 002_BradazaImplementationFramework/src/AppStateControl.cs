@@ -303,12 +303,12 @@ public class AppStateControl : MonoBehaviour
             // never ends.
             sessionJob.OnJobDone += (job) =>
             {
-                restoreSessionDone = true;
                 if (((RestoreSessionJob)job).GetResult() != null)
                 {
                     //OK to proceed!
                     BradazaAppManager.IsLoggedIn = true;
                 }
+                restoreSessionDone = true;
             };
             yield return new WaitUntil(() => restoreSessionDone == true);
         }

@@ -258,16 +258,16 @@ public class BradazaAssetCart : MonoBehaviour
         string subtTotal = string.Empty;
         addToCartJob.OnJobSuccess += (a) =>
         {
-            doneAddToCart = true;
             CartResult cartResult = ((AddToCartJob) a).GetResult();
             subtTotal = cartResult.subtotal.ToString();
+            doneAddToCart = true;
         };
 
         addToCartJob.OnJobFailed += (_) =>
         {
-            doneAddToCart = true;
             failed = true;
             valid = false;
+            doneAddToCart = true;
         };
         yield return new WaitUntil(() => { return doneAddToCart; });
 
@@ -300,7 +300,6 @@ public class BradazaAssetCart : MonoBehaviour
         uint totalToCharge = 0;
         cartInitJob.OnJobSuccess += (a) =>
         {
-            cartInitDone = true;
             CheckOutInitJob.CheckOutInitResult result = ((CheckOutInitJob) a).GetResult();
             data = result.checkOutData;
             subtTotal = data.grandTotalWithTax;
@@ -311,6 +310,7 @@ public class BradazaAssetCart : MonoBehaviour
             {
                 insufficient = true;
             }
+            cartInitDone = true;
         };
         cartInitJob.OnJobFailed += (a) =>
         {
@@ -323,9 +323,9 @@ public class BradazaAssetCart : MonoBehaviour
                 }
             }
 
-            cartInitDone = true;
             failed = true;
             valid = false;
+            cartInitDone = true;
         };
         yield return new WaitUntil(() => { return cartInitDone; });
 
@@ -377,16 +377,16 @@ public class BradazaAssetCart : MonoBehaviour
         CheckOutJob cartCheckoutJob = Shop.CheckOut(checkoutParams);
         cartCheckoutJob.OnJobSuccess += (a) =>
         {
-            cartCheckoutDone = true;
             CheckOutJob.CheckOutResult ourResults = ((CheckOutJob) a).GetResult();
             orderId = ourResults.id;
             success = ourResults.success;
+            cartCheckoutDone = true;
         };
 
         cartCheckoutJob.OnJobFailed += (_) =>
         {
-            cartCheckoutDone = true;
             success = false;
+            cartCheckoutDone = true;
         };
         yield return new WaitUntil(() => { return cartCheckoutDone; });
 

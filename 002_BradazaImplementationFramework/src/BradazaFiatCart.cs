@@ -136,8 +136,6 @@ public class BradazaFiatCart : MonoBehaviour
         var getProfilesJob = Shop.GetBillingList(-1);
         getProfilesJob.OnJobSuccess += (a) =>
         {
-            profilesDone = true;
-
             var bils = getProfilesJob.GetResult();
             if (bils != null)
             {
@@ -156,6 +154,7 @@ public class BradazaFiatCart : MonoBehaviour
                     profs.Add(cp);
                 }
             }
+            profilesDone = true;
         };
         getProfilesJob.OnJobFailed += (_) =>
         {
@@ -179,13 +178,13 @@ public class BradazaFiatCart : MonoBehaviour
         var removeBillingJob = Shop.RemoveBilling(id, -1);
         removeBillingJob.OnJobSuccess += (_) =>
         {
-            removeDone = true;
             isSuccess = true;
+            removeDone = true;
         };
         removeBillingJob.OnJobFailed += (_) =>
         {
-            removeDone = true;
             isSuccess = false;
+            removeDone = true;
         };
 
         yield return new WaitUntil(() => removeDone);
@@ -233,11 +232,10 @@ public class BradazaFiatCart : MonoBehaviour
         CheckOutInitJob.CheckOutData data = null;
         cartInitJob.OnJobSuccess += (a) =>
         {
-            cartInitDone = true;
-
             var result = cartInitJob.GetResult();
 
             data = result.checkOutData;
+            cartInitDone = true;
         };
 
         // There is no failure handler, so if the job fails this waits forever and cartData is
@@ -276,16 +274,15 @@ public class BradazaFiatCart : MonoBehaviour
         var cartCheckoutJob = Shop.CheckOut(checkoutParams, -1);
         cartCheckoutJob.OnJobSuccess += (a) =>
         {
-            cartCheckoutDone = true;
-
             var res = cartCheckoutJob.GetResult();
             orderId = res.id;
             success = res.success;
+            cartCheckoutDone = true;
         };
         cartCheckoutJob.OnJobFailed += (_) =>
         {
-            cartCheckoutDone = true;
             success = false;
+            cartCheckoutDone = true;
         };
 
         yield return new WaitUntil(() => cartCheckoutDone);
@@ -300,7 +297,6 @@ public class BradazaFiatCart : MonoBehaviour
         List<ulong> products = new List<ulong>();
         cartSuccessJob.OnJobDone += (a) =>
         {
-            cartSuccessDone = true;
             if (a.wasSuccess == true)
             {
                 var res = cartSuccessJob.GetResult();
@@ -309,6 +305,7 @@ public class BradazaFiatCart : MonoBehaviour
                     products.Add(item);
                 }
             }
+            cartSuccessDone = true;
         };
 
         yield return new WaitUntil(() => cartSuccessDone);
@@ -384,7 +381,6 @@ public class BradazaFiatCart : MonoBehaviour
         string billProfId = string.Empty;
         addBillingJob.OnJobSuccess += (a) =>
         {
-            billingAdd = true;
             var res = addBillingJob.GetResult();
             // res is still read after this log, so a null result throws inside the handler.
             if (res == null)
@@ -393,6 +389,7 @@ public class BradazaFiatCart : MonoBehaviour
             billAddressId = res.billingAddressID;
             billProfId = res.billingProfileID;
             success = true;
+            billingAdd = true;
         };
         addBillingJob.OnJobFailed += (_) =>
         {
@@ -508,8 +505,6 @@ public class BradazaFiatCart : MonoBehaviour
 
         getCartJob.OnJobSuccess += (a) =>
         {
-            getCartFirst = true;
-
             var cart = getCartJob.GetResult();
 
             foreach (var item in cart.products)
@@ -524,6 +519,7 @@ public class BradazaFiatCart : MonoBehaviour
             {
                 loggedIn = true;
             }
+            getCartFirst = true;
         };
 
         getCartJob.OnJobFailed += (_) =>
@@ -572,8 +568,6 @@ public class BradazaFiatCart : MonoBehaviour
         string coinCount = "0";
         getCartJob.OnJobSuccess += (a) =>
         {
-            getCartFirst = true;
-
             var cart = getCartJob.GetResult();
             cartProducts = cart.products;
             subtTotal = cart.subtotal.ToString();
@@ -585,14 +579,15 @@ public class BradazaFiatCart : MonoBehaviour
             }
 
             coinCount = GetCoinTotalInCart(cartItemsData).ToString();
+            getCartFirst = true;
         };
 
         bool failed = false;
         getCartJob.OnJobFailed += (_) =>
         {
-            getCartFirst = true;
             failed = true;
             valid = false;
+            getCartFirst = true;
         };
 
         yield return new WaitUntil(() => getCartFirst);
@@ -645,7 +640,6 @@ public class BradazaFiatCart : MonoBehaviour
             var addToCartJob = Shop.AddToCart(acp, -1);
             addToCartJob.OnJobSuccess += (a) =>
             {
-                doneAddToCart = true;
                 var cart = addToCartJob.GetResult();
 
                 subtTotal = cart.subtotal.ToString();
@@ -662,12 +656,13 @@ public class BradazaFiatCart : MonoBehaviour
                 }
 
                 coinCount = GetCoinTotalInCart(cartItemsData).ToString();
+                doneAddToCart = true;
             };
             addToCartJob.OnJobFailed += (_) =>
             {
-                doneAddToCart = true;
                 failed = true;
                 valid = false;
+                doneAddToCart = true;
             };
 
             yield return new WaitUntil(() => doneAddToCart);
@@ -714,7 +709,6 @@ public class BradazaFiatCart : MonoBehaviour
 
                 updateCart.OnJobSuccess += (a) =>
                 {
-                    doneUpdateCart = true;
                     var cart = updateCart.GetResult();
 
                     subtTotal = cart.subtotal.ToString();
@@ -729,13 +723,14 @@ public class BradazaFiatCart : MonoBehaviour
                     }
 
                     coinCount = GetCoinTotalInCart(cartItemsData).ToString();
+                    doneUpdateCart = true;
                 };
 
                 updateCart.OnJobFailed += (_) =>
                 {
-                    doneUpdateCart = true;
                     failed = true;
                     valid = false;
+                    doneUpdateCart = true;
                 };
             } 
             else // remove item
@@ -749,7 +744,6 @@ public class BradazaFiatCart : MonoBehaviour
 
                 riJob.OnJobSuccess += (a) =>
                 {
-                    doneUpdateCart = true;
                     var cart = riJob.GetResult();
 
                     subtTotal = cart.subtotal.ToString();
@@ -764,13 +758,14 @@ public class BradazaFiatCart : MonoBehaviour
                     }
 
                     coinCount = GetCoinTotalInCart(cartItemsData).ToString();
+                    doneUpdateCart = true;
                 };
 
                 riJob.OnJobFailed += (_) =>
                 {
-                    doneUpdateCart = true;
                     failed = true;
                     valid = false;
+                    doneUpdateCart = true;
                 };
             }
 
