@@ -220,10 +220,11 @@ namespace Bradaza.Asset
                 PoolMaterial.Instance.Release(materialReference);
             }
             
-            // Make them fade in time
+            // Make them fade in time. A component being destroyed still reports enabled, so the
+            // sync is forced while there was strength to take off the mesh.
             _dirty = Mathf.Approximately(Strength, 0) == false;
             Strength = 0;
-            Sync();
+            Sync(_dirty);
         }
         #endregion
 

@@ -603,9 +603,12 @@ namespace Bradaza.Asset
 
             mi.UnityMesh = mesh;
 
-            //attempt to insert mesh master
+            //attempt to insert mesh master; a mesh already pooled gets a reference for this item,
+            //which its MeshItem.OnDestroy releases
             if (!PoolMesh.Instance.Exists(param.guid))
                 PoolMesh.Instance.Insert(mi.BradazaGuid, mi);
+            else
+                PoolMesh.Instance.Reference(param.guid);
 
             
             result = new MeshLoadResult(container);

@@ -79,11 +79,14 @@ namespace Bradaza.Tests.Avatars
             app.Forget(guid);
         }
 
-        // A saved avatar's slot in the settings' profile tab loads it back, equal to what was saved.
+        // A saved avatar's slot in the settings' profile tab loads it back, equal to what was saved
+        // (its items, and the height the slider had when it was sent).
         [Fact]
         public void LoadSaved_FromItsSlot_ComesBackEqual()
         {
             if (!app.Wears(PlaceholderContent.Decal)) app.Toggle(PlaceholderContent.Decal);
+            var height = Find<HeightTextUpdate>();
+            height.InputSlider.value = 1.7f;
             var guid = app.SendToVRChat();
             var items = app.Items();
             app.Toggle(PlaceholderContent.Decal);
@@ -98,6 +101,8 @@ namespace Bradaza.Tests.Avatars
             app.Frames(5);
             Assert.Equal(guid, app.Avatar.BradazaGuid);
             Assert.Equal(items, app.Items());
+            Assert.Equal(1.7f, app.Avatar.BodyManager.Height, 3);
+            Assert.Equal(1.7f, height.InputSlider.value, 3);
             Click(side.ExitButton);
             app.Forget(guid);
         }

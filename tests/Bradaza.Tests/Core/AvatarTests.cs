@@ -7,8 +7,9 @@ using Content = Host.PlaceholderContent;
 namespace Bradaza.Tests.Core
 {
     // On the placeholder catalogue imported into the store: the Loader builds an
-    // avatar and each kind of item from the store, and the loaded avatar serializes to a
-    // PrimitiveAvatarSchematic that loads back into an avatar with the same items.
+    // avatar and each kind of item from the store, two avatars share a pooled body mesh, and the
+    // loaded avatar serializes to a PrimitiveAvatarSchematic that loads back into an avatar with
+    // the same items.
     [Collection("Unity engine")]
     public class AvatarTests
     {
@@ -44,6 +45,25 @@ namespace Bradaza.Tests.Core
             Assert.Contains(pose.GetResult().gameObject.GetComponents<PoseItem>(), p => p.BradazaGuid == Content.MalePose);
             Assert.Equal(Content.MaleRig, rig.GetResult().rigItem.BradazaGuid);
             Assert.Equal(Content.MaleMesh, mesh.GetResult().meshItem.BradazaGuid);
+        }
+
+        // Two avatars on the same body mesh share the pooled mesh; each holds a reference to it,
+        // so the first one's destroy leaves the second its mesh (its height is measured on it).
+        [Fact]
+        public void SharedBodyMesh_OutlivesTheFirstAvatarsDestroy()
+        {
+            using var core = new CoreFixture(withContent: true);
+            var first = Loader.LoadAvatar(Content.MaleAvatars[1]);
+            Assert.True(CoreFixture.RunUntilDone(first));
+            var second = Loader.LoadAvatar(Content.MaleAvatars[1]);
+            Assert.True(CoreFixture.RunUntilDone(second));
+            var body = second.GetResult().BodyManager.BaseFigure.BodyMeshItem;
+            Assert.Same(first.GetResult().BodyManager.BaseFigure.BodyMeshItem.SMR.sharedMesh, body.SMR.sharedMesh);
+
+            UnityEngine.Object.Destroy(first.GetResult().gameObject);
+            UnityEngine.StandIn.Engine.RunUntil(() => false, 5);
+            Assert.True(body.SMR.sharedMesh != null, "the shared mesh was destroyed with the first avatar");
+            Assert.True(body.GetCurrentBounds(body.SMR).size.y > 0);
         }
 
         [Fact]

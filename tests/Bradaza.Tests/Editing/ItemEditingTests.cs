@@ -133,7 +133,7 @@ namespace Bradaza.Tests.Editing
         }
 
         // A decal card puts the decal on the body's mesh (Loader.LoadDecal), whose material takes it
-        // (MeshItem.SyncDecals); its card again removes it.
+        // (MeshItem.SyncDecals); its card again removes it, from the material too.
         [Fact]
         public void Decal_PutOn_ThenRemoved()
         {
@@ -145,6 +145,8 @@ namespace Bradaza.Tests.Editing
             Assert.NotNull(BodyMaterial().GetTexture("_DecalTex"));
             app.Pick("On Body", PlaceholderContent.Decal);
             Assert.Null(Find());
+            Assert.Equal(0f, BodyMaterial().GetFloat("_DecalAlbedoStrength"));
+            Assert.Null(BodyMaterial().GetTexture("_DecalTex"));
         }
 
         Material BodyMaterial() => app.Avatar.BodyManager.BaseFigure.Meshes.GetItemAtIndex<MeshItem>(0).SMR.sharedMaterial;
