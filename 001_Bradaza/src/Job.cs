@@ -518,7 +518,11 @@ namespace Bradaza
 
         internal void TriggerOnPostEventsFired()
         {
-            if (_OnPostEventsFired != null)
+            lock (_lock)
+            {
+                _postEventsFired = _OnPostEventsFired == null;
+            }
+            if (!_postEventsFired)
             {
                 EnqueueOrRun(_actionOnPostEventsFired);
             }
@@ -1025,9 +1029,14 @@ namespace Bradaza
         public event JobEnqueued OnJobEnqueued;
         private event JobPostEventsFired _OnPostEventsFired;
         /// <summary>
-        /// Late subscribers are handled so they are not lost. If the job has already passed the
-        /// Finished stage, the handler is run once right away, or queued to the right thread, and
-        /// is not stored. Otherwise it is stored and fires when the chain reaches Finished.
+        /// Set under _lock once every post-events handler has run, those added while they ran
+        /// included; a late handler is held back until then (Finished is set before they run).
+        /// </summary>
+        private bool _postEventsFired = false;
+        /// <summary>
+        /// Late subscribers are handled so they are not lost. If the job's post-events handlers
+        /// have all run, the handler is run once right away, or queued to the right thread, and
+        /// is not stored. Otherwise it is stored and fires with them.
         /// </summary>
         public event JobPostEventsFired OnPostEventsFired
         {
@@ -1044,7 +1053,7 @@ namespace Bradaza
                     // Both flags are read under the lock, so a job that completes at the same
                     // moment either stores the handler or reports it as already fired.
                     fired = (state == State.DONE);
-                    postFired = (currentEventStage == JobEventStage.Finished);
+                    postFired = _postEventsFired;
                     if (!fired || !postFired)
                     {
                         _OnPostEventsFired += value;
@@ -1204,13 +1213,13 @@ namespace Bradaza
         /// completion events are still firing (maybe on another thread) waits until they have
         /// fired, so it does not overtake the handlers those events run.
         /// </summary>
-        private void EnqueueOrRun(JobEventTrigger callback, bool ? fireOnMain = null)
+        private void EnqueueOrRun(JobEventTrigger callback, bool ? fireOnMain = null, bool holdBack = true)
         {
             lock (_lock)
             {
-                if (_state == State.DONE && _currentEventStage != JobEventStage.Finished)
+                if (holdBack && _state == State.DONE && !_postEventsFired)
                 {
-                    _OnPostEventsFired += (job) => EnqueueOrRun(callback, fireOnMain);
+                    _OnPostEventsFired += (job) => EnqueueOrRun(callback, fireOnMain, false);
                     return;
                 }
             }
@@ -1671,9 +1680,20 @@ namespace Bradaza
                 };
                 _actionOnPostEventsFired = delegate (Job job)
                 {
-                    if (job._OnPostEventsFired != null)
+                    while (true)
                     {
-                        job._OnPostEventsFired(job);
+                        JobPostEventsFired handlers;
+                        lock (job._lock)
+                        {
+                            handlers = job._OnPostEventsFired;
+                            job._OnPostEventsFired = null;
+                            job._postEventsFired = handlers == null;
+                        }
+                        if (handlers == null)
+                        {
+                            break;
+                        }
+                        handlers(job);
                     }
                 };
 

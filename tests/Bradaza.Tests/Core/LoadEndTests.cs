@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Threading;
 using Bradaza.Asset;
 using Bradaza.FileFormats;
 using UnityEngine;
@@ -54,24 +55,34 @@ namespace Bradaza.Tests.Core
         }
 
         // A catalog search wraps a search job that may be finishing on another thread (a repeated
-        // search gets the running one): the wrapper's result is set before its success handlers run.
+        // search gets the running one), as WrapAndQueueJob does: a success handler that fills the
+        // wrapper's result, then the wrapper completes after the inner job. Here the inner job's
+        // events are held on their thread (in a success handler, then in a post-events handler)
+        // while the two are added: the wrapper's result is still set before its success handlers run.
         [Fact]
         public void Wrapper_OfAFinishingJob_HasItsResultInItsSuccessHandlers()
         {
             using var core = new CoreFixture();
-            for (int i = 0; i < 100; i++)
-            {
-                var inner = new Job { name = "search" };
-                inner.OnJobSuccess += _ => { };
-                MainQueue.Instance.Push(inner);
-                inner.CompleteWithSuccess();
-                var search = new Catalog.SearchCatalogJob();
-                search.WrapAndQueueJob(inner, _ => search.catalogItems = new List<CatalogEntry>(), null);
-                bool? hadResult = null;
-                search.OnJobSuccess += _ => hadResult = search.GetResult() != null;
-                Assert.True(Engine.RunUntil(() => hadResult != null, 300));
-                Assert.True(hadResult, "search " + i);
-            }
+            var inSuccess = new ManualResetEventSlim(); var leaveSuccess = new ManualResetEventSlim();
+            var inPostEvents = new ManualResetEventSlim(); var leavePostEvents = new ManualResetEventSlim();
+            var inner = new Job { name = "search" };
+            inner.OnJobSuccess += _ => { inSuccess.Set(); leaveSuccess.Wait(5000); };
+            inner.OnPostEventsFired += _ => { inPostEvents.Set(); leavePostEvents.Wait(5000); };
+            new Thread(() => inner.CompleteWithSuccess()).Start();
+            Assert.True(inSuccess.Wait(5000));
+
+            var search = new Catalog.SearchCatalogJob { functionNoOp = true };
+            bool? hadResult = null;
+            search.OnJobSuccess += _ => hadResult = search.GetResult() != null;
+            inner.OnJobSuccess += _ => search.catalogItems = new List<CatalogEntry>();
+            leaveSuccess.Set();
+            Assert.True(inPostEvents.Wait(5000));
+            search.CompleteAfter(new List<Job> { inner }, false);
+            MainQueue.Instance.Push(search);
+            Engine.RunUntil(() => hadResult != null, 20);
+            leavePostEvents.Set();
+            Assert.True(Engine.RunUntil(() => hadResult != null, 300));
+            Assert.True(hadResult);
         }
 
         [Fact]
