@@ -28,6 +28,10 @@ namespace Host
         public static readonly string[] MaleAvatars = { "2679ae4c-412d-4d40-b6e7-1feb5da6b8b2", "2eb57ff5-bacc-4493-b659-efd026419751" };
         public static readonly string[] FemaleAvatars = { "9623bded-04a1-41a2-8d29-13b2429a183g", "f4e1a71f-c9d2-4c26-9f9b-6acd6751a4ce" };
 
+        // The eyelid pair and closed mouth that Blink and CloseMouth (002) set on each current avatar, by figure.
+        public static readonly string[] MaleFaceMorphs = { "5c5e4162-94f2-483b-952c-6631b1873dc0", "ad7d61a2-4aee-4d94-a09c-d6231dda2587", "5954ba11-ab87-4d0c-a8c0-b8ee42499e2c" };
+        public static readonly string[] FemaleFaceMorphs = { "fc13f455-5cf1-4a70-b056-692b08d481fe", "e376645e-a7b5-461c-b196-5d9a38037c20", "0e5e86a2-95c4-4351-80d3-19346d903bfa" };
+
         // The items' guids: fixed, so that a catalogue made again keeps them.
         public static readonly string MaleFigure = Id("MaleFigure"), FemaleFigure = Id("FemaleFigure");
         public static readonly string MalePose = Id("MaleTPose"), FemalePose = Id("FemaleTPose");
@@ -254,22 +258,32 @@ namespace Host
             return prims;
         }
 
-        /// <summary>A morph of the figure meshes: moves their vertices a little along +z.</summary>
+        /// <summary>A morph of the figure meshes that moves their vertices a little along +z; in its package, the face
+        /// morphs as blank morphs (no offset) of their figure's mesh, installed with it at the content install and,
+        /// having no compatibility record, in none of the edit screen's morph searches.</summary>
         static List<Primitive> MorphPrimitives(MeshItem[] figureMeshes)
         {
-            var morph = new PrimitiveMorphable { Info = new PrimitiveMorphableInfo { Id = Morph, Name = "Placeholder Nose" } };
-            morph.Info.CategoriesRegions.Add("Nose");
-            foreach (var mesh in figureMeshes)
+            var morph = Morphable(Morph, "Placeholder Nose", figureMeshes, 0.01f);
+            morph.MorphData.Info.CategoriesRegions.Add("Nose");
+            var prims = new List<Primitive> { morph, Compat(Morph, "Placeholder Nose", SchematicType.MorphableItem, null, figureMeshes, "Nose", "BRADAZA/MPT") };
+            prims.AddRange(MaleFaceMorphs.Select(id => Morphable(id, "Placeholder Face Morph", new[] { figureMeshes[0] }, 0)));
+            prims.AddRange(FemaleFaceMorphs.Select(id => Morphable(id, "Placeholder Face Morph", new[] { figureMeshes[1] }, 0)));
+            return prims;
+        }
+
+        /// <summary>A morph that moves every vertex of the meshes by z along +z.</summary>
+        static PrimitiveMorphableContainer Morphable(string id, string name, MeshItem[] meshes, float z)
+        {
+            var morph = new PrimitiveMorphable { Info = new PrimitiveMorphableInfo { Id = id, Name = name } };
+            foreach (var mesh in meshes)
             {
                 var target = new PrimitiveMeshTarget { MeshId = mesh.BradazaGuid };
                 foreach (var v in mesh.SMR.sharedMesh.vertices)
-                    target.Vertices.Add(new PrimitiveVector3 { X = 0, Y = 0, Z = 0.01f });
+                    target.Vertices.Add(new PrimitiveVector3 { X = 0, Y = 0, Z = z });
                 target.VerticesCount = target.Vertices.Count;
                 morph.MeshTargets.Add(target);
             }
-            return new List<Primitive> {
-                new PrimitiveMorphableContainer { MorphData = morph },
-                Compat(Morph, morph.Info.Name, SchematicType.MorphableItem, null, figureMeshes, "Nose", "BRADAZA/MPT") };
+            return new PrimitiveMorphableContainer { MorphData = morph };
         }
 
         /// <summary>A decal on the figure meshes' first submesh: a blank material converted by the hammer's material conversion.</summary>

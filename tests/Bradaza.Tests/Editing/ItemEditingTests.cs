@@ -111,23 +111,23 @@ namespace Bradaza.Tests.Editing
             Assert.True(app.RunUntil(() => System.Math.Abs(body.GetBlendShapeWeight(shape) - 25f) < 0.5f, 500), "weight " + body.GetBlendShapeWeight(shape));
         }
 
-        // A morph the store lacks (the app's own blink morph is not in the placeholder content)
-        // fails its job cleanly: no exception, no morph on the avatar, and the slider's callback still runs.
+        // A morph the store lacks (a guid no catalogue holds) fails its job cleanly: no exception,
+        // no morph on the avatar, and the slider's callback still runs.
         [Fact]
         public void Morph_MissingFromTheStore_FailsWithoutException()
         {
-            const string blink = "5c5e4162-94f2-483b-952c-6631b1873dc0"; // Blink.morphMale1
+            const string missing = "00000000-0000-4000-8000-000000000001";
             var exceptions = new System.Collections.Generic.List<string>();
             void Log(string message, string stack, LogType type) { if (type == LogType.Exception) lock (exceptions) exceptions.Add(message); }
             Application.logMessageReceived += Log;
             try
             {
                 bool done = false;
-                BradazaAppManager.SetMorphValue(blink, 0.5f, () => done = true);
+                BradazaAppManager.SetMorphValue(missing, 0.5f, () => done = true);
                 Assert.True(app.RunUntil(() => done, 500));
                 app.Frames(5);
                 lock (exceptions) Assert.Empty(exceptions);
-                Assert.DoesNotContain(app.Avatar.MorphableManager.GetAllMorphableItems(), m => m.BradazaGuid == blink);
+                Assert.DoesNotContain(app.Avatar.MorphableManager.GetAllMorphableItems(), m => m.BradazaGuid == missing);
             }
             finally { Application.logMessageReceived -= Log; }
         }

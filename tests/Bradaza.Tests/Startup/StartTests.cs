@@ -48,6 +48,9 @@ namespace Bradaza.Tests.Startup
                 Assert.NotNull(mesh);
                 Assert.NotNull(mesh.GetComponent<SkinnedMeshRenderer>().sharedMesh);
                 Assert.True(mesh.GetComponent<SkinnedMeshRenderer>().sharedMesh.vertexCount > 0);
+                // Blink loads its eyelid morphs onto the body mesh as blend shapes, which it then drives.
+                Assert.True(scene.RunUntil(() => PlaceholderContent.MaleFaceMorphs.Take(2).All(id => mesh.GetComponent<SkinnedMeshRenderer>().sharedMesh.GetBlendShapeIndex(id) > -1), 300),
+                    "the eyelid morphs are not on the body mesh");
             }
             finally
             {
