@@ -353,8 +353,13 @@ namespace Bradaza.Asset
                 {
 
 
-                    // If injectMat is null while masks exist, this call throws, since only the
-                    // code after this branch checks injectMat for null.
+                    // Without a material there is nothing to apply the masks to.
+                    if (injectMat == null)
+                    {
+                        Debug.LogWarning("Unable to locate ai material");
+                        continue;
+                    }
+
                     if (!injectMat.HasProperty("_AlphaTex"))
                     {
                         // Do not apply masks, as we do not have a shader that supports them.
@@ -469,9 +474,9 @@ namespace Bradaza.Asset
                 Material injectMat = avatarItem.BodyManager.BaseFigure.GetMaterialAtSubmeshId(subMeshId);
 
                 string shaderTexSlot = "_AlphaTex";
-                // Parts whose shader has no _AlphaTex, or that have no mask texture assigned, keep
-                // all their triangles.
-                if (!injectMat.HasProperty(shaderTexSlot))
+                // Parts with no material, whose shader has no _AlphaTex, or that have no mask
+                // texture assigned, keep all their triangles.
+                if (injectMat == null || !injectMat.HasProperty(shaderTexSlot))
                 {
                     continue;
                 }
