@@ -297,9 +297,7 @@ namespace Bradaza.Asset {
 				animator.avatar = human;
 			}
 
-			if (t != null) {
-				fItem.transform.parent = t;
-			}
+			fItem.transform.parent = t;
 
 			if (generatorHost != null) {
 				if (Application.isPlaying) {
@@ -329,6 +327,7 @@ namespace Bradaza.Asset {
 
 		[SerializeField]
 		PoseItem _tPoseItem	= null;
+		PoseItem _discardedTPoseItem = null;
 		internal class GetTPoseJob: Job {
 			public PoseItem poseItem = null;
 		}
@@ -340,6 +339,7 @@ namespace Bradaza.Asset {
 		internal Job ReloadTPose(bool activate = true, int parentJobId = -1) {
 			if (_tPoseItem != null) {
 				_tPoseItem.RestoreStateOnDestroy = false;
+				_discardedTPoseItem = _tPoseItem;
 				GameObject.Destroy(_tPoseItem);
 			}
 			_tPoseItem = null;
@@ -364,6 +364,9 @@ namespace Bradaza.Asset {
 				// T-poses the lowest index ends up chosen.
 				for (var i = items.Length-1; i >= 0; i--) {
 					var poseItem = items[i];
+					if (ReferenceEquals(poseItem, _discardedTPoseItem)) {
+						continue;
+					}
 					if (poseItem.PoseDataTarget == null) {
 						Debug.LogWarning("PoseDataTarget is null, cleaning it up");
 						if (Application.isPlaying) {
