@@ -256,7 +256,7 @@ namespace Bradaza.Asset
             }
 
             // searchQueue counts the callbacks still outstanding: one per enabled search, plus one
-            // if primitives are requested. Each callback decrements it, and the job completes when
+            // if primitives are requested with full results from an asset search. Each callback decrements it, and the job completes when
             // it reaches zero. For example, assets plus avatars plus primitives gives 3.
             int searchQueue = 0;
             if (searchAssets)
@@ -267,7 +267,7 @@ namespace Bradaza.Asset
             {
                 searchQueue++;
             }
-            if (request.fetchPrimitives)
+            if (request.fetchPrimitives && !request.justBasic && searchAssets)
             {
                 searchQueue++;
             }
@@ -372,15 +372,15 @@ namespace Bradaza.Asset
                     AssetSearchInteropEventArgs searchArgs = new AssetSearchInteropEventArgs(searchRequest);
                     searchArgs.CallBack = _result =>
                     {
-                        // An empty or missing result forces the counter to zero and completes the
-                        // whole job as a success immediately, without waiting for any other
-                        // outstanding callback.
+                        // An empty or missing result releases the asset slot and any primitive
+                        // slot, and completes the job once no other callback is outstanding.
                         if (_result.Result == null || _result.Result.Length <= 0)
                         {
                             UnityEngine.Debug.Log("No results found: " + searchQueue);
                             job.result.guids = new List<string>();
-                            searchQueue = 0;
-                            SearchAssetsComplete(job, true);
+                            searchQueue -= (request.fetchPrimitives && !request.justBasic) ? 2 : 1;
+                            if (searchQueue <= 0)
+                                SearchAssetsComplete(job, !searchFailed);
                             return;
                         }
                         // These lists are replaced here, so any entries added to them earlier are
