@@ -38,6 +38,8 @@ namespace Bradaza.Asset {
 				this.Status = OperationStatus.InProgress;
 			} catch (Exception ex) {
 				Debug.LogException(ex);
+				this.Status = OperationStatus.Error;
+				this.Finish();
 			}
 		}
 
@@ -51,6 +53,8 @@ namespace Bradaza.Asset {
 			int count_res = Wrapper.bradaza_avatars_fetch_available_count((uint) this.TaskId, ref count);
 			if (count_res != 0) {
 				Debug.LogError("Something went wrong doing avatar_fetch_available_count");
+				this.Status = OperationStatus.Error;
+				this.Finish();
 				return;
 			}
 			this._count = count;
@@ -58,14 +62,14 @@ namespace Bradaza.Asset {
 				IntPtr[] bufs = new IntPtr[this._count];
 				int[] len = new int[this._count];
 				try {
-					// If this throws, the operation is marked Error and finished, but the loop
-					// below still runs and the status is then set to Completed, finishing a second
-					// time.
+					// If this throws, the operation is marked Error and finished, and the method
+					// returns without reading the buffers.
 					this._status = Wrapper.bradaza_avatars_fetch_available_data((uint) this.TaskId, bufs, len);
 				} catch (Exception ex) {
 					Debug.LogException(ex);
 					this.Status = OperationStatus.Error;
 					this.Finish();
+					return;
 				}
 
 				for (int i = 0; i < this._count; i++) {
