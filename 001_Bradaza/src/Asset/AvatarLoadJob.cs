@@ -201,6 +201,7 @@ namespace Bradaza.Asset
                 param = new AvatarLoadOptions();
             }
 
+            this.param = param;
             result = param.avatarItem;
 
             Debug.Log( "Avatar.LoadFromUserId:" + userId + "," + remoteType );
@@ -235,6 +236,28 @@ namespace Bradaza.Asset
                         Debug.LogError( "Avatar.LoadFromUserId container is null can't proceed" );
                         error = Loader.LoadError.Failed;
                         CompleteWithFailure();
+                    }
+                    else
+                    {
+                        param.guid = param.container.primitiveID;
+
+                        _containerJob = new Job();
+                        _containerJob.parentId = id;
+                        _containerJob.name = "Avatar.Load.container";
+                        _containerJob.Freeze();
+                        _containerJob.function = ( cj ) =>
+                        {
+                            return true;
+                        };
+
+                        OnPostAvatarRecipe( _containerJob.id );
+
+                        WrapAndQueueJob( _containerJob, null, ( _ ) =>
+                        {
+                            error = Loader.LoadError.Failed;
+                        });
+
+                        MainQueue.Instance.Push( _containerJob );
                     }
                 }
             };
@@ -502,7 +525,6 @@ namespace Bradaza.Asset
 
                 if (param.BatchSyncing )
                 {
-                    if ( avatarRigItem != null )
                     {
                         // Material modifiers are matched to mesh items by BradazaGuid after
                         // everything is loaded. Masks and rig sync are resumed once, and the
@@ -528,7 +550,10 @@ namespace Bradaza.Asset
                             result.AlphaMaskManager.UnpauseComputeAIMasks();
                             result.AlphaMaskManager.ComputeAIMasks( false );
 
-                            avatarRigItem.UnpauseSync();
+                            if ( avatarRigItem != null )
+                            {
+                                avatarRigItem.UnpauseSync();
+                            }
 
                             Job j = result.CompoundManager.RequestFigureMorphGenerationForItem( null, false, job.id );
                             j.OnJobFinally += ( __ ) =>
