@@ -85,8 +85,9 @@ namespace Bradaza.Asset
                     Dictionary<int, string> currMatColProperties = MeshItem.GetSubMaterialColorProperties(currMat);
                     if (currMatColProperties == null)
                     {
-                        // This skips the counter increment too, so every later material on this
-                        // renderer gets an index one lower than its real submesh slot.
+                        // The counter still advances, so later materials on this renderer keep
+                        // their real submesh slot.
+                        currSubMeshIndex++;
                         continue;
                     }
 
@@ -159,9 +160,12 @@ namespace Bradaza.Asset
 
             ColorPaletteDataContainer colorPaletteCont = new ColorPaletteDataContainer();
 
-            // Unlike the GameObject overload, a null result from GetSubMaterialColorProperties is
-            // not checked here.
+            // As in the GameObject overload, a material without tint color properties adds no entry.
             Dictionary<int, string> currMatColProperties = MeshItem.GetSubMaterialColorProperties(material);
+            if (currMatColProperties == null)
+            {
+                return container;
+            }
 
             colorPaletteCont.ColorRegionCount = currMatColProperties.Count;
 
@@ -284,12 +288,15 @@ namespace Bradaza.Asset
 
                     if (meshItem.SMR != null)
                     {
-                        // This assumes the renderer has at least as many materials as the mesh has
-                        // submeshes. Fewer would throw.
+                        // Submeshes beyond the renderer's material count are skipped.
+                        if (i >= meshItem.SMR.sharedMaterials.Length)
+                            continue;
                         currRef.material = meshItem.SMR.sharedMaterials[i];
                     }
                     else if (meshItem.MR != null)
                     {
+                        if (i >= meshItem.MR.sharedMaterials.Length)
+                            continue;
                         currRef.material = meshItem.MR.sharedMaterials[i];
                     }
                     else
@@ -328,6 +335,8 @@ namespace Bradaza.Asset
 
 
                     Dictionary<int, string> currMatColProperties = MeshItem.GetSubMaterialColorProperties(cont.item1.material);
+                    if (currMatColProperties == null)
+                        continue;
 
                     //List of Tintable Options
                     List<Color> tintOptionColors = new List<Color>();
