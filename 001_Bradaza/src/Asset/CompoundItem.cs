@@ -126,6 +126,9 @@ namespace Bradaza.Asset
 			// and "NOSE" returns "Earrings".
 			if (HELZBias == 8)
 			{
+				if (HELRegions.Contains("RIGHT EYE") && HELRegions.Contains("LEFT EYE") && HELRegions.Contains("CHIN") &&
+					HELRegions.Contains("UPPER LIP") && HELRegions.Contains("NOSE"))
+					return "FaceWear";
 				if (HELRegions.Contains("LEFT EAR") && HELRegions.Contains("RIGHT EAR"))
 					return "Earrings";
 				if (HELRegions.Contains("NOSE"))
@@ -136,9 +139,6 @@ namespace Bradaza.Asset
 					return "UpperLip";
 				if (HELRegions.Contains("RIGHT EYE") && HELRegions.Contains("LEFT EYE"))
 					return "EyeWear";
-				if (HELRegions.Contains("RIGHT EYE") && HELRegions.Contains("LEFT EYE") && HELRegions.Contains("CHIN") &&
-					HELRegions.Contains("UPPER LIP") && HELRegions.Contains("NOSE"))
-					return "FaceWear";
 				return "None";
 			}
 			if (HELZBias == 9)
@@ -212,11 +212,11 @@ namespace Bradaza.Asset
 					PoolTex2D.Instance.Release(AIBodyMaskGuid);
 					AIBodyMaskGuid = null;
 				}
-				// Releases every non-empty key, including keys whose texture was null and so were
-				// never referenced in ReferenceItems.
+				// Releases every non-empty key whose texture is set, matching the keys referenced
+				// in ReferenceItems.
 				foreach (var guid in AITextureGuids)
 				{
-					if (!string.IsNullOrEmpty(guid.Key))
+					if (!string.IsNullOrEmpty(guid.Key) && guid.Value != null)
 					{
 						PoolTex2D.Instance.Release(guid.Key);
 					}
@@ -515,7 +515,7 @@ namespace Bradaza.Asset
 		{
 			foreach (RigItem r in _fi.Rigs.Values)
 				MapSMRsToTargetRig(r);
-			for (int i = 0; i < Rigs.Keys.Count; i++)
+			for (int i = Rigs.Keys.Count - 1; i >= 0; i--)
 			{
 				RigItem tempItem = Rigs.Pop<RigItem>(Rigs.Keys[i]);
 				bool destroyRig = true;
@@ -526,7 +526,7 @@ namespace Bradaza.Asset
 					if (fi != null)
 					{
 						destroyRig = false;
-						break;
+						continue;
 					}
 				}
 				//Delete any unused rigs
