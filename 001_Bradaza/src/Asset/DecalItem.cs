@@ -474,9 +474,13 @@ namespace Bradaza.Asset
         {
             if (colorPaletteData != null)
             {
-                // Insert shifts later entries, and null data is skipped, so list positions match
-                // submesh slots only if inserts come in ascending slot order with no nulls.
-                ColorPalettes.Insert(subMeshSlot, colorPaletteData);
+                // The list grows with null entries as needed, so each list position matches its
+                // submesh slot whatever the insert order, and null data is skipped.
+                while (ColorPalettes.Count <= subMeshSlot)
+                {
+                    ColorPalettes.Add(null);
+                }
+                ColorPalettes[subMeshSlot] = colorPaletteData;
             }
         }
         

@@ -2159,16 +2159,18 @@ namespace Bradaza.Asset
 		}
 
 		/// <summary>
-		/// Only sets the capacity, so InsertColorPaletteOptionData must fill the slots in order,
-		/// from index 0 upward.
+		/// Only sets the capacity; InsertColorPaletteOptionData grows the list to each slot it fills.
 		/// </summary>
 		internal void InitializeColorPaletteOptions(int totalSubmeshCount) {
 			ColorPalettes = new List<ColorPaletteDataContainer>(totalSubmeshCount);
 		}
 
 		internal void InsertColorPaletteOptionData(int subMeshSlot, Material material, ColorPaletteDataContainer colorPaletteData) {
-			if(colorPaletteData != null)
-				ColorPalettes.Insert(subMeshSlot, colorPaletteData);
+			if(colorPaletteData != null) {
+				while (ColorPalettes.Count <= subMeshSlot)
+					ColorPalettes.Add(null);
+				ColorPalettes[subMeshSlot] = colorPaletteData;
+			}
 		}
 
 		public int GetMaterialCount () {
