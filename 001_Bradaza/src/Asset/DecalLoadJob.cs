@@ -193,7 +193,7 @@ namespace Bradaza.Asset
                     {
                         // Results are appended as each job finishes. The order of uMats is
                         // therefore the order of completion, which may differ from the order of
-                        // MaterialTargets.
+                        // MaterialTargets; Execute puts them back into target order.
                         result.uMats.Add((sender as MaterialLoadJob).GetResult());
 
                         // call complete to cause OnJobSuccess to be called, job count is already taken care of
@@ -215,6 +215,11 @@ namespace Bradaza.Asset
         /// <returns></returns>
         protected bool? Execute(Job job)
         {
+            // Rebuild uMats in MaterialTargets order from the material jobs.
+            result.uMats.Clear();
+            foreach (var m in materialJobs)
+                result.uMats.Add((m as MaterialLoadJob).GetResult());
+
             // The gameObject and meshItem are filled in from each other, so either one is enough.
             // A gameObject without a MeshItem component still leaves meshItem null.
             if (param.gameObject == null && param.meshItem != null)
@@ -222,9 +227,9 @@ namespace Bradaza.Asset
             if (param.gameObject != null && param.meshItem == null)
                 param.meshItem = param.gameObject.GetComponent<MeshItem>();
 
-            // With neither target there is nothing to bind to. The job still succeeds, and the
+            // Without a MeshItem there is nothing to bind to. The job still succeeds, and the
             // result keeps a null decalItem.
-            if(param.gameObject == null && param.meshItem == null)
+            if(param.meshItem == null)
             {
                 // nothing to do!
                 return true;
