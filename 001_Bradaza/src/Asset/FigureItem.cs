@@ -333,7 +333,10 @@ namespace Bradaza.Asset
         internal override List<ItemBase> GetMeshesForBlendshapes()
         {
             List<ItemBase> retVal = new List<ItemBase>(this.Meshes.Values);
-            retVal.AddRange(this.Eyes._eyes);
+            if (this.Eyes != null)
+            {
+                retVal.AddRange(this.Eyes._eyes);
+            }
             return retVal;
         }
 
@@ -477,6 +480,7 @@ namespace Bradaza.Asset
                     Material sourceMat = source.GetMaterialAt(IdFromTgt.Slot);
                     if (sourceMat == null) { Debug.LogWarning("Couldn't find newMat at slot: " + IdToSrc.Slot + " for newMI: " + source.gameObject.name); }
                     if (targetMat == null) { Debug.LogWarning("Couldn't find oldMat at slot: " + IdFromTgt.Slot + " for oldMI: " + target.gameObject.name); }
+                    if (sourceMat == null || targetMat == null) { continue; }
 
                     // these  maps keep track of the material updates. This is done since we need to
                     // perform two swaps at the same time in order to not delete a material item
@@ -561,6 +565,12 @@ namespace Bradaza.Asset
             {
 				Debug.LogError("Caught exception while swapping figures");
                 Debug.LogException(e);
+                swapJob.CompleteWithFailure();
+                if (callback != null)
+                {
+                    callback(false);
+                }
+                return swapJob;
             }
 
 
