@@ -31,7 +31,11 @@ namespace Bradaza.Asset {
 			uint request_length
 		);
 
+		#if UNITY_IPHONE && !UNITY_EDITOR
+		[DllImport( "__Internal" )]
+		#else
 		[DllImport( "Bradaza" )]
+		#endif
 		internal static extern int bradaza_image_process_data(
 			uint task,
 			out IntPtr data,
