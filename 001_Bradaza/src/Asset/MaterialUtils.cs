@@ -46,6 +46,7 @@ namespace Bradaza.Asset {
 			Texture2D readableCopy = GetReadableTexture(_tex, TextureFormat.ARGB32, true);
 			Texture2D newTexture = new Texture2D(readableCopy.width, readableCopy.height, TextureFormat.ARGB32, true);
 			Color[] pixels = readableCopy.GetPixels();
+			UObject.Destroy(readableCopy);
 			
 			// The delegate edits the pixel array in place; its length is width*height of the copy
 			// at mip level 0.
