@@ -863,6 +863,10 @@ namespace Bradaza.Asset
 					{
 						Debug.LogWarning("Material: " + submeshMaterial.name + " on MeshItem: " + BradazaGuid + " does not have texture slot: " + fallbackSlot);
 					}
+					else if (submeshMaterial.GetTexture(fallbackSlot) == _lastCleanMaterials[submeshId].GetTexture(fallbackSlot))
+					{
+						ReuseDecalMaterialSlot(submeshMaterial, fallbackSlot, tex);
+					}
 					else
 					{
 						ResetDecalMaterialSlot(submeshMaterial, fallbackSlot, tex);
@@ -1476,9 +1480,10 @@ namespace Bradaza.Asset
 			if (smr.rootBone != null)
 			{
 				center = smr.rootBone.InverseTransformPoint(center);
-				// Only the size is rotated into root-bone space, which can make its components
-				// negative for rotated roots.
+				// Only the size is rotated into root-bone space; its components are then made
+				// positive.
 				size = Quaternion.Inverse(smr.rootBone.rotation) * size;
+				size = new Vector3(Mathf.Abs(size.x), Mathf.Abs(size.y), Mathf.Abs(size.z));
 			}
 
 
@@ -2255,8 +2260,8 @@ namespace Bradaza.Asset
 				storageObject.name = SMR.sharedMesh.GetBlendShapeName(i);
 				storageObject.frameWeight = SMR.sharedMesh.GetBlendShapeFrameWeight(i, (SMR.sharedMesh.GetBlendShapeFrameCount(i) - 1));
 				storageObject.deltaVertices = new Vector3[SMR.sharedMesh.vertexCount];
-				storageObject.deltaNormals = new Vector3[SMR.sharedMesh.normals.Length];
-				storageObject.deltaTangents = new Vector3[SMR.sharedMesh.tangents.Length];
+				storageObject.deltaNormals = new Vector3[SMR.sharedMesh.vertexCount];
+				storageObject.deltaTangents = new Vector3[SMR.sharedMesh.vertexCount];
 				SMR.sharedMesh.GetBlendShapeFrameVertices(i, SMR.sharedMesh.GetBlendShapeFrameCount(i) - 1, storageObject.deltaVertices, storageObject.deltaNormals, storageObject.deltaTangents);
 				dataContainer.Add(storageObject);
 			}
