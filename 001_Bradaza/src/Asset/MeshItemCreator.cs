@@ -380,7 +380,8 @@ namespace Bradaza.Asset
                     var skinnedMeshRenderer = meshObject.GetComponent<SkinnedMeshRenderer>();
                     // The eye uses its first bone as the root; this needs the bones array set
                     // during skinning, which is empty when no rig was found.
-                    defaultRootBoneTransform = skinnedMeshRenderer.bones[0];
+                    if (skinnedMeshRenderer.bones.Length > 0)
+                        defaultRootBoneTransform = skinnedMeshRenderer.bones[0];
                 }
 
                 // The root bone is set only when both the rig and its root transform resolved;
