@@ -231,16 +231,9 @@ namespace Bradaza.Asset
                         targetRestoreRotations[b] = rigItem.originalTransformMap[guid].rotation;
                     }
 
-                    // Bindposes are written at the remapped index, so the bindpose array lines up
+                    // Bindposes are written at the rig bone index, so the bindpose array lines up
                     // with the rig bone order used by the remapped weights.
                     int true_index = b;
-                    if(boneRemap.Count > 0)
-                    {
-                        if(boneRemap.TryGetValue(true_index, out int tmpindex))
-                        {
-                            true_index = tmpindex;
-                        }
-                    }
 
                     if (rigItem.morphedRig != null && rigItem.morphedRig.bindposes.Length > true_index)
                     {
@@ -379,7 +372,12 @@ namespace Bradaza.Asset
                         continue;
                     }
                     MaterialItem mi = ci.Materials.Get<MaterialItem>(matGuid, false);
-                    // Unlike the compound overload, a missing material is not checked here.
+                    // As in the compound overload, a missing material leaves the slot null.
+                    if (mi == null)
+                    {
+                        Debug.LogWarning("Material wasn't found for: " + matGuid);
+                        continue;
+                    }
                     mats[r2.Slot] = mi.UnityMaterial;
 
                     // do color palette setup
