@@ -181,14 +181,14 @@ namespace Bradaza.Asset
                     // past the end of that list, or there are no clips during a transition, the
                     // indexer throws.
                     m_clip = m_animator.GetCurrentAnimatorClipInfo(m_animLayer)[m_controllerClip].clip;
-                    time = m_state.normalizedTime * m_clip.length;
+                    time = (m_state.loop ? m_state.normalizedTime % 1f : m_state.normalizedTime) * m_clip.length;
                 }
                 else if (m_playMode == PlayMode.ControllerNormalized)
                 {
                     // In this mode the normalized time is fed to the curve directly, so the curve
-                    // keys are authored in 0..1 per loop. The whole part grows with each loop, and
-                    // the curve clamps once past its last key.
-                    time = m_state.normalizedTime;
+                    // keys are authored in 0..1 per loop. A looping state keeps only the fractional
+                    // part, and a non-looping state clamps once past its last key.
+                    time = m_state.loop ? m_state.normalizedTime % 1f : m_state.normalizedTime;
                 }
             }
             else
