@@ -271,7 +271,7 @@ namespace Bradaza.Asset {
             }
             set
             {
-                _dirty = !Mathf.Approximately(_value, value);
+                _dirty = _dirty || !Mathf.Approximately(_value, value);
                 _value = value;
             }
         }
@@ -935,6 +935,7 @@ namespace Bradaza.Asset {
                             if (hasData)
                             {
                                 meshTarget = childData.MeshTarget;
+                                hasData = meshTarget != null;
                             }
                             
                         }
@@ -1004,11 +1005,11 @@ namespace Bradaza.Asset {
                         decalItem.materialTargets.Add(materialTarget);
                         decalItem._dirty = false;
                         decalItem.Init(); // init is not called automatically since we add materials after the fact
-
-                        // The key joins mesh id and submesh id. For example, mesh "abc" and
-                        // submesh 2 give "abc-2".
-                        this.decalItems[materialTarget.meshId + "-" + materialTarget.submeshId] = decalItem;
                     }
+
+                    // The key joins mesh id and submesh id. For example, mesh "abc" and
+                    // submesh 2 give "abc-2".
+                    this.decalItems[materialTarget.meshId + "-" + materialTarget.submeshId] = decalItem;
 
                 }
 

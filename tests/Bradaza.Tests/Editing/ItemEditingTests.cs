@@ -109,6 +109,12 @@ namespace Bradaza.Tests.Editing
             Assert.True(slider.gameObject.activeSelf);
             slider.value = 0.25f;
             Assert.True(app.RunUntil(() => System.Math.Abs(body.GetBlendShapeWeight(shape) - 25f) < 0.5f, 500), "weight " + body.GetBlendShapeWeight(shape));
+
+            // A value set twice before the next sync still reaches the blend shape.
+            var morph = app.Avatar.GetComponentsInChildren<MorphableItem>().First(m => m.BradazaGuid == PlaceholderContent.Morph);
+            morph.Value = 60f;
+            morph.Value = 60f;
+            Assert.True(app.RunUntil(() => System.Math.Abs(body.GetBlendShapeWeight(shape) - 60f) < 0.5f, 100), "weight " + body.GetBlendShapeWeight(shape));
         }
 
         // A morph the store lacks (a guid no catalogue holds) fails its job cleanly: no exception,
