@@ -158,14 +158,14 @@ namespace Bradaza.Asset
 
 
             // When no rig was supplied, the first RigItem found under the GameObject is used.
-            // rigItem.rigTarget is read on the next line, so a missing rig there throws.
+            // When no rig exists, the conversion runs without a rig target.
             if(this.result.rigItem == null && this.result.gameObject != null)
             {
                 this.result.rigItem = this.result.gameObject.GetComponentInChildren<RigItem>();
             }
           
                     
-            PrimitiveMorphableContainer.ConverMorphableJob dataJob = this.result.container.ConvertToMorphableItemData(this.result.rigItem.rigTarget, parentJobId: job.id);
+            PrimitiveMorphableContainer.ConverMorphableJob dataJob = this.result.container.ConvertToMorphableItemData(this.result.rigItem != null ? this.result.rigItem.rigTarget : null, parentJobId: job.id);
 
 
 
