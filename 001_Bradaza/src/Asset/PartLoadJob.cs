@@ -77,6 +77,8 @@ namespace Bradaza.Asset
 			schematicJob.OnJobSuccess += ( Job job ) =>
 			{
 				schematicResult = schematicJob.GetResult();
+				result.gameObject = schematicResult.gameObject;
+				result.partItem = schematicResult.compoundItem as PartItem;
 			};
 
 			DependsOn( schematicJob );
