@@ -82,15 +82,15 @@ namespace Bradaza.Asset {
         }
 
         /// <summary>
-        /// Runs after the thaw, when the rig and poseData are ready; result.poseItem is always left
-        /// null.
+        /// Runs after the thaw, when the rig and poseData are ready; result.poseItem holds the linked
+        /// PoseItem.
         /// </summary>
         Nullable<bool> Execute(Job job) {
 
             // The return value is ignored; a null rig throws on the next line.
             LinkWithRigItem (rigItem);
 
-            result = new PoseLoadResult { poseItem = null, gameObject = rigItem.gameObject };
+            result = new PoseLoadResult { poseItem = this.poseItem, gameObject = rigItem.gameObject };
             return true;
         }
             

@@ -43,6 +43,7 @@ namespace Bradaza.Tests.Core
             Assert.Equal(Content.Morph, morph.GetResult().morphableItem.BradazaGuid);
             Assert.NotNull(decal.GetResult().decalItem);
             Assert.Contains(pose.GetResult().gameObject.GetComponents<PoseItem>(), p => p.BradazaGuid == Content.MalePose);
+            Assert.Equal(Content.MalePose, pose.GetResult().poseItem.BradazaGuid);
             Assert.Equal(Content.MaleRig, rig.GetResult().rigItem.BradazaGuid);
             Assert.Equal(Content.MaleMesh, mesh.GetResult().meshItem.BradazaGuid);
         }
