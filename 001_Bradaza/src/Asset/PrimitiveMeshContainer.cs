@@ -577,7 +577,21 @@ namespace Bradaza.Asset
             newMesh.normals = normals;
             newMesh.tangents = tangents;
             newMesh.colors = colors;
-            newMesh.triangles = triangles;
+            if (MeshData.IsPacked == true && submeshTriangles != null)
+            {
+                newMesh.subMeshCount = submeshTriangles.Count;
+                for (int i = 0; i < submeshTriangles.Count; i++)
+                {
+                    if (submeshTriangles[i] != null && submeshTriangles[i].triangles != null)
+                    {
+                        newMesh.SetTriangles(submeshTriangles[i].triangles, i);
+                    }
+                }
+            }
+            else
+            {
+                newMesh.triangles = triangles;
+            }
 
             for (int i = 0; i <= 4; i++)
             {
