@@ -278,11 +278,12 @@ namespace Bradaza.Asset
             job.mainThread = true;
             job.function = (j) =>
             {
-                // When a texture already exists this completes the job but does not return, so the
-                // texture is still rebuilt below.
+                // When a texture already exists this completes the job and returns, so the
+                // texture is not rebuilt.
                 if (!refresh && _texture2D != null)
                 {
                     job.CompleteWithSuccess();
+                    return null;
                 }
 
                 TextureFormat fmt = (TextureFormat)primitiveTexture.Format;
