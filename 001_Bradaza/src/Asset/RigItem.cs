@@ -765,11 +765,12 @@ namespace Bradaza.Asset
 
         /// <summary>
         /// Rebuilds morphedRig from originalTransformMap plus every enabled morphable with Value
-        /// above zero; skipped only when nothing changed and a morphedRig already exists.
+        /// above zero; skipped only when nothing changed and a morphedRig of the current bone count
+        /// already exists.
         /// </summary>
         protected void Recalculate()
         {   
-            if (!IsDirty() && morphedRig != null) {
+            if (!IsDirty() && morphedRig != null && morphedRig.localPositions != null && morphedRig.localPositions.Length == BoneCount) {
                 return;
             }
 
@@ -800,9 +801,9 @@ namespace Bradaza.Asset
                     kvp.Value.offset = Vector3.zero;
                 }
             }
-            // Arrays are sized once from BoneCount; bones appended later through AppendBones do
-            // not resize an existing morphedRig.
-            if (morphedRig == null) {
+            // Arrays are sized from BoneCount and reallocated when bones appended later through
+            // AppendBones change the count.
+            if (morphedRig == null || morphedRig.localPositions == null || morphedRig.localPositions.Length != BoneCount) {
                 morphedRig = new RigManager.MorphedRig();
                 morphedRig.bindposes = new Matrix4x4[BoneCount];
                 morphedRig.localPositions = new Vector3[BoneCount];
