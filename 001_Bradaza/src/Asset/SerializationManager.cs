@@ -92,12 +92,12 @@ namespace Bradaza.Asset
                                     Debug.Log("CollectMaterialModifierRecords color: " + matInstance.shader.name + ", index: " + i + ", matProp: " + matProp);
 
                                     // Falls back to the "_Color" name form, e.g. slot 1 gives
-                                    // "_ColorColor1", when the shader reports no color property or
+                                    // "_Color1", when the shader reports no color property or
                                     // the material lacks it.
                                     if (string.IsNullOrEmpty(matProp) ||
                                         !matInstance.HasProperty(matProp))
                                     {
-                                        matProp = "_Color" + propBase + i;
+                                        matProp = "_" + propBase + i;
                                     }
                                 }
                                 else
