@@ -117,7 +117,17 @@ namespace Bradaza.Asset
 			}
 			else if(request.IsSrcRenderTexture())
 			{
-				SubmitReadRequest(request);
+				TextureJob readJob = new TextureJob();
+				readJob.name = "GetTexture2D:ReadRequest";
+				readJob.mainThread = true;
+				readJob.function = (Job _job) =>
+				{
+					request.internalJob = readJob;
+					SubmitReadRequest(request);
+					return null;
+				};
+				MainQueue.Instance.Push(readJob);
+				imageJob = readJob;
 			}
 			else if(request.IsSrcGuid())
 			{
@@ -137,7 +147,7 @@ namespace Bradaza.Asset
 				};
 			}
 
-			// imageJob is null for Texture2D and render-texture sources.
+			// imageJob is null for Texture2D sources.
 			job.DependsOn(imageJob);
 			job.mainThread = true;
 			job.function = (Job _job) =>
@@ -232,7 +242,7 @@ namespace Bradaza.Asset
 				request.temporaryRenderTexture = request.srcRenderTexture;
 			}
 
-			if(request.getTexture && request.dstTexture2D == null && !request.dstNativeBuffer.IsCreated)
+			if(request.IsSrcTexture2D() && request.getTexture && request.dstTexture2D == null && !request.dstNativeBuffer.IsCreated)
 			{
 				TextureFormat format = TextureFormat.ARGB32;
 				bool mipmap = request.updateMipMaps;
@@ -331,6 +341,7 @@ namespace Bradaza.Asset
 				if(request.priority == TextureRequestPriority.Blocking)
 				{
 					request.dstTexture2D.Apply(request.updateMipMaps, request.destroyCPUCopy);
+					request.isSentToGPU = true;
 					if(request.internalJob != null)
 					{
 						request.internalJob.CompleteWithSuccess();
