@@ -659,8 +659,8 @@ namespace Bradaza
 					if (_sj.wasSuccess != true)
 					{
 						Debug.LogError("Failed to find assets of type: " + type);
-						// A failed search is logged, but the job still completes with success.
-						job.CompleteWithSuccess();
+						// A failed search is logged and the job completes with failure.
+						job.CompleteWithFailure();
 					}
 					else
 					{
@@ -687,9 +687,8 @@ namespace Bradaza
 								if (_dj.wasSuccess != true)
 								{
 									Debug.LogError("Failed to download assets of type: " + type);
-									// A failed download is also logged and completed with success,
-									// so callers cannot tell it from a good run by the job result.
-									job.CompleteWithSuccess();
+									// A failed download is also logged and completed with failure.
+									job.CompleteWithFailure();
 								}
 								else
 									job.CompleteWithSuccess();
@@ -730,9 +729,10 @@ namespace Bradaza
 			{
 				var guids = avatarCatalogEntry.avatarContainer.AvatarSchematicData.AvatarAssets.Values.ToArray();
 
-				// With no assets stepsTotal is 0, no sub-job runs, and the job never completes.
+				// With no assets stepsTotal is 0, no sub-job runs, and the job completes at once.
 				job.stepsTotal = guids.Length;
 				job.stepsCurrent = 0;
+				if (job.stepsTotal == 0) job.CompleteWithSuccess();
 				for (int i = 0; i < job.stepsTotal; ++i)
 				{
 					var subJob = Catalog.DownloadAsset (guids [i]);
@@ -758,9 +758,10 @@ namespace Bradaza
 			var job = new ApiJobNoResult();
 			job.function = (_job) =>
 			{
-				// As with avatar downloads, an empty list never completes the job.
+				// As with avatar downloads, an empty list completes the job at once.
 				job.stepsTotal = guids.Count;
 				job.stepsCurrent = 0;
+				if (job.stepsTotal == 0) job.CompleteWithSuccess();
 				for (int i = 0; i < job.stepsTotal; ++i)
 				{
 					var subJob = Catalog.DownloadAsset (guids [i]);

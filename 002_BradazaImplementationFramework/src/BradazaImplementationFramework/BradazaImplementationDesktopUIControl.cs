@@ -1449,17 +1449,17 @@ public class BradazaImplementationDesktopUIControl : MonoBehaviour
         if (current > total - 1)
         {
             Debug.Log("Updating Morphs now");
-            // These jobs register only success handlers. If morphs or poses fail, the data store
-            // update never happens, and the chain that leads to the avatar lists never starts.
+            // These handlers run whether morphs and poses succeed or fail, so the data store
+            // update always happens and the chain that leads to the avatar lists starts.
             ApiJobNoResult morphJob = Catalog.DownloadAllAssetsOfType(SchematicType.MorphableItem, null);
             morphJob.OnJobProgress += (Job job) =>
             {
                 DownloadContentControl.SetProgress(.5f + job.progress * .5f);
             };
-            morphJob.OnJobSuccess += (Job job) =>
+            morphJob.OnJobFinally += (Job job) =>
             {
                 ApiJobNoResult nextJob = Catalog.DownloadAllAssetsOfType(SchematicType.PoseItem, null);
-                nextJob.OnJobSuccess += (Job finishedJob) =>
+                nextJob.OnJobFinally += (Job finishedJob) =>
                 {
                     BradazaAppManager.UpdateDataStore();
                 };
