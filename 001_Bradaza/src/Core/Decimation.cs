@@ -322,6 +322,8 @@ namespace Bradaza.Core
                     {
                         dependentJob.DependsOn(refreshJob);
                     }
+                    if (!updateMorphables)
+                        MainQueue.Instance.Push(refreshJob);
                 }
             };
         }
