@@ -195,6 +195,8 @@ namespace Bradaza.Core
                 case -14:
                     throw new Exception("Failed to parse primitive");
                 default:
+                    if (ret < 0)
+                        throw new Exception("Failed to generate morphable, error code " + ret);
                     break;
             }
             // duplicate data as the core will free
