@@ -45,7 +45,7 @@ namespace Bradaza.Core
             _read = true;
         }
 
-        public T To<T>() where T : UnityEngine.Object
+        public T To<T>() where T : class
         {
             this.Read();
             if (typeof(T) == typeof(string))
