@@ -99,19 +99,19 @@ namespace Bradaza.Core
 				var returnedHeaders = new List<byte[]>();
 				var returnedBodies = new List<byte[]>();
 				var resp = Wrapper.bradaza_asset_fetch_data((uint)TaskId, out ptrHeaderLens, out headerArrayPtr, out ptrBodyLens, out bodyArrayPtr);
-				// A failed response only marks the error; the null checks below still run and the
-				// callbacks still fire.
+				// A failed response only marks the error; the null pointer checks below then do not
+				// throw and the callbacks still fire.
 				if (resp != 1)
 				{
 					UnityEngine.Debug.LogWarning("Unsuccessful in requesting data for TaskId " + TaskId.Value);
 					Status = OperationStatus.Error;
 				}
-				if (ptrHeaderLens == IntPtr.Zero)
+				if (ptrHeaderLens == IntPtr.Zero && Status != OperationStatus.Error)
 				{
 					UnityEngine.Debug.LogError("ptr_head_lens is null, something bad happend in our dll");
 					throw new Exception("ptr_header_lens must not be a null pointer");
 				}
-				if (ptrBodyLens == IntPtr.Zero)
+				if (ptrBodyLens == IntPtr.Zero && Status != OperationStatus.Error)
 				{
 					UnityEngine.Debug.LogError("ptr_body_lens is null, something bad happend in our dll");
 					throw new Exception("ptr_body_lens must not be a null pointer");
