@@ -165,8 +165,10 @@ namespace Bradaza.Core{
                 UnityEngine.Debug.LogError("Unable to fetch: "+ key);
                 return re;
             }
-            // Only the body is copied. The sub header pointer and its length are read but not
-            // parsed into the entry.
+            // The sub header is copied and parsed into the entry, then the body is copied.
+            var sub_header_bytes = new byte[sub_header_length];
+            Marshal.Copy(ptr_sub_header,sub_header_bytes,0,(int)sub_header_length);
+            re.sub_header = PrimitiveBase.Parser.ParseFrom(sub_header_bytes);
             re.body = new byte[body_length];
             Marshal.Copy(ptr_body,re.body,0,(int)body_length);            
             return re;
