@@ -181,7 +181,7 @@ namespace Bradaza.Core
             {
                 // The buffer is sized exactly to the message, so WriteTo fills it with no trailing
                 // bytes.
-                int len = Google.Protobuf.CodedOutputStream.ComputeMessageSize(sub_header);
+                int len = sub_header.CalculateSize();
                 byte[] data = new byte[len];
                 Google.Protobuf.CodedOutputStream writer = new Google.Protobuf.CodedOutputStream(data);
                 sub_header.WriteTo(writer);
