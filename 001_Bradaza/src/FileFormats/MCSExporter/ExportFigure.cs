@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Globalization;
 
 using UnityEngine;
 
@@ -36,15 +37,15 @@ namespace Bradaza.FileFormats.MCSExporter
 					objectsToExport[i].GetComponentInParent<FigureItem>() != null &&
 					objectsToExport[i].GetComponentInParent<EyeItem>() == null)
 				{
-					// Each qualifying renderer is rebound against the whole list, so every
-					// renderer's bones and bind poses follow the rebuilt skeleton.
-					objectsToExport[i] = ChangeAvatarPerDefinition(objectsToExport[i], data, objectsToExport.ToList());
-					// The renderer was just renamed to "Body", so this check sees the new name,
-					// not the original one.
+					// The renderer is renamed to "Body" below, so this check runs first and sees
+					// the original name.
 					if (objectsToExport[i].name.ToLower().Contains("_f_"))
 					{
 						isFemale = true;
 					}
+					// Each qualifying renderer is rebound against the whole list, so every
+					// renderer's bones and bind poses follow the rebuilt skeleton.
+					objectsToExport[i] = ChangeAvatarPerDefinition(objectsToExport[i], data, objectsToExport.ToList());
 				}
 			}
 
@@ -60,7 +61,10 @@ namespace Bradaza.FileFormats.MCSExporter
 			}
 			Debug.LogError("Bones: " + data.BoneItems.Count + " keeping: " + (kepeCount));
 
-			ExporterContext ctx = new ExporterContext(folder, name, exePath, true, false);
+			// Numbers are written with invariant culture formatting.
+			CultureInfo callerCulture = CultureInfo.CurrentCulture;
+			CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
+			ExporterContext ctx = new ExporterContext(folder, name, exePath, false, false);
 			ctx.texturePath = texturePath;
 
 			foreach (var blendshape in data.BlendshapeItems)
@@ -159,6 +163,7 @@ namespace Bradaza.FileFormats.MCSExporter
 			ctx.streamWriter.Close();
 
 			ctx.End();
+			CultureInfo.CurrentCulture = callerCulture;
 			// Restores the parents zeroed above, after conversion, so the scene is left as it was
 			// found.
 			ctx.UnZeroParents();
@@ -207,7 +212,7 @@ namespace Bradaza.FileFormats.MCSExporter
 			//go through bone tree, create any bones we need to create, and assign parents from definition
 			foreach (BoneItem bone in data.BoneItems)
 			{
-				if (bone.name.Contains("CustomBone"))
+				if (bone.name.Contains("CustomBone") && !currentBones.Any(b => b != null && b.name == bone.name))
 				{
 					newBones.Add(bone);
 					GameObject newBoneGameObject = new GameObject(bone.name);
@@ -874,7 +879,7 @@ namespace Bradaza.FileFormats.MCSExporter
                 Jsonfilepath = fbxFolderPath + "/" + fbxName + "_tmp.json";
 
                 // When stdOut is true, the JSON goes straight into the converter's standard input.
-                // ExportFbx passes true.
+                // ExportFbx passes false.
                 if (!stdOut)
                 {
                     streamWriter = new StreamWriter(Jsonfilepath);
@@ -998,8 +1003,8 @@ namespace Bradaza.FileFormats.MCSExporter
             public void Write(float value)
             {
                 if (stack[stack.Count - 1] > 0) streamWriter.Write(",");
-                // Numbers are written with the current culture's formatting.
-                streamWriter.Write("" + value);
+                // Numbers are written with invariant culture formatting.
+                streamWriter.Write(value.ToString(CultureInfo.InvariantCulture));
                 stack[stack.Count - 1]++;
             }
 
