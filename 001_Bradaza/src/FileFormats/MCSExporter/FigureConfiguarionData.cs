@@ -101,7 +101,7 @@ namespace Bradaza.FileFormats.MCSExporter {
 
         public void DeSerialize(FigureConfiguarionData dataObject, string json)
         {
-            dataObject = JsonUtility.FromJson<FigureConfiguarionData>(json);
+            JsonUtility.FromJsonOverwrite(json, dataObject);
         }
     }
 

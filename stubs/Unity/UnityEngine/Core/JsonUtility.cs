@@ -54,6 +54,14 @@ namespace UnityEngine
             return obj;
         }
 
+        public static void FromJsonOverwrite(string json, object objectToOverwrite)
+        {
+            if (objectToOverwrite == null) throw new ArgumentNullException(nameof(objectToOverwrite));
+            if (string.IsNullOrEmpty(json)) return;
+            using (var doc = Parse(json))
+                ReadObject(doc.RootElement, objectToOverwrite, objectToOverwrite.GetType(), 0);
+        }
+
         static JsonDocument Parse(string json)
         {
             try
