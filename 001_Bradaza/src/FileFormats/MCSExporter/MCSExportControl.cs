@@ -420,8 +420,8 @@ namespace Bradaza.FileFormats.MCSExporter
                         // Repeat wraps UVs into [0, 1), so tiled coordinates stay inside their own
                         // tile. For example, u = 1.25 becomes 0.25, and with a tile at x = 0.5 of
                         // width 0.5 it maps to 0.625.
-                        float x = Mathf.Repeat(uv[i].x, 1);
-                        float y = Mathf.Repeat(uv[i].y, 1);
+                        float x = uv[i].x == 1 ? 1 : Mathf.Repeat(uv[i].x, 1);
+                        float y = uv[i].y == 1 ? 1 : Mathf.Repeat(uv[i].y, 1);
 
                         newUVs[i] = new Vector2((x * uvTiles[j].width) + uvTiles[j].x, (y * uvTiles[j].height) + uvTiles[j].y);
                     }
