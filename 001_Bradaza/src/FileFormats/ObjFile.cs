@@ -1,6 +1,7 @@
 using System		;
 using System.Linq	;
 using System.IO		;
+using System.Globalization;
 
 using System.Text.RegularExpressions;
 
@@ -294,6 +295,10 @@ namespace Bradaza.FileFormats
 						else
 							uvs.Add(fpUVsSrc < 0 ? Vector2.zero : uvsSrc[fpUVsSrc]);
 						
+						// Colors follow the raw position index, one per output vertex.
+						if (colorsSrc.Count > 0)
+							colors.Add(vertexIndices[i] < 0 || vertexIndices[i] >= colorsSrc.Count ? Color.white : colorsSrc[vertexIndices[i]]);
+
 						mapSrcKeyToDstVert[vertKey] = mappedVert;
 					}
 
@@ -417,11 +422,11 @@ namespace Bradaza.FileFormats
 
 				if (tokens[0] == "v") // Vertex
 				{
-					// float.Parse uses the current culture, so a decimal comma locale can misread
-					// these values.
-					x = float.Parse(tokens[1]) * scale;
-					y = float.Parse(tokens[2]) * scale;
-					z = float.Parse(tokens[3]) * scale;
+					// float.Parse uses the invariant culture, so a dot is always read as the
+					// decimal separator.
+					x = float.Parse(tokens[1], CultureInfo.InvariantCulture) * scale;
+					y = float.Parse(tokens[2], CultureInfo.InvariantCulture) * scale;
+					z = float.Parse(tokens[3], CultureInfo.InvariantCulture) * scale;
 
 					// Mirroring X swaps handedness between OBJ and Unity, which is why faces are
 					// flipped further down.
@@ -437,14 +442,14 @@ namespace Bradaza.FileFormats
 
 					//Check if we have colors too
 					//they are added  as decimals 0 - 1.0
-					bool hasColors = (tokens.Count() > 4);
-					// Only r, g and b are read after the position; a fourth value past z without
-					// two more would throw.
+					bool hasColors = (tokens.Count() > 6);
+					// Only r, g and b are read after the position; a lone fourth value past z
+					// (such as w) is skipped.
 					if (hasColors)
 					{
-						r = float.Parse(tokens[4]);
-						g = float.Parse(tokens[5]);
-						b = float.Parse(tokens[6]);
+						r = float.Parse(tokens[4], CultureInfo.InvariantCulture);
+						g = float.Parse(tokens[5], CultureInfo.InvariantCulture);
+						b = float.Parse(tokens[6], CultureInfo.InvariantCulture);
 
 						Color color = new Color(r,g,b);
 						OBJData.colorsSrc.Add(color);
@@ -454,8 +459,8 @@ namespace Bradaza.FileFormats
 				}
 				else if (tokens[0] == "vt") // UV
 				{
-					u = float.Parse(tokens[1]);
-					v = float.Parse(tokens[2]);
+					u = float.Parse(tokens[1], CultureInfo.InvariantCulture);
+					v = float.Parse(tokens[2], CultureInfo.InvariantCulture);
 
 					Vector2 uv = new Vector2(u, v);
 					OBJData.uvsSrc.Add(uv);
@@ -465,9 +470,9 @@ namespace Bradaza.FileFormats
 				else if (tokens[0] == "vn") // Normals
 				{
 					// Normals are not scaled, only mirrored, so they stay unit length.
-					x = float.Parse(tokens[1]);
-					y = float.Parse(tokens[2]);
-					z = float.Parse(tokens[3]);
+					x = float.Parse(tokens[1], CultureInfo.InvariantCulture);
+					y = float.Parse(tokens[2], CultureInfo.InvariantCulture);
+					z = float.Parse(tokens[3], CultureInfo.InvariantCulture);
 
 					if (flipX)
 					{
@@ -484,6 +489,9 @@ namespace Bradaza.FileFormats
 			//get faces
 			//Key thing being that we have to count vertex references if we don't have normals
 			//and also handle forward and back slashes
+			int vertsSoFar = 0;
+			int normsSoFar = 0;
+			int uvsSoFar = 0;
 			foreach (string line in data)
 			{
 				try
@@ -546,7 +554,7 @@ namespace Bradaza.FileFormats
 								{
 									// A negative OBJ index counts back from the end: with 10
 									// positions, -1 becomes 10, then 9 after the decrement below.
-									fpVert = OBJData.verticesSrc.Count + fpVert + 1;
+									fpVert = vertsSoFar + fpVert + 1;
 								}
 
 								//regardless of direciton offset by 1
@@ -560,7 +568,7 @@ namespace Bradaza.FileFormats
 							{
 								if (fpNorm < 0)
 								{
-									fpNorm = OBJData.normalsSrc.Count + fpNorm + 1;
+									fpNorm = normsSoFar + fpNorm + 1;
 								}
 
 								fpNorm--;
@@ -570,7 +578,7 @@ namespace Bradaza.FileFormats
 							{
 								if (fpUV < 0)
 								{
-									fpUV = OBJData.uvsSrc.Count + fpUV + 1;
+									fpUV = uvsSoFar + fpUV + 1;
 								}
 
 								fpUV--;
@@ -588,11 +596,23 @@ namespace Bradaza.FileFormats
 					else if (tokens[0] == "usemtl")
 					{
 						//Bin faces by material so we can create separate submeshes for it
-						useMat = tokens[1];
+						useMat = spaceCleaner.Replace(line, " ").Trim(' ').Split(' ')[1];
 						if (!submeshMap.ContainsKey(useMat))
 						{
 							submeshMap.Add(useMat, new List<int>());
 						}
+					}
+					else if (tokens[0] == "v")
+					{
+						vertsSoFar++;
+					}
+					else if (tokens[0] == "vn")
+					{
+						normsSoFar++;
+					}
+					else if (tokens[0] == "vt")
+					{
+						uvsSoFar++;
 					}
 
 					// Counts only lines that parsed, so the logged number is the count of lines
@@ -834,9 +854,8 @@ namespace Bradaza.FileFormats
 				mesh.vertices	= OBJData.vertices	.ToArray();
 				mesh.normals	= OBJData.normals	.ToArray();				
 				mesh.uv			= OBJData.uvs		.ToArray();
-				// Colors are the raw per-position list, so they only line up with vertices when
-				// welding and splitting changed nothing.
-				mesh.colors		= OBJData.colorsSrc.ToArray();
+				// Colors are the per-corner list built in AddFace, so they line up with vertices.
+				mesh.colors		= OBJData.colors.ToArray();
 
 				trisOBJ = OBJData.tris;
 				// The combined tris list is flipped here, but the submesh lists below are flipped
@@ -1055,7 +1074,7 @@ namespace Bradaza.FileFormats
 					v.x = -1 * v.x;
 				}
 
-				var line = "v " + v.x.ToString(format) + " " + v.y.ToString(format) + " " + v.z.ToString(format);
+				var line = "v " + v.x.ToString(format, CultureInfo.InvariantCulture) + " " + v.y.ToString(format, CultureInfo.InvariantCulture) + " " + v.z.ToString(format, CultureInfo.InvariantCulture);
 				objData.Add(line);
 			}
 
@@ -1067,7 +1086,7 @@ namespace Bradaza.FileFormats
 					v.x = -1 * v.x;
 				}
 
-				var line = "vn " + v.x.ToString(format) + " " + v.y.ToString(format) + " " + v.z.ToString(format);
+				var line = "vn " + v.x.ToString(format, CultureInfo.InvariantCulture) + " " + v.y.ToString(format, CultureInfo.InvariantCulture) + " " + v.z.ToString(format, CultureInfo.InvariantCulture);
 				objData.Add(line);
 			}
 
@@ -1075,7 +1094,7 @@ namespace Bradaza.FileFormats
 			{
 				var v = uvsData[i];
 
-				var line = "vt " + v.x.ToString(format) + " " + v.y.ToString(format);
+				var line = "vt " + v.x.ToString(format, CultureInfo.InvariantCulture) + " " + v.y.ToString(format, CultureInfo.InvariantCulture);
 				objData.Add(line);
 			}
 
@@ -1109,17 +1128,29 @@ namespace Bradaza.FileFormats
 					string line = "";
 					// Each corner uses the same index for position, UV and normal, since Unity
 					// stores them per vertex; written indices start at 1.
-					if (normalsData.Length > 0)
+					if (normalsData.Length > 0 && uvsData.Length > 0)
 					{
 						line = "f " + (a + 1) + "/" + (a + 1) + "/" + (a + 1)
 						+ " " + (b + 1) + "/" + (b + 1) + "/" + (b + 1)
 						+ " " + (c + 1) + "/" + (c + 1) + "/" + (c + 1);
 					}
-					else
+					else if (normalsData.Length > 0)
+					{
+						line = "f " + (a + 1) + "//" + (a + 1)
+						+ " " + (b + 1) + "//" + (b + 1)
+						+ " " + (c + 1) + "//" + (c + 1);
+					}
+					else if (uvsData.Length > 0)
 					{
 						line = "f " + (a + 1) + "/" + (a + 1)
 						+ " " + (b + 1) + "/" + (b + 1)
 						+ " " + (c + 1) + "/" + (c + 1);
+					}
+					else
+					{
+						line = "f " + (a + 1)
+						+ " " + (b + 1)
+						+ " " + (c + 1);
 					}
 					objData.Add(line);
 				}

@@ -7,11 +7,13 @@ using Xunit;
 namespace Bradaza.Tests.Core
 {
     // OBJ export and import: ObjFile.Export of a GameObject with a mesh writes an OBJ that
-    // ObjFile.Import reads back to the same vertices and faces.
+    // ObjFile.Import reads back to the same vertices and faces, with or without UVs.
     public class ObjFileTests
     {
-        [Fact]
-        public void Export_ThenImport_GivesTheSameVerticesAndFaces()
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void Export_ThenImport_GivesTheSameVerticesAndFaces(bool withUvs)
         {
             var verts = new[]
             {
@@ -22,7 +24,7 @@ namespace Bradaza.Tests.Core
 
             var mesh = new Mesh();
             mesh.vertices = verts;
-            mesh.uv = verts.Select(v => new Vector2(v.x, v.y)).ToArray();
+            if (withUvs) mesh.uv = verts.Select(v => new Vector2(v.x, v.y)).ToArray();
             mesh.triangles = tris;
             mesh.RecalculateNormals();
 
