@@ -725,7 +725,7 @@ namespace Bradaza
                     job.OnPostEventsFired += (a) =>
                     {
                         bool shouldComplete = false;
-                        if (a.wasSuccess == false)
+                        if (a.wasSuccess == false || (a.wasAborted ?? false))
                         {
                             lock (_lock)
                             {
@@ -891,7 +891,7 @@ namespace Bradaza
             {
                 if (_complete == null)
                 {
-                    _complete = new ManualResetEvent(false);
+                    _complete = new ManualResetEvent(_state == State.DONE);
                 }
             }
             return _complete.WaitOne(timeout);

@@ -152,7 +152,7 @@ namespace Bradaza.Asset
             // post fetch callback - set result container & queue up prep job
 
 			fetchJob.OnJobFinally += (Job job) => {
-                if (job.wasSuccess == false)
+                if (job.wasSuccess != true)
                 {
                     Debug.LogError("Failed to find eyes, aborting");
 					Abort();

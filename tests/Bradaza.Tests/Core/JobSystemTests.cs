@@ -96,6 +96,9 @@ namespace Bradaza.Tests.Core
             // CompleteAfter(abortOnFailure: false): completes with failure.
             var watcher = new Job { name = "watcher", functionNoOp = true };
             watcher.CompleteAfter(new List<Job> { failing }, false);
+            // An aborted job counts as failed for the jobs that complete after it.
+            var afterAborted = new Job { name = "after aborted", functionNoOp = true };
+            afterAborted.CompleteAfter(new List<Job> { dependant }, false);
 
             // The API wrappers complete with the inner job, failure included.
             var wrapper = ApiJobNoResult.CreateSimpleWrapperJob(failing);
@@ -105,13 +108,15 @@ namespace Bradaza.Tests.Core
 
             MainQueue.Instance.Push(dependant);
             MainQueue.Instance.Push(watcher);
+            MainQueue.Instance.Push(afterAborted);
             MainQueue.Instance.Push(failing);
 
-            Assert.True(RunUntilDone(failing, dependant, watcher, wrapper, wrapped));
+            Assert.True(RunUntilDone(failing, dependant, watcher, afterAborted, wrapper, wrapped));
             Assert.True(failing.wasSuccess == false);
             Assert.False(dependantRan);
             Assert.True(dependant.wasAborted == true);
             Assert.True(watcher.wasSuccess == false);
+            Assert.True(afterAborted.wasSuccess == false);
             Assert.True(wrapper.wasSuccess == false);
             Assert.True(wrapped.wasSuccess == false);
             Assert.Equal("inner failed", wrapError);
