@@ -201,7 +201,7 @@ namespace Bradaza {
       }
 
       try {
-        lockSuccess = Monitor.TryEnter(_lock, 1000);
+        Monitor.Enter(_lock, ref lockSuccess);
         if (lockSuccess) {
           if (!isMain) {
             _jobs.Add(job);
@@ -719,7 +719,7 @@ namespace Bradaza {
       }
 
       lock (_lock) {
-        foreach (var kpv in _coroutines) {
+        foreach (var kpv in new List<KeyValuePair<int, Job>>(_coroutines)) {
           if (kpv.Value.enumerator == null) {
             continue;
           }
@@ -812,6 +812,7 @@ namespace Bradaza {
       _jobsRunning.Clear();
       _done.Clear();
       _eventsPending.Clear();
+      _coroutines.Clear();
     }
 
     public void AbortAllJobs() {
@@ -906,6 +907,7 @@ namespace Bradaza {
           }
 
           _jobsRunning.Remove(job);
+          _coroutines.Remove(job.id);
         }
 
         // A new history entry can unblock jobs that depend on this one.
