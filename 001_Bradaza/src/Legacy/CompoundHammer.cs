@@ -88,7 +88,7 @@ namespace Bradaza.Legacy
 			foreach (Renderer r in Rs)
 			{
 
-				Debug.Log("R: " + r.name + " => " + r.transform.parent.name);
+				Debug.Log("R: " + r.name + " => " + (r.transform.parent != null ? r.transform.parent.name : ""));
 
 				MeshItem mi = r.gameObject.GetComponent<MeshItem>() as MeshItem;
 				if (mi == null)
@@ -180,9 +180,10 @@ namespace Bradaza.Legacy
 					foreach (MaterialItem mat in ci.Materials.Values)
 					{
 						Debug.Log("Looking at mat item: " + mat.BradazaName + " matId: " + mat.BradazaGuid + " submesh: " + sIdx + " submesh id: " + smr.GUID);
-						// A null material in this slot throws on .name below and stops the whole
-						// mapping.
+						// A slot with no material is skipped.
 						Material targetMatForSubmesh = mi.GetMaterialAt(sIdx);
+						if (targetMatForSubmesh == null)
+							continue;
 
 						Debug.Log("SubmeshMat is: " + targetMatForSubmesh.name);
 						if (targetMatForSubmesh.name == mat.BradazaName)
@@ -490,10 +491,10 @@ namespace Bradaza.Legacy
 		{
 			GatherMaterials();
 
+			// gen a new slot to guid mapping
+			ci.SubmeshToMaterialMap = new SerializableDictionarySS();
 			foreach (MeshItem scene_mi in ci.Meshes.Values)
 			{
-				// gen a new slot to guid mapping
-				ci.SubmeshToMaterialMap = new SerializableDictionarySS();
 				foreach (SubmeshMapRecord sm in scene_mi.SubmeshMap)
 				{
 					int g_id = sm.Slot;
@@ -670,6 +671,10 @@ namespace Bradaza.Legacy
 			foreach (var meshmaskpair in ci.AISubmeshTextureMap)
 			{
 				if (meshmaskpair.Key == null || meshmaskpair.Value == null)
+				{
+					continue;
+				}
+				if (ci.gameObject.GetComponents<TextureItem>().Any(t => t.ItemTexture == meshmaskpair.Value))
 				{
 					continue;
 				}
@@ -1115,16 +1120,17 @@ namespace Bradaza.Legacy
 					// Check for existing version and iterate as required
 					int version = 0;
 					// The wildcard also matches longer names that share the prefix (e.g. "Hat"
-					// matches "HatBlue2.mr"), so their trailing numbers raise the version and can
-					// replace baseName.
+					// matches "HatBlue2.mr"); only files whose name without trailing digits equals
+					// baseName's are counted.
 					var existingVersions = Directory.GetFiles(Application.streamingAssetsPath, baseName + "*.mr");
 					// Trip off trailing integers so we can increment accordingly
 					Regex rgxTrailingInt = new Regex(@"\d+$");
+					string baseStem = rgxTrailingInt.Replace(baseName, "");
 					foreach (string file in existingVersions)
 					{
 						string fileWO = Path.GetFileNameWithoutExtension(file);
 						Match match = rgxTrailingInt.Match(fileWO);
-						if (match.Success)
+						if (match.Success && string.Equals(rgxTrailingInt.Replace(fileWO, ""), baseStem, StringComparison.OrdinalIgnoreCase))
 						{
 							Debug.Log("Match: " + match.Value);
 							// Only digits are matched, so no sign is parsed; a run of digits too
@@ -1136,8 +1142,7 @@ namespace Bradaza.Legacy
 							if (curVer > version)
 							{
 								// baseName takes the name of the highest-numbered match with its
-								// digits removed, so a longer matching name can become the output
-								// base.
+								// digits removed.
 								baseName = rgxTrailingInt.Replace(fileWO, "");
 							}
 							version = Mathf.Max(version, curVer);

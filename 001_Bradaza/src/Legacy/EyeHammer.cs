@@ -361,6 +361,8 @@ namespace Bradaza.Legacy
                     foreach (MaterialItem mat in ei.Materials.Values)
                     {
                         Material submeshMaterial = mi.GetMaterialAt(submeshSlot);
+                        if (submeshMaterial == null)
+                            continue;
 
                         // A submesh gets a material only when the material's object name equals
                         // the MaterialItem's BradazaName; if several materials match, the last one
@@ -646,9 +648,10 @@ namespace Bradaza.Legacy
                     {
                         Debug.LogError("Looking at mat item: " + mat.BradazaName + " matId: " + mat.BradazaGuid + " submesh: " + submeshSlot + " submesh id: " + sm.GUID);
 
-                        // GetMaterialAt must return a non-null material for every mapped slot, as
-                        // its name is read straight away.
+                        // A slot with no material is skipped.
                         Material submeshMaterial = mi.GetMaterialAt(submeshSlot);
+                        if (submeshMaterial == null)
+                            continue;
 
                         Debug.Log("SubmeshMat is: " + submeshMaterial.name);
 
