@@ -49,8 +49,8 @@ namespace Bradaza.Legacy
             // still told.
             if (returnArgs != null && returnArgs.Status != OperationStatus.Error)
             {
-                // A non-error result with no primitives leaves IsPropertyAvailable false, so
-                // FireOnCompleteIfReady stays silent and the listener is never called for it.
+                // A non-error result with no primitives counts as a finished failure, so the
+                // listener is still told.
                 if (returnArgs != null && returnArgs.ReturnedPrimitives != null && returnArgs.ReturnedPrimitives.Count > 0)
                 {
                     // The result is stored before the flags are set, so a listener reading
@@ -58,6 +58,11 @@ namespace Bradaza.Legacy
                     propertyToFetch = returnArgs;
                     IsPropertyAvailable = true;
                     WasSuccessful = true;
+                }
+                else
+                {
+                    IsPropertyAvailable = true;
+                    WasSuccessful = false;
                 }
             }
             else
