@@ -26,13 +26,12 @@ namespace Bradaza.Legacy {
         public void FetchGetData() {
             int outfitCount = 0;
             var completed = Net.bradaza_net_outfit_list_count((uint)TaskId, out outfitCount);
-            // A count of zero is treated as Error even when the call succeeded. Callers therefore
-            // see an empty list as a failure.
-            Status = (Convert.ToBoolean(completed) && outfitCount > 0)
+            // A successful call with a count of zero completes with an empty list.
+            Status = Convert.ToBoolean(completed)
                 ? OperationStatus.Completed
                 : OperationStatus.Error;
 
-            if ( Status == OperationStatus.Completed ) {
+            if ( Status == OperationStatus.Completed && outfitCount > 0 ) {
                 // The native call fills these arrays, so each one must hold exactly outfitCount
                 // entries.
                 var dataList = new IntPtr[outfitCount];

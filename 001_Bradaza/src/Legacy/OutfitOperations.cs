@@ -112,8 +112,8 @@ namespace Bradaza.Legacy
 
             netOutfitPersonalRequestInterOpEventArgs.CallBack = (__) => {
             
-                    // A list that is empty is reported with Error status by the request, so this
-                    // job then completes with failure.
+                    // An empty list completes the request, so this job then succeeds with no
+                    // outfits.
                     job.success = __.Status == OperationStatus.Completed;
                     job.returnedOutfits = __.ReturnedOutfits;
 
