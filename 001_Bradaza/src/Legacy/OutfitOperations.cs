@@ -85,7 +85,7 @@ namespace Bradaza.Legacy
 
 
             public override bool GetError() {
-                return success;
+                return !success;
             }
 
             public override List<AvatarInfo> GetResult() {
