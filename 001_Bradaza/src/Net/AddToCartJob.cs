@@ -91,6 +91,7 @@ namespace Bradaza.Net
                 {
                     productID = p.ProductID,
                     name = p.Name,
+                    sku = p.Sku,
                     productOptions = p.ProductOptions,
                     type = p.Type,
                     imageURL = p.ImageURL,

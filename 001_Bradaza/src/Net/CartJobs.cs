@@ -256,11 +256,12 @@ namespace Bradaza.Net
             };
             foreach (var p in responseRsp.Products)
             {
-                // This mapping leaves sku null. Only GetCartJob and ClearCartJob copy it.
+                // This mapping copies sku, as GetCartJob and ClearCartJob do.
                 var product = new CartProduct()
                 {
                     productID = p.ProductID,
                     name = p.Name,
+                    sku = p.Sku,
                     productOptions = p.ProductOptions,
                     type = p.Type,
                     imageURL = p.ImageURL,
@@ -391,11 +392,12 @@ namespace Bradaza.Net
             };
             foreach (var p in responseRsp.Products)
             {
-                // This mapping leaves sku null.
+                // This mapping copies sku.
                 var product = new CartProduct()
                 {
                     productID = p.ProductID,
                     name = p.Name,
+                    sku = p.Sku,
                     productOptions = p.ProductOptions,
                     type = p.Type,
                     imageURL = p.ImageURL,
@@ -553,11 +555,12 @@ namespace Bradaza.Net
             };
             foreach (var p in responseRsp.Products)
             {
-                // This mapping leaves sku null.
+                // This mapping copies sku.
                 var product = new CartProduct()
                 {
                     productID = p.ProductID,
                     name = p.Name,
+                    sku = p.Sku,
                     productOptions = p.ProductOptions,
                     type = p.Type,
                     imageURL = p.ImageURL,
