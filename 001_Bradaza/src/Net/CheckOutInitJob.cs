@@ -50,9 +50,24 @@ namespace Bradaza.Net
                 if (_args.Status == OperationStatus.Completed)
                 {
                     // With no payload the job still succeeds, and GetResult stays null.
+                    bool parsed = true;
                     if (_args.Result != null)
-                        SetResult(_args.Result);
-                    CompleteWithSuccess();
+                    {
+                        try
+                        {
+                            SetResult(_args.Result);
+                        }
+                        catch (Exception e)
+                        {
+                            parsed = false;
+                            result = null;
+                            message = e.Message;
+                        }
+                    }
+                    if (parsed)
+                        CompleteWithSuccess();
+                    else
+                        CompleteWithFailure();
                 }
                 else
                     CompleteWithFailure();
@@ -116,6 +131,7 @@ namespace Bradaza.Net
                 {
                     productID = p.ProductID,
                     name = p.Name,
+                    sku = p.Sku,
                     productOptions = p.ProductOptions,
                     type = p.Type,
                     imageURL = p.ImageURL,
