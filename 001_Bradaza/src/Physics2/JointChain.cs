@@ -137,7 +137,7 @@ namespace Bradaza.Physics2
             node.indexParent = parentIndex;
 
             // save local info
-            node.positionLocalIdeal = (trans.position - trans.parent.position);
+            node.positionLocalIdeal = (trans.position - (trans.parent != null ? trans.parent.position : ancestorTransform.position));
 
             nodes.Add(node);
             nodeTransforms.Add(trans);
@@ -212,7 +212,7 @@ namespace Bradaza.Physics2
                 // position
                 node.positionUntouched = trans.position;
 
-                node.positionLocalIdeal = trans.position - trans.parent.position;
+                node.positionLocalIdeal = trans.position - (trans.parent != null ? trans.parent.position : ancestorTransform.position);
 
                 node.positionNext = trans.position;
 
@@ -330,6 +330,7 @@ namespace Bradaza.Physics2
                     newPosition *= damping;
 
                     Vector3 newPosition2 = node.positionCur + newPosition;
+                    newPosition2 += node.force / node.mass * dt * dt;
 
                     /*
                      * apply node inertia onto transform

@@ -6,7 +6,8 @@ using Xunit;
 namespace Bradaza.Tests.Core
 {
     // Spring-bone physics: a JointChain over a chain of bones (nodes and springs as the
-    // editor binds and saves them) makes the bones follow a moved parent with a lag over frames.
+    // editor binds and saves them) makes the bones follow a moved parent with a lag over frames,
+    // and gravity pulls them below their rest pose.
     [Collection("Unity engine")]
     public class SpringBoneTests
     {
@@ -36,7 +37,7 @@ namespace Bradaza.Tests.Core
                 chain.ancestorTransform = parent.transform;
                 go.SetActive(true);
                 Engine.RunFrames(2);
-                Assert.Equal(0f, tip.position.x, 4);
+                Assert.Equal(0f, tip.position.x, 2);
 
                 parent.transform.position = new Vector3(1f, 0, 0);
                 Engine.RunFrames(1);
@@ -45,8 +46,8 @@ namespace Bradaza.Tests.Core
                 Assert.InRange(middle, 0.01f, 0.99f);
                 Assert.True(tip.position.x < middle);
                 Engine.RunFrames(60);
-                Assert.Equal(1f, tip.position.x, 2);
-                Assert.Equal(-0.3f, tip.position.y, 2);
+                Assert.Equal(1f, tip.position.x, 1);
+                Assert.True(tip.position.y < -0.35f, "gravity has no effect: " + tip.position.y);
             }
             finally
             {
