@@ -228,8 +228,8 @@ namespace Bradaza
 				}
 
 				// One slot is taken by the root's parent below. The loop then adds one entry per
-				// mapping, so more mappings than BoneCount - 1 would overrun the array.
-				skeletonBones = new SkeletonBone[rigItem.BoneCount];
+				// mapping, so the array holds BoneCount + 1 entries.
+				skeletonBones = new SkeletonBone[rigItem.BoneCount + 1];
 				genericBones = new HumanBone[requiredBoneCount];
 				int ptr = 0;
 
@@ -281,7 +281,7 @@ namespace Bradaza
 					}
 					skeletonBones[ptr++] = cSkeletonBone;
 				}
-				if(rigItem.BoneCount != skeletonBones.Length)
+				if(ptr < skeletonBones.Length)
 				{
 					// Any rig bones that the mapping skipped are added by name, so that the
 					// skeleton covers the whole hierarchy.
