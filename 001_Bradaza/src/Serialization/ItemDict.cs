@@ -249,6 +249,7 @@ namespace Bradaza.Serialization
 		public void OnAfterDeserialize()
 		{
 			RebuildIndexes();
+			_count = Keys.Count;
 		}
 	}
 }
