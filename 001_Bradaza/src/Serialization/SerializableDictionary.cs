@@ -81,7 +81,7 @@ namespace Bradaza.Serialization
             }
         }
 
-        public bool Contains(KeyValuePair<A, B> pair) => _tuplets.GetSlotFromFirst(pair.Key) >= 0;
+        public bool Contains(KeyValuePair<A, B> pair) => TryGetValue(pair.Key, out B stored) && EqualityComparer<B>.Default.Equals(stored, pair.Value);
 
         public void Add(KeyValuePair<A, B> pair)
         {
@@ -96,7 +96,8 @@ namespace Bradaza.Serialization
         {
             // Presence is read before removal, because a lookup afterwards would always miss.
             var contained = Contains(pair);
-            _tuplets.RemoveByFirst(pair.Key);
+            if (contained)
+                _tuplets.RemoveByFirst(pair.Key);
 
             //will return false if contained is false - .NET
             return contained;
