@@ -253,8 +253,8 @@ namespace Bradaza.Serialization {
 				if (tuplet.First != null) {
 					if (!_lookupA.TryGetValue(tuplet.First, out slot_by_a)) slot_by_a = -1; // GUID has never been registered.
 				} else {
-					for (int i = 0; i < First.Count; i++) {
-						if (First[i] == null) {
+					for (int i = 0; i < Items.Count; i++) {
+						if (Items[i].First == null) {
 							slot_by_a = i;
 							break;
 						}
@@ -272,7 +272,7 @@ namespace Bradaza.Serialization {
 
 				// The pair is matched only when the record found by First also has the same
 				// Second; otherwise the lookup falls back to Second alone.
-				if (slot_by_a >= 0 && Second.Count > slot_by_a && EqualityComparer<B>.Default.Equals(Second[slot_by_a], tuplet.Second)) {
+				if (slot_by_a >= 0 && Items.Count > slot_by_a && EqualityComparer<B>.Default.Equals(Items[slot_by_a].Second, tuplet.Second)) {
 					slot_by_b = slot_by_a;
 				}
 
@@ -280,8 +280,8 @@ namespace Bradaza.Serialization {
 					if (tuplet.Second != null) {
 						if (!_lookupB.TryGetValue(tuplet.Second, out slot_by_b)) slot_by_b = -1; // Name has never been registered.
 					} else {
-						for (int i = 0; i < Second.Count; i++) {
-							if (Second[i] == null) {
+						for (int i = 0; i < Items.Count; i++) {
+							if (Items[i].Second == null) {
 								slot_by_b = i;
 								break;
 							}
@@ -318,9 +318,9 @@ namespace Bradaza.Serialization {
 		}
 
 		public void Clear() {
-			// Only Items is emptied; the lookups keep old slots until Reindex, so lookups may
-			// return null or the wrong record.
+			// Items is emptied and the lookups are rebuilt, so both end up empty.
 			Items.Clear();
+			Reindex();
 		}
 
 		public void OnBeforeSerialize() {
@@ -633,8 +633,9 @@ namespace Bradaza.Serialization {
 		}
 
 		public void Clear() {
-			// Only Items is emptied; the lookups keep stale slots until Reindex.
+			// Items is emptied and the lookups are rebuilt, so both end up empty.
 			Items.Clear();
+			Reindex();
 		}
 
 		public void OnBeforeSerialize() {

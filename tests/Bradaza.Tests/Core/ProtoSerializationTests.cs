@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using Bradaza.Asset;
 using Bradaza.Core;
+using Bradaza.Serialization;
 using WelsaDex.Primitives;
 using Xunit;
 
@@ -10,6 +11,21 @@ namespace Bradaza.Tests.Core
     // flattened to key/base64 lists by ProtoSerialization and read back into a new container.
     public class ProtoSerializationTests
     {
+        // A cleared Tuplets (as the decal list of a morph is cleared) forgets its old keys.
+        [Fact]
+        public void Tuplets_AfterClear_FindOnlyWhatIsAddedLater()
+        {
+            var tuplets = new Tuplets<string, string>();
+            tuplets.Add("a", "x");
+            tuplets.Add("b", "y");
+            tuplets.Clear();
+            tuplets.Add("c", "z");
+            Assert.Null(tuplets.GetFromFirst("a"));
+            Assert.Equal("z", tuplets.GetFromFirst("c").Second);
+            tuplets.Upsert(Tuplet<string, string>.Create("b", "y"));
+            Assert.Equal(2, tuplets.Items.Count);
+        }
+
         [Fact]
         public void PrimitiveMorphableContainer_RoundTripsThroughProtoSerialization()
         {
