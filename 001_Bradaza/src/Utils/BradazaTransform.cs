@@ -253,7 +253,7 @@ namespace Bradaza.Utils
             {
                 _worldPosition = value;
                 var pos = parent != null ? parent.position : Vector3.zero;
-                _localPosition = _worldRotation * (_worldPosition - pos);
+                _localPosition = Quaternion.Inverse(parent != null ? parent.rotation : Quaternion.identity) * (_worldPosition - pos);
                 SyncChildren(this);
             }
         }
@@ -267,7 +267,7 @@ namespace Bradaza.Utils
                 var rot = parent != null ? parent.rotation : Quaternion.identity;
                 _worldRotation = rot * _localRotation;
 
-                _localPosition = Quaternion.Inverse(rot) * localPosition;
+                _worldPosition = (parent != null ? parent.position : Vector3.zero) + rot * _localPosition;
                 SyncChildren(this);
             }
         }
@@ -283,7 +283,7 @@ namespace Bradaza.Utils
 
                 _worldRotation = value;
                 var rot = parent != null ? parent.rotation : Quaternion.identity;
-                _localRotation = _worldRotation * Quaternion.Inverse(rot);
+                _localRotation = Quaternion.Inverse(rot) * _worldRotation;
                 // When frozen, the world position stays and only the local position is rotated
                 // into the parent's frame.
                 if (!_frozen)
@@ -292,7 +292,7 @@ namespace Bradaza.Utils
                 }
                 else
                 {
-                    _localPosition = Quaternion.Inverse(rot) * _localPosition;
+                    _localPosition = Quaternion.Inverse(rot) * (_worldPosition - (parent != null ? parent.position : Vector3.zero));
                 }
 
                 SyncChildren(this);
@@ -321,15 +321,20 @@ namespace Bradaza.Utils
 
         /// <summary>
         /// Each descendant's world position becomes the parent's world position plus its own local
-        /// position, with no rotation or scale applied. For example, a parent at (1,2,3) with child
-        /// local (0,1,0) gives (1,3,3). Recursion goes as deep as the tree.
+        /// position rotated by the parent's world rotation, with no scale applied, and its world
+        /// rotation is the parent's world rotation times its local rotation. For example, an
+        /// unrotated parent at (1,2,3) with child local (0,1,0) gives (1,3,3). Recursion goes as
+        /// deep as the tree.
         /// </summary>
         protected void SyncChildren(BradazaTransform currentTransform)
         {
+            currentTransform._worldToLocalMatrixDirty = true;
             var pos = currentTransform._worldPosition;
             foreach (var node in currentTransform.children)
             {
-                node._worldPosition = pos + node._localPosition;
+                node._worldToLocalMatrixDirty = true;
+                node._worldPosition = pos + currentTransform._worldRotation * node._localPosition;
+                node._worldRotation = currentTransform._worldRotation * node._localRotation;
                 if (node.children.Count > 0)
                 {
                     SyncChildren(node);
