@@ -113,6 +113,14 @@ namespace Bradaza.Utils
                 {
                     _nodesInOrder.Add(value);
                 }
+                else
+                {
+                    int slot = GetSlotFromId(_nodes[guid].id);
+                    if (slot >= 0)
+                    {
+                        _nodesInOrder[slot] = value;
+                    }
+                }
 
                 _nodes[guid] = value;
             }
