@@ -160,14 +160,13 @@ namespace Bradaza.Utils
 
 
         /// <summary>
-        /// The query goes into the URL as it is, without escaping, so reserved characters alter the
-        /// request. It sends an empty body with PUT. Only UnityException is caught, so network
+        /// The query goes into the URL escaped. It sends an empty body with PUT. Only UnityException is caught, so network
         /// errors from WebException reach the caller; the callback runs synchronously and only when
         /// the request succeeds.
         /// </summary>
         public static void Search(string query, int cursor = 0, OnSearchComplete callback = null)
         {
-            string adr = method + "://" + host + ":" + port + "/GUID/search?query=" + query + "&cursor=" + cursor;
+            string adr = method + "://" + host + ":" + port + "/GUID/search?query=" + Uri.EscapeDataString(query) + "&cursor=" + cursor;
             var request = (HttpWebRequest) WebRequest.Create(adr);
             request.Method = "PUT";
             request.ContentType = "application/json";
@@ -203,7 +202,7 @@ namespace Bradaza.Utils
         
 
         /// <summary>
-        /// The JSON is sent as a form field named guid and is not URL-encoded. As in Search, only
+        /// The JSON is sent as a form field named guid and is URL-encoded. As in Search, only
         /// UnityException is caught.
         /// </summary>
         public static void Upsert(UpsertRecord record, OnUpsertComplete callback = null)
@@ -211,7 +210,7 @@ namespace Bradaza.Utils
             string adr = method + "://" + host + ":" + port + "/GUID/edit";
             var request = (HttpWebRequest) WebRequest.Create(adr);
             request.Method = "POST";
-            string jstr = "guid=" + JsonUtility.ToJson(record);
+            string jstr = "guid=" + Uri.EscapeDataString(JsonUtility.ToJson(record));
             byte[] requestBytes = System.Text.Encoding.UTF8.GetBytes(jstr);
             request.ContentLength = requestBytes.LongLength;
             request.ContentType = "application/x-www-form-urlencoded";
