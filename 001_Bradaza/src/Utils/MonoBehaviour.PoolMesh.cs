@@ -137,7 +137,7 @@ namespace Bradaza.Utils
             Mesh outMesh = null;
             if (!Get(meshKey, out outMesh))
             {
-                Debug.LogError("Unable to Revert to snapshot: Mesh was not found in PoolMesh");
+                UnityEngine.Debug.LogError("Unable to Revert to snapshot: Mesh was not found in PoolMesh");
                 return;
             }
 
