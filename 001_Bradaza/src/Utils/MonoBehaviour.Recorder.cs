@@ -250,9 +250,9 @@ namespace Bradaza.Utils
             }
 
             if (Target != null)
-                TakeScreenshotOfSubject(filename, Target, false, width, height);
+                Destroy(TakeScreenshotOfSubject(filename, Target, false, width, height));
             else
-                RenderCameraToDisk(Cam, filename);
+                Destroy(RenderCameraToDisk(Cam, filename));
 
             _framesCaptured++;
             _jobMain.stepsCurrent += 1;
