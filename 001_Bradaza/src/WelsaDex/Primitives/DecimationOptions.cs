@@ -847,7 +847,7 @@ namespace WelsaDex.Primitives {
       }
       // Entries are added, not overwritten. A key that is already in this map makes Add throw, so
       // the two maps must have distinct keys.
-      costScale_.Add(other.costScale_);
+      costScale_.MergeFrom(other.costScale_);
       if (other.TestOption != false) {
         TestOption = other.TestOption;
       }

@@ -387,10 +387,10 @@ namespace WelsaDex.Primitives {
         }
         SkinWeights.MergeFrom(other.SkinWeights);
       }
-      uvs_.Add(other.uvs_);
-      submeshTriangles_.Add(other.submeshTriangles_);
-      submeshQuads_.Add(other.submeshQuads_);
-      boneSlotToGuid_.Add(other.boneSlotToGuid_);
+      uvs_.MergeFrom(other.uvs_);
+      submeshTriangles_.MergeFrom(other.submeshTriangles_);
+      submeshQuads_.MergeFrom(other.submeshQuads_);
+      boneSlotToGuid_.MergeFrom(other.boneSlotToGuid_);
       // Unknown fields from both sides are combined, so neither set is lost.
       _unknownFields = pb::UnknownFieldSet.MergeFrom(_unknownFields, other._unknownFields);
     }

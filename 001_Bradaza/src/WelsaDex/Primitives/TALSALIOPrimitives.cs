@@ -312,9 +312,9 @@ namespace WelsaDex.Primitives {
       vertices_.Add(other.vertices_);
       normals_.Add(other.normals_);
       tangents_.Add(other.tangents_);
-      sparseVertices_.Add(other.sparseVertices_);
-      sparseNormals_.Add(other.sparseNormals_);
-      sparseTangents_.Add(other.sparseTangents_);
+      sparseVertices_.MergeFrom(other.sparseVertices_);
+      sparseNormals_.MergeFrom(other.sparseNormals_);
+      sparseTangents_.MergeFrom(other.sparseTangents_);
       if (other.VerticesCount != 0) {
         VerticesCount = other.VerticesCount;
       }
@@ -535,7 +535,7 @@ namespace WelsaDex.Primitives {
         RigId = other.RigId;
       }
       // Entries from other are added to this map, while RigId above is replaced.
-      worldDelta_.Add(other.worldDelta_);
+      worldDelta_.MergeFrom(other.worldDelta_);
       _unknownFields = pb::UnknownFieldSet.MergeFrom(_unknownFields, other._unknownFields);
     }
 
