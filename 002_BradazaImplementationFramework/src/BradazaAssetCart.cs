@@ -110,7 +110,7 @@ public class BradazaAssetCart : MonoBehaviour
 
     /// <summary>
     /// When shopping is off this returns "0" without a lookup. When it is on, an asset with no coin
-    /// price makes data null and the next line throws.
+    /// price makes data null and "0" is returned.
     /// </summary>
     public string GetPriceForAsset(string id)
     {
@@ -120,6 +120,11 @@ public class BradazaAssetCart : MonoBehaviour
         }
         
         ProductData data = GetProductDetails(id);
+        if (data == null)
+        {
+            return "0";
+        }
+
         return data.lowestPrice;
     }
     
