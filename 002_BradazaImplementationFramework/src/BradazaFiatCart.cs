@@ -234,12 +234,16 @@ public class BradazaFiatCart : MonoBehaviour
         {
             var result = cartInitJob.GetResult();
 
-            data = result.checkOutData;
+            data = result?.checkOutData;
             cartInitDone = true;
         };
 
-        // There is no failure handler, so if the job fails this waits forever and cartData is
-        // never called.
+        cartInitJob.OnJobFailed += (_) =>
+        {
+            cartInitDone = true;
+        };
+
+        // If the job fails, cartData is called with null.
         yield return new WaitUntil(() => cartInitDone);
 
         cartData(data);
