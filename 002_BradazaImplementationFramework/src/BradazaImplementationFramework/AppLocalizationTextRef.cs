@@ -143,6 +143,45 @@ namespace BradazaImplementationFramework{
         /// listed for them. Each Text in an array gets the same string.
         /// </summary>
         void AppLocalizationManager_OnLanguageSwitched(){
+            foreach(var item in Login){
+                item.text = AppLocalizationManager.LocalContainer.Login;
+            }
+            foreach(var item in ForgotPassword){
+                item.text = AppLocalizationManager.LocalContainer.ForgotPassword;
+            }
+            foreach(var item in CreateAccount){
+                item.text = AppLocalizationManager.LocalContainer.CreateAccount;
+            }
+            foreach(var item in Email){
+                item.text = AppLocalizationManager.LocalContainer.Email;
+            }
+            foreach(var item in Password){
+                item.text = AppLocalizationManager.LocalContainer.Password;
+            }
+            foreach(var item in Username){
+                item.text = AppLocalizationManager.LocalContainer.Username;
+            }
+            foreach(var item in SignUp){
+                item.text = AppLocalizationManager.LocalContainer.SignUp;
+            }
+            foreach(var item in Reset){
+                item.text = AppLocalizationManager.LocalContainer.Reset;
+            }
+            foreach(var item in EnterYourEmailAddressAndReceiveALinkToResetYourPassword){
+                item.text = AppLocalizationManager.LocalContainer.EnterYourEmailAddressAndReceiveALinkToResetYourPassword;
+            }
+            foreach(var item in Poweredby){
+                item.text = AppLocalizationManager.LocalContainer.PoweredBy;
+            }
+            foreach(var item in AgeGate){
+                item.text = AppLocalizationManager.LocalContainer.AgeGate;
+            }
+            foreach(var item in PrivacyPolicyTitle){
+                item.text = AppLocalizationManager.LocalContainer.PrivacyPolicyTitle;
+            }
+            foreach(var item in PrivacyPolicyText){
+                item.text = AppLocalizationManager.LocalContainer.PrivacyPolicyText;
+            }
             foreach(var item in SaveYourChanges){
                 item.text = AppLocalizationManager.LocalContainer.SaveYourChanges;
             }
