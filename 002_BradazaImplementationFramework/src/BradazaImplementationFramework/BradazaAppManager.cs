@@ -20,7 +20,7 @@ namespace BradazaImplementationFramework
 	{
 		/// <summary>
 		/// Decal subcategories map to catalog region paths used by SearchForDecals. A subcategory
-		/// missing here makes the decal search throw.
+		/// missing here gets no decal results.
 		/// </summary>
 		static BradazaAppManager(){
 			decalRegions.Add (BradazaImplementationEnums.SubCategories.Tattoos, new List<string>{"Makeup/Face/Tattoo"});
@@ -484,7 +484,7 @@ namespace BradazaImplementationFramework
 			{
 				Progress(0.45f + a.progress * downloadFloat,false);
 			};
-			downloadMorphs.OnJobSuccess += _ => PostSync(Progress);
+			downloadMorphs.OnJobFinally += _ => PostSync(Progress);
 		}
 
 		/// <summary>
@@ -507,9 +507,9 @@ namespace BradazaImplementationFramework
 				Progress (newVal, false);
 			};
 
-			// This runs only on success. If the morph download fails, GetAvatarLists is never
-			// called and the progress callback never gets its final true.
-			downloadMorphs.OnJobSuccess += _ => GetAvatarLists(Progress, true);
+			// This runs whether the morph download succeeds or fails, so the progress callback
+			// always gets its final true from GetAvatarLists.
+			downloadMorphs.OnJobFinally += _ => GetAvatarLists(Progress, true);
 		}
 
 		private static void GetEverything(Action<float,bool> Progress){
@@ -1657,9 +1657,8 @@ namespace BradazaImplementationFramework
 				bool isPiercing = false;
 
 				// Subcategories with no decal regions answer at once with an empty dictionary.
-				// Only subcategories registered in the static constructor can be used here, or the
-				// lookup throws.
-				if (decalRegions [subCat].Count < 1) {
+				// A subcategory missing from decalRegions answers the same way.
+				if (!decalRegions.ContainsKey (subCat) || decalRegions [subCat].Count < 1) {
 					callBack (guids);
 					return;
 				}
