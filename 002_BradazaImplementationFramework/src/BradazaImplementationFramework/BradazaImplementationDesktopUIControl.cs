@@ -1395,7 +1395,7 @@ public class BradazaImplementationDesktopUIControl : MonoBehaviour
 
     private void ItemHolder_ScrollRectValueChanged(Vector2 value)
     {
-        MobileUISelectionControl.ScrollRectIsBeingDragged(EditMode_SubCategoryNameScrollContentObject, MobileUISelectionControl.SelectionType.Item);
+        MobileUISelectionControl.ScrollRectIsBeingDragged(EditMode_SelectionItemPanel, MobileUISelectionControl.SelectionType.Item);
     }
 
     private void ScrollRectValueChanged(Vector2 value)
