@@ -128,7 +128,7 @@ namespace BradazaImplementationFramework
 
             GameObject myAvatarItemObject = new GameObject(guid);
             myAvatarItem.Parent = myAvatarItemObject;
-            myAvatarItemObject.transform.SetParent(scrollViewHolder.transform);
+            myAvatarItemObject.transform.SetParent(scrollViewHolder.transform, false);
 
             RectTransform myAvatarItemRectTransform = myAvatarItemObject.AddComponent<RectTransform>();
             // With 3 columns and currentNumberOfHorizontalSelections = 1, the anchors span x from
