@@ -304,6 +304,7 @@ namespace BradazaImplementationFramework
             job.name = "AddRandomEyesToFiguer:" + ((avatarItem != null) ? avatarItem.BradazaGuid : string.Empty);
             var addMorphablesJob = BradazaRandomEyesControl.AddAllMorphsInCategory("Expressions", avatarItem);
             addMorphablesJob.mainThread = true;
+            addMorphablesJob.OnJobFailed += (myJob) => RandomEyesDoneBeingAdded?.Invoke(false);
             addMorphablesJob.OnJobSuccess += (myJob) =>
             {
 
@@ -327,6 +328,7 @@ namespace BradazaImplementationFramework
                 {
                     Debug.LogWarning("Unable to locate eye bones, aborting eye movements");
                     job.CompleteWithFailure();
+                    RandomEyesDoneBeingAdded?.Invoke(false);
                     return;
                 }
 
@@ -460,6 +462,7 @@ namespace BradazaImplementationFramework
                         }
                     };
                 }
+                RandomEyesDoneBeingAdded?.Invoke(true);
             };
             job.DependsOn(addMorphablesJob);
             MainQueue.Instance.Push(job);
