@@ -38,7 +38,7 @@ public class CameraShare : MonoBehaviour
 
     {
 
-        // A new RenderTexture is made for each call and is not released here.
+        // A new RenderTexture is made for each call and is released at the end.
         RenderTexture screenTexture = new RenderTexture(1024, 1024, 32, RenderTextureFormat.ARGB32);
 
         cam.targetTexture = screenTexture;
@@ -62,6 +62,8 @@ public class CameraShare : MonoBehaviour
         RenderTexture.active = null;
 
         cam.targetTexture = null;
+        screenTexture.Release();
+        Destroy(screenTexture);
 
         return renderedTexture;
 

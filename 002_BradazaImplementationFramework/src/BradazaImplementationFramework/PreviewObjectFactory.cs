@@ -79,6 +79,9 @@ namespace BradazaImplementationFramework
             image.ReadPixels(new Rect(0, 0, image.width, image.height), 0, 0);
             image.Apply(false);
             RenderTexture.active = null;
+            renderCam.targetTexture = null;
+            rt.Release();
+            GameObject.Destroy(rt);
 
             gameObject.transform.SetParent(null, true);
             thumbnailRoom.SetActive(false);
