@@ -888,6 +888,8 @@ public class CameraController : MonoBehaviour
         // Only do any motion if we're enabled
         if (isEnabled)
         {
+            // Record the camera position before this frame's input, so smoothing measures from here
+            oldCamPos = camTrans.localPosition;
             // Take input if we can interact or the camera state is starting
             if (canInteract || isStarting)
             {
@@ -1089,9 +1091,11 @@ public class CameraController : MonoBehaviour
             image2.Apply ();
 
             // Clean up and write out to capture output + mask layer (definitely messy here)
+            Destroy(screenShot);
             screenShot = image1;
             Color[] image1Cols = image1.GetPixels();
             Color[] image2Cols = image2.GetPixels();
+            Destroy(image2);
             Color[] resultCols = screenShot.GetPixels();
 
             for (int px = 0; px < image1Cols.Length; px++) {
@@ -1133,6 +1137,7 @@ public class CameraController : MonoBehaviour
 
         // Write to the output path
         byte[] bytes = screenShot.EncodeToPNG();
+        Destroy(screenShot);
         // A write failure throws here, after cleanup but before the avatar's layers are restored.
         System.IO.File.WriteAllBytes(path, bytes);
         
