@@ -33,8 +33,8 @@ public class CameraManager : VRSingleton<CameraManager>
     public void SetCurrentAvatar(GameObject inAvatar)
     {
         currentSelectedAvatar = inAvatar;
-        // currentAnimator is null when the avatar has no Animator. GetBoneTransform handles that,
-        // GetBoneYPosition does not.
+        // currentAnimator is null when the avatar has no Animator. GetBoneTransform and
+        // GetBoneYPosition handle that.
         currentAnimator = currentSelectedAvatar.GetComponent<Animator>();
     }
 
@@ -96,8 +96,8 @@ public class CameraManager : VRSingleton<CameraManager>
     {
         float yPos = 0;
         
-        // This throws if no Animator was found. Missing bones give 0.
-        Transform boneTransform = currentAnimator.GetBoneTransform(inBoneID);
+        // No Animator or missing bones give 0.
+        Transform boneTransform = GetBoneTransform(inBoneID);
         
         if (boneTransform != null)
         {
