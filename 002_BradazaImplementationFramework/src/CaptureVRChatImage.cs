@@ -119,7 +119,7 @@ public class CaptureVRChatImage : MonoBehaviour
                 avatarImage.color = Color.white;
                 TextMeshProUGUI textMeshPro = slot.GetComponentsInChildren<TextMeshProUGUI>(true).Where(a => a.name == "AvatarName").FirstOrDefault();
                 textMeshPro.text = avatarList[j].Name;
-                TextMeshProUGUI uploadingTextPersent = uploadingTextGO.GetComponentsInChildren<TextMeshProUGUI>().Where(a => a.name == "UploadingTextPercent").FirstOrDefault();
+                TextMeshProUGUI uploadingTextPersent = uploadingTextGO.GetComponentsInChildren<TextMeshProUGUI>(true).Where(a => a.name == "UploadingTextPercent").FirstOrDefault();
                 // A slot whose avatar is still processing stays disabled until the completion
                 // callback enables it again.
                 slotButton.interactable = !IsAvatarUploading(guid, slotButton, uploadingTextGO, uploadingTextPersent);
@@ -204,9 +204,8 @@ public class CaptureVRChatImage : MonoBehaviour
         this.slotBorders.Clear();
         for (int i = 0; i < this.createdSlotItems.Count; i++)
         {
-            // Listeners are cleared from every button under this window on each pass, including
-            // CaptureButton and SendToVRChatButton wired in Start.
-            Button[] buttons = this.gameObject.GetComponentsInChildren<Button>();
+            // Listeners are cleared from every button under the slot being destroyed on each pass.
+            Button[] buttons = this.createdSlotItems[i].GetComponentsInChildren<Button>();
             foreach (Button b in buttons)
             {
                 b.onClick.RemoveAllListeners();

@@ -102,7 +102,7 @@ public class SettingsProfile : MonoBehaviour
             button.onClick.AddListener(() => AvatarSelected(entry));
 
             var textObject = createdItem.GetComponentsInChildren<TextMeshProUGUI>(true).Where(a => a.name == "UploadingText").FirstOrDefault();
-            var textPercent = textObject.GetComponentsInChildren<TextMeshProUGUI>().Where(a => a.name == "UploadingTextPercent").FirstOrDefault();
+            var textPercent = textObject.GetComponentsInChildren<TextMeshProUGUI>(true).Where(a => a.name == "UploadingTextPercent").FirstOrDefault();
 
             // Avatars still processing are dimmed and show a live percentage until the network
             // reports completion.
