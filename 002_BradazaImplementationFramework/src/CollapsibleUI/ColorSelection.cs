@@ -56,9 +56,9 @@ namespace CollapsibleUI
 
         public void SelectedToggle(bool on)
         {
-            // Compares with activeInHierarchy, so if a parent is inactive the object is still set
-            // even when it is already in the requested state.
-            if (Selected.activeInHierarchy != on)
+            // Compares with activeSelf, so the object's own state is set whatever the state of
+            // its parents.
+            if (Selected.activeSelf != on)
             {
                 Selected.SetActive(on);
             }
