@@ -119,7 +119,7 @@ public class AppStateControl : MonoBehaviour
             CheckInternetAndFetchLanguage();
         }));
 
-        // Subscribed on a static event and never removed; OnDestroy is empty.
+        // Subscribed on a static event and removed again in OnDestroy.
         BradazaAppManager.OnAvatarLoadedForEditing += AvatarLoadedForEditing;
     }
 
@@ -438,6 +438,7 @@ public class AppStateControl : MonoBehaviour
 
     void OnDestroy()
     {
+        BradazaAppManager.OnAvatarLoadedForEditing -= AvatarLoadedForEditing;
     }
 
     /// <summary>

@@ -32,6 +32,11 @@ public class HeightTextUpdate : MonoBehaviour
 		}
 	}
 
+	void OnDestroy()
+	{
+		BradazaImplementationFramework.BradazaAppManager.OnAvatarLoadedForEditing -= AvatarLoadedForEditing;
+	}
+
 	private void AvatarLoadedForEditing(GameObject avatar)
 	{
 		CurrentAvatarItem = avatar.GetComponent<AvatarItem>();

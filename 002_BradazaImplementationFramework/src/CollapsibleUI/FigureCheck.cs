@@ -46,10 +46,16 @@ namespace CollapsibleUI
         void Start()
         {
             _instance = this;
-            // These handlers are never unsubscribed, so a destroyed instance stays referenced by
-            // the static framework events.
+            // These handlers are removed again in OnDestroy, so the static framework events do
+            // not keep a destroyed instance referenced.
             BradazaImplementationFramework.BradazaAppManager.OnItemDoneDownloading += ItemDoneDownloading;
             BradazaImplementationFramework.BradazaAppManager.OnItemAddedToFigure += ItemAdded;
+        }
+
+        void OnDestroy()
+        {
+            BradazaImplementationFramework.BradazaAppManager.OnItemDoneDownloading -= ItemDoneDownloading;
+            BradazaImplementationFramework.BradazaAppManager.OnItemAddedToFigure -= ItemAdded;
         }
 
         public void SetSavedColors(string id, List<Color> colors)
