@@ -62,13 +62,15 @@ public class FiatCvvPopup : MonoBehaviour
 
     private void OkayButtonClicked()
     {
-        if (AllDone != null)
-        {
-            AllDone(true, CVVInput.text);
-        }
+        Action<bool, string> done = AllDone;
+        string code = CVVInput.text;
         AllDone = null;
         MainPanel.gameObject.SetActive(false);
         CVVInput.text = string.Empty;
+        if (done != null)
+        {
+            done(true, code);
+        }
     }
 
 }
