@@ -48,6 +48,7 @@ public class FiatViewCreditCardList : MonoBehaviour
     private uint grandTotalBalance;
     public FiatAddCreditCard AddCreditCard;
     private bool storeCreditApplied = false;
+    private int cartUpdateVersion = 0;
     // Start is called before the first frame update
     void Start()
     {
@@ -77,7 +78,9 @@ public class FiatViewCreditCardList : MonoBehaviour
     private IEnumerator UpdateCartDataCoroutine(System.Action done)
     {
         ConfirmAndPayButton.interactable = false;
+        int version = ++cartUpdateVersion;
         bool initialCartInit = false;
+        bool cartInitFailed = false;
         string storeCreditTextAvailable = string.Empty;
         string storeCreditTextUsed = string.Empty;
         string taxTotalText = string.Empty;
@@ -98,6 +101,11 @@ public class FiatViewCreditCardList : MonoBehaviour
         BradazaFiatCart.Instance.DoCartInit(billingAddressID, (Bradaza.Net.CheckOutInitJob.CheckOutData data) =>
         {
             initialCartInit = true;
+            cartInitFailed = data == null;
+            if (version != cartUpdateVersion || cartInitFailed)
+            {
+                return;
+            }
             storeCreditTextAvailable = data.currencyBalance;
             currentStoreCreditAvail = data.currencyBalanceAmount;
             taxTotalText = data.tax;
@@ -116,6 +124,17 @@ public class FiatViewCreditCardList : MonoBehaviour
         {
             return initialCartInit;
         });
+
+        // A newer update has started, and it owns the totals and the Pay button; or the cart init
+        // failed, and Pay stays off.
+        if (version != cartUpdateVersion || cartInitFailed)
+        {
+            if (done != null)
+            {
+                done.Invoke();
+            }
+            yield break;
+        }
 
         // The credit row stays visible while the toggle is on, even if the balance is now 0, so
         // the player can untick it.
@@ -201,7 +220,7 @@ public class FiatViewCreditCardList : MonoBehaviour
     /// </summary>
     private void Setup()
     {
-        StoreCreditToggle.isOn = false;
+        StoreCreditToggle.SetIsOnWithoutNotify(false);
         LoadingGameObject.SetActive(true);
         currentStoreCreditUsed = 0;
         currentStoreCreditAvail = 0;
