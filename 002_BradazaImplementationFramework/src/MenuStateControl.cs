@@ -54,6 +54,7 @@ public class MenuStateControl : MonoBehaviour, IMenu {
                 avatar.transform.parent = oasisButtonTrans;
                 avatar.transform.localEulerAngles = new Vector3(0, 180, 0);
                 avatar.transform.localPosition = previewAvatarPosition;
+                avatar.transform.localScale = previewAvatarScale;
            
                 ready(args1, true);
             }
