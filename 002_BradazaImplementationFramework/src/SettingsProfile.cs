@@ -130,7 +130,7 @@ public class SettingsProfile : MonoBehaviour
                 {
                     if (textPercent.transform.GetChild(0).localScale.x < progress)
                     {
-                        textPercent.transform.GetChild(0).localScale = new Vector3(progress, 0, 0);
+                        textPercent.transform.GetChild(0).localScale = new Vector3(progress, textPercent.transform.GetChild(0).localScale.y, textPercent.transform.GetChild(0).localScale.z);
 
                         int displayNumber = (int)(progress * 100.0f);
 
