@@ -71,8 +71,8 @@ public class UNOMaterial_Swapper : MonoBehaviour
                     Material tempMat = materialSets[i].materials[materialGroupNumber];
                     mats[rendererMaterial] = tempMat;
                     GetComponent<Renderer>().sharedMaterials = mats;
-                    // activeId is taken from useMaterialSet, not from materialGroupNumber.
-                    materialSets[i].activeId = useMaterialSet;
+                    // activeId is taken from materialGroupNumber.
+                    materialSets[i].activeId = materialGroupNumber;
 
                 }
                 break;
