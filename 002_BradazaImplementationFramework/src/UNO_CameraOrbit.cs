@@ -439,11 +439,11 @@ public class UNO_CameraOrbit : MonoBehaviour {
 
 				if (rotate && on) {
 					// The Joy2 axes drive rotation even though their names say pan. The unscaled
-					// raw value times rotateSpeedX gives up to 200 degrees per frame at full tilt.
+					// raw value times rotateSpeedX is scaled by frame time, giving up to 200 degrees per second at full tilt.
 					if (Input.GetAxis (joyPanAxisX) != 0 || Input.GetAxis (joyPanAxisY) != 0) {
 						interacting = true;
-						rotateVelocity.x = (Input.GetAxisRaw (joyPanAxisX) * rotateSpeedX) * invertX;
-						rotateVelocity.y = (Input.GetAxisRaw (joyPanAxisY) * rotateSpeedY) * invertY;
+						rotateVelocity.x = (Input.GetAxisRaw (joyPanAxisX) * rotateSpeedX * Time.deltaTime) * invertX;
+						rotateVelocity.y = (Input.GetAxisRaw (joyPanAxisY) * rotateSpeedY * Time.deltaTime) * invertY;
 						autoRotating = false;
 					}
 					// The Vertical axis drives zoom here, and only when rotate is enabled.
@@ -666,26 +666,27 @@ public class UNO_CameraOrbit : MonoBehaviour {
 					capturePanPosition = panCurrentPosition;	
 					// Euler angles read back in 0..360, while resetAngle values may be negative,
 					// so the tween can take the long way round.
-					captureYAngle = camDolly.transform.localEulerAngles.y;
-					captureXAngle = camDolly.transform.localEulerAngles.x;
+					captureYAngle = camDolly.transform.localEulerAngles.x;
+					captureXAngle = camDolly.transform.localEulerAngles.y;
 
 					// The four DOTween tweens run on their own and don't set resetting. Update
 					// keeps integrating during them, so input can fight the tween.
 					DG.Tweening.DOVirtual.Float(captureXAngle, resetAngleX, resetTime, delegate(float args) {
 						currentXAngle = args;
-						camDolly.transform.localEulerAngles = new Vector3(currentXAngle, camDolly.transform.localEulerAngles.y, 0);
+						camDolly.transform.localEulerAngles = new Vector3(camDolly.transform.localEulerAngles.x, currentXAngle, 0);
 					});
 					DG.Tweening.DOVirtual.Float(captureYAngle, resetAngleY, resetTime, delegate(float args) {
 						currentYAngle = args;
-						camDolly.transform.localEulerAngles = new Vector3(camDolly.transform.localEulerAngles.x, currentYAngle, 0);
+						camDolly.transform.localEulerAngles = new Vector3(currentYAngle, camDolly.transform.localEulerAngles.y, 0);
 					});
 					DG.Tweening.DOVirtual.Float(captureZoomDistance, resetDistance, resetTime, delegate(float args) {
 						zoomCurrentDistance = args;
 					});
-					DG.Tweening.DOVirtual.Float(capturePanPosition, resetPanPosition, resetTime, delegate(float args) {
+					DG.Tweening.TweenSettingsExtensions.OnComplete(DG.Tweening.DOVirtual.Float(capturePanPosition, resetPanPosition, resetTime, delegate(float args) {
 						panCurrentPosition = args;
-						// TurnOffAfter is set on the first pan tween update rather than at the
-						// end, so LateUpdate switches the rig off almost immediately.
+					}), delegate() {
+						// TurnOffAfter is set when the pan tween completes, so LateUpdate
+						// switches the rig off once the reset has finished.
 						if (turnOffAfter) {
 							TurnOffAfter = true;
 						}
@@ -693,7 +694,7 @@ public class UNO_CameraOrbit : MonoBehaviour {
 				} else {
 					currentYAngle = resetAngleY;
 					currentXAngle = resetAngleX;
-					camDolly.transform.localEulerAngles = new Vector3(currentXAngle, currentYAngle, 0);
+					camDolly.transform.localEulerAngles = new Vector3(currentYAngle, currentXAngle, 0);
 					zoomCurrentDistance = resetDistance;
 					panCurrentPosition = resetPanPosition;
 					if (turnOffAfter) {
@@ -719,7 +720,7 @@ public class UNO_CameraOrbit : MonoBehaviour {
 				rotateVelocity.x = 0;
 				rotateVelocity.y = 0;
 			} else {
-				camDolly.transform.localEulerAngles = new Vector3(currentXAngle, currentYAngle, 0);
+				camDolly.transform.localEulerAngles = new Vector3(currentYAngle, currentXAngle, 0);
 				currentXAngle = Mathf.LerpAngle(currentXAngle, resetAngleX, resetTimer / resetTime);
 				currentYAngle = Mathf.LerpAngle(currentYAngle, resetAngleY, resetTimer / resetTime);
 				zoomCurrentDistance = Mathf.Lerp (zoomCurrentDistance, resetDistance, resetTimer / resetTime);
@@ -730,9 +731,9 @@ public class UNO_CameraOrbit : MonoBehaviour {
 			resetAngleY = initialAngleY;
 			resetDistance = initialDistance;
 			resetPanPosition = initialPanPosition;
-			camDolly.transform.localEulerAngles = new Vector3(resetAngleX, resetAngleY, 0);
-			// position is only set here, outside play mode, yet mirrored cameras in LateUpdate use
-			// it every frame.
+			camDolly.transform.localEulerAngles = new Vector3(resetAngleY, resetAngleX, 0);
+			// position is set here outside play mode; in play mode LateUpdate takes it from the
+			// holster each frame for the mirrored cameras.
 			position = camHolster.transform.localRotation * new Vector3(0.0f, 0.0f, -resetDistance) + camDolly.position;
 			panCurrentPosition = resetPanPosition;
 			camDolly.position = new Vector3(camDolly.position.x, panCurrentPosition, camDolly.position.z);
@@ -754,6 +755,10 @@ public class UNO_CameraOrbit : MonoBehaviour {
 				if (camLookAt) {
 					cam.transform.LookAt (camLookAtTarget);
 				}
+			}
+
+			if (camHolster != null) {
+				position = camHolster.transform.position;
 			}
 
 			// Move mirrored cameras
