@@ -43,6 +43,7 @@ public class UNO_ObjectTumble : MonoBehaviour, IPointerDownHandler, IDragHandler
     Vector3 avgSpeed;
     Vector3 targetSpeedX;
     Vector3 originalRotation;
+    bool originalRecorded;
     Vector3 currentRotation;
     public bool spinning = false;
     float spinTimer;
@@ -55,11 +56,15 @@ public class UNO_ObjectTumble : MonoBehaviour, IPointerDownHandler, IDragHandler
     {
         // The rotation at Start is where resets return to and what OnEnable restores.
         originalRotation = this.transform.localEulerAngles;
+        originalRecorded = true;
     }
 
     public void OnEnable()
     {
-        this.transform.localEulerAngles = originalRotation;
+        if (originalRecorded)
+        {
+            this.transform.localEulerAngles = originalRotation;
+        }
     }
 
     public void OnPointerDown(PointerEventData data)
@@ -274,8 +279,8 @@ public class UNO_ObjectTumble : MonoBehaviour, IPointerDownHandler, IDragHandler
 
         resetting = true;
         resetTimer = 0f;
-        // Records the current world rotation as the start of the eased return.
-        currentRotation = transform.rotation.eulerAngles;
+        // Records the current local rotation as the start of the eased return.
+        currentRotation = transform.localRotation.eulerAngles;
         ResettingRotation();
     }
     void ResettingRotation()
@@ -289,8 +294,8 @@ public class UNO_ObjectTumble : MonoBehaviour, IPointerDownHandler, IDragHandler
         {
             velocity = new Vector3(0, 0, 0);
             // Moves from the recorded rotation to the Start rotation over resetTime seconds; the
-            // Start angles are local but are applied here as world rotation.
-            transform.rotation = Quaternion.Slerp(Quaternion.Euler(currentRotation), Quaternion.Euler(originalRotation), resetTimer / resetTime);
+            // Start angles are local and are applied here as local rotation.
+            transform.localRotation = Quaternion.Slerp(Quaternion.Euler(currentRotation), Quaternion.Euler(originalRotation), resetTimer / resetTime);
         }
     }
 
