@@ -211,6 +211,8 @@ public class UNOui_Animate : MonoBehaviour
             if (HOTween.IsTweening(transform))
             {
                 thisTween.Complete();
+                gameObject.SetActive(true);
+                on = true;
                 AnimateIn();
             }
             else
@@ -364,12 +366,15 @@ public class UNOui_Animate : MonoBehaviour
 
     public void RotateUp()
     {
-        if (!HOTween.IsTweening(transform))
+        if (!Application.isPlaying)
         {
-            // The true argument makes HOTween treat the angles as relative, so they are added to
-            // the current angles.
+            transform.localEulerAngles = rotateOriginal;
+        }
+        else if (!HOTween.IsTweening(transform))
+        {
+            // The angles are absolute, so the tween ends at the stored shown rotation.
             thisTween = HOTween.To(transform, rotateFromTime, new TweenParms()
-            .Prop("localEulerAngles", rotateOriginal, true).Ease(EaseType.EaseOutExpo).OnUpdate(TweenUpdated, true).OnStepComplete(OnComplete));
+            .Prop("localEulerAngles", rotateOriginal).Ease(EaseType.EaseOutExpo).OnUpdate(TweenUpdated, true).OnStepComplete(OnComplete));
         }
     }
     public void RotateDown()
@@ -379,20 +384,12 @@ public class UNOui_Animate : MonoBehaviour
             if (!HOTween.IsTweening(transform))
             {
                 thisTween = HOTween.To(transform, rotateBackTime, new TweenParms()
-               .Prop("localEulerAngles", rotateFrom, true).Ease(EaseType.EaseInExpo).OnUpdate(TweenUpdated, false).OnStepComplete(OffComplete));
+               .Prop("localEulerAngles", rotateFrom).Ease(EaseType.EaseInExpo).OnUpdate(TweenUpdated, false).OnStepComplete(OffComplete));
             }
         }
         else
         {
-            RectTransform useRT = transform.GetComponent<RectTransform>();
-            if (useRT != null)
-            {
-                useRT.anchoredPosition3D = posIn;
-            }
-            else
-            {
-                transform.position = posIn;
-            }
+            transform.localEulerAngles = rotateFrom;
         }
     }
     /// <summary>
