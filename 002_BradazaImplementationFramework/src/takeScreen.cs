@@ -62,7 +62,7 @@ public class takeScreen : MonoBehaviour
         if (Input.GetKey(KeyCode.R))
         {
             Debug.Log("ScreenShot!");
-            takeScreen.SaveScreenshotToFile("myUnityScreenShot.png");
+            Destroy(takeScreen.SaveScreenshotToFile("myUnityScreenShot.png"));
         }
     }
 }
