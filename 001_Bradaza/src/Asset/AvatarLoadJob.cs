@@ -525,47 +525,45 @@ namespace Bradaza.Asset
 
                 if (param.BatchSyncing )
                 {
+                    // Material modifiers are matched to mesh items by BradazaGuid after
+                    // everything is loaded. Masks and rig sync are resumed once, and the
+                    // collection completes only after figure morph generation finishes.
+                    collectionJob.function = ( a ) =>
                     {
-                        // Material modifiers are matched to mesh items by BradazaGuid after
-                        // everything is loaded. Masks and rig sync are resumed once, and the
-                        // collection completes only after figure morph generation finishes.
-                        collectionJob.function = ( a ) =>
+                        if ( _schematic.MaterialModifiers != null )
                         {
-                            if ( _schematic.MaterialModifiers != null )
+                            var meshItems = result.GetComponentsInChildren<MeshItem>();
+                            foreach ( var mat in _schematic.MaterialModifiers )
                             {
-                                var meshItems = result.GetComponentsInChildren<MeshItem>();
-                                foreach ( var mat in _schematic.MaterialModifiers )
+                                var meshId = mat.MeshId;
+                                foreach ( var mesh in meshItems )
                                 {
-                                    var meshId = mat.MeshId;
-                                    foreach ( var mesh in meshItems )
+                                    if ( mesh.BradazaGuid == meshId )
                                     {
-                                        if ( mesh.BradazaGuid == meshId )
-                                        {
-                                            mesh.ApplyMaterialModifier( mat );
-                                        }
+                                        mesh.ApplyMaterialModifier( mat );
                                     }
                                 }
                             }
+                        }
 
-                            result.AlphaMaskManager.UnpauseComputeAIMasks();
-                            result.AlphaMaskManager.ComputeAIMasks( false );
+                        result.AlphaMaskManager.UnpauseComputeAIMasks();
+                        result.AlphaMaskManager.ComputeAIMasks( false );
 
-                            if ( avatarRigItem != null )
-                            {
-                                avatarRigItem.UnpauseSync();
-                            }
+                        if ( avatarRigItem != null )
+                        {
+                            avatarRigItem.UnpauseSync();
+                        }
 
-                            Job j = result.CompoundManager.RequestFigureMorphGenerationForItem( null, false, job.id );
-                            j.OnJobFinally += ( __ ) =>
-                            {
-                                collectionJob.CompleteWithSuccess();
-                            };
-
-                            // Null means the job stays pending until it is completed from the
-                            // callback above.
-                            return null;
+                        Job j = result.CompoundManager.RequestFigureMorphGenerationForItem( null, false, job.id );
+                        j.OnJobFinally += ( __ ) =>
+                        {
+                            collectionJob.CompleteWithSuccess();
                         };
-                    }
+
+                        // Null means the job stays pending until it is completed from the
+                        // callback above.
+                        return null;
+                    };
                 }
 
                 MainQueue.Instance.Push( collectionJob );
