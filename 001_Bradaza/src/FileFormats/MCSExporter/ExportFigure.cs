@@ -903,9 +903,6 @@ namespace Bradaza.FileFormats.MCSExporter
 
 			public void End()
 			{
-				// The converter fed through its standard input finishes before the export is
-				// reported done.
-				this.process?.WaitForExit();
 				string cmdfile = "CMD.exe";
 
 				// Runs the converter through cmd, redirecting the JSON file into its input, and
