@@ -525,45 +525,47 @@ namespace Bradaza.Asset
 
                 if (param.BatchSyncing )
                 {
-                    // Material modifiers are matched to mesh items by BradazaGuid after
-                    // everything is loaded. Masks and rig sync are resumed once, and the
-                    // collection completes only after figure morph generation finishes.
-                    collectionJob.function = ( a ) =>
                     {
-                        if ( _schematic.MaterialModifiers != null )
+                        // Material modifiers are matched to mesh items by BradazaGuid after
+                        // everything is loaded. Masks and rig sync are resumed once, and the
+                        // collection completes only after figure morph generation finishes.
+                        collectionJob.function = ( a ) =>
                         {
-                            var meshItems = result.GetComponentsInChildren<MeshItem>();
-                            foreach ( var mat in _schematic.MaterialModifiers )
+                            if ( _schematic.MaterialModifiers != null )
                             {
-                                var meshId = mat.MeshId;
-                                foreach ( var mesh in meshItems )
+                                var meshItems = result.GetComponentsInChildren<MeshItem>();
+                                foreach ( var mat in _schematic.MaterialModifiers )
                                 {
-                                    if ( mesh.BradazaGuid == meshId )
+                                    var meshId = mat.MeshId;
+                                    foreach ( var mesh in meshItems )
                                     {
-                                        mesh.ApplyMaterialModifier( mat );
+                                        if ( mesh.BradazaGuid == meshId )
+                                        {
+                                            mesh.ApplyMaterialModifier( mat );
+                                        }
                                     }
                                 }
                             }
-                        }
 
-                        result.AlphaMaskManager.UnpauseComputeAIMasks();
-                        result.AlphaMaskManager.ComputeAIMasks( false );
+                            result.AlphaMaskManager.UnpauseComputeAIMasks();
+                            result.AlphaMaskManager.ComputeAIMasks( false );
 
-                        if ( avatarRigItem != null )
-                        {
-                            avatarRigItem.UnpauseSync();
-                        }
+                            if ( avatarRigItem != null )
+                            {
+                                avatarRigItem.UnpauseSync();
+                            }
 
-                        Job j = result.CompoundManager.RequestFigureMorphGenerationForItem( null, false, job.id );
-                        j.OnJobFinally += ( __ ) =>
-                        {
-                            collectionJob.CompleteWithSuccess();
+                            Job j = result.CompoundManager.RequestFigureMorphGenerationForItem( null, false, job.id );
+                            j.OnJobFinally += ( __ ) =>
+                            {
+                                collectionJob.CompleteWithSuccess();
+                            };
+
+                            // Null means the job stays pending until it is completed from the
+                            // callback above.
+                            return null;
                         };
-
-                        // Null means the job stays pending until it is completed from the
-                        // callback above.
-                        return null;
-                    };
+                    }
                 }
 
                 MainQueue.Instance.Push( collectionJob );
