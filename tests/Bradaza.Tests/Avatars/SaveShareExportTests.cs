@@ -98,9 +98,11 @@ namespace Bradaza.Tests.Avatars
             var slot = Find<SettingsProfile>().AvatarSlotParent.GetComponentsInChildren<UnityEngine.UI.Button>().First(b => b.name == guid);
             Click(slot);
             Assert.True(app.RunUntil(() => app.Avatar != null && app.Avatar != before && !Find<SettingsProfile>().LoadingObject.activeSelf), "saved avatar not loaded");
-            app.Frames(5);
+            // The items as loaded: CloseMouth, which starts on the next frame, later sets its
+            // closed-mouth morph for a few frames and takes it off again.
             Assert.Equal(guid, app.Avatar.BradazaGuid);
             Assert.Equal(items, app.Items());
+            app.Frames(5);
             Assert.Equal(1.7f, app.Avatar.BodyManager.Height, 3);
             Assert.Equal(1.7f, height.InputSlider.value, 3);
             Click(side.ExitButton);
