@@ -34,12 +34,12 @@ namespace Bradaza.Asset {
 				materialVariationItem.MaterialVariationMaterials.Clear();
 				
 				int n = 0;
+				int m = 0;
 				foreach (var mt in container.primitiveMaterialVariation.MaterialTargets) {
-					// Material n is paired with target n, which assumes uMats is in target order
-					// and has one entry per target. Loads finish in any order and null-material
-					// targets are skipped, so the index can point at the wrong material or run
-					// past the end.
-					var mat = uMats[n].unityMaterial;
+					// uMats holds one material per target that has one, in target order (Execute);
+					// a target without a material was not loaded and gets no entry.
+					if (mt.Material == null) { ++n; continue; }
+					var mat = uMats[m++].unityMaterial;
 					string smId = mt.SubmeshId;
 					materialVariationItem.MaterialVariationMaterials[smId] = mat;
 					materialVariationItem.MaterialVariationTargetMap[smId] = n;
@@ -129,7 +129,7 @@ namespace Bradaza.Asset {
 			Debug.Log("MaterialVariation.RunPostFetch:"+result.container.primitiveMaterialVariation.MaterialTargets.Count);
 			foreach (var primitiveMaterialTarget in result.container.primitiveMaterialVariation.MaterialTargets) {
 				// Targets with no material are skipped, which leaves uMats shorter than the target
-				// list.
+				// list; LinkWithMeshItem skips them too.
 				if (primitiveMaterialTarget.Material == null) {
 					Debug.LogError("Material in target is null, it should not be");
 					continue;
@@ -169,6 +169,10 @@ namespace Bradaza.Asset {
 
 		protected bool? Execute(Job job) {
 			Debug.Log("MaterialVariation.RunMain");
+			// Rebuild uMats in MaterialTargets order from the material jobs.
+			result.uMats.Clear();
+			foreach (var m in _materialJobs)
+				result.uMats.Add((m as MaterialLoadJob).GetResult());
 			return true;
 		}
 	}

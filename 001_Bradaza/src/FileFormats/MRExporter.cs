@@ -49,9 +49,9 @@ namespace Bradaza.FileFormats
             foreach (Primitive primitive in primitivesToSerialize)
             {
                 resourceIds.Add(primitive.primitiveID);
-                // Headers are stored as text by decoding their protobuf bytes as UTF-8, which
-                // changes bytes that are not valid UTF-8.
-                resourceHeaders.Add(System.Text.Encoding.UTF8.GetString(primitive.primitiveHeader.ToByteArray()));
+                // Headers are passed as text, one character per protobuf byte (ISO-8859-1), so
+                // every byte comes back unchanged.
+                resourceHeaders.Add(System.Text.Encoding.GetEncoding("ISO-8859-1").GetString(primitive.primitiveHeader.ToByteArray()));
                 resources.Add(primitive.ProtobufToBytes());
             }
 

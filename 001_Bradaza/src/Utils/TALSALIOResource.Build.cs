@@ -13,7 +13,7 @@ namespace Bradaza.Utils
         /// <summary>
         /// Writes one record per id to the .mr file at path: ids, headers and bodies run in
         /// parallel by index, and each header is the text form of a PrimitiveBase (its protobuf
-        /// bytes decoded as UTF-8, as MRExporter makes it). A header that no longer parses gets a
+        /// bytes decoded as ISO-8859-1, as MRExporter makes it). A header that no longer parses gets a
         /// PrimitiveBase holding only the id. With append the records are upserted into the
         /// existing file; otherwise the file is created anew (Resource.CreateWithData, which drops
         /// duplicate ids). Returns false when the native side refuses.
@@ -26,7 +26,7 @@ namespace Bradaza.Utils
                 PrimitiveBase subHeader;
                 try
                 {
-                    subHeader = PrimitiveBase.Parser.ParseFrom(Encoding.UTF8.GetBytes(headers[i] ?? ""));
+                    subHeader = PrimitiveBase.Parser.ParseFrom(Encoding.GetEncoding("ISO-8859-1").GetBytes(headers[i] ?? ""));
                 }
                 catch (Google.Protobuf.InvalidProtocolBufferException)
                 {

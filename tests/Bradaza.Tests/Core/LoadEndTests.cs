@@ -35,6 +35,22 @@ namespace Bradaza.Tests.Core
             Assert.True(colours.wasSuccess == true);
             Assert.Equal(Color.red, colours.GetResult().uMats[0].unityMaterial.GetColor("_Color0"));
 
+            // A target without a material gets none when the variation is linked with a mesh; the
+            // next target still gets its own.
+            var gaps = new PrimitiveMaterialVariation { Id = System.Guid.NewGuid().ToString(), Name = "Gaps" };
+            gaps.MaterialTargets.Add(new PrimitiveMaterialTarget { MeshId = Content.MaleMesh, SubmeshId = "0" });
+            gaps.MaterialTargets.Add(new PrimitiveMaterialTarget { MeshId = Content.MaleMesh, SubmeshId = "1", Material = material });
+            exporter.ExportMRFromItem(core.Folder, "Gaps", new List<Primitive> { new PrimitiveMaterialVariationContainer(gaps) });
+            Assert.True(CoreFixture.RunUntilDone(import = Loader.ImportMR(exporter.MRFilePath)) && import.wasSuccess == true);
+            var gapsLoad = Loader.LoadMaterialVariation(gaps.Id);
+            var meshLoad = Loader.LoadMesh(Content.MaleMesh);
+            Assert.True(CoreFixture.RunUntilDone(300, gapsLoad, meshLoad) && gapsLoad.wasSuccess == true);
+            gapsLoad.GetResult().LinkWithMeshItem(meshLoad.GetResult().meshItem);
+            var linked = gapsLoad.GetResult().materialVariationItem;
+            Assert.False(linked.MaterialVariationMaterials.ContainsKey("0"));
+            Assert.Equal(Color.red, linked.MaterialVariationMaterials["1"].GetColor("_Color0"));
+            Assert.Equal(1, linked.MaterialVariationTargetMap["1"]);
+
             string missing = System.Guid.NewGuid().ToString();
             var wrongKind = Loader.LoadCloth(Content.MaleMesh);
             var schematic = Loader.LoadSchematic(Content.MaleMesh);

@@ -48,6 +48,15 @@ namespace Bradaza.Tests.Core
             Assert.Equal(source.subMeshCount, loaded.subMeshCount);
             for (int s = 0; s < source.subMeshCount; s++)
                 Assert.Equal(source.GetTriangles(s), loaded.GetTriangles(s));
+
+            // A record whose header is long enough that its protobuf bytes are not valid UTF-8 text
+            // (a name of 130 characters) keeps its header through export and import.
+            var longName = new WelsaDex.Primitives.PrimitiveMaterialVariation { Id = System.Guid.NewGuid().ToString(), Name = new string('n', 130) };
+            exporter.ExportMRFromItem(core.Folder, "Long", new List<Primitive> { new PrimitiveMaterialVariationContainer(longName) });
+            Assert.True(CoreFixture.RunUntilDone(import = Loader.ImportMR(exporter.MRFilePath)) && import.wasSuccess == true);
+            var variation = Loader.LoadMaterialVariation(longName.Id);
+            Assert.True(CoreFixture.RunUntilDone(variation));
+            Assert.True(variation.wasSuccess == true);
         }
     }
 }
