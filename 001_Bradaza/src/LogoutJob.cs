@@ -24,13 +24,13 @@ namespace Bradaza
             LogoutInterop args = new LogoutInterop();
             args.CallBack = (_args) => {
                 message = _args.ErrorMessage;
-                // The success flag is set just after completion is signalled.
+                // The success flag is set before completion is signalled.
                 if (_args.Status == OperationStatus.Completed) {
-                    this.CompleteWithSuccess();
                     success = true;
+                    this.CompleteWithSuccess();
                 } else {
-                    this.CompleteWithFailure();
                     success = false;
+                    this.CompleteWithFailure();
                 }
             };
 

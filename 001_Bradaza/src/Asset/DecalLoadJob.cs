@@ -186,8 +186,8 @@ namespace Bradaza.Asset
                     {
                         // One failed material fails the post-fetch job, and loadError is recorded
                         // so GetError reports it.
-                        job.CompleteWithFailure();
                         loadError = Loader.LoadError.Failed;
+                        job.CompleteWithFailure();
                     }
                     else
                     {

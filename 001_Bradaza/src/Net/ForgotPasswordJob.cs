@@ -39,8 +39,8 @@ namespace Bradaza.Net
             if (string.IsNullOrEmpty(email))
             {
                 UnityEngine.Debug.LogError("Invalid email" );
-                this.CompleteWithFailure();
                 error = Auth.AuthError.InvalidEmailOrPassword;
+                this.CompleteWithFailure();
 
                 return null;
             }

@@ -40,8 +40,8 @@ namespace Bradaza.Net
                 // show what Receive filled in.
                 if(args.Status != OperationStatus.Completed)
                 {
-                    this.CompleteWithFailure();
                     message = "Failed to get app GUIDs";
+                    this.CompleteWithFailure();
                 }
                 else
                 {

@@ -43,8 +43,8 @@ namespace Bradaza.Net
             if (!emailCheck || !passwordCheck)
             {
                 UnityEngine.Debug.LogError("Invalid email or password");
-                this.CompleteWithFailure();
                 error = Auth.AuthError.InvalidEmailOrPassword;
+                this.CompleteWithFailure();
                 return null;
             }
 

@@ -46,10 +46,10 @@ namespace Bradaza.Net
             if(!validRemoteId ||  !validPassword)
             {
                 Debug.LogError("Invalid email or password");
-                // The error is assigned after completion, so anything reacting to completion
-                // immediately may still read the previous error value.
-                CompleteWithFailure();
+                // The error is assigned before completion, so anything reacting to completion
+                // reads it.
                 error = AuthError.InvalidEmailOrPassword;
+                CompleteWithFailure();
                 return null;
             }
 
