@@ -100,8 +100,8 @@ namespace BradazaImplementationFramework
         }
 
         /// <summary>
-        /// Done(true) means only that the request had no error. An empty or unparsable body still
-        /// reports true. OnDownloadDone fires only on success and always before Done. A successful
+        /// Done(true) means the request had no error and its body held at least one language; an
+        /// empty or unparsable body, or one with no language, reports false. OnDownloadDone fires only on success and always before Done. A successful
         /// download replaces the containers of an earlier one.
         /// </summary>
         public static void FetchLanguageContainersFromWeb(Action<bool> Done)
@@ -117,7 +117,11 @@ namespace BradazaImplementationFramework
                         string text = www.text;
                         // JsonUtility maps JSON keys to the private [SerializeField] field names,
                         // not to the property names. It expects a top-level "languages" array.
-                        LocalContainerHolder holder = JsonUtility.FromJson<LocalContainerHolder>(text);
+                        LocalContainerHolder holder = null;
+                        try { holder = JsonUtility.FromJson<LocalContainerHolder>(text); } catch (Exception e) { Debug.LogException(e); }
+                        // An empty or unparsable body, or one with no language, fails the fetch and
+                        // keeps the containers already there.
+                        if (holder == null || holder.languages == null || holder.languages.Count == 0) { Done(false); return; }
                         localContainers.Clear();
                         foreach (LocalContainer container in holder.languages)
                         {

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using BradazaImplementationFramework;
@@ -8,7 +9,7 @@ using Xunit;
 namespace Bradaza.Tests.Settings
 {
     // The app fetches its interface texts from its web API with WWW; when the server does not answer,
-    // the fetch reports failure and no language is loaded.
+    // or its reply holds no language, the fetch reports failure and no language is loaded.
     [Collection("Unity engine")]
     public class LocalizationFromWebTests : System.IDisposable
     {
@@ -45,6 +46,25 @@ namespace Bradaza.Tests.Settings
             AppLocalizationManager.FetchLanguageContainersFromWeb(ok => fetched = ok);
             Engine.SleepPerFrameMs = 5;
             Assert.True(Engine.RunUntil(() => fetched.HasValue, 2000), "the failed request never finished");
+            Assert.False(fetched.Value);
+            Assert.Empty(AppLocalizationManager.GetLanguageOptions());
+        }
+
+        [Fact]
+        public void FetchFromWeb_AReplyWithNoLanguage_ReportsFailure_AndLoadsNoLanguage()
+        {
+            string data = core.TempPath("web-data");
+            Directory.CreateDirectory(Path.Combine(data, "apps", "1"));
+            File.WriteAllText(Path.Combine(data, "apps", "1", "localization.json"), "{}");
+            server.Dispose();
+            server = WebStub.Server.Start(0, data);
+            BradazaAppManager.BaseURL = server.BaseUrl;
+            Assert.True(CoreFixture.RunUntilDone(Auth.SetApp(1, "test-secret")));
+
+            bool? fetched = null;
+            AppLocalizationManager.FetchLanguageContainersFromWeb(ok => fetched = ok);
+            Engine.SleepPerFrameMs = 5;
+            Assert.True(Engine.RunUntil(() => fetched.HasValue, 2000), "the fetch never finished");
             Assert.False(fetched.Value);
             Assert.Empty(AppLocalizationManager.GetLanguageOptions());
         }
