@@ -136,16 +136,17 @@ class InterOpQueueManager : SingletonSimple<InterOpQueueManager>
     }
     
     /// <summary>
-    /// Neither stop is joined, so old threads may briefly overlap with threads started right after
-    /// this call.
+    /// Both stops are joined (the pull threads woken from their native wait first), so the old
+    /// threads have left their loops before a restart sets the run flags again.
     /// </summary>
     private void StopThreads()
     {
         
         _runPullThreads = false;
         _runPushThread = false;
-        StopPullThreads(false);
-        StopPushThread(false);
+        Wrapper.bradaza_event_wake_all();
+        StopPullThreads(true);
+        StopPushThread(true);
     }
 
     /// <summary>

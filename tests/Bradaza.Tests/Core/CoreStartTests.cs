@@ -3,7 +3,8 @@ using Xunit;
 namespace Bradaza.Tests.Core
 {
     // Start and stop the core: a started BradazaManager serves native requests through the
-    // interop threads; once it is destroyed the core is down, and a new manager starts it again.
+    // interop threads; once it is destroyed the core is down, and a new manager starts it again; its
+    // interop threads restart without leaving the old ones behind.
     [Collection("Unity engine")]
     public class CoreStartTests
     {
@@ -25,6 +26,15 @@ namespace Bradaza.Tests.Core
             Assert.True(CoreFixture.RunUntilDone(second));
             Assert.True(second.wasSuccess == true);
             Assert.Equal("8", Auth.GetAppId());
+
+            // Restarting the interop threads while they wait leaves none of the old ones running.
+            int threads = System.Diagnostics.Process.GetCurrentProcess().Threads.Count;
+            for (int i = 0; i < 5; i++)
+                Bradaza.Core.InterOpQueueManager.Instance.Restart();
+            Assert.InRange(System.Diagnostics.Process.GetCurrentProcess().Threads.Count, 0, threads + 4);
+            var third = Auth.SetApp(9, "secret");
+            Assert.True(CoreFixture.RunUntilDone(third));
+            Assert.True(third.wasSuccess == true);
         }
     }
 }
