@@ -15,7 +15,8 @@ namespace Bradaza.Tests.Core
     // records what it was handed) and reports the export complete. Each export loads the avatar again
     // (Loader.LoadAvatar), taking the pooled mesh of the first: every export hands the exporter the
     // weights of the record (the placeholder body's vertices 0 and 1 on the hip, none on the root),
-    // and a pooled mesh loaded alone is on its renderer.
+    // and a pooled mesh loaded alone is on its renderer. Rebinding to the export definition keeps
+    // another renderer's own bone list.
     [Collection("Unity engine")]
     public class FigureExportTests
     {
@@ -66,6 +67,17 @@ namespace Bradaza.Tests.Core
             Assert.Equal("hip=0,1,1,1", clusters[0][1]);
             Assert.Equal(clusters[0], clusters[1]);
             Assert.Equal(clusters[0], clusters[2]);
+
+            // Rebinding the figure to the export definition keeps another renderer's own bone list
+            // (the hip alone, as a garment or an eye may have), with one bind pose for it.
+            var hip = rootBone.Find("hip");
+            var patch = new UnityEngine.GameObject("Patch").AddComponent<UnityEngine.SkinnedMeshRenderer>();
+            patch.sharedMesh = new UnityEngine.Mesh { vertices = new UnityEngine.Vector3[3], boneWeights = new UnityEngine.BoneWeight[3] };
+            patch.bones = new[] { hip };
+            var body = avatar.BodyManager.BaseFigure.Meshes.GetItemAtIndex<Bradaza.Asset.MeshItem>(0).SMR;
+            ExportFigure.ChangeAvatarPerDefinition(body, config, new List<UnityEngine.SkinnedMeshRenderer> { body, patch });
+            Assert.Equal(new[] { hip }, patch.bones);
+            Assert.Equal(new[] { hip.worldToLocalMatrix * patch.transform.localToWorldMatrix }, patch.sharedMesh.bindposes);
 
             var mesh = Loader.LoadMesh(Content.MaleMesh);
             Assert.True(CoreFixture.RunUntilDone(mesh));

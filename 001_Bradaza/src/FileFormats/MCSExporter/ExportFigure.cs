@@ -349,14 +349,16 @@ namespace Bradaza.FileFormats.MCSExporter
 			Debug.Log("Renderer count: " + renderersToReBind.Count);
 			foreach (var smr in renderersToReBind)
 			{
-				for (int i = 0; i < currentBones.Count; i++)
+				// Another renderer keeps its own bone list (the same transforms, moved above), which
+				// its bone weights index; only this renderer's list gained the new bones.
+				var smrBones = (smr == skinnedRenderer) ? currentBones : smr.bones.ToList();
+				bindPoses = new List<Matrix4x4>(new Matrix4x4[smrBones.Count]);
+				for (int i = 0; i < smrBones.Count; i++)
 				{
-					// This overwrites bindPoses by index from currentBones. It assumes
-					// currentBones and bindPoses have the same length and order, which holds
-					// because new bones were appended to both in the same order.
-					bindPoses[i] = currentBones[i].worldToLocalMatrix * smr.transform.localToWorldMatrix;
+					// One bind pose per bone of this renderer, in the order of its bone list.
+					bindPoses[i] = smrBones[i].worldToLocalMatrix * smr.transform.localToWorldMatrix;
 				}
-				smr.bones = currentBones.ToArray();
+				smr.bones = smrBones.ToArray();
 				// Bind poses are computed after the offsets were applied, so the moved bones
 				// become the rest pose rather than deforming the mesh.
 				smr.sharedMesh.bindposes = bindPoses.ToArray();
