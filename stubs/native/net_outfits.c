@@ -25,7 +25,7 @@ BZ_EXPORT uint32_t bradaza_net_outfit_update(const char* id, const char* name, c
 {
     uint32_t task = task_new();
     if (!def || def_len <= 0 || !parses(def, (size_t)def_len)) {
-        task_set_status(task, 1);
+        task_set_status(task, 0);
         task_set_str(task, 0, "");
         return task_done(task);
     }
@@ -43,17 +43,17 @@ BZ_EXPORT uint32_t bradaza_net_outfit_update(const char* id, const char* name, c
     int ok = kv_put(NS_OUTFITS, key, b.data, b.len);
     net_unlock();
     buf_free(&b); free(key);
-    task_set_status(task, ok ? 0 : 1);
+    task_set_status(task, ok ? 1 : 0);
     task_set_str(task, 0, id);
     return task_done(task);
 }
 
-/* 0 = saved; id receives the outfit's id (a new guid when none was given) */
+/* nonzero = saved; id receives the outfit's id (a new guid when none was given) */
 BZ_EXPORT int32_t bradaza_net_outfit_update_status(uint32_t task, void** id)
 {
     const char* s = task_str(task, 0);
     if (id) *id = (void*)(s ? s : "");
-    return task_get_status(task, 1);
+    return task_get_status(task, 0);
 }
 
 static void collect_ns(const char* prefix, size_t* n, char*** ids, char*** names, uint8_t*** defs, size_t** lens)

@@ -35,8 +35,10 @@ namespace Bradaza.Core
 		    UnityEngine.Debug.Log("Got uninstal response, status is: " + uuStatus);
 		    if (CallBack != null)
 		    {
-			    if (Status == OperationStatus.Error)
+			    // The native status is 1 when the asset was removed.
+			    if (Status == OperationStatus.Error || uuStatus != 1)
 			    {
+				    Status = OperationStatus.Error;
 				    UnityEngine.Debug.LogError("Got error when uninstall assets");
 
 			    }

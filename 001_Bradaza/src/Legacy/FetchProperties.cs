@@ -78,12 +78,13 @@ namespace Bradaza.Legacy
     {
         public override void CallBack(Shop.NetClosetUpdatedRequestInterOpEventArgs returnArgs)
         {
-            // Any non-null result counts as success, with no check of its status.
+            // A non-null result is kept (a failed one with its empty list), and it counts as success
+            // only without an Error status.
             if (returnArgs != null)
             {
                 propertyToFetch = returnArgs;
                 IsPropertyAvailable = true;
-                WasSuccessful = true;
+                WasSuccessful = returnArgs.Status != OperationStatus.Error;
             }
             else
             {
@@ -105,7 +106,7 @@ namespace Bradaza.Legacy
             {
                 propertyToFetch = returnArgs;
                 IsPropertyAvailable = true;
-                WasSuccessful = true;
+                WasSuccessful = returnArgs.Status != OperationStatus.Error;
             }
             else
             {
@@ -125,7 +126,7 @@ namespace Bradaza.Legacy
             {
                 propertyToFetch = returnArgs;
                 IsPropertyAvailable = true;
-                WasSuccessful = true;
+                WasSuccessful = returnArgs.Status != OperationStatus.Error;
             }
             else
             {
@@ -145,7 +146,7 @@ namespace Bradaza.Legacy
             {
                 propertyToFetch = returnArgs;
                 IsPropertyAvailable = true;
-                WasSuccessful = true;
+                WasSuccessful = returnArgs.Status != OperationStatus.Error;
             }
             else
             {

@@ -37,9 +37,8 @@ namespace Bradaza.Legacy
             IntPtr taskIDPtr;
             taskIDPtr = new IntPtr();
             var statusCode = Net.bradaza_net_outfit_update_status((uint)TaskId, ref taskIDPtr);
-            // Here a status code of 0 means completed. This is the opposite sense from the create
-            // request.
-            if(statusCode == 0) Status = OperationStatus.Completed;
+            // A nonzero status code means completed, as in the create request.
+            if(statusCode != 0) Status = OperationStatus.Completed;
             else Status = OperationStatus.Error;
 
             
