@@ -11,14 +11,14 @@ public class DisableMove : MonoBehaviour, IPointerEnterHandler, IPointerExitHand
 	public bool allowOff;
 	public void OnPointerEnter(PointerEventData eventData)
 	{
-		VRSingleton<CameraManager>.Instance.SetControllerActive(!reverse);
+		VRSingleton<CameraManager>.Instance.SetControllerActive(reverse);
 	}
 
 	public void OnPointerExit(PointerEventData eventData)
 	{
 		if (!allowOff)
 		{
-			VRSingleton<CameraManager>.Instance.SetControllerActive(reverse);
+			VRSingleton<CameraManager>.Instance.SetControllerActive(!reverse);
 		}
 	}
 }

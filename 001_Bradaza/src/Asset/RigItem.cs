@@ -1079,12 +1079,13 @@ namespace Bradaza.Asset
 
             }
 
-            // DestroyImmediate is used in the editor even during play mode.
+            // The other rig's game object goes with its bones. DestroyImmediate is used in the
+            // editor even during play mode.
             if (destroyOther) {
                 if (Application.isEditor) {
-                    GameObject.DestroyImmediate(other);
+                    GameObject.DestroyImmediate(other.gameObject);
                 } else {
-                    GameObject.Destroy(other);
+                    GameObject.Destroy(other.gameObject);
                 }
             }
         }

@@ -81,11 +81,12 @@ namespace Bradaza.Core
 		public static extern uint bradaza_net_closet();
 
 		/// <summary>
-		/// current and total are passed by ref so the native side can report progress through them
-		/// while the closet sync runs.
+		/// current and total point at two 64-bit counters that the native side writes progress to
+		/// while the closet sync runs, after this call returns; they must stay in place until the task
+		/// ends (unmanaged memory such as Marshal.AllocHGlobal).
 		/// </summary>
 		[DllImport("Bradaza")]
-		public static extern uint bradaza_net_closet_with_progress(ref ulong current, ref ulong total);
+		public static extern uint bradaza_net_closet_with_progress(IntPtr current, IntPtr total);
 
 	    /// <summary>
 	    /// function_ptr must stay callable for as long as native code may call it; a delegate

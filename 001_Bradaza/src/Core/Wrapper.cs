@@ -76,13 +76,13 @@ namespace Bradaza.Core
         public static extern UInt32 bradaza_asset_fetch(Int32 guid_count, string[] guids);
 
         /// <summary>
-        /// current and total are passed by ref into native code, which may write to them after the
-        /// call returns. Managed locals used here can move, so progress read from them is not
-        /// guaranteed.
+        /// current and total point at two 64-bit counters that native code writes to after the call
+        /// returns; they must stay in place until the task ends (unmanaged memory such as
+        /// Marshal.AllocHGlobal).
         /// </summary>
         [DllImport("Bradaza")]
         public static extern UInt32 bradaza_asset_fetch_with_progress(Int32 guid_count, string[] guids,
-            ref UInt64 current, ref UInt64 total);
+            IntPtr current, IntPtr total);
 
         [DllImport("Bradaza")]
         public static extern UInt32 bradaza_asset_fetch_with_progress_callback(Int32 guid_count, string[] guids, IntPtr callback);
