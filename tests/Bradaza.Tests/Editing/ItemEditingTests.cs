@@ -101,9 +101,10 @@ namespace Bradaza.Tests.Editing
             if (app.Panel.SetSelectionFromGuid("Nose", false) && app.Panel.SelectedId == PlaceholderContent.Morph)
                 app.Pick("Nose", PlaceholderContent.Morph);
             app.Pick("Nose", PlaceholderContent.Morph);
-            Assert.True(body.sharedMesh.blendShapeCount > 0);
-            int shape = Enumerable.Range(0, body.sharedMesh.blendShapeCount).First(i => body.sharedMesh.GetBlendShapeName(i).Contains(PlaceholderContent.Morph));
-            Assert.Equal(100f, body.GetBlendShapeWeight(shape), 1);
+            // A morph's card shows no busy panel, so its load may still run when the pick has settled.
+            int Shape() => Enumerable.Range(0, body.sharedMesh.blendShapeCount).FirstOrDefault(i => body.sharedMesh.GetBlendShapeName(i).Contains(PlaceholderContent.Morph), -1);
+            Assert.True(app.RunUntil(() => Shape() >= 0 && System.Math.Abs(body.GetBlendShapeWeight(Shape()) - 100f) < 1f, 500), "the morph's blend shape is not at full weight");
+            int shape = Shape();
 
             var slider = app.Panel.MorphSlider;
             Assert.True(slider.gameObject.activeSelf);
