@@ -101,8 +101,9 @@ namespace BradazaImplementationFramework
 
         /// <summary>
         /// Done(true) means the request had no error and its body held at least one language; an
-        /// empty or unparsable body, or one with no language, reports false. OnDownloadDone fires only on success and always before Done. A successful
-        /// download replaces the containers of an earlier one.
+        /// empty or unparsable body, or one with no language, reports false. OnDownloadDone fires
+        /// only on success and always before Done. A successful download replaces the containers of
+        /// an earlier one.
         /// </summary>
         public static void FetchLanguageContainersFromWeb(Action<bool> Done)
         {
