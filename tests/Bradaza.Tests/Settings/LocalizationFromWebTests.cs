@@ -41,13 +41,7 @@ namespace Bradaza.Tests.Settings
             Assert.True(CoreFixture.RunUntilDone(Auth.SetApp(1, "test-secret")));
             server.Dispose();
             server = null;
-
-            bool? fetched = null;
-            AppLocalizationManager.FetchLanguageContainersFromWeb(ok => fetched = ok);
-            Engine.SleepPerFrameMs = 5;
-            Assert.True(Engine.RunUntil(() => fetched.HasValue, 2000), "the failed request never finished");
-            Assert.False(fetched.Value);
-            Assert.Empty(AppLocalizationManager.GetLanguageOptions());
+            FetchFails_AndLoadsNoLanguage();
         }
 
         [Fact]
@@ -60,7 +54,11 @@ namespace Bradaza.Tests.Settings
             server = WebStub.Server.Start(0, data);
             BradazaAppManager.BaseURL = server.BaseUrl;
             Assert.True(CoreFixture.RunUntilDone(Auth.SetApp(1, "test-secret")));
+            FetchFails_AndLoadsNoLanguage();
+        }
 
+        static void FetchFails_AndLoadsNoLanguage()
+        {
             bool? fetched = null;
             AppLocalizationManager.FetchLanguageContainersFromWeb(ok => fetched = ok);
             Engine.SleepPerFrameMs = 5;
