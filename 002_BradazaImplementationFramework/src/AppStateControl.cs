@@ -194,14 +194,16 @@ public class AppStateControl : MonoBehaviour
     }
 
     /// <summary>
-    /// An empty appId in the file still replaces CurrentAppId, but an empty url or secret is
-    /// ignored.
+    /// An appId, url or secret that the file leaves empty is ignored.
     /// </summary>
     string SwapAppIdAndSecret()
     {
         if (TryGetCustomRemote(out var res))
         {
-            BradazaAppManager.CurrentAppId = res.appId;
+            if (res.appId != 0)
+            {
+                BradazaAppManager.CurrentAppId = res.appId;
+            }
 
             if (!string.IsNullOrEmpty(res.url))
             {

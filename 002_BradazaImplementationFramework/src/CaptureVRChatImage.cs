@@ -160,7 +160,9 @@ public class CaptureVRChatImage : MonoBehaviour
                 if (uploadingText != null) {
                     uploadingText.SetActive(false);
                     button.interactable = true;
-                    textPercent.text = string.Empty;
+                    if (textPercent != null) {
+                        textPercent.text = string.Empty;
+                    }
                 }
             });
 

@@ -146,7 +146,10 @@ public class SettingsProfile : MonoBehaviour
                     textObject.SetActive(false);
                     avatarImage.color = new Color(1.0f, 1.0f, 1.0f, 1.0f);
 
-                    textPercent.text = string.Empty;
+                    if (textPercent != null)
+                    {
+                        textPercent.text = string.Empty;
+                    }
                 }
             });
 

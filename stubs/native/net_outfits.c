@@ -132,7 +132,7 @@ static uint32_t outfit_list(int app)
 BZ_EXPORT uint32_t bradaza_net_outfit_list(void) { return outfit_list(0); }
 BZ_EXPORT uint32_t bradaza_net_app_outfit_list(void) { return outfit_list(1); }
 
-/* nz = answered; the count may be 0 (which the C# reports as an error) */
+/* nz = answered; the count may be 0 (an empty list) */
 BZ_EXPORT int32_t bradaza_net_outfit_list_count(uint32_t task, int32_t* outfit_count)
 {
     if (outfit_count) *outfit_count = (int32_t)task_list_count(task, 0);

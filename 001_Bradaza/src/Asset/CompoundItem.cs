@@ -712,6 +712,19 @@ namespace Bradaza.Asset
 							guidsToFetch.Add(ri.BradazaGuid);
 						}
 					}
+					// Each enabled morphable on the rig gives its value as a weight (100 is 1), as in
+					// the rig's own sync, and its record comes from the pool or is fetched.
+					foreach (var kvp in ri.morphableItems)
+					{
+						var mi = kvp.Value;
+						if (!mi.enabled || mi.Value <= 0) continue;
+						weights[mi.BradazaGuid] = mi.Value / 100;
+						PrimitiveMorphableContainer pmm;
+						if (ReferencePool.Peek(mi.BradazaGuid, out pmm) && pmm != null)
+							primitiveMorphables.Add(pmm.MorphData);
+						else
+							guidsToFetch.Add(mi.BradazaGuid);
+					}
 				}
 
 				if (guidsToFetch.Count > 0)

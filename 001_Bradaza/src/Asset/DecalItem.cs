@@ -348,7 +348,7 @@ namespace Bradaza.Asset
                 Material m = kv.Value;
 
                 string cprop = MeshItem.GetSubMaterialColorProperty(m, submaterialSlot);
-                if (! m.HasProperty(cprop))
+                if (cprop == null || ! m.HasProperty(cprop))
                 {
                     continue;
                 }
@@ -376,7 +376,7 @@ namespace Bradaza.Asset
                 Material m = kv.Value;
 
                 string cprop = MeshItem.GetSubMaterialColorProperty(m, subMaterialSlot);
-                if (! m.HasProperty(cprop))
+                if (cprop == null || ! m.HasProperty(cprop))
                 {
                     continue;
                 }

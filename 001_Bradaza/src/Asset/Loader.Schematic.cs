@@ -296,7 +296,7 @@ namespace Bradaza.Asset {
 
          switch( result.container.SchematicData.SchematicForType ) {
             case WelsaDex.Primitives.SchematicType.PartItem:
-               result.partItem.Type = (SchematicSubType)result.container.SchematicData.SchematicSubType;
+               ((PartItem)result.compoundItem).Type = (SchematicSubType)result.container.SchematicData.SchematicSubType;
                break;
             default:
                break;

@@ -306,6 +306,8 @@ namespace Bradaza.Asset
 				item.StoreTextureMapData(matPrim);
 
 				item.Init(primMaterial.Id, ret, primMaterial.Name);
+				// Init pools its own copy; that copy is the one returned.
+				ret = item.UnityMaterial;
 
 				if (currentCI.GetType().IsSubclassOf(typeof(CompoundItem)))
 				{

@@ -1738,7 +1738,7 @@ namespace Bradaza.Asset
 			}
 
 			var colorPropertyName = GetSubMaterialColorProperty( mat, subMaterialSlot);
-			if (!mat.HasProperty(colorPropertyName))
+			if (colorPropertyName == null || !mat.HasProperty(colorPropertyName))
 				return null;
 			
 			var color = mat.GetColor(colorPropertyName);

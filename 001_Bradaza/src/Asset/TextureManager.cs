@@ -255,6 +255,9 @@ namespace Bradaza.Asset
 					data.CopyFrom(cpu);
 					tmpTex.Apply();
 					TextureUtilities.DebugTexture(tmpTex);
+					// Both the render texture and the scratch texture were made for this call alone.
+					request.temporaryRenderTexture.Release();
+					UnityEngine.Object.Destroy(tmpTex);
 				});
 				return request.job;
 			}

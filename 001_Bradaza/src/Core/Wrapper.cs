@@ -98,9 +98,14 @@ namespace Bradaza.Core
         [DllImport("Bradaza")]
         public static extern UInt32 bradaza_asset_download(Int32 guid_count, string[] guids);
 
+        /// <summary>
+        /// current and total point at two 64-bit counters that native code writes to after the call
+        /// returns; they must stay in place until the task ends (unmanaged memory such as
+        /// Marshal.AllocHGlobal).
+        /// </summary>
         [DllImport("Bradaza")]
         public static extern UInt32 bradaza_asset_download_with_progress(Int32 guid_count, string[] guids,
-            ref UInt64 current, ref UInt64 total);
+            IntPtr current, IntPtr total);
 
         [DllImport("Bradaza")]
         public static extern UInt32 bradaza_asset_download_with_progress_callback(Int32 guid_count, string[] guids, IntPtr callback);
@@ -211,8 +216,13 @@ namespace Bradaza.Core
         [DllImport("Bradaza")]
         public static extern UInt32 bradaza_asset_sync(bool install_missing);
 
+        /// <summary>
+        /// current and total point at two 64-bit counters that native code writes to after the call
+        /// returns; they must stay in place until the task ends (unmanaged memory such as
+        /// Marshal.AllocHGlobal).
+        /// </summary>
         [DllImport("Bradaza")]
-        public static extern UInt32 bradaza_asset_sync_with_progress(bool install_missing, ref UInt64 current, ref UInt64 total);
+        public static extern UInt32 bradaza_asset_sync_with_progress(bool install_missing, IntPtr current, IntPtr total);
 
         /// <summary>
         /// function_ptr is expected to come from Marshal.GetFunctionPointerForDelegate with a

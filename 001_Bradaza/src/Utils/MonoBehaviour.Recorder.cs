@@ -350,9 +350,12 @@ namespace Bradaza.Utils
 
         private void ffmpeg_gif_done(System.Object sender, System.EventArgs e)
         {
-            // On a nonzero exit the main job is never completed.
+            // On a nonzero exit the main job fails, so whatever waits on it is released.
             if (_process.ExitCode != 0)
+            {
                 UnityEngine.Debug.LogError("ffmpeg completed with: " + _process.ExitCode);
+                _jobMain.CompleteWithFailure();
+            }
             else
             {
                 UnityEngine.Debug.Log("ffmpeg completed successfully");

@@ -40,6 +40,14 @@ namespace Bradaza.Utils
 
             [SerializeField]
             protected byte[] _objBytes = null;
+            // A texture's raw bytes are read back with the size, format and mip chain they were
+            // taken with.
+            [SerializeField]
+            protected int _textureWidth, _textureHeight;
+            [SerializeField]
+            protected TextureFormat _textureFormat;
+            [SerializeField]
+            protected bool _textureMipChain;
             public int count;
 
             public void OnApplicationQuit()
@@ -103,7 +111,7 @@ namespace Bradaza.Utils
                         {
                             if (_objBytes.Length > 0)
                             {
-                                Texture2D texture2d = new Texture2D(2, 2);
+                                Texture2D texture2d = new Texture2D(_textureWidth, _textureHeight, _textureFormat, _textureMipChain);
                                 texture2d.LoadRawTextureData(_objBytes);
                                 obj = texture2d;
                                 return;
@@ -145,6 +153,10 @@ namespace Bradaza.Utils
                     {
                         Texture2D tex = obj as Texture2D;
                         _objBytes = tex.GetRawTextureData();
+                        _textureWidth = tex.width;
+                        _textureHeight = tex.height;
+                        _textureFormat = tex.format;
+                        _textureMipChain = tex.mipmapCount > 1;
                     }
                     else
                     {

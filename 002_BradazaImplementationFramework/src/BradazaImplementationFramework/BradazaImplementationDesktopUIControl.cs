@@ -1444,8 +1444,8 @@ public class BradazaImplementationDesktopUIControl : MonoBehaviour
         DownloadContentControl.SetProgress((float)current / total * contentShare);
         Debug.Log("Current: " + current + " with total: " + total);
         // For integers this is current >= total, so the morph download starts once the last
-        // content item is reported. Poses download only after morphs succeed, and the data store
-        // is updated only after poses succeed.
+        // content item is reported. Poses download once morphs end, and the data store is updated
+        // once poses end.
         if (current > total - 1)
         {
             Debug.Log("Updating Morphs now");
